@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ChestLevel : MonoBehaviour 
+{
+    public MelneroInt level;
+    public MelneroInt enemiesKilled;
+}

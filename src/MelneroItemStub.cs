@@ -1,0 +1,35 @@
+using UnityEngine;
+
+/// <summary>
+/// Field bag with no logic; the defaults describe a common misc item with no sub-types.
+/// </summary>
+public class MelneroItemStub {
+
+	public bool blank = false;
+
+	public string itemId = string.Empty;//preferbly they would match ItemsManager item id's but it's not important
+	public string itemDataId = string.Empty;
+	
+	public MelneroInt baseLevel = 1;
+	public MelneroInt level = 1;
+	public MelneroInt quality = 0;
+	public MelneroFloat qualityMultiplier = 0;
+	public MelneroFloat rarityMultiplier = 0;
+	public MelneroInt kills = 0;
+	public MelneroInt quantity = 0;
+	public MelneroString fragmentId = string.Empty;
+
+	public ItemsManager.ItemType itemType = ItemsManager.ItemType.Misc;
+	
+	public ItemsManager.EquipmentType equipmentType = ItemsManager.EquipmentType.None;
+	public ItemsManager.PotionType potionType = ItemsManager.PotionType.None;
+	public ItemsManager.PotionSize potionSize = ItemsManager.PotionSize.None;
+	public ItemsManager.CurrencyType currencyType = ItemsManager.CurrencyType.None;
+	public ItemsManager.Rarity rarity = ItemsManager.Rarity.Common;
+	
+	/// <summary>
+	/// Stays null unless something assigns it, so code reading it must check for null, such as on
+	/// items that are not equipment.
+	/// </summary>
+	public MelneroItemAttributesStub attributes = null;//attributes for gearable equitment
+}
