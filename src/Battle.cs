@@ -73,20 +73,20 @@ public class Battle : MonoBehaviour
 	public MissionData Mission { get { return mission; } private set { mission = value; } }
 	Engagement currentEngagement;
 	public Engagement CurrentEngagement { get { return currentEngagement; } private set { currentEngagement = value; } }
-	public MelneroInt encounterIndex = 0;
-	public MelneroIdleNumber damageDealtToDefenders = 0.0f;
-	public MelneroIdleNumber damageDealtToAttackers = 0.0f;
+	public BeardyInt encounterIndex = 0;
+	public BeardyIdleNumber damageDealtToDefenders = 0.0f;
+	public BeardyIdleNumber damageDealtToAttackers = 0.0f;
 
 	List<System.Collections.Generic.Dictionary<string,string>> statData = new List<Dictionary<string, string>>();
 
 	bool initialised = false;
 
-	MelneroFloat goldDoublerEffect = 1.0f;
+	BeardyFloat goldDoublerEffect = 1.0f;
 	string battleOverDestination = string.Empty;
 	string reviveParticles = string.Empty;
 
-	MelneroFloat xpMultiplier = 1.0f;
-	MelneroFloat goldMultiplier = 1.0f;
+	BeardyFloat xpMultiplier = 1.0f;
+	BeardyFloat goldMultiplier = 1.0f;
 
 	float showStartTextDelaySeconds = 0.5f;
 	float showWaveTextDelaySeconds = 0.25f;

@@ -2149,7 +2149,7 @@ public class BattleCharacter : MonoBehaviour
 
     public void InitPotions()
     {
-        BeardyPlayerHeroData saveData = playerData.Hero(data.id);
+        MelneroPlayerHeroData saveData = playerData.Hero(data.id);
 
         ClearPotions();
 
@@ -2170,7 +2170,7 @@ public class BattleCharacter : MonoBehaviour
         }
     }
 
-    private void AddPotionIfUsed(BeardyPlayerHeroData saveData, ItemsManager.PotionType potionType)
+    private void AddPotionIfUsed(MelneroPlayerHeroData saveData, ItemsManager.PotionType potionType)
     {
         int duration = 0;
 

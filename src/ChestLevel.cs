@@ -2,6 +2,6 @@ using UnityEngine;
 
 public class ChestLevel : MonoBehaviour 
 {
-    public MelneroInt level;
-    public MelneroInt enemiesKilled;
+    public BeardyInt level;
+    public BeardyInt enemiesKilled;
 }

@@ -6,11 +6,11 @@ using UnityEngine.UI;
 public class DailyLoginData
 {
     public DailyLoginManager.ButtonState state;
-    public MelneroInt day = -1;
-    public MelneroString rewardType = string.Empty;
-    public MelneroString secondaryType = string.Empty;
-    public MelneroString size = string.Empty;
-    public MelneroInt quantity = 0;
+    public BeardyInt day = -1;
+    public BeardyString rewardType = string.Empty;
+    public BeardyString secondaryType = string.Empty;
+    public BeardyString size = string.Empty;
+    public BeardyInt quantity = 0;
 }
 
 public partial class DailyLoginManager : MonoBehaviour 

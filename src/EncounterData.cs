@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 public class EncounterData : MonoBehaviour
 {
-    public MelneroInt number;
-    public MelneroInt missionNumber;
-    public MelneroInt campaignNumber;
-    public MelneroInt numEnemies;
+    public BeardyInt number;
+    public BeardyInt missionNumber;
+    public BeardyInt campaignNumber;
+    public BeardyInt numEnemies;
     public List<EnemyData> enemies = new List<EnemyData>();
     public MissionsManager.Modes mode;
     public int seed;

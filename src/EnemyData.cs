@@ -4,11 +4,11 @@ public class EnemyData : MonoBehaviour
 {
     public string id;
     public string enemyName;
-    public MelneroFloat spMultiplier;
-    public MelneroFloat goldMultiplier;
+    public BeardyFloat spMultiplier;
+    public BeardyFloat goldMultiplier;
     public CharacterData characterData;
     public Sprite icon;
-    public MelneroInt level;
+    public BeardyInt level;
     public PlayerData playerData;
     public HeroesManager heroesManager;
 
@@ -81,17 +81,17 @@ public class EnemyData : MonoBehaviour
 [System.Serializable]
 public class EnemyScaling
 {
-    public MelneroFloat strength;
-    public MelneroFloat agility;
-    public MelneroFloat intelligence;
-    public MelneroFloat healthPoints;
-    public MelneroFloat healthRegen;
-    public MelneroFloat armor;
-    public MelneroFloat dodge;
-    public MelneroFloat blockValue;
-    public MelneroFloat physicalResist;
-    public MelneroFloat fireResist;
-    public MelneroFloat coldResist;
-    public MelneroFloat arcaneResist;
-    public MelneroFloat natureResist;
+    public BeardyFloat strength;
+    public BeardyFloat agility;
+    public BeardyFloat intelligence;
+    public BeardyFloat healthPoints;
+    public BeardyFloat healthRegen;
+    public BeardyFloat armor;
+    public BeardyFloat dodge;
+    public BeardyFloat blockValue;
+    public BeardyFloat physicalResist;
+    public BeardyFloat fireResist;
+    public BeardyFloat coldResist;
+    public BeardyFloat arcaneResist;
+    public BeardyFloat natureResist;
 }

@@ -1104,7 +1104,7 @@ battle.tutorialManager.StartTutorial("KilledAllEnemies");
 		// The XP level is the mission level capped at the attacker's level plus 10. Attacker level
 		// 5 on a level 30 mission uses level 15. This overwrites mission.xpPerEnemy on every kill,
 		// and SetXP reads that value.
-		this.mission.xpPerEnemy = (MelneroIdleNumber)MissionsManager.XPPerEnemyForMissionLevel(System.Math.Min((int)(attacker.level + 10), (int)this.mission.level));
+		this.mission.xpPerEnemy = (BeardyIdleNumber)MissionsManager.XPPerEnemyForMissionLevel(System.Math.Min((int)(attacker.level + 10), (int)this.mission.level));
 		// Player bonuses are added to 1, so a 0.25 bonus gives ×1.25.
 		IdleNumber sp = this.mission.xpPerEnemy.Shave() * (data.spMultiplier * battle.CurrentSPMultiplier() * (1 + playerData.GetSPMultiplier()));
 		IdleNumber gp = this.mission.goldPerEnemy.Shave() * (data.goldMultiplier * battle.CurrentGoldMultiplier() * (1 + playerData.GetGoldMultiplier()));

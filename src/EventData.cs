@@ -3,13 +3,13 @@ using UnityEngine;
 public class EventData : MonoBehaviour
 {
     public bool single = false;
-    public MelneroString id = string.Empty;
-    public MelneroString frequency = "Daily";
-    public MelneroInt count = 0;
-    public MelneroInt progress = 0;
-    public MelneroInt reward = 0;
+    public BeardyString id = string.Empty;
+    public BeardyString frequency = "Daily";
+    public BeardyInt count = 0;
+    public BeardyInt progress = 0;
+    public BeardyInt reward = 0;
     public string description = string.Empty;
-    public MelneroBool available = false;
+    public BeardyBool available = false;
 
     public Sprite LoadIcon()
     {

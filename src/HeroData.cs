@@ -26,7 +26,7 @@ public class HeroData : MonoBehaviour
 
 	public IdleNumber startingXP = 0f;
 
-	public List<BeardyItemStub> startingGear = new List<BeardyItemStub>();
+	public List<MelneroItemStub> startingGear = new List<MelneroItemStub>();
 
 	public float scaling;
 

@@ -186,10 +186,10 @@ public class HeroesManager : MonoBehaviour
     /// with null for empty slots. CheckHeroEquipment relies on this layout to line up with the
     /// player's item slots.
     /// </summary>
-    List<BeardyItemStub> ParseStartingGear(string gearString)
+    List<MelneroItemStub> ParseStartingGear(string gearString)
     {
         int EQUIP_SLOTS = DataManager.IntConstants["C_NumEquipSlots"];
-        List<BeardyItemStub> itemStubs = new List<BeardyItemStub>();
+        List<MelneroItemStub> itemStubs = new List<MelneroItemStub>();
         for (int i = 0; i < EQUIP_SLOTS; i++)
             itemStubs.Add(null);
 
@@ -204,7 +204,7 @@ public class HeroesManager : MonoBehaviour
 
         foreach (string gearID in gearIDs)
         {
-            BeardyItemStub itemStub = itemsManager.ItemStubFromString(ItemsManager.ItemType.Equipment, gearID);
+            MelneroItemStub itemStub = itemsManager.ItemStubFromString(ItemsManager.ItemType.Equipment, gearID);
             if (itemStub == null)
                 continue;
             string itemDataId = itemStub.itemDataId;
@@ -440,9 +440,9 @@ public class HeroesManager : MonoBehaviour
         return heroList;
     }
 
-    public static List<BeardyPlayerHeroData> SortHeroListByLevel(List<BeardyPlayerHeroData> heroList)
+    public static List<MelneroPlayerHeroData> SortHeroListByLevel(List<MelneroPlayerHeroData> heroList)
     {
-        heroList.Sort(delegate (BeardyPlayerHeroData hero1, BeardyPlayerHeroData hero2)
+        heroList.Sort(delegate (MelneroPlayerHeroData hero1, MelneroPlayerHeroData hero2)
         {
             int hero1Level = hero1.level;
             return ((int)hero2.level).CompareTo(hero1Level);
@@ -857,7 +857,7 @@ public class HeroesManager : MonoBehaviour
 
             // The slot index i must line up with the C_EquipSlot layout that ParseStartingGear
             // produced.
-            BeardyItemStub startGearStub = hero.startingGear[i];
+            MelneroItemStub startGearStub = hero.startingGear[i];
             if (startGearStub == null) 
                 continue;
 
@@ -936,9 +936,9 @@ public class HeroesManager : MonoBehaviour
             string heroId = currentHeroes[i];
 
             // find the hero in save data
-            BeardyPlayerHeroData heroData = null;
+            MelneroPlayerHeroData heroData = null;
             List<string> heroIds = PlayerData.GetHeroIds(saveData);
-            List<BeardyPlayerHeroData> heroDatas = PlayerData.GetHeroesData(saveData);
+            List<MelneroPlayerHeroData> heroDatas = PlayerData.GetHeroesData(saveData);
             // heroIds and heroDatas are parallel lists. If an ID repeats, the last match within
             // range wins.
             for (int j = 0; j < heroIds.Count; j++)
@@ -999,16 +999,16 @@ public class HeroesManager : MonoBehaviour
     /// Field-by-field conversion, the inverse of ShaveHeroBeards. A null input gives a null output.
     /// A field added to both types must be copied in both methods.
     /// </summary>
-    public static List<BeardyPlayerHeroData> GrowHeroBeards(List<PlayerHeroData> source)
+    public static List<MelneroPlayerHeroData> GrowHeroBeards(List<PlayerHeroData> source)
     {
-        List<BeardyPlayerHeroData> returnValue = null;
+        List<MelneroPlayerHeroData> returnValue = null;
         if (source == null)
             return returnValue;
 
-        returnValue = new List<BeardyPlayerHeroData>();
+        returnValue = new List<MelneroPlayerHeroData>();
         foreach (PlayerHeroData src in source)
         {
-            BeardyPlayerHeroData dest = new BeardyPlayerHeroData();
+            MelneroPlayerHeroData dest = new MelneroPlayerHeroData();
             dest.id = src.id;
             dest.xp = src.xp;
             dest.lifetimeXP = src.lifetimeXP;
@@ -1030,14 +1030,14 @@ public class HeroesManager : MonoBehaviour
         return returnValue;
     }
 
-    public static List<PlayerHeroData> ShaveHeroBeards(List<BeardyPlayerHeroData> source)
+    public static List<PlayerHeroData> ShaveHeroBeards(List<MelneroPlayerHeroData> source)
     {
         List<PlayerHeroData> returnValue = null;
         if (source == null)
             return returnValue;
 
         returnValue = new List<PlayerHeroData>();
-        foreach (BeardyPlayerHeroData src in source)
+        foreach (MelneroPlayerHeroData src in source)
         {
             PlayerHeroData dest = new PlayerHeroData();
             dest.id = src.id;

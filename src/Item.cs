@@ -25,17 +25,17 @@ public class Item : MonoBehaviour
     ItemsManager itemsManager;
 
     //ItemStub
-    public static BeardyItemStub BlankStub()
+    public static MelneroItemStub BlankStub()
     {
-        BeardyItemStub stub = new BeardyItemStub(){blank = true,
+        MelneroItemStub stub = new MelneroItemStub(){blank = true,
             attributes = BeardyBlankAttributesStub()};
         
         return stub;
     }
     
-    public static BeardyItemStub StubFromItem(Item source)
+    public static MelneroItemStub StubFromItem(Item source)
     {
-        BeardyItemStub stub = Item.BlankStub();
+        MelneroItemStub stub = Item.BlankStub();
         
         // A null source yields the blank stub, with blank left true.
         if ( source == null )
@@ -67,9 +67,9 @@ public class Item : MonoBehaviour
     }
 
     //Just for bringing into beardy dynamic stub
-    public static BeardyItemStub StubFromStub(BeardyItemStub source)
+    public static MelneroItemStub StubFromStub(MelneroItemStub source)
     {
-        BeardyItemStub stub = Item.BlankStub();
+        MelneroItemStub stub = Item.BlankStub();
         
         if ( source == null )
             return stub;
@@ -351,7 +351,7 @@ public class Item : MonoBehaviour
         return item;
     }
     
-    public void FromStub(BeardyItemStub itemStub, ItemData newData)
+    public void FromStub(MelneroItemStub itemStub, ItemData newData)
     {
         itemId = itemStub.itemId;
 

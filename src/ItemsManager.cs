@@ -792,7 +792,7 @@ public class ItemsManager : MonoBehaviour
 	/// <summary>
 	/// A stub's fragmentId wins over its itemDataId, and its quantity becomes a fixed range.
 	/// </summary>
-	public ChestItem CreateChestLootItem(BeardyItemStub fromStub = null)
+	public ChestItem CreateChestLootItem(MelneroItemStub fromStub = null)
 	{
 		GameObject lootObject = Pooler.NewGameObject();
 		ChestItem loot = lootObject.GetComponent<ChestItem>();
@@ -1151,7 +1151,7 @@ public class ItemsManager : MonoBehaviour
 	/// Rebuilds a saved item. Currency and fragments need no item data. Other types return null
 	/// when their data id is not loaded, so LoadItemsFromStubs drops them.
 	/// </summary>
-	public Item GenerateItemWithStub(BeardyItemStub stub)
+	public Item GenerateItemWithStub(MelneroItemStub stub)
 	{
 		if(stub == null)
 			return null;
@@ -1362,8 +1362,8 @@ public class ItemsManager : MonoBehaviour
 			PlayerSaveData saveData = playerData.GetSaveData(PlayerData.DataMode.Offline);
 			bool added = false;
 
-			List<BeardyItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
-			foreach(BeardyItemStub itemStub in stubs)
+			List<MelneroItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
+			foreach(MelneroItemStub itemStub in stubs)
 			{
 				if(itemStub.itemDataId == item.data.itemId)
 				{
@@ -1374,7 +1374,7 @@ public class ItemsManager : MonoBehaviour
 			}
 			if(!added)
 			{
-				BeardyItemStub stub = Item.StubFromItem(item);
+				MelneroItemStub stub = Item.StubFromItem(item);
 				if (stub.itemType == ItemsManager.ItemType.Consumable)
 					stub.quantity = stub.level;
 				PlayerData.AddUnusedItemStub(stub, saveData);
@@ -1632,8 +1632,8 @@ public class ItemsManager : MonoBehaviour
 		if(playerData.GetDataMode() == PlayerData.DataMode.Offline)
 			return;
 		
-		List<BeardyItemStub> stubs = playerData.GetUnusedItemStubs();
-		foreach(BeardyItemStub stub in stubs)
+		List<MelneroItemStub> stubs = playerData.GetUnusedItemStubs();
+		foreach(MelneroItemStub stub in stubs)
 		{
 			if(stub.itemId == potions.itemId)
 			{
@@ -1655,8 +1655,8 @@ public class ItemsManager : MonoBehaviour
 		List<Item> items = new List<Item>();
 
 		PlayerSaveData saveData = playerData.GetSaveData(PlayerData.DataMode.Offline);
-		List<BeardyItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
-		foreach(BeardyItemStub potionStub in stubs)
+		List<MelneroItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
+		foreach(MelneroItemStub potionStub in stubs)
 		{
 			if(potionStub.itemType != ItemsManager.ItemType.Consumable)
 				continue;
@@ -2281,7 +2281,7 @@ public class ItemsManager : MonoBehaviour
 	/// In Attacker and Defender modes only the matchmaking lists are searched, with no fallback to
 	/// local unused items. An itemId of "new" builds a fresh item and adds it to the list searched.
 	/// </summary>
-	public Item GetItemFromStub(BeardyItemStub itemStub)
+	public Item GetItemFromStub(MelneroItemStub itemStub)
 	{
 		Item item = null;
 
@@ -2318,7 +2318,7 @@ public class ItemsManager : MonoBehaviour
 	/// <summary>
 	/// Blank stubs never match.
 	/// </summary>
-	public Item GetItemFromStub(BeardyItemStub itemStub, List<Item> listToCheck)
+	public Item GetItemFromStub(MelneroItemStub itemStub, List<Item> listToCheck)
 	{
 		if(! itemStub.blank)
 		{
@@ -2337,7 +2337,7 @@ public class ItemsManager : MonoBehaviour
 	/// <summary>
 	/// The generated item always gets a fresh GUID in place of "new".
 	/// </summary>
-	public Item NewItemFromStub(BeardyItemStub itemStub, List<Item> listToAdd)
+	public Item NewItemFromStub(MelneroItemStub itemStub, List<Item> listToAdd)
 	{
 		Item item = null;
 
@@ -2386,8 +2386,8 @@ public class ItemsManager : MonoBehaviour
 	{
 		DestroyItemObjects();
 
-		List<BeardyItemStub> unusedItemStubs = playerData.GetUnusedItemStubs();
-		List<BeardyItemStub> usedItemStubs = playerData.GetUsedItemStubs();
+		List<MelneroItemStub> unusedItemStubs = playerData.GetUnusedItemStubs();
+		List<MelneroItemStub> usedItemStubs = playerData.GetUsedItemStubs();
 
 		unusedItems = LoadItemsFromStubs(unusedItemStubs);
 		usedItems = LoadItemsFromStubs(usedItemStubs);
@@ -2401,12 +2401,12 @@ public class ItemsManager : MonoBehaviour
 		}
 	}
 
-	public List<Item> LoadItemsFromStubs(List<BeardyItemStub> stubs)
+	public List<Item> LoadItemsFromStubs(List<MelneroItemStub> stubs)
 	{
 		List<Item> outItems = new List<Item>();
 		if(stubs != null)
 		{
-			foreach(BeardyItemStub stub in stubs)
+			foreach(MelneroItemStub stub in stubs)
 			{
 				Item item = GenerateItemWithStub(stub);
 				if(item == null)
@@ -2845,8 +2845,8 @@ public class ItemsManager : MonoBehaviour
 		int numPotions = 0;
 
 		PlayerSaveData saveData = playerData.GetSaveData(PlayerData.DataMode.Offline);
-		List<BeardyItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
-		foreach(BeardyItemStub potionStub in stubs)
+		List<MelneroItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
+		foreach(MelneroItemStub potionStub in stubs)
 		{
 			if(potionStub.itemType != ItemsManager.ItemType.Consumable)
 				continue;
@@ -2863,11 +2863,11 @@ public class ItemsManager : MonoBehaviour
 		return numPotions;
 	}
 
-	public BeardyItemStub PotionStubWithType(ItemsManager.PotionType type)
+	public MelneroItemStub PotionStubWithType(ItemsManager.PotionType type)
 	{
 		PlayerSaveData saveData = playerData.GetSaveData(PlayerData.DataMode.Offline);
-		List<BeardyItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
-		foreach(BeardyItemStub potionStub in stubs)
+		List<MelneroItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
+		foreach(MelneroItemStub potionStub in stubs)
 		{
 			if(potionStub.itemType != ItemsManager.ItemType.Consumable)
 				continue;
@@ -2880,7 +2880,7 @@ public class ItemsManager : MonoBehaviour
 		// 1, added, and looked up again. If no such data exists, the result is null.
 		if(dataManager.potionsCheat)
 		{
-			BeardyItemStub potionHealStub = ItemStubFromString("Consumable,Potion_" + type.ToString() + ",1");
+			MelneroItemStub potionHealStub = ItemStubFromString("Consumable,Potion_" + type.ToString() + ",1");
 			if(potionHealStub != null)
 			{
 				Item potionHeal = GenerateItemWithStub(potionHealStub);
@@ -2922,9 +2922,9 @@ public class ItemsManager : MonoBehaviour
 	public Item UsePotion(string heroId, Item potion)
 	{
 		PlayerSaveData saveData = playerData.GetSaveData(PlayerData.DataMode.Offline);
-		List<BeardyItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
-		BeardyItemStub foundStub = null;
-		foreach(BeardyItemStub potionStub in stubs)
+		List<MelneroItemStub> stubs = PlayerData.GetUnusedItemStubs(saveData);
+		MelneroItemStub foundStub = null;
+		foreach(MelneroItemStub potionStub in stubs)
 		{
 			if(potionStub.itemId == potion.itemId)
 			{
@@ -2991,7 +2991,7 @@ public class ItemsManager : MonoBehaviour
 	/// Strips the type word and rejoins the rest, so "Equipment,X,Rare,10,2" gives Equipment and
 	/// "X,Rare,10,2".
 	/// </summary>
-	public BeardyItemStub ItemStubFromString(string itemString)
+	public MelneroItemStub ItemStubFromString(string itemString)
 	{
 		ItemsManager.ItemType itemType = ItemTypeFromItemString(itemString);
 		if (itemType == ItemType.Invalid)
@@ -3016,13 +3016,13 @@ public class ItemsManager : MonoBehaviour
 	/// returned. The currency id is its CurrencyType name in any case. int.Parse and Enum.Parse
 	/// throw on malformed parts.
 	/// </summary>
-	public BeardyItemStub ItemStubFromString(ItemsManager.ItemType itemType, string itemString)
+	public MelneroItemStub ItemStubFromString(ItemsManager.ItemType itemType, string itemString)
 	{
 		string[] components = itemString.Split(',');
 		if(components.Length <= 0)
 			return null;
 		
-		BeardyItemStub stub = null;
+		MelneroItemStub stub = null;
 		string itemDataId = components[0];
 		
 		// equipment type is: itemDataId,rarity,level,quality,randomAttribute
@@ -3108,7 +3108,7 @@ public class ItemsManager : MonoBehaviour
 	/// Quality is clamped to 0 through qualityMultipliers.Count - 1, and Invalid rarity becomes
 	/// Common. An itemId of "new" makes GetItemFromStub build the item on load.
 	/// </summary>
-	public BeardyItemStub ItemStubFromData(string dataId, int level, Rarity rarity, int quality, string randomAttribute)
+	public MelneroItemStub ItemStubFromData(string dataId, int level, Rarity rarity, int quality, string randomAttribute)
 	{
 		if(quality >= qualityMultipliers.Count)
 		{
@@ -3121,7 +3121,7 @@ public class ItemsManager : MonoBehaviour
 		if(rarity == ItemsManager.Rarity.Invalid)
 			rarity = Rarity.Common;
 		
-		BeardyItemStub stub = new BeardyItemStub();
+		MelneroItemStub stub = new MelneroItemStub();
 		
 		stub.blank = false;
 		stub.itemId = "new";
@@ -3308,12 +3308,12 @@ public class ItemsManager : MonoBehaviour
 	/// Field-by-field copy between the two stub forms. A new stub field must be added here and in
 	/// ShaveItemStubBeard. Null gives null.
 	/// </summary>
-	public static BeardyItemStub GrowItemStubBeard(ItemStub itemStub)
+	public static MelneroItemStub GrowItemStubBeard(ItemStub itemStub)
 	{
 		if(itemStub == null)
 			return null;
 
-		BeardyItemStub newStub = new BeardyItemStub()
+		MelneroItemStub newStub = new MelneroItemStub()
 		{
 			blank = itemStub.blank,
 			itemId = itemStub.itemId,
@@ -3338,7 +3338,7 @@ public class ItemsManager : MonoBehaviour
 		return newStub;
 	}
 
-	public static ItemStub ShaveItemStubBeard(BeardyItemStub itemStub)
+	public static ItemStub ShaveItemStubBeard(MelneroItemStub itemStub)
 	{
 		if(itemStub == null)
 			return null;
@@ -3371,28 +3371,28 @@ public class ItemsManager : MonoBehaviour
 	/// <summary>
 	/// Null gives null, and an empty source gives an empty list.
 	/// </summary>
-	public static List<BeardyItemStub> GrowItemStubBeardList(List<ItemStub> source)
+	public static List<MelneroItemStub> GrowItemStubBeardList(List<ItemStub> source)
 	{
-		List<BeardyItemStub> outList = null;
+		List<MelneroItemStub> outList = null;
 
 		if(source == null)
 			return outList;
 
-		outList = new List<BeardyItemStub>();
+		outList = new List<MelneroItemStub>();
 
 		if(source.Count <= 0)
 			return outList;
 
 		foreach(ItemStub itemStub in source)
 		{
-			BeardyItemStub newItemStub = GrowItemStubBeard(itemStub);
+			MelneroItemStub newItemStub = GrowItemStubBeard(itemStub);
 			outList.Add(newItemStub);
 		}
 
 		return outList;
 	}
 
-	public static List<ItemStub> ShaveItemStubBeardList(List<BeardyItemStub> source)
+	public static List<ItemStub> ShaveItemStubBeardList(List<MelneroItemStub> source)
 	{
 		List<ItemStub> outList = null;
 		
@@ -3404,7 +3404,7 @@ public class ItemsManager : MonoBehaviour
 		if(source.Count <= 0)
 			return outList;
 		
-		foreach(BeardyItemStub itemStub in source)
+		foreach(MelneroItemStub itemStub in source)
 		{
 			ItemStub newItemStub = ShaveItemStubBeard(itemStub);
 			outList.Add(newItemStub);

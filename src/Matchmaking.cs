@@ -447,7 +447,7 @@ public class Matchmaking : MonoBehaviour
             opponent.playerName = PlayerData.GetPlayerName(newData);
         }
         List<string> allHeroIds = PlayerData.GetHeroIds(newData);
-        List<BeardyPlayerHeroData> allHeroData = PlayerData.GetHeroesData(newData);
+        List<MelneroPlayerHeroData> allHeroData = PlayerData.GetHeroesData(newData);
 
         List<string> heroIds = PlayerData.GetOnlineHeroes(newData);
 
@@ -460,7 +460,7 @@ public class Matchmaking : MonoBehaviour
                 continue;
             }
             
-            BeardyPlayerHeroData heroData = allHeroData[index];
+            MelneroPlayerHeroData heroData = allHeroData[index];
             if(heroData == null)
             {
                 continue;

@@ -10,14 +10,14 @@ public class MelneroItemStub {
 	public string itemId = string.Empty;//preferbly they would match ItemsManager item id's but it's not important
 	public string itemDataId = string.Empty;
 	
-	public MelneroInt baseLevel = 1;
-	public MelneroInt level = 1;
-	public MelneroInt quality = 0;
-	public MelneroFloat qualityMultiplier = 0;
-	public MelneroFloat rarityMultiplier = 0;
-	public MelneroInt kills = 0;
-	public MelneroInt quantity = 0;
-	public MelneroString fragmentId = string.Empty;
+	public BeardyInt baseLevel = 1;
+	public BeardyInt level = 1;
+	public BeardyInt quality = 0;
+	public BeardyFloat qualityMultiplier = 0;
+	public BeardyFloat rarityMultiplier = 0;
+	public BeardyInt kills = 0;
+	public BeardyInt quantity = 0;
+	public BeardyString fragmentId = string.Empty;
 
 	public ItemsManager.ItemType itemType = ItemsManager.ItemType.Misc;
 	
@@ -31,5 +31,5 @@ public class MelneroItemStub {
 	/// Stays null unless something assigns it, so code reading it must check for null, such as on
 	/// items that are not equipment.
 	/// </summary>
-	public MelneroItemAttributesStub attributes = null;//attributes for gearable equitment
+	public BeardyItemAttributesStub attributes = null;//attributes for gearable equitment
 }

@@ -13,40 +13,40 @@ public class MissionData : MonoBehaviour {
     public CampaignData campaignData;
 
     // campaign index
-    public MelneroInt campaignNumber;
+    public BeardyInt campaignNumber;
 
     // index within a campaign
-    public MelneroInt number;
+    public BeardyInt number;
 
     // index on right side of badge
-    public MelneroInt overallNumber;
+    public BeardyInt overallNumber;
 
     // mission name
-    public MelneroString missionName;
+    public BeardyString missionName;
 
     // mission name shortened for map label
-    public MelneroString shortMissionName;
+    public BeardyString shortMissionName;
 
     // image for the mission
     public Sprite image = null;
 
     // how many encounter sets
-    public MelneroInt numEncounters;
+    public BeardyInt numEncounters;
 
     // how many enemies in mission total
-    public MelneroInt numEnemies;
+    public BeardyInt numEnemies;
 
     // level of the mission
-    public MelneroInt level;
+    public BeardyInt level;
 
     // the mission ID
-    public MelneroString id;
+    public BeardyString id;
 
     // how many xp per enemy for this mission
-    public MelneroIdleNumber xpPerEnemy;
+    public BeardyIdleNumber xpPerEnemy;
 
     // how many gold per enemy for this mission
-    public MelneroIdleNumber goldPerEnemy;
+    public BeardyIdleNumber goldPerEnemy;
 
     // the environement theme for this mission
     public string environmentTheme;
@@ -76,38 +76,38 @@ public class MissionData : MonoBehaviour {
     public List<EncounterData> encounters = new List<EncounterData> ();
 
     // stars awarded for this mission
-    public MelneroInt stateStars;
+    public BeardyInt stateStars;
 
     // flag to indicate the mission has been completed
-    public MelneroBool stateCompleted = (MelneroBool)false;
+    public BeardyBool stateCompleted = (BeardyBool)false;
 
     // flag for whether the mission was just completed (only set every time you navigate into it)
     public bool justCompleted = false;
 
     // records you view in mission completed box
     // xp awarded
-    public MelneroIdleNumber xpAwarded;
+    public BeardyIdleNumber xpAwarded;
 
     // gold awarded
-    public MelneroIdleNumber goldAwarded;
+    public BeardyIdleNumber goldAwarded;
 
     // loot found count
-    public MelneroInt lootCount;
+    public BeardyInt lootCount;
 
     // loot sold count (not stored in snapshot)
-    public MelneroInt lootSoldCount;
+    public BeardyInt lootSoldCount;
 
     // damage caused
-    public MelneroIdleNumber damageDealt;
+    public BeardyIdleNumber damageDealt;
 
     // healing caused
-    public MelneroIdleNumber healingDealt;
+    public BeardyIdleNumber healingDealt;
 
     // enemies killed
-    public MelneroInt enemiesKilled;
+    public BeardyInt enemiesKilled;
 
     // knockdowns
-    public MelneroInt knockdowns;
+    public BeardyInt knockdowns;
 
     // loot gained (list of loot ids)
     public List<string> lootIds = new List<string> ();
@@ -216,8 +216,8 @@ public class MissionData : MonoBehaviour {
         playerData = null;
     
         // A cleared mission reads as not completed, with the uncompleted star value.
-        stateStars = (MelneroInt)MissionsManager.UncompletedStars;
-        stateCompleted = (MelneroBool)false;
+        stateStars = (BeardyInt)MissionsManager.UncompletedStars;
+        stateCompleted = (BeardyBool)false;
         justCompleted = false;
         xpAwarded = 0f;
         goldAwarded = 0f;
@@ -700,7 +700,7 @@ public class MissionData : MonoBehaviour {
         }
 
         // set completed flag
-        stateCompleted = (MelneroBool)true;
+        stateCompleted = (BeardyBool)true;
 
         // completed with 3 stars by default
         int stars = MissionsManager.CompletedStars;
@@ -791,14 +791,14 @@ public class MissionData : MonoBehaviour {
 
     // record stats for mission completed box
     public void ClearRecordedStats() {
-        xpAwarded = (MelneroIdleNumber)0f;
-        goldAwarded = (MelneroIdleNumber)0f;
-        lootCount = (MelneroInt)0;
-        lootSoldCount = (MelneroInt)0;
-        damageDealt = (MelneroIdleNumber)0f;
-        healingDealt = (MelneroIdleNumber)0f;
-        enemiesKilled = (MelneroInt)0;
-        knockdowns = (MelneroInt)0;
+        xpAwarded = (BeardyIdleNumber)0f;
+        goldAwarded = (BeardyIdleNumber)0f;
+        lootCount = (BeardyInt)0;
+        lootSoldCount = (BeardyInt)0;
+        damageDealt = (BeardyIdleNumber)0f;
+        healingDealt = (BeardyIdleNumber)0f;
+        enemiesKilled = (BeardyInt)0;
+        knockdowns = (BeardyInt)0;
     }
 
     public void SetRecordedStats(Snapshot snapshot) {

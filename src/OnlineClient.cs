@@ -464,7 +464,7 @@ public class OnlineClient : MonoBehaviour
 					{
 						for( int r = 0; r < tierData.rewards.Count; r++ )
 						{
-							BeardyItemStub stub = tierData.rewards[ r ];
+							MelneroItemStub stub = tierData.rewards[ r ];
 							if( stub.itemType == ItemsManager.ItemType.Fragment )
 							{
 								// Throws if the fragment id is not in the hero table.
@@ -548,7 +548,7 @@ public class OnlineClient : MonoBehaviour
 					// Add rewards for the matching tier 
 					string stubString = "Token," + heroIdForRewards + "," + RewardTokenAmounts[ d ];
 					// Builds stubs such as "Token,N001_Santa,20" for tier 1 of a Christmas season.
-					BeardyItemStub rewardStub = dataManager.items.ItemStubFromString( stubString );
+					MelneroItemStub rewardStub = dataManager.items.ItemStubFromString( stubString );
 					// Stubs that fail to build are left out, so a tier may hold fewer than three
 					// rewards.
 					if( rewardStub != null )
@@ -637,7 +637,7 @@ public class OnlineClient : MonoBehaviour
 				break;
 			}
 
-			BeardyItemStub stub = dataManager.items.ItemStubFromString( rewardString );
+			MelneroItemStub stub = dataManager.items.ItemStubFromString( rewardString );
  			if( stub != null )
 			{
 				rewardTierData.rewards.Add( stub );
@@ -1131,7 +1131,7 @@ public class OnlineClient : MonoBehaviour
 		dataManager.playerData.ResetAllHeroData();
 		foreach( HeroData hero in heroesList )
 		{
-			BeardyPlayerHeroData playerHero = dataManager.playerData.Hero( hero.id );
+			MelneroPlayerHeroData playerHero = dataManager.playerData.Hero( hero.id );
 			// Each hero starts with exactly the fragments its unlock needs. TransferStuffToOffline
 			// subtracts that amount again.
 			playerHero.fragments = hero.fragmentsRequired;
@@ -1181,28 +1181,28 @@ public class OnlineClient : MonoBehaviour
 		IdleNumber gold = PlayerData.GetGold( onlineData );
 
 		// Store the unused stubs from online
-		List<BeardyItemStub> unusedStubs = new List<BeardyItemStub>();
+		List<MelneroItemStub> unusedStubs = new List<MelneroItemStub>();
 		unusedStubs.AddRange( PlayerData.GetUnusedItemStubs( onlineData ) );
 
 		// Store the used items from the online
-		List<BeardyItemStub> usedStubs = new List<BeardyItemStub>();
+		List<MelneroItemStub> usedStubs = new List<MelneroItemStub>();
 		usedStubs.AddRange( PlayerData.GetUsedItemStubs( onlineData ) );
 
 		GoOffline( false );
 		// Add fragments and xp into offline
 
-		List<BeardyPlayerHeroData> playerDataHeroesList = PlayerData.GetHeroesData( playerData );
-		List<BeardyPlayerHeroData> onlineDataHeroesList = PlayerData.GetHeroesData( onlineData );
+		List<MelneroPlayerHeroData> playerDataHeroesList = PlayerData.GetHeroesData( playerData );
+		List<MelneroPlayerHeroData> onlineDataHeroesList = PlayerData.GetHeroesData( onlineData );
 
 		List<string> onlineHeroes = PlayerData.GetOnlineHeroes( onlineData );
 		// Only heroes already in the offline save receive online progress. Heroes found only
 		// online are left behind.
 		for( int i = 0; i < playerDataHeroesList.Count; i++ )
 		{
-			BeardyPlayerHeroData playerHero = playerDataHeroesList[ i ];
+			MelneroPlayerHeroData playerHero = playerDataHeroesList[ i ];
 			for( int j = 0; j < onlineDataHeroesList.Count; j++ )
 			{
-				BeardyPlayerHeroData onlineHero = onlineDataHeroesList[ j ];
+				MelneroPlayerHeroData onlineHero = onlineDataHeroesList[ j ];
 				// Adds the lifetime XP earned online, not the online hero's current XP.
 				if( playerHero.id == onlineHero.id )
 				{

@@ -543,31 +543,31 @@ public partial class PlayerData: MonoBehaviour
 		playerSaveData.xp = newSP;
 	}
 	
-	public BeardyPlayerHeroData AddSP(string heroId, IdleNumber newSP)
+	public MelneroPlayerHeroData AddSP(string heroId, IdleNumber newSP)
 	{
 		return AddSP(heroId, newSP, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData AddSP(string heroId, IdleNumber newSP, PlayerSaveData playerSaveData)
+	public MelneroPlayerHeroData AddSP(string heroId, IdleNumber newSP, PlayerSaveData playerSaveData)
 	{
 		// The player-wide total moves by the same amount that is passed to the per-hero call.
 		playerSaveData.xp = playerSaveData.xp + newSP;
-		BeardyPlayerHeroData heroData = AddHeroSP(heroId, newSP, playerSaveData);
+		MelneroPlayerHeroData heroData = AddHeroSP(heroId, newSP, playerSaveData);
 		
 		return heroData;
 	}
 	
-	public BeardyPlayerHeroData SpendSP(string heroId, IdleNumber newSP)
+	public MelneroPlayerHeroData SpendSP(string heroId, IdleNumber newSP)
 	{
 		return SpendSP(heroId, newSP, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData SpendSP(string heroId, IdleNumber newSP, PlayerSaveData playerSaveData)
+	public MelneroPlayerHeroData SpendSP(string heroId, IdleNumber newSP, PlayerSaveData playerSaveData)
 	{
 		// The player-wide total drops by the same amount that is passed to the per-hero call.
 		playerSaveData.xp = playerSaveData.xp - newSP;
 
-		BeardyPlayerHeroData heroData = SpendHeroSP(heroId, newSP, playerSaveData);
+		MelneroPlayerHeroData heroData = SpendHeroSP(heroId, newSP, playerSaveData);
 
 		return heroData;
 	}
@@ -965,11 +965,11 @@ public partial class PlayerData: MonoBehaviour
 	/// <param name="heroId">Hero identifier.</param>
 	public IdleNumber[] XPData(string heroId, PlayerSaveData playerSaveData)
 	{
-		BeardyPlayerHeroData data = Hero(heroId, playerSaveData);
+		MelneroPlayerHeroData data = Hero(heroId, playerSaveData);
 		return XPData(data);
 	}
 	
-	public IdleNumber[] XPData(BeardyPlayerHeroData data)
+	public IdleNumber[] XPData(MelneroPlayerHeroData data)
 	{
 		// The lower bound is the threshold of the previous level and the upper bound is that of
 		// the current level. The array order is xp, spentXP, lower, upper.
@@ -1027,12 +1027,12 @@ public partial class PlayerData: MonoBehaviour
 	#endregion
 	
 	#region hero_data
-	public List<BeardyPlayerHeroData> GetHeroesData()
+	public List<MelneroPlayerHeroData> GetHeroesData()
 	{
 		return GetHeroesData(GetSaveData());
 	}
 	
-	public static List<BeardyPlayerHeroData> GetHeroesData(PlayerSaveData playerSaveData)
+	public static List<MelneroPlayerHeroData> GetHeroesData(PlayerSaveData playerSaveData)
 	{
 		if (playerSaveData.heroData == null)
 		{
@@ -1040,38 +1040,38 @@ public partial class PlayerData: MonoBehaviour
 		}
 		
 		// Returns a new list. Null when nothing has been stored, which makes AddHeroData throw.
-		return new List<BeardyPlayerHeroData>(playerSaveData.heroData);
+		return new List<MelneroPlayerHeroData>(playerSaveData.heroData);
 	}
 	
-	public void SetHeroesData(List<BeardyPlayerHeroData> newData)
+	public void SetHeroesData(List<MelneroPlayerHeroData> newData)
 	{
 		SetHeroesData(newData, GetSaveData());
 	}
 	
-	public static void SetHeroesData(List<BeardyPlayerHeroData> newData, PlayerSaveData playerSaveData)
+	public static void SetHeroesData(List<MelneroPlayerHeroData> newData, PlayerSaveData playerSaveData)
 	{
 		playerSaveData.heroData = newData;
 		
 		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameHeroes, playerSaveData);
 	}
 	
-	public void AddHeroData(BeardyPlayerHeroData newData)
+	public void AddHeroData(MelneroPlayerHeroData newData)
 	{
 		AddHeroData(newData, GetSaveData());
 	}
 	
-	public static void AddHeroData(BeardyPlayerHeroData newData, PlayerSaveData playerSaveData)
+	public static void AddHeroData(MelneroPlayerHeroData newData, PlayerSaveData playerSaveData)
 	{
-		List<BeardyPlayerHeroData> data = GetHeroesData(playerSaveData);
+		List<MelneroPlayerHeroData> data = GetHeroesData(playerSaveData);
 		
 		data.Add(newData);
 		
 		SetHeroesData(data, playerSaveData);
 	}
 	
-	public static void SetHeroDataWithIndex(int heroIndex, BeardyPlayerHeroData data, PlayerSaveData playerSaveData)
+	public static void SetHeroDataWithIndex(int heroIndex, MelneroPlayerHeroData data, PlayerSaveData playerSaveData)
 	{
-		List<BeardyPlayerHeroData> currData = GetHeroesData(playerSaveData);
+		List<MelneroPlayerHeroData> currData = GetHeroesData(playerSaveData);
 		
 		// heroIndex must lie inside the current list, or ArgumentOutOfRangeException is thrown
 		// before anything is saved.
@@ -1081,12 +1081,12 @@ public partial class PlayerData: MonoBehaviour
 	}
 	#endregion
 
-	public void AddHero(string newId, BeardyPlayerHeroData newData)
+	public void AddHero(string newId, MelneroPlayerHeroData newData)
 	{
 		AddHero(newId, newData, GetSaveData());
 	}
 	
-	public static void AddHero(string newId, BeardyPlayerHeroData newData, PlayerSaveData playerSaveData)
+	public static void AddHero(string newId, MelneroPlayerHeroData newData, PlayerSaveData playerSaveData)
 	{
 		// Hero ids and hero data are matched by position. Adding to both together keeps them in
 		// step, and SetHeroDataWithIndex depends on that.

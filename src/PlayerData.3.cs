@@ -47,12 +47,12 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 
-	public BeardyPlayerHeroData Hero(string id) {
+	public MelneroPlayerHeroData Hero(string id) {
 		return Hero(id, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData Hero(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData result = BlankHeroData();
+	public MelneroPlayerHeroData Hero(string id, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData result = BlankHeroData();
 
 		// Any lookup of an unknown id creates and saves a new hero record. Every getter built on
 		// Hero therefore writes to the save data as a side effect.
@@ -65,7 +65,7 @@ public partial class PlayerData : MonoBehaviour {
 			int evolution = this.initialHeroEvolution;
 
 			IdleNumber sp = this.initialHeroXP;
-			List<BeardyItemStub> gear = null;
+			List<MelneroItemStub> gear = null;
 
 			HeroData heroData = dataManager.heroes.HeroFromId(id);
 			if (heroData == null) {
@@ -136,18 +136,18 @@ public partial class PlayerData : MonoBehaviour {
 		return result;
 	}
 
-	public void SetHeroData(BeardyPlayerHeroData hero) {
+	public void SetHeroData(MelneroPlayerHeroData hero) {
 		SetHeroData(hero, GetSaveData());
 	}
 
-	public static void SetHeroData(BeardyPlayerHeroData hero, PlayerSaveData playerSaveData) {
+	public static void SetHeroData(MelneroPlayerHeroData hero, PlayerSaveData playerSaveData) {
 		// Hero ids and hero data are parallel lists, so the id's position is the data's position.
 		// A hero whose id is not in the list is silently not saved.
 		var heroIndex = GetHeroIds(playerSaveData).IndexOf(hero.id);
 		if (heroIndex <= -1) {
 			return;
 		}
-		List<BeardyPlayerHeroData> data = GetHeroesData(playerSaveData);
+		List<MelneroPlayerHeroData> data = GetHeroesData(playerSaveData);
 		data[heroIndex] = hero;
 		SetHeroesData(data, playerSaveData);
 	}
@@ -157,11 +157,11 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public int HeroFragments(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return HeroFragments(data);
 	}
 
-	public int HeroFragments(BeardyPlayerHeroData heroData) {
+	public int HeroFragments(MelneroPlayerHeroData heroData) {
 		return heroData.fragments;
 	}
 
@@ -174,12 +174,12 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void AddHeroFragments(string id, int quantity, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		SetHeroFragments(data, data.fragments + quantity, playerSaveData);
 	}
 
 	public void AddHeroFragment(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		SetHeroFragments(data, data.fragments + 1, playerSaveData);
 	}
 
@@ -188,15 +188,15 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void SetHeroFragments(string id, int fragments, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		SetHeroFragments(data, fragments, playerSaveData);
 	}
 
-	public void SetHeroFragments(BeardyPlayerHeroData data, int fragments) {
+	public void SetHeroFragments(MelneroPlayerHeroData data, int fragments) {
 		SetHeroFragments(data, fragments, GetSaveData());
 	}
 
-	public static void SetHeroFragments(BeardyPlayerHeroData data, int fragments, PlayerSaveData playerSaveData) {
+	public static void SetHeroFragments(MelneroPlayerHeroData data, int fragments, PlayerSaveData playerSaveData) {
 		// Negative totals clamp to zero. For example, 3 fragments plus -5 stores 0.
 		if (fragments < 0) {
 			fragments = 0;
@@ -211,11 +211,11 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public int HeroLevel(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return HeroLevel(data);
 	}
 
-	public int HeroLevel(BeardyPlayerHeroData data) {
+	public int HeroLevel(MelneroPlayerHeroData data) {
 		// Reports the cheat level without storing it. The saved level is unchanged.
 		if (dataManager.heroPowerCheat && data.level < cheatHeroLevel) {
 			return cheatHeroLevel;
@@ -230,7 +230,7 @@ public partial class PlayerData : MonoBehaviour {
 
 	public void ResetHeroes(PlayerSaveData playerSaveData) {
 		// Works from a copy, so the list being walked stays fixed while each hero is written back.
-		List<BeardyPlayerHeroData> heroes = new List<BeardyPlayerHeroData>();
+		List<MelneroPlayerHeroData> heroes = new List<MelneroPlayerHeroData>();
 		heroes.AddRange(GetHeroesData(playerSaveData));
 
 		DoResetHeroes(heroes, playerSaveData);
@@ -241,14 +241,14 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void ResetOnlineHeroes(PlayerSaveData playerSaveData) {
-		List<BeardyPlayerHeroData> allHeroData = GetHeroesData(playerSaveData);
+		List<MelneroPlayerHeroData> allHeroData = GetHeroesData(playerSaveData);
 		List<string> onlineHeroes = GetOnlineHeroes(playerSaveData);
 
-		List<BeardyPlayerHeroData> onlineHeroData = new List<BeardyPlayerHeroData>();
+		List<MelneroPlayerHeroData> onlineHeroData = new List<MelneroPlayerHeroData>();
 
 		// A hero whose id appears more than once in the online list is added, and reset, once per
 		// appearance.
-		foreach (BeardyPlayerHeroData data in allHeroData) {
+		foreach (MelneroPlayerHeroData data in allHeroData) {
 			foreach (string onlineId in onlineHeroes) {
 				if (data.id == onlineId) {
 					onlineHeroData.Add(data);
@@ -259,13 +259,13 @@ public partial class PlayerData : MonoBehaviour {
 		DoResetHeroes(onlineHeroData, playerSaveData);
 	}
 
-	private void DoResetHeroes(List<BeardyPlayerHeroData> heroes) {
+	private void DoResetHeroes(List<MelneroPlayerHeroData> heroes) {
 		DoResetHeroes(heroes, GetSaveData());
 	}
 
-	private void DoResetHeroes(List<BeardyPlayerHeroData> heroes, PlayerSaveData playerSaveData) {
+	private void DoResetHeroes(List<MelneroPlayerHeroData> heroes, PlayerSaveData playerSaveData) {
 		for (int i = 0; i < heroes.Count; i++) {
-			BeardyPlayerHeroData heroData = heroes[i];
+			MelneroPlayerHeroData heroData = heroes[i];
 
 			// Each reset step saves the hero itself. The final SetHeroData writes the combined
 			// result.
@@ -284,43 +284,43 @@ public partial class PlayerData : MonoBehaviour {
 
 	public void ResetAllHeroData(PlayerSaveData playerSaveData) {
 		// Clears both parallel lists together so ids and data stay in step.
-		SetHeroesData(new List<BeardyPlayerHeroData>(), playerSaveData);
+		SetHeroesData(new List<MelneroPlayerHeroData>(), playerSaveData);
 		SetHeroIds(new List<string>(), playerSaveData);
 	}
 	
-	public BeardyPlayerHeroData ResetHeroLevel(string id) {
+	public MelneroPlayerHeroData ResetHeroLevel(string id) {
 		return ResetHeroLevel(id, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData ResetHeroLevel(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData heroData = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData ResetHeroLevel(string id, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData heroData = Hero(id, playerSaveData);
 		return ResetHeroLevel(heroData, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData ResetHeroLevel(BeardyPlayerHeroData heroData) {
+	public MelneroPlayerHeroData ResetHeroLevel(MelneroPlayerHeroData heroData) {
 		return ResetHeroLevel(heroData, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData ResetHeroLevel(BeardyPlayerHeroData heroData, PlayerSaveData playerSaveData) {
+	public MelneroPlayerHeroData ResetHeroLevel(MelneroPlayerHeroData heroData, PlayerSaveData playerSaveData) {
 		heroData.level = initialHeroLevel;
 		SetHeroData(heroData, playerSaveData);
 		return heroData;
 	}
 
-	public BeardyPlayerHeroData ResetHeroSkillLevels(string id) {
+	public MelneroPlayerHeroData ResetHeroSkillLevels(string id) {
 		return ResetHeroSkillLevels(id, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData ResetHeroSkillLevels(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData ResetHeroSkillLevels(string id, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return ResetHeroSkillLevels(data, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData ResetHeroSkillLevels(BeardyPlayerHeroData heroData) {
+	public MelneroPlayerHeroData ResetHeroSkillLevels(MelneroPlayerHeroData heroData) {
 		return ResetHeroSkillLevels(heroData, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData ResetHeroSkillLevels(BeardyPlayerHeroData heroData, PlayerSaveData playerSaveData) {
+	public MelneroPlayerHeroData ResetHeroSkillLevels(MelneroPlayerHeroData heroData, PlayerSaveData playerSaveData) {
 		// Walks a copy of the names. Position i picks the initial level, so the first skill gets
 		// the first-skill value. With duplicate names, only the first match is reset.
 		List<string> skillNames = new List<string>();
@@ -347,11 +347,11 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public bool HeroUnlocked(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData heroData = Hero(id, playerSaveData);
+		MelneroPlayerHeroData heroData = Hero(id, playerSaveData);
 		return HeroUnlocked(heroData);
 	}
 
-	public bool HeroUnlocked(BeardyPlayerHeroData data) {
+	public bool HeroUnlocked(MelneroPlayerHeroData data) {
 		return data.unlocked;
 	}
 
@@ -360,15 +360,15 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void UnlockHero(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		UnlockHero(data, playerSaveData);
 	}
 
-	public void UnlockHero(BeardyPlayerHeroData heroData) {
+	public void UnlockHero(MelneroPlayerHeroData heroData) {
 		UnlockHero(heroData, GetSaveData());
 	}
 
-	public void UnlockHero(BeardyPlayerHeroData heroData, PlayerSaveData playerSaveData) {
+	public void UnlockHero(MelneroPlayerHeroData heroData, PlayerSaveData playerSaveData) {
 		heroData.unlocked = true;
 		SetHeroData(heroData, playerSaveData);
 	}
@@ -378,15 +378,15 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void LockHero(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		LockHero(data, playerSaveData);
 	}
 
-	public void LockHero(BeardyPlayerHeroData heroData) {
+	public void LockHero(MelneroPlayerHeroData heroData) {
 		LockHero(heroData, GetSaveData());
 	}
 
-	public void LockHero(BeardyPlayerHeroData heroData, PlayerSaveData playerSaveData) {
+	public void LockHero(MelneroPlayerHeroData heroData, PlayerSaveData playerSaveData) {
 		heroData.unlocked = false;
 		SetHeroData(heroData, playerSaveData);
 	}
@@ -396,15 +396,15 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void SetHeroLevelFromCampaigns(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		SetHeroLevelFromCampaigns(data, playerSaveData);
 	}
 
-	public void SetHeroLevelFromCampaigns(BeardyPlayerHeroData playerHeroData) {
+	public void SetHeroLevelFromCampaigns(MelneroPlayerHeroData playerHeroData) {
 		SetHeroLevelFromCampaigns(playerHeroData, GetSaveData());
 	}
 
-	public void SetHeroLevelFromCampaigns(BeardyPlayerHeroData playerHeroData, PlayerSaveData playerSaveData) {
+	public void SetHeroLevelFromCampaigns(MelneroPlayerHeroData playerHeroData, PlayerSaveData playerSaveData) {
 		float highestCampaign = GetHighestCampaignMissionCompleted(MissionsManager.Modes.Campaign, playerSaveData);
 		if (highestCampaign < 1.0f) {
 			highestCampaign = 1.0f;
@@ -525,11 +525,11 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public IdleNumber HeroHealth(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return HeroHealth(data);
 	}
 
-	public IdleNumber HeroHealth(BeardyPlayerHeroData data) {
+	public IdleNumber HeroHealth(MelneroPlayerHeroData data) {
 		return data.health;
 	}
 
@@ -538,47 +538,47 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public int HeroEvolution(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return HeroEvolution(data);
 	}
 
-	public static int HeroEvolution(BeardyPlayerHeroData data) {
+	public static int HeroEvolution(MelneroPlayerHeroData data) {
 		return data.evolution;
 	}
 
-	public BeardyPlayerHeroData SetHeroEvolution(string id, int level) {
+	public MelneroPlayerHeroData SetHeroEvolution(string id, int level) {
 		return SetHeroEvolution(id, level, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData SetHeroEvolution(string id, int level, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData SetHeroEvolution(string id, int level, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return SetHeroEvolution(data, level, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData SetHeroEvolution(BeardyPlayerHeroData data, int level) {
+	public MelneroPlayerHeroData SetHeroEvolution(MelneroPlayerHeroData data, int level) {
 		return SetHeroEvolution(data, level, GetSaveData());
 	}
 
-	public static BeardyPlayerHeroData SetHeroEvolution(BeardyPlayerHeroData data, int level, PlayerSaveData playerSaveData) {
+	public static MelneroPlayerHeroData SetHeroEvolution(MelneroPlayerHeroData data, int level, PlayerSaveData playerSaveData) {
 		data.evolution = level;
 		SetHeroData(data, playerSaveData);
 		return data;
 	}
 
-	public BeardyPlayerHeroData IncreaseHeroEvolution(string id) {
+	public MelneroPlayerHeroData IncreaseHeroEvolution(string id) {
 		return IncreaseHeroEvolution(id, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData IncreaseHeroEvolution(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData IncreaseHeroEvolution(string id, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return IncreaseHeroEvolution(data, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData IncreaseHeroEvolution(BeardyPlayerHeroData data) {
+	public MelneroPlayerHeroData IncreaseHeroEvolution(MelneroPlayerHeroData data) {
 		return IncreaseHeroEvolution(data, GetSaveData());
 	}
 
-	public static BeardyPlayerHeroData IncreaseHeroEvolution(BeardyPlayerHeroData data, PlayerSaveData playerSaveData) 
+	public static MelneroPlayerHeroData IncreaseHeroEvolution(MelneroPlayerHeroData data, PlayerSaveData playerSaveData) 
 	{
 		// Raises evolution by exactly one per call and saves through SetHeroEvolution.
 		data.evolution += 1;
@@ -590,47 +590,47 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public ItemsManager.Rarity HeroRarity(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return HeroRarity(data);
 	}
 
-	public static ItemsManager.Rarity HeroRarity(BeardyPlayerHeroData data) {
+	public static ItemsManager.Rarity HeroRarity(MelneroPlayerHeroData data) {
 		return data.rarity;
 	}
 
-	public BeardyPlayerHeroData SetHeroRarity(string id, ItemsManager.Rarity rarity) {
+	public MelneroPlayerHeroData SetHeroRarity(string id, ItemsManager.Rarity rarity) {
 		return SetHeroRarity( id, rarity, GetSaveData() );
 	}
 
-	public BeardyPlayerHeroData SetHeroRarity(string id, ItemsManager.Rarity rarity, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData SetHeroRarity(string id, ItemsManager.Rarity rarity, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return SetHeroRarity(data, rarity, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData SetHeroRarity(BeardyPlayerHeroData data, ItemsManager.Rarity rarity) {
+	public MelneroPlayerHeroData SetHeroRarity(MelneroPlayerHeroData data, ItemsManager.Rarity rarity) {
 		return SetHeroRarity( data, rarity, GetSaveData() );
 	}
 
-	public static BeardyPlayerHeroData SetHeroRarity(BeardyPlayerHeroData data, ItemsManager.Rarity rarity, PlayerSaveData playerSaveData) {
+	public static MelneroPlayerHeroData SetHeroRarity(MelneroPlayerHeroData data, ItemsManager.Rarity rarity, PlayerSaveData playerSaveData) {
 		data.rarity = rarity;
 		SetHeroData(data, playerSaveData);
 		return data;
 	}
 
-	public BeardyPlayerHeroData IncreaseHeroRarity(string id) {
+	public MelneroPlayerHeroData IncreaseHeroRarity(string id) {
 	   return IncreaseHeroRarity(id, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData IncreaseHeroRarity(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData IncreaseHeroRarity(string id, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return IncreaseHeroRarity(data, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData IncreaseHeroRarity(BeardyPlayerHeroData data) {
+	public MelneroPlayerHeroData IncreaseHeroRarity(MelneroPlayerHeroData data) {
 		return IncreaseHeroRarity(data, GetSaveData());
 	}
 
-	public static BeardyPlayerHeroData IncreaseHeroRarity(BeardyPlayerHeroData data, PlayerSaveData playerSaveData) {
+	public static MelneroPlayerHeroData IncreaseHeroRarity(MelneroPlayerHeroData data, PlayerSaveData playerSaveData) {
 		int rarityAsInt = (int)data.rarity;
 		rarityAsInt += 1;
 		data.rarity = (ItemsManager.Rarity)rarityAsInt;
@@ -642,11 +642,11 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public IdleNumber GetHeroSP(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return GetHeroSP(data);
 	}
 
-	public IdleNumber GetHeroSP(BeardyPlayerHeroData data) {
+	public IdleNumber GetHeroSP(MelneroPlayerHeroData data) {
 		// While the cheat is on, reports at least cheatHeroXP without storing it.
 		if (dataManager.heroPowerCheat) {
 			IdleNumber cheatSPForLevel = cheatHeroXP;
@@ -663,35 +663,35 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void RemoveSP(string id, IdleNumber spToRemove, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		RemoveSP(data, spToRemove, playerSaveData);
 	}
 
-	public void RemoveSP(BeardyPlayerHeroData data, IdleNumber spToRemove) {
+	public void RemoveSP(MelneroPlayerHeroData data, IdleNumber spToRemove) {
 		RemoveSP(data, spToRemove, GetSaveData());
 	}
 
-	public static void RemoveSP(BeardyPlayerHeroData data, IdleNumber spToRemove, PlayerSaveData playerSaveData) {
+	public static void RemoveSP(MelneroPlayerHeroData data, IdleNumber spToRemove, PlayerSaveData playerSaveData) {
 		// xp is not clamped here, unlike fragments, so removing more than the hero holds stores a
 		// negative value.
 		data.xp -= spToRemove;
 		SetHeroData(data, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData ResetHeroXP(string id) {
+	public MelneroPlayerHeroData ResetHeroXP(string id) {
 		return ResetHeroXP(id, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData ResetHeroXP(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData ResetHeroXP(string id, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return ResetHeroXP(data, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData ResetHeroXP(BeardyPlayerHeroData data) {
+	public MelneroPlayerHeroData ResetHeroXP(MelneroPlayerHeroData data) {
 		return ResetHeroXP(data, GetSaveData());
 	}
 
-	public static BeardyPlayerHeroData ResetHeroXP(BeardyPlayerHeroData data, PlayerSaveData playerSaveData) {
+	public static MelneroPlayerHeroData ResetHeroXP(MelneroPlayerHeroData data, PlayerSaveData playerSaveData) {
 		// lifetimeXP is left as it is. Only the spendable and spent totals are cleared.
 		data.xp = 0f;
 		data.spentXP = 0f;
@@ -704,13 +704,13 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public ItemsManager.Rarity HeroLowestEquippedRarity(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return HeroLowestEquippedRarity(data);
 	}
 
-	public static ItemsManager.Rarity HeroLowestEquippedRarity(BeardyPlayerHeroData data) {
+	public static ItemsManager.Rarity HeroLowestEquippedRarity(MelneroPlayerHeroData data) {
 		ItemsManager.Rarity lowestRarity = ItemsManager.Rarity.Common;
-		foreach (BeardyItemStub stub in data.items) {
+		foreach (MelneroItemStub stub in data.items) {
 			if (stub.rarity > lowestRarity) {
 				lowestRarity = stub.rarity;
 			}
@@ -739,7 +739,7 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public int SkillLevel(string heroId, string skillId, int index, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(heroId, playerSaveData);
+		MelneroPlayerHeroData data = Hero(heroId, playerSaveData);
 
 		int level = -1;
 		var skillIndex = data.skillNames.IndexOf(skillId);
@@ -762,12 +762,12 @@ public partial class PlayerData : MonoBehaviour {
 		return level;
 	}
 
-	private BeardyPlayerHeroData CreateInitialHeroData(string id, int level, int evolution, IdleNumber sp, List<BeardyItemStub> gear) {
+	private MelneroPlayerHeroData CreateInitialHeroData(string id, int level, int evolution, IdleNumber sp, List<MelneroItemStub> gear) {
 		return CreateInitialHeroData(id, level, evolution, sp, gear, GetSaveData());
 	}
 
-	private BeardyPlayerHeroData CreateInitialHeroData(string id, int level, int evolution, IdleNumber sp, List<BeardyItemStub> gear, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData result = BlankHeroData();
+	private MelneroPlayerHeroData CreateInitialHeroData(string id, int level, int evolution, IdleNumber sp, List<MelneroItemStub> gear, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData result = BlankHeroData();
 
 		// new hero data! create an empty set of data and put it in all the right places
 		result.id = id;
@@ -797,11 +797,11 @@ public partial class PlayerData : MonoBehaviour {
 		return result;
 	}
 
-	private int CreateInitialSkillData(BeardyPlayerHeroData data, string skillId, int level) {
+	private int CreateInitialSkillData(MelneroPlayerHeroData data, string skillId, int level) {
 		return CreateInitialSkillData(data, skillId, level, GetSaveData());
 	}
 
-	private int CreateInitialSkillData(BeardyPlayerHeroData data, string skillId, int level, PlayerSaveData playerSaveData) {
+	private int CreateInitialSkillData(MelneroPlayerHeroData data, string skillId, int level, PlayerSaveData playerSaveData) {
 		data.skillNames.Add(skillId);
 		data.skillLevels.Add(level);
 		
@@ -815,16 +815,16 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public int UpgradeSkillData(string heroId, string skillId, int index, IdleNumber spCost, ref bool didUpgrade, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(heroId, playerSaveData);
+		MelneroPlayerHeroData data = Hero(heroId, playerSaveData);
 
 		return UpgradeSkillData(ref data, heroId, skillId, index, spCost, ref didUpgrade, playerSaveData);
 	}
 
-	public int UpgradeSkillData(ref BeardyPlayerHeroData hero, string heroId, string skillId, int index, IdleNumber spCost, ref bool didUpgrade) {
+	public int UpgradeSkillData(ref MelneroPlayerHeroData hero, string heroId, string skillId, int index, IdleNumber spCost, ref bool didUpgrade) {
 		return UpgradeSkillData(ref hero, heroId, skillId, index, spCost, ref didUpgrade, GetSaveData());
 	}
 
-	public int UpgradeSkillData(ref BeardyPlayerHeroData hero, string heroId, string skillId, int index, IdleNumber spCost, ref bool didUpgrade, PlayerSaveData playerSaveData)
+	public int UpgradeSkillData(ref MelneroPlayerHeroData hero, string heroId, string skillId, int index, IdleNumber spCost, ref bool didUpgrade, PlayerSaveData playerSaveData)
 	{
 		int skillLevel = SkillLevel(heroId, skillId, index, playerSaveData);
 
@@ -848,20 +848,20 @@ public partial class PlayerData : MonoBehaviour {
 		return skillLevel;
 	}
 
-	private BeardyPlayerHeroData SetSkillLevel(string heroId, string skillId, int level) {
+	private MelneroPlayerHeroData SetSkillLevel(string heroId, string skillId, int level) {
 		return SetSkillLevel(heroId, skillId, level, GetSaveData());
 	}
 
-	private BeardyPlayerHeroData SetSkillLevel(string heroId, string skillId, int level, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(heroId, playerSaveData);
+	private MelneroPlayerHeroData SetSkillLevel(string heroId, string skillId, int level, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(heroId, playerSaveData);
 		return SetSkillLevel(data, skillId, level, playerSaveData);
 	}
 
-	private BeardyPlayerHeroData SetSkillLevel(BeardyPlayerHeroData data, string skillId, int level) {
+	private MelneroPlayerHeroData SetSkillLevel(MelneroPlayerHeroData data, string skillId, int level) {
 		return SetSkillLevel(data, skillId, level, GetSaveData());
 	}
 
-	private BeardyPlayerHeroData SetSkillLevel(BeardyPlayerHeroData data, string skillId, int level, PlayerSaveData playerSaveData) {
+	private MelneroPlayerHeroData SetSkillLevel(MelneroPlayerHeroData data, string skillId, int level, PlayerSaveData playerSaveData) {
 		// Only a newly created skill is saved here, through CreateInitialSkillData. Changing an
 		// existing skill edits data in place and leaves saving to the caller.
 		var skillIndex = data.skillNames.IndexOf(skillId);
@@ -880,67 +880,67 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public void ResetHeroesHealth(PlayerSaveData playerSaveData) {
-		List<BeardyPlayerHeroData> heroDataList = GetHeroesData(playerSaveData);
+		List<MelneroPlayerHeroData> heroDataList = GetHeroesData(playerSaveData);
 		if (heroDataList != null) {
-			foreach (BeardyPlayerHeroData heroData in heroDataList) {
+			foreach (MelneroPlayerHeroData heroData in heroDataList) {
 				ResetHeroHealth(heroData, playerSaveData);
 			}
 		}
 	}
 
-	public BeardyPlayerHeroData ResetHeroHealth(string id) {
+	public MelneroPlayerHeroData ResetHeroHealth(string id) {
 		return ResetHeroHealth(id, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData ResetHeroHealth(string id, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData ResetHeroHealth(string id, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return ResetHeroHealth(data, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData ResetHeroHealth(BeardyPlayerHeroData data) {
+	public MelneroPlayerHeroData ResetHeroHealth(MelneroPlayerHeroData data) {
 		return ResetHeroHealth(data, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData ResetHeroHealth(BeardyPlayerHeroData data, PlayerSaveData playerSaveData) {
+	public MelneroPlayerHeroData ResetHeroHealth(MelneroPlayerHeroData data, PlayerSaveData playerSaveData) {
 		// Health is stored as -1 rather than 0.
 		data.health = -1f;
 		SetHeroData(data, playerSaveData);
 		return data;
 	}
 
-	public BeardyPlayerHeroData SetHeroHealth(string id, IdleNumber health) {
+	public MelneroPlayerHeroData SetHeroHealth(string id, IdleNumber health) {
 		return SetHeroHealth(id, health, GetSaveData());;
 	}
 
-	public BeardyPlayerHeroData SetHeroHealth(string id, IdleNumber health, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	public MelneroPlayerHeroData SetHeroHealth(string id, IdleNumber health, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return SetHeroHealth(data, health, playerSaveData);
 	}
 
-	public BeardyPlayerHeroData SetHeroHealth(BeardyPlayerHeroData data, IdleNumber health) {
+	public MelneroPlayerHeroData SetHeroHealth(MelneroPlayerHeroData data, IdleNumber health) {
 		return SetHeroHealth(data, health, GetSaveData());
 	}
 
-	public BeardyPlayerHeroData SetHeroHealth(BeardyPlayerHeroData data, IdleNumber health, PlayerSaveData playerSaveData) {
+	public MelneroPlayerHeroData SetHeroHealth(MelneroPlayerHeroData data, IdleNumber health, PlayerSaveData playerSaveData) {
 		data.health = health;
 		SetHeroData(data, playerSaveData);
 		return data;
 	}
 
-	private BeardyPlayerHeroData AddHeroSP(string id, IdleNumber sp) {
+	private MelneroPlayerHeroData AddHeroSP(string id, IdleNumber sp) {
 		return AddHeroSP(id, sp, GetSaveData());
 	}
 
-	private BeardyPlayerHeroData AddHeroSP(string id, IdleNumber sp, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	private MelneroPlayerHeroData AddHeroSP(string id, IdleNumber sp, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return AddHeroSP(data, sp, playerSaveData);
 	}
 
-	private BeardyPlayerHeroData AddHeroSP(BeardyPlayerHeroData data, IdleNumber sp) {
+	private MelneroPlayerHeroData AddHeroSP(MelneroPlayerHeroData data, IdleNumber sp) {
 		return AddHeroSP(data, sp, GetSaveData());
 	}
 
-	private BeardyPlayerHeroData AddHeroSP(BeardyPlayerHeroData data, IdleNumber sp, PlayerSaveData playerSaveData) {
+	private MelneroPlayerHeroData AddHeroSP(MelneroPlayerHeroData data, IdleNumber sp, PlayerSaveData playerSaveData) {
 		data.xp += sp;
 		// lifetimeXP grows with every grant and nothing here reduces it. The cheat loop measures
 		// level thresholds against it.
@@ -949,16 +949,16 @@ public partial class PlayerData : MonoBehaviour {
 		return data;
 	}
 
-	private BeardyPlayerHeroData SpendHeroSP(string id, IdleNumber sp) {
+	private MelneroPlayerHeroData SpendHeroSP(string id, IdleNumber sp) {
 		return SpendHeroSP(id, sp, GetSaveData());
 	}
 
-	private BeardyPlayerHeroData SpendHeroSP(string id, IdleNumber sp, PlayerSaveData playerSaveData) {
-		BeardyPlayerHeroData data = Hero(id, playerSaveData);
+	private MelneroPlayerHeroData SpendHeroSP(string id, IdleNumber sp, PlayerSaveData playerSaveData) {
+		MelneroPlayerHeroData data = Hero(id, playerSaveData);
 		return SpendHeroSP(data, sp, playerSaveData);
 	}
 
-	private BeardyPlayerHeroData SpendHeroSP(BeardyPlayerHeroData data, IdleNumber sp) {
+	private MelneroPlayerHeroData SpendHeroSP(MelneroPlayerHeroData data, IdleNumber sp) {
 		return SpendHeroSP(data, sp, GetSaveData());
 	}
 }

@@ -447,7 +447,7 @@ public partial class PlayerData : MonoBehaviour
 
 		if (playerSaveData.bossesDefeated != null && playerSaveData.bossesDefeated.Count > 0)
 		{
-			outList.AddRange(MelneroString.StringListFromMelneroList(playerSaveData.bossesDefeated));
+			outList.AddRange(BeardyString.StringListFromBeardyList(playerSaveData.bossesDefeated));
 		}
 
 		return outList;
@@ -460,7 +460,7 @@ public partial class PlayerData : MonoBehaviour
 
 	static public void SetBossesDefeated(List<string> newProgress, PlayerSaveData playerSaveData)
 	{
-		playerSaveData.bossesDefeated = MelneroString.MelneroListFromStringList(newProgress);
+		playerSaveData.bossesDefeated = BeardyString.BeardyListFromStringList(newProgress);
 
 		// Boss progress belongs to the missions save segment.
 		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameMissions, playerSaveData);
@@ -782,7 +782,7 @@ public partial class PlayerData : MonoBehaviour
 		// expired entry is removed from data.potions, and this method does not call SetHeroData.
 		if (potionTime.TotalSeconds > potionLifetime)
 		{
-			data.potions.Remove((MelneroString)dataFromPotionType);
+			data.potions.Remove((BeardyString)dataFromPotionType);
 			return false;
 		}
 
@@ -813,11 +813,11 @@ public partial class PlayerData : MonoBehaviour
 	public void HeroUsePotion(MelneroPlayerHeroData data, string potionType, int potionLifetime, PlayerSaveData playerSaveData)
 	{
 		// The start time comes from UnbiasedTime, the same clock HeroHasPotion measures against.
-		MelneroString potionData = (MelneroString)(potionType.ToString() + ";" + potionLifetime.ToString() + ";" + TimeManager.DateTimeToString(UnbiasedTime.Instance.Now()));
+		BeardyString potionData = (BeardyString)(potionType.ToString() + ";" + potionLifetime.ToString() + ";" + TimeManager.DateTimeToString(UnbiasedTime.Instance.Now()));
 
 		if (data.potions == null)
 		{
-			data.potions = new List<MelneroString>();
+			data.potions = new List<BeardyString>();
 		}
 
 		// Entries are appended even when one of the same type exists. HeroHasPotion reads the
@@ -950,7 +950,7 @@ public partial class PlayerData : MonoBehaviour
 			return null;
 		}
 
-		return new List<string>(MelneroString.StringListFromMelneroList(playerSaveData.selectedHeroes));
+		return new List<string>(BeardyString.StringListFromBeardyList(playerSaveData.selectedHeroes));
 	}
 
 	public void SetSelectedHeroesIds(List<string> selectedIds)
@@ -960,7 +960,7 @@ public partial class PlayerData : MonoBehaviour
 
 	static public void SetSelectedHeroesIds(List<string> selectedIds, PlayerSaveData playerSaveData)
 	{
-		playerSaveData.selectedHeroes = MelneroString.MelneroListFromStringList(selectedIds);
+		playerSaveData.selectedHeroes = BeardyString.BeardyListFromStringList(selectedIds);
 
 		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameHeroes, playerSaveData);
 	}
@@ -1077,7 +1077,7 @@ public partial class PlayerData : MonoBehaviour
 
 	static public List<int> GetMissionLevels(PlayerSaveData playerSaveData)
 	{
-		return MelneroInt.IntListFromMelneroList(playerSaveData.missionLevels);
+		return BeardyInt.IntListFromBeardyList(playerSaveData.missionLevels);
 	}
 
 	public void SetMissionLevels(List<int> newData)
@@ -1087,7 +1087,7 @@ public partial class PlayerData : MonoBehaviour
 
 	static public void SetMissionLevels(List<int> newData, PlayerSaveData playerSaveData)
 	{
-		playerSaveData.missionLevels = MelneroInt.MelneroListFromIntList(newData);
+		playerSaveData.missionLevels = BeardyInt.BeardyListFromIntList(newData);
 
 		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameMissions, playerSaveData);
 	}
@@ -1172,7 +1172,7 @@ public partial class PlayerData : MonoBehaviour
 
 	static public List<bool> GetMissionsUnlocked(PlayerSaveData playerSaveData)
 	{
-		return MelneroBool.BoolListFromMelneroList(playerSaveData.missionUnlocked);
+		return BeardyBool.BoolListFromBeardyList(playerSaveData.missionUnlocked);
 	}
 
 	public void SetMissionsUnlocked(List<bool> newData)
@@ -1182,7 +1182,7 @@ public partial class PlayerData : MonoBehaviour
 
 	static public void SetMissionsUnlocked(List<bool> newData, PlayerSaveData playerSaveData)
 	{
-		playerSaveData.missionUnlocked = MelneroBool.MelneroListFromBoolList(newData);
+		playerSaveData.missionUnlocked = BeardyBool.BeardyListFromBoolList(newData);
 
 		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameMissions, playerSaveData);
 	}
@@ -1258,7 +1258,7 @@ public partial class PlayerData : MonoBehaviour
 		// Returns null when there is no save data.
 		if (playerSaveData != null)
 		{
-			tmp = MelneroString.StringListFromMelneroList(playerSaveData.missionPlayed);
+			tmp = BeardyString.StringListFromBeardyList(playerSaveData.missionPlayed);
 		}
 
 		return tmp;

@@ -324,8 +324,8 @@ public partial class PlayerData : MonoBehaviour
         bool changed = false;
         int onlineSeasonNumber = GetOnlineSeason(onlineData);
         List<string> onlineHeroes = GetOnlineHeroes(onlineData);
-        List<BeardyPlayerHeroData> offlineHeroes = GetHeroesData(offlineData);
-        List<BeardyPlayerHeroData> onlineHeroesPlayer = GetHeroesData(onlineData);
+        List<MelneroPlayerHeroData> offlineHeroes = GetHeroesData(offlineData);
+        List<MelneroPlayerHeroData> onlineHeroesPlayer = GetHeroesData(onlineData);
 
         foreach (string heroId in onlineHeroes)
         {
@@ -348,8 +348,8 @@ public partial class PlayerData : MonoBehaviour
         if (onlineData == null || !onlineData.valid) return;
 
         List<string> unlockedHeroIds = new List<string>();
-        List<BeardyPlayerHeroData> offlineHeroesData = GetHeroesData(offlineData);
-        foreach (BeardyPlayerHeroData offlineHero in offlineHeroesData)
+        List<MelneroPlayerHeroData> offlineHeroesData = GetHeroesData(offlineData);
+        foreach (MelneroPlayerHeroData offlineHero in offlineHeroesData)
         {
             if (offlineHero.unlocked == false) continue;
             unlockedHeroIds.Add(offlineHero.id);
@@ -361,7 +361,7 @@ public partial class PlayerData : MonoBehaviour
 
         foreach (string heroId in unlockedHeroIds)
         {
-            BeardyPlayerHeroData playerHero = Hero(heroId);
+            MelneroPlayerHeroData playerHero = Hero(heroId);
             HeroData heroData = dataManager.heroes.HeroFromId(heroId);
             if (heroData == null) continue;
             // Only fragments below the requirement are raised. A hero already at or above it keeps
@@ -376,7 +376,7 @@ public partial class PlayerData : MonoBehaviour
         RestoreDataModeAndReload();
     }
 
-    bool UnlockHeroInListWithId(string heroId, List<BeardyPlayerHeroData> heroList, int seasonNumber)
+    bool UnlockHeroInListWithId(string heroId, List<MelneroPlayerHeroData> heroList, int seasonNumber)
     {
         bool changed = false;
 
@@ -384,7 +384,7 @@ public partial class PlayerData : MonoBehaviour
         // The season's free hero is never unlocked here and always returns false.
         if (seasonData != null && (string)seasonData.freeHeroId == heroId) return changed;
 
-        foreach (BeardyPlayerHeroData playerHero in heroList)
+        foreach (MelneroPlayerHeroData playerHero in heroList)
         {
             if (playerHero.id != heroId) continue;
             if (playerHero.unlocked == true) continue;
@@ -538,7 +538,7 @@ public partial class PlayerData : MonoBehaviour
         OurLog.Log("FilterPlayerData_Dragon heroData");
         IdleNumber cappedXP = new IdleNumber(DataManager.FloatConstants["C_DataFilter_Dragon_CappedXP_Number"], DataManager.IntConstants["C_DataFilter_Dragon_CappedXP_Range"]);
         int xpToReduce = 0;
-        foreach (BeardyPlayerHeroData playerHeroData in playerSaveData.heroData)
+        foreach (MelneroPlayerHeroData playerHeroData in playerSaveData.heroData)
         {
             OurLog.Log("FilterPlayerData_Dragon playerHeroData " + playerHeroData.id + " " + playerHeroData.level);
 
@@ -610,7 +610,7 @@ public partial class PlayerData : MonoBehaviour
         // activeRelics is the same list that was cleared when relics were refunded above, so after
         // a refund this hero is always locked and made unavailable. Its fragments are always reset
         // to 0.
-        BeardyPlayerHeroData kingdragonPlayerHeroData = Hero("C020_X_KingDragon", playerSaveData);
+        MelneroPlayerHeroData kingdragonPlayerHeroData = Hero("C020_X_KingDragon", playerSaveData);
         if (kingdragonPlayerHeroData != null)
         {
             kingdragonPlayerHeroData.fragments = 0;
@@ -673,7 +673,7 @@ public partial class PlayerData : MonoBehaviour
         bool filtered = false;
 
         OurLog.Log("FilterPlayerData_VeryWell heroData");
-        foreach (BeardyPlayerHeroData playerHeroData in playerSaveData.heroData)
+        foreach (MelneroPlayerHeroData playerHeroData in playerSaveData.heroData)
         {
             OurLog.Log("FilterPlayerData_VeryWell playerHeroData " + playerHeroData.id + " " + playerHeroData.level);
 
@@ -743,10 +743,10 @@ public partial class PlayerData : MonoBehaviour
         return true;
     }
 
-    bool CapItemLevelInItemStubsList(List<BeardyItemStub> itemStubs, int maxLevel)
+    bool CapItemLevelInItemStubsList(List<MelneroItemStub> itemStubs, int maxLevel)
     {
         bool filtered = false;
-        foreach (BeardyItemStub stubData in itemStubs)
+        foreach (MelneroItemStub stubData in itemStubs)
         {
             // Both values are set to the cap if either exceeds it. A base of 5 with a level of 30
             // under a cap of 20 ends with both at 20.

@@ -444,11 +444,11 @@ public partial class PlayerData : MonoBehaviour
         return returnData;
     }
 
-    public static BeardyPlayerHeroData BlankHeroData() {
-		BeardyPlayerHeroData returnDataHeroData = new BeardyPlayerHeroData {
+    public static MelneroPlayerHeroData BlankHeroData() {
+		MelneroPlayerHeroData returnDataHeroData = new MelneroPlayerHeroData {
 			skillNames = new List<string>(),
 			skillLevels = new List<BeardyInt>(),
-			items = new List<BeardyItemStub>(),
+			items = new List<MelneroItemStub>(),
 			viewedItems = new List<string>(),
 			health = -1f,
 			potions = new List<BeardyString>(),
@@ -478,13 +478,13 @@ public partial class PlayerData : MonoBehaviour
 
 		// Heroes
 		if(GetHeroIds(verifyData) == null) { SetHeroIds(new List<string>(), verifyData); }
-		if (GetHeroesData(verifyData) == null) { SetHeroesData(new List<BeardyPlayerHeroData>(), verifyData); }
+		if (GetHeroesData(verifyData) == null) { SetHeroesData(new List<MelneroPlayerHeroData>(), verifyData); }
 
 		if(GetStarsDataIndices(verifyData) == null) { SetStarsDataIndices(new List<int>(), verifyData); }
 		if(GetStarsData(verifyData) == null) { SetStarsData(new List<int>(), verifyData); }
 
-		if(GetUnusedItemStubs(verifyData) == null) { SetUnusedItemStubs(new List<BeardyItemStub>(), verifyData); }
-		if(GetUsedItemStubs(verifyData) == null) { SetUsedItemStubs(new List<BeardyItemStub>(), verifyData); }
+		if(GetUnusedItemStubs(verifyData) == null) { SetUnusedItemStubs(new List<MelneroItemStub>(), verifyData); }
+		if(GetUsedItemStubs(verifyData) == null) { SetUsedItemStubs(new List<MelneroItemStub>(), verifyData); }
 
 		// There is one selected-hero slot per mission mode. An empty string means no hero is
 		// selected.
@@ -767,7 +767,7 @@ public partial class PlayerData : MonoBehaviour
 
     public void InitHeroes(PlayerSaveData playerSaveData)
     {
-        List<BeardyPlayerHeroData> heroesData = GetHeroesData(playerSaveData);
+        List<MelneroPlayerHeroData> heroesData = GetHeroesData(playerSaveData);
 
         // Starter heroes are added only to an existing, empty hero list. A null list or one that
         // already has heroes is left as it is.

@@ -35,22 +35,22 @@ public class PlayerHeroData
 public class MelneroPlayerHeroData
 {
     public string                               id = null;
-    public MelneroIdleNumber                     xp;
+    public BeardyIdleNumber                     xp;
     public IdleNumber                           lifetimeXP;                                 // not saved, updated on campaign start - used for showing number available for level up
     public IdleNumber                           spentXP;
     /// <summary>
     /// level, evolution and fragments have no initializer here, unlike the zero initializers in
     /// PlayerHeroData, so they start at the wrapper's default.
     /// </summary>
-    public MelneroInt                            level;
-    public MelneroInt                            evolution;
+    public BeardyInt                            level;
+    public BeardyInt                            evolution;
     public ItemsManager.Rarity                  rarity;
     public List<string>                         skillNames;
-    public List<MelneroInt>                      skillLevels;
+    public List<BeardyInt>                      skillLevels;
     public List<MelneroItemStub>                 items;
     public List<string>                         viewedItems =       null;
-    public MelneroInt                            fragments;
-    public MelneroIdleNumber                     health;                                         // only used for player heroes
-    public List<MelneroString>                   potions =           null;
-    public MelneroBool                           unlocked;
+    public BeardyInt                            fragments;
+    public BeardyIdleNumber                     health;                                         // only used for player heroes
+    public List<BeardyString>                   potions =           null;
+    public BeardyBool                           unlocked;
 }

@@ -19,26 +19,26 @@ public class PlayerSaveData
     /// <summary>
     /// These wrapped fields have no initializer and start at their type's default value.
     /// </summary>
-    public MelneroIdleNumber             xp;
-    public MelneroIdleNumber             gold;
-    public MelneroIdleNumber             stars;
-    public MelneroIdleNumber             gems;
-    public MelneroIdleNumber             keys;
-    public MelneroInt                    adverts;
-    public MelneroInt                    inventorySlots;
+    public BeardyIdleNumber             xp;
+    public BeardyIdleNumber             gold;
+    public BeardyIdleNumber             stars;
+    public BeardyIdleNumber             gems;
+    public BeardyIdleNumber             keys;
+    public BeardyInt                    adverts;
+    public BeardyInt                    inventorySlots;
     /// <summary>
     /// new DateTime() equals DateTime.MinValue, so any elapsed-time check against it sees a very
     /// large gap until a real time is stored.
     /// </summary>
     public System.DateTime              timeOfLastFreeChest =           new System.DateTime();
     public System.DateTime              timeOfLastPurchase =            new System.DateTime();
-    public MelneroInt                    onlineSeason;
+    public BeardyInt                    onlineSeason;
     public int                          onlineRating =                  0;
-    public MelneroInt                    pvpRank;
-    public MelneroInt                    pveRank;
-    public MelneroFloat                  filteredVersion;
-    public MelneroBool                   lifetimeVIP;
-    public MelneroString                 playerName;
+    public BeardyInt                    pvpRank;
+    public BeardyInt                    pveRank;
+    public BeardyFloat                  filteredVersion;
+    public BeardyBool                   lifetimeVIP;
+    public BeardyString                 playerName;
     public string                       playerId =                      null;                   // not encrypted, only needed for the cloud save
     public string                       password =                      null;
     public string                       temporaryPlayerId =             null;                   // for signing into new accounts, only written to save if it's in use
@@ -51,16 +51,16 @@ public class PlayerSaveData
     /// </summary>
     public List<string>                 heroNames =                     null;
     public List<MelneroPlayerHeroData>   heroData =                      null;
-    public List<MelneroString>           selectedHeroes =                null;
-    public List<MelneroString>           onlineHeroes =                  null;
-    public List<MelneroString>           giftableHeroes =                null;
+    public List<BeardyString>           selectedHeroes =                null;
+    public List<BeardyString>           onlineHeroes =                  null;
+    public List<BeardyString>           giftableHeroes =                null;
 
     #endregion
 
     #region Data_Stars
 
     public List<int>                    starsDataIndices =              null;
-    public List<MelneroInt>              starsData =                     null;
+    public List<BeardyInt>              starsData =                     null;
 
     #endregion
    
@@ -74,12 +74,12 @@ public class PlayerSaveData
     #region Data_Missions
 
     public List<string>                 missionIds =                    null;
-    public List<MelneroInt>              missionLevels =                 null;
-    public List<MelneroBool>             missionUnlocked =               null;
-    public List<MelneroString>           missionPlayed =                 null;
-    public List<MelneroString>           missionOpened =                 null;
+    public List<BeardyInt>              missionLevels =                 null;
+    public List<BeardyBool>             missionUnlocked =               null;
+    public List<BeardyString>           missionPlayed =                 null;
+    public List<BeardyString>           missionOpened =                 null;
     public List<MissionsManager.Modes>  missionTypes =                  null;
-    public List<MelneroInt>              missionsCompleted =             null;
+    public List<BeardyInt>              missionsCompleted =             null;
     public List<int>                    viewedMaps =                    null;
 
     /// <summary>
@@ -88,34 +88,34 @@ public class PlayerSaveData
     public MissionsManager.Modes        lastMode;
 
     /// <summary>
-    /// Assigning a bare 0 to a MelneroInt field compiles only through an implicit conversion from
+    /// Assigning a bare 0 to a BeardyInt field compiles only through an implicit conversion from
     /// int.
     /// </summary>
-    public MelneroInt              lastCampaignNumber =                  0;
-    public MelneroInt              highestCampaign =                     0;
-    public MelneroInt              highestCampaignMission =              0;
-    public MelneroInt              highestCrusade =                      0;
-    public MelneroInt              lastEliteCampaignNumber =             0;
-    public MelneroInt              highestEliteCampaign =                0;
-    public MelneroInt              highestEliteCampaignMission =         0;
-    public MelneroInt              numCrusadeMissions =                  0;
-    public MelneroInt              numPvpWins =                          0;
+    public BeardyInt              lastCampaignNumber =                  0;
+    public BeardyInt              highestCampaign =                     0;
+    public BeardyInt              highestCampaignMission =              0;
+    public BeardyInt              highestCrusade =                      0;
+    public BeardyInt              lastEliteCampaignNumber =             0;
+    public BeardyInt              highestEliteCampaign =                0;
+    public BeardyInt              highestEliteCampaignMission =         0;
+    public BeardyInt              numCrusadeMissions =                  0;
+    public BeardyInt              numPvpWins =                          0;
 
-    public List<MelneroString>           bossesDefeated =                null;
+    public List<BeardyString>           bossesDefeated =                null;
     
     #endregion
 
     #region Data_Kills
 
     public List<string>                 enemyTypes =                    null;
-    public List<MelneroInt>              enemiesKilled =                 null;
+    public List<BeardyInt>              enemiesKilled =                 null;
     /// <summary>
     /// Unlike the mission counters above, these have no initializer and start at the wrapper's
     /// default.
     /// </summary>
-    public MelneroInt                    bossesKilled;
-    public MelneroInt                    totalTaps;
-    public MelneroInt                    totalFriends;
+    public BeardyInt                    bossesKilled;
+    public BeardyInt                    totalTaps;
+    public BeardyInt                    totalFriends;
 
     #endregion
 
@@ -127,34 +127,34 @@ public class PlayerSaveData
 
     #region Data_Relics
 
-    public MelneroInt                    inactiveRelics;
-    public MelneroInt                    availableRelics;
+    public BeardyInt                    inactiveRelics;
+    public BeardyInt                    availableRelics;
     /// <summary>
     /// The matching list from PlayerData.GetAllocatedRelics is indexed by RelicsManager.RelicEffect
     /// value. An entry past the end counts as no allocation.
     /// </summary>
-    public List<MelneroInt>              allocatedRelics =               null;
-    public List<MelneroString>           activatedRelicItems =           null;
+    public List<BeardyInt>              allocatedRelics =               null;
+    public List<BeardyString>           activatedRelicItems =           null;
 
     #endregion
 
     #region Data_Multipliers
 
-    public MelneroFloat                  goldMultiplier;                                 // old, not used anymore
-    public MelneroFloat                  xpMultiplier;                                   // old, not used anymore
+    public BeardyFloat                  goldMultiplier;                                 // old, not used anymore
+    public BeardyFloat                  xpMultiplier;                                   // old, not used anymore
 
-    public List<MelneroString>           enemyTypesForDamageMulti =      null;
-    public List<MelneroFloat>            enemyDamageMulti =              null;
+    public List<BeardyString>           enemyTypesForDamageMulti =      null;
+    public List<BeardyFloat>            enemyDamageMulti =              null;
 
     public List<MissionsManager.Modes>  missionTypesForDamageMulti =    null;
-    public List<MelneroFloat>            missionDamageMulti =            null;
+    public List<BeardyFloat>            missionDamageMulti =            null;
 
     #endregion
 
     #region Data_Misc
 
-    public List<MelneroString>           features =                      null;
-    public List<MelneroString>           claimedAchievements =           null;
+    public List<BeardyString>           features =                      null;
+    public List<BeardyString>           claimedAchievements =           null;
     public List<string>                 purchases =                     null;
 
     public List<string>                 tutorialFlagIds =               null;
@@ -163,13 +163,13 @@ public class PlayerSaveData
     public List<string>                 lastBattles =                   null;
 
     public List<string>                 removedFriends =                null;
-    public List<MelneroString>           giftedFriends =                 null;
+    public List<BeardyString>           giftedFriends =                 null;
 
     public List<SerializableTransaction> pendingTransactions =          null;
-    public List<MelneroString>            recordedTransactionIds =       null;
-    public List<MelneroString>            recordedProductIds =           null;
+    public List<BeardyString>            recordedTransactionIds =       null;
+    public List<BeardyString>            recordedProductIds =           null;
 
-    public MelneroBool                   tutorialDisabled;
+    public BeardyBool                   tutorialDisabled;
 
     /// <summary>
     /// Both dictionaries are keyed by string and start null, like the lists.

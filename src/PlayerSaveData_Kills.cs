@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Plain-typed counterpart of the Data_Kills fields, which PlayerSaveData keeps as MelneroInt
+/// Plain-typed counterpart of the Data_Kills fields, which PlayerSaveData keeps as BeardyInt
 /// counters.
 /// </summary>
 [System.Serializable]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Plain-typed counterpart of the Data_Missions fields in PlayerSaveData. The int counters here are
-/// MelneroInt there.
+/// BeardyInt there.
 /// </summary>
 [System.Serializable]
 public class PlayerSaveData_Missions

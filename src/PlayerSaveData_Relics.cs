@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Plain-typed counterpart of the Data_Relics fields. These counters are plain ints here and
-/// MelneroInt in PlayerSaveData.
+/// BeardyInt in PlayerSaveData.
 /// </summary>
 [System.Serializable]
 public class PlayerSaveData_Relics

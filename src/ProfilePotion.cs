@@ -53,7 +53,7 @@ public class ProfilePotion : MonoBehaviour
 
         // This local shadows the field; SetPotion copies it into the field.
         int numPotions                  = itemsManager.NumPotionsOfType(type);
-        BeardyItemStub potionStub       = itemsManager.PotionStubWithType(type);
+        MelneroItemStub potionStub       = itemsManager.PotionStubWithType(type);
         // With no stub or no potions held, the slot shows as empty and leads to the shop.
         if (potionStub == null || numPotions == 0)
         {

@@ -6,12 +6,12 @@ using UnityEngine;
 /// </summary>
 public class RelicItemData : MonoBehaviour
 {
-    public MelneroString id =                                (MelneroString)string.Empty;
-    public MelneroInt cost =                                  (MelneroInt)0;
+    public BeardyString id =                                (BeardyString)string.Empty;
+    public BeardyInt cost =                                  (BeardyInt)0;
     public string description =                             string.Empty;
     public RelicsManager.RelicEffect effect =               RelicsManager.RelicEffect.Invalid;
-    public MelneroString effectType =                        (MelneroString)string.Empty;
-    public MelneroFloat effectValueFloat =                   (MelneroFloat)1.0f;
-    public MelneroString effectValueString =                 (MelneroString)string.Empty;
+    public BeardyString effectType =                        (BeardyString)string.Empty;
+    public BeardyFloat effectValueFloat =                   (BeardyFloat)1.0f;
+    public BeardyString effectValueString =                 (BeardyString)string.Empty;
     public bool activated =                                 false;          // idle stuff, not saved
 }

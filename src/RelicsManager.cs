@@ -72,7 +72,7 @@ public class RelicsManager : MonoBehaviour
         }
         relic.enabled = true;
 
-        relic.id = (MelneroString)TSVParser.SafelyGetDataString(data, "ID");
+        relic.id = (BeardyString)TSVParser.SafelyGetDataString(data, "ID");
         if (relic.id.Shave().Length <= 0)
         {
             Pooler.DestroyUnpooled(gameObject);
@@ -81,7 +81,7 @@ public class RelicsManager : MonoBehaviour
 
         // int.Parse throws on a non-numeric cell, and nothing here catches it, so the whole table
         // load stops at that row.
-        relic.cost = (MelneroInt)int.Parse(TSVParser.SafelyGetDataString(data, "Cost", "0"));
+        relic.cost = (BeardyInt)int.Parse(TSVParser.SafelyGetDataString(data, "Cost", "0"));
         relic.description = Localisation.LocString(TSVParser.SafelyGetDataString(data, "Description"));
         relic.activated = false;
 
@@ -115,11 +115,11 @@ public class RelicsManager : MonoBehaviour
 
         if (useFloatEffect)
         {
-            relic.effectValueFloat = (MelneroFloat)float.Parse(TSVParser.SafelyGetDataString(data, "Effect Value", "1.0"));
+            relic.effectValueFloat = (BeardyFloat)float.Parse(TSVParser.SafelyGetDataString(data, "Effect Value", "1.0"));
         }
         else
         {
-            relic.effectValueString = (MelneroString)TSVParser.SafelyGetDataString(data, "Effect Value");
+            relic.effectValueString = (BeardyString)TSVParser.SafelyGetDataString(data, "Effect Value");
         }
 
         return relic;
@@ -145,7 +145,7 @@ public class RelicsManager : MonoBehaviour
     {
         foreach (RelicItemData item in itemsData)
         {
-            if (item.id == (MelneroString)relicItemId)
+            if (item.id == (BeardyString)relicItemId)
             {
                 return item;
             }

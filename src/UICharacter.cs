@@ -279,7 +279,7 @@ public class UICharacter : MonoBehaviour
 
     void GetPlayerData(ref int level, ref int evolution, ref ItemsManager.Rarity rarity, ref IdleNumber health, ref List<Item> equippedItems)
     {
-        BeardyPlayerHeroData data = playerData.Hero(heroData.id);
+        MelneroPlayerHeroData data = playerData.Hero(heroData.id);
         level = data.level;
         evolution = data.evolution;
         rarity = data.rarity;
