@@ -51,7 +51,7 @@ namespace BrainCloud
 			}, success, failure, null, data => client.EndSession());
 		}
 
-		public void ReadUserState(SuccessCallback success, FailureCallback failure, object cbObject = null)
+		public void ReadPlayerState(SuccessCallback success, FailureCallback failure, object cbObject = null)
 		{
 			client.Request((store, me) => BrainCloudServer.PlayerState(store, me), success, failure, cbObject);
 		}
@@ -135,7 +135,7 @@ namespace BrainCloud
 		}
 
 		// Another player's entities that its owner shared for reading (acl other >= 1).
-		public void GetSharedEntitiesForProfileId(string profileId, SuccessCallback success, FailureCallback failure, object cbObject = null)
+		public void GetSharedEntitiesForPlayerId(string profileId, SuccessCallback success, FailureCallback failure, object cbObject = null)
 		{
 			client.Request((store, me) =>
 			{
