@@ -199,7 +199,7 @@ public class BattleCharacter : MonoBehaviour
         equippedItems = newEquippedItems;
     }
 
-	public void SetLevel(int newLevel, bool animateHealth)
+	public void SetLevel(int newLevel, bool animateHealth = false)
     {
         // This runs before level is overwritten at 201, because ShowLevelUpNumbers needs the old
         // level to compute the stat differences.
@@ -924,7 +924,7 @@ public class BattleCharacter : MonoBehaviour
         animatorComponent.Play(animName, 0, 0.0f);
     }
 	
-	public bool PlayAnim(string animName, bool force)
+	public bool PlayAnim(string animName, bool force = false)
 	{
         return PlayAnim(animName, force, false);
     }
@@ -2156,7 +2156,7 @@ public class BattleCharacter : MonoBehaviour
         foreach (ItemsManager.PotionType potionType in (ItemsManager.PotionType[])Enum.GetValues(typeof(ItemsManager.PotionType)))
         {   
             // None and Heal are skipped, so only timed potion types are restored from save data.
-            if (potionType == ItemsManager.PotionType.None)
+            if (potionType == ItemsManager.PotionType.Invalid)
             {
                 continue;
             }

@@ -197,6 +197,21 @@ public struct BeardyIdleNumber
 		return IdleNumber.WithNumberAndRange(_number, _range);
 	}
 
+	public int range
+	{
+		get { return _range; }
+	}
+
+	public double number
+	{
+		get { return _number; }
+	}
+
+	public IdleNumber RoundDownSmallNumber()
+	{
+		return Shave().RoundDownSmallNumber();
+	}
+
 	/// <summary>
 	/// Implict cast from IdleNumber to BeardyIdleNumber.
 	/// </summary>

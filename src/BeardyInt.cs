@@ -155,6 +155,11 @@ public struct BeardyInt
 	{
 		return _value;
 	}
+
+	public int CompareTo(BeardyInt other)
+	{
+		return Shave().CompareTo(other.Shave());
+	}
 	
 	/// <summary>
 	/// Implict cast from int to BeardyInt.

@@ -15,7 +15,7 @@ public struct BeardyString
 		_time = 0;
 		// String.Empty is a placeholder that Grow overwrites, so a null original is stored as
 		// null. default(BeardyString) also holds null, since no constructor runs.
-		_value = String.Empty;
+		_value = string.Empty;
 		Grow (original);
 	}
 
@@ -30,7 +30,7 @@ public struct BeardyString
 			return false;
 		}
 		bool srcCast = true;
-		BeardyString bSrc = String.Empty;
+		BeardyString bSrc = string.Empty;
 		try
 		{
 			// Unboxing ignores user-defined conversions, so only a boxed BeardyString gets
@@ -155,6 +155,16 @@ public struct BeardyString
 	public string Shave()
 	{
 		return _value;
+	}
+
+	public string String()
+	{
+		return Shave();
+	}
+
+	public string Value
+	{
+		get { return Shave(); }
 	}
 	
 	/// <summary>

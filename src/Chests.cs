@@ -314,7 +314,7 @@ public class Chests : MonoBehaviour {
     Item RollRandomItem(List<ChestItem> chestItems)
 	{
 		var item = RollRandomChestItem(chestItems);
-		var generatedItem = itemsManager.GenerateChestItem(item.itemType, ItemsManager.CurrencyType.Invalid, item.itemId, item.quantityMin, item.quantityMax, chestLevel);
+		var generatedItem = itemsManager.GenerateChestItem(item.itemType, ItemsManager.CurrencyType.Invalid, item.itemId, item.quantityMin, item.quantityMax, chestLevel, false);
         
         // Retry recursively if generation failed.
 		if(generatedItem == null) {
@@ -563,7 +563,7 @@ public class Chests : MonoBehaviour {
 			if( theCost == 0 && CanFitChestItemsIntoInventory(theNumberOfChests)) {
 				BuyChests(theNumberOfChests);
 			}
-		} );
+		}, false );
 	}
 
 	void FullPopupClosed() {

@@ -197,6 +197,17 @@ public partial class DailyLoginManager : MonoBehaviour
         playerData.SetLastDailyData(dayClaimed, day, month, year);
     }
 
+    bool GetLastClaim(ref DateTime claimTime)
+    {
+        int day = 0, month = 0, year = 0;
+        if (!playerData.GetLastDailyLogin(ref day, ref month, ref year))
+        {
+            return false;
+        }
+        claimTime = new DateTime(year, month, day);
+        return true;
+    }
+
     bool LastClaimWasBeforeToday()
     {
         // Comparison is by date, so a claim at any time yesterday counts as before today.

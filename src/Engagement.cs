@@ -814,7 +814,7 @@ public class Engagement : MonoBehaviour {
 			if (snapshot.valid &&
 				snapshot.mode != MissionsManager.Modes.PVP) {
 				foreach (SnapshotCharacter heroData in snapshot.enemies) {
-					if (heroData.id.String() == hero.data.id.String()) {
+					if (heroData.id == hero.data.id.String()) {
 						snapshotHero = heroData;
 						break;
 					}
@@ -927,7 +927,7 @@ public class Engagement : MonoBehaviour {
 				}
 				if (award) {
 					// mission must be set when award is true.
-					this.mission.RecordEnemyKilled(null, 1);
+					this.mission.RecordEnemyKilled(null, 1, false);
 				}
 				this.deadEnemies += 1;
 battle.tutorialManager.StartTutorial("KilledEnemy");
@@ -1004,7 +1004,7 @@ battle.tutorialManager.StartTutorial("KilledEnemy");
 					// this is an evil hack cause if we kill the enemy here via Die, it'll kick back here and try to end the engagement
 					// but the engagement's still going here
 					BattleCharacter dep = enemy.GetComponent<BattleCharacter>();
-					dep.Die(true);
+					dep.Die(true, false);
 					return true;
 				}
 			}

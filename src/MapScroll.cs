@@ -427,7 +427,7 @@ public class MapScroll : MonoBehaviour
 
 				if (mission.stateCompleted == true)
 				{
-					if (mission.mode == MissionsManager.Modes.Story)
+					if (mission.mode == MissionsManager.Modes.Campaign)
 					{
 						// A finished story boss plays its victory only until the next campaign's
 						// map has been viewed.

@@ -19,12 +19,12 @@ public class MelneroItemStub {
 	public BeardyInt quantity = 0;
 	public BeardyString fragmentId = string.Empty;
 
-	public ItemsManager.ItemType itemType = ItemsManager.ItemType.Misc;
+	public ItemsManager.ItemType itemType = ItemsManager.ItemType.Invalid;
 	
-	public ItemsManager.EquipmentType equipmentType = ItemsManager.EquipmentType.None;
-	public ItemsManager.PotionType potionType = ItemsManager.PotionType.None;
-	public ItemsManager.PotionSize potionSize = ItemsManager.PotionSize.None;
-	public ItemsManager.CurrencyType currencyType = ItemsManager.CurrencyType.None;
+	public ItemsManager.EquipmentType equipmentType = ItemsManager.EquipmentType.Invalid;
+	public ItemsManager.PotionType potionType = ItemsManager.PotionType.Invalid;
+	public ItemsManager.PotionSize potionSize = ItemsManager.PotionSize.Invalid;
+	public ItemsManager.CurrencyType currencyType = ItemsManager.CurrencyType.Invalid;
 	public ItemsManager.Rarity rarity = ItemsManager.Rarity.Common;
 	
 	/// <summary>

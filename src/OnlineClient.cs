@@ -869,7 +869,7 @@ public class OnlineClient : MonoBehaviour
 				}
 				else 
 				{
-					authenticationManager.AuthenticateOrPromptAndDownloadDataIfShould( true );
+					authenticationManager.AuthenticateOrPromptAndDownloadDataIfShould( true, null );
 					return true;
 				}
 			}
@@ -1911,7 +1911,7 @@ public class OnlineClient : MonoBehaviour
 		OurLog.Log( "OnlineClient ShowBattle" );
 
 		dataManager.frontend.HideScreen( dataManager.frontend.lastScreen );
-		matchmaking.MarkBattleAsViewed();
+		matchmaking.MarkBattleAsViewed(null, null);
 
 		popovers.HideLoading();
 
@@ -1948,7 +1948,7 @@ public class OnlineClient : MonoBehaviour
 
 	public bool UsingTestAuthentication() 
 	{
-		if( authenticationManager.testAuthMethod != AuthenticationManager.TestAuthMethod.None )
+		if( authenticationManager.testAuthMethod != AuthenticationManager.AuthenticationMethod.None )
 		{
 			return true;
 		}
@@ -2020,7 +2020,7 @@ public class OnlineClient : MonoBehaviour
 
 		List<string> currentHeroIds = heroIds;
 		PlayerSaveData data = dataManager.playerData.GetSaveData();
-		string heroesJSON = dataManager.heroes.HeroesJSONFromSaveData( data, currentHeroIds );
+		string heroesJSON = dataManager.heroes.HeroesJSONFromSaveData( data, currentHeroIds, true );
 		BrainCloudWrapper.GetBC().GetPlayerStateService().UpdateSummaryFriendData
 		(
 			heroesJSON,

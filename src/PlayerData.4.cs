@@ -65,7 +65,7 @@ public partial class PlayerData : MonoBehaviour
 
 		data.lifetimeXP -= difference;
 
-		this.SetHeroData(data, playerSaveData);
+		SetHeroData(data, playerSaveData);
 
 		return data;
 	}
@@ -230,7 +230,7 @@ public partial class PlayerData : MonoBehaviour
 		ItemsManager.Rarity requiredRarity = requiredGearToEvolve[currentEvolution - 1];
 		// Gear is judged by the lowest rarity equipped, so every slot must meet the requirement.
 		// The comparison uses the Rarity enum's underlying order.
-		ItemsManager.Rarity heroRarity = this.HeroLowestEquippedRarity(data);
+		ItemsManager.Rarity heroRarity = HeroLowestEquippedRarity(data);
 
 		if (requiredRarity > heroRarity)
 		{
@@ -634,7 +634,7 @@ public partial class PlayerData : MonoBehaviour
 			}
 		}
 
-		this.SetHeroData(data, playerSaveData);
+		SetHeroData(data, playerSaveData);
 
 		return data;
 	}
@@ -720,7 +720,7 @@ public partial class PlayerData : MonoBehaviour
 	{
 		data.viewedItems.Clear();
 
-		this.SetHeroData(data, playerSaveData);
+		SetHeroData(data, playerSaveData);
 
 		return data;
 	}
@@ -824,7 +824,7 @@ public partial class PlayerData : MonoBehaviour
 		// earliest matching entry.
 		data.potions.Add(potionData);
 
-		this.SetHeroData(data, playerSaveData);
+		SetHeroData(data, playerSaveData);
 	}
 	#endregion
 

@@ -237,7 +237,7 @@ public class TimeManager : MonoBehaviour
         OurLog.Log("LoadBattleSnapshot " + checkTutorial);
         Snapshot snapshot = GetBattleSnapshot();
 
-        if (snapshot.valid == false && playerData.GetDataMode() == PlayerData.DataMode.Normal)
+        if (snapshot.valid == false && playerData.GetDataMode() == PlayerData.DataMode.Offline)
         {
             // If there was nothing, check we haven't been away for a while
             dataManager.GenerateSuspendedBattleIfShould(false);
@@ -832,7 +832,7 @@ public class TimeManager : MonoBehaviour
         // once it is consumed.
         if (recordingPVP == false)
         {
-            frontend.ShowBattle(snapshot, onLoaded);
+            frontend.ShowBattle(snapshot, onLoaded, null);
             playerData.ClearSnapshot(snapshot.mode);
         }
 
