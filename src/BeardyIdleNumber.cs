@@ -325,6 +325,18 @@ public struct BeardyIdleNumber
 		return a.Shave() < b.Shave();
 	}
 
+	// Only against an int: a pair on two wrappers would make each comparison with an IdleNumber
+	// ambiguous.
+	public static bool operator <=(BeardyIdleNumber a, int b)
+	{
+		return a.Shave() <= b;
+	}
+
+	public static bool operator >=(BeardyIdleNumber a, int b)
+	{
+		return a.Shave() >= b;
+	}
+
 	/// <summary>
 	/// Multiplication method for BeardyIdleNumber and float type.
 	/// </summary>
@@ -408,5 +420,10 @@ public struct BeardyIdleNumber
 	{
 		IdleNumber product = number.Shave ();
 		return product;
+	}
+
+	public static explicit operator int(BeardyIdleNumber number)
+	{
+		return (int)number.Shave();
 	}
 }

@@ -1396,7 +1396,7 @@ public class ItemsManager : MonoBehaviour
 		
 		if(item.data.itemType == ItemsManager.ItemType.Fragment)
 		{
-			AddFragment(item.data.fragmentId, item.data.quantity.Shave());
+			AddFragment(item.data.fragmentId, (int)item.data.quantity.Shave());
 			return true;
 		}
 
@@ -2685,19 +2685,19 @@ public class ItemsManager : MonoBehaviour
 		}
 		else if (item.data.currencyType == CurrencyType.Gems)
 		{
-			playerData.AddGems(item.data.quantity.Shave());
+			playerData.AddGems((int)item.data.quantity.Shave());
 		}
 		else if (item.data.currencyType == CurrencyType.Relics)
 		{
-			playerData.AddInactiveRelics(item.data.quantity.Shave());
+			playerData.AddInactiveRelics((int)item.data.quantity.Shave());
 		}
 		else if (item.data.currencyType == CurrencyType.Stars)
 		{
-			playerData.AddStars(item.data.quantity.Shave());
+			playerData.AddStars((int)item.data.quantity.Shave());
 		}
 		else if (item.data.currencyType == CurrencyType.Keys)
 		{
-			playerData.AddKeys(item.data.quantity.Shave());
+			playerData.AddKeys((int)item.data.quantity.Shave());
 		}
 	}
 
