@@ -3,5 +3,20 @@ namespace UnityEngine
 {
 	public class Behaviour : Component
 	{
+		bool isEnabled = true;
+
+		public bool enabled
+		{
+			get { return isEnabled; }
+			set
+			{
+				if (isEnabled == value)
+					return;
+				isEnabled = value;
+				Engine.EnabledChanged(this);
+			}
+		}
+
+		public bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
 	}
 }
