@@ -2,6 +2,7 @@
 // Serialized fields (public or [SerializeField]; every field of a stand-in type) are copied, lists and
 // arrays element by element, and references into the copied hierarchy point at the copies.
 // Other fields keep what the new component's constructor gives them.
+#pragma warning disable SYSLIB0050
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -72,7 +73,7 @@ namespace UnityEngine
 				bool standIn = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(Members))
 				{
-					if (f.IsStatic || f.IsNotSerialized || f.IsInitOnly || f.IsLiteral)
+					if (f.IsStatic || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || f.IsLiteral)
 						continue;
 					if (!standIn && !Engine.Serialized(f))
 						continue;
@@ -127,7 +128,7 @@ namespace UnityEngine
 				result = copy;
 				return true;
 			}
-			if (t.IsSerializable && !t.FullName.StartsWith("System."))
+			if ((t.Attributes & TypeAttributes.Serializable) != 0 && !t.FullName.StartsWith("System."))
 			{
 				object copy = t.GetConstructor(Members, null, Type.EmptyTypes, null) != null
 					? Activator.CreateInstance(t, true)

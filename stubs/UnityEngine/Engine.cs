@@ -1,6 +1,7 @@
 // Stands in for the part of Unity that loads a scene and runs its frames; the host program drives it.
 // Every GameObject made with `new` is in the scene. The host builds the scene's objects, marks the
 // templates it hands to the game with Prefab(), calls Load() once, then RunFrame()/Run().
+#pragma warning disable SYSLIB0050
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -480,7 +481,7 @@ namespace UnityEngine
 
 		internal static bool Serialized(FieldInfo f)
 		{
-			return !f.IsStatic && !f.IsNotSerialized && !f.IsInitOnly && !f.IsLiteral && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+			return !f.IsStatic && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly && !f.IsLiteral && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 		}
 
 		static void BindFields(Component c)
