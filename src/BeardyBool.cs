@@ -4,6 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Wraps a bool with implicit conversions both ways. == and != compare only the wrapped value.
 /// </summary>
+[Serializable]
 public struct BeardyBool
 {
 	private int _time;

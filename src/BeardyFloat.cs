@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// Wraps a float with implicit conversions to and from float and IdleNumber. Operators unwrap with
 /// Shave, compute on float and wrap the result again.
 /// </summary>
+[Serializable]
 public struct BeardyFloat
 {
 	private int _time;

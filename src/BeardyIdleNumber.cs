@@ -6,6 +6,7 @@ using System.Collections.Generic;
 /// comparison and formatting are all IdleNumber's own, applied to the rebuilt value and wrapped
 /// again.
 /// </summary>
+[Serializable]
 public struct BeardyIdleNumber
 {
 	private int _range;

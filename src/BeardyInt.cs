@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// Wraps an int with implicit conversions to and from int and IdleNumber. Operators unwrap with
 /// Shave, compute on int and wrap the result again.
 /// </summary>
+[Serializable]
 public struct BeardyInt
 {
 	private int _time;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// Wraps a string with implicit conversions both ways. == and != use string equality, which is
 /// ordinal and case-sensitive and treats two nulls as equal.
 /// </summary>
+[Serializable]
 public struct BeardyString
 {
 	private int _time;

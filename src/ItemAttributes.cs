@@ -10,6 +10,7 @@ public class ItemAttributesStub
     public List<float> rollValues = new List<float>();    
 }
 
+[System.Serializable]
 public class BeardyItemAttributesStub
 {
     public List<ItemAttributesDataStub> prefixes = new List<ItemAttributesDataStub>();

@@ -3,6 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Field bag with no logic; the defaults describe a common misc item with no sub-types.
 /// </summary>
+[System.Serializable]
 public class MelneroItemStub {
 
 	public bool blank = false;

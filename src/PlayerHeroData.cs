@@ -32,6 +32,7 @@ public class PlayerHeroData
 /// Wrapped counterpart of PlayerHeroData, held in PlayerSaveData.heroData. lifetimeXP and spentXP
 /// stay plain IdleNumber here.
 /// </summary>
+[System.Serializable]
 public class MelneroPlayerHeroData
 {
     public string                               id = null;

@@ -1,8 +1,9 @@
 using System;
+using UnityEngine;
 
 /// <summary>
-/// The game clock: the machine's clock, corrected by the server's time once synced, plus the time
-/// the host's "wait" (or a test) has skipped ahead.
+/// The game clock: the machine's clock, corrected by the server's time once synced, plus the
+/// engine's game time, which the host's frames (its "wait") move on.
 /// </summary>
 public class UnbiasedTime
 {
@@ -10,17 +11,11 @@ public class UnbiasedTime
 
 	public bool isSynced;
 
-	static TimeSpan skipped;
 	TimeSpan serverOffset;
-
-	public static void Skip(double seconds)
-	{
-		skipped += TimeSpan.FromSeconds(seconds);
-	}
 
 	public DateTime Now()
 	{
-		return DateTime.Now + serverOffset + skipped;
+		return DateTime.Now + serverOffset + TimeSpan.FromSeconds(Time.time);
 	}
 
 	/// <summary>Unix time in seconds.</summary>
