@@ -8,10 +8,19 @@ namespace Facebook.Unity
 {
 	class CallbackRunner : MonoBehaviour
 	{
+		const string ObjectName = "FacebookCallbacks";
+
 		static readonly Queue<Action> pending = new Queue<Action>();
+		static CallbackRunner runner;
 
 		public static void Later(Action callback)
 		{
+			// A scene that no longer holds the runner was started over: its answers are dropped.
+			if (runner == null || GameObject.Find(ObjectName) != runner.gameObject)
+			{
+				pending.Clear();
+				runner = new GameObject(ObjectName).AddComponent<CallbackRunner>();
+			}
 			pending.Enqueue(callback);
 		}
 
