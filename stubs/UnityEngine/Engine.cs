@@ -491,7 +491,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(Members))
 				{
 					Type type = f.FieldType;
-					if (!Serialized(f) || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+					if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), false) || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
 						continue;
 					if (Object.Alive(f.GetValue(c) as Object))
 						continue;
@@ -502,7 +502,8 @@ namespace UnityEngine
 			}
 		}
 
-		// By the field's name in its own hierarchy, then in the scene; else the only one of the type.
+		// In the field's own hierarchy, then in the scene: the object named like the field, else the only one of
+		// the type (a GameObject field wants the name). Fields the editor can't set ([HideInInspector]) stay null.
 		static Object Match(Component c, string fieldName, Type type)
 		{
 			List<Object> own = new List<Object>();
@@ -511,12 +512,14 @@ namespace UnityEngine
 			foreach (GameObject go in SceneObjects())
 				Candidates(go, type, scene);
 			string key = Key(fieldName);
-			Object found = own.Find(o => Key(o.name) == key) ?? scene.Find(o => Key(o.name) == key);
-			if (found != null || type == typeof(GameObject))
-				return found;
-			if (own.Count == 1)
-				return own[0];
-			return scene.Count == 1 ? scene[0] : null;
+			Object found = own.Find(o => Key(o.name) == key);
+			if (found == null && own.Count == 1 && type != typeof(GameObject))
+				found = own[0];
+			if (found == null)
+				found = scene.Find(o => Key(o.name) == key);
+			if (found == null && scene.Count == 1 && type != typeof(GameObject))
+				found = scene[0];
+			return found;
 		}
 
 		static void Collect(GameObject go, Type type, List<Object> list)
