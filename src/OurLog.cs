@@ -14,7 +14,6 @@ public static class OurLog
 	{
 		try
 		{
-			Directory.CreateDirectory(OurStorage.persistentDataPath);
 			File.AppendAllText(LogFilePath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + level + message + Environment.NewLine);
 		}
 		catch (IOException)

@@ -21,23 +21,31 @@ public class TSVParserTests
 	[Fact]
 	public void DownloadedSheetWinsOnlyWhenNewer()
 	{
-		string name = "TsvParserTestSheet";
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "tsv-test-" + Guid.NewGuid()));
-		Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Resources"));
-		File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Resources", name + ".txt"), "Id\tVersion\nbuilt-in\t2\n");
-		TSVParser parser = new GameObject("sheet").AddComponent<TSVParser>();
-		parser.tsvName = name;
+		string name = "TsvParserTest" + Guid.NewGuid().ToString("N");
+		string builtIn = Path.Combine(AppContext.BaseDirectory, "Resources", name + ".txt");
 		string downloaded = Path.Combine(Application.persistentDataPath, "data", name + ".havocdata");
+		Directory.CreateDirectory(Path.GetDirectoryName(builtIn));
 		Directory.CreateDirectory(Path.GetDirectoryName(downloaded));
+		File.WriteAllText(builtIn, "Id\tVersion\nbuilt-in\t2\n");
+		try
+		{
+			TSVParser parser = new GameObject("sheet").AddComponent<TSVParser>();
+			parser.tsvName = name;
 
-		Assert.Equal(-1, TSVParser.GetVersionWithFilename(name));
-		Assert.Equal("built-in", parser.Parse()[0]["Id"]);
+			Assert.Equal(-1, TSVParser.GetVersionWithFilename(name));
+			Assert.Equal("built-in", parser.Parse()[0]["Id"]);
 
-		File.WriteAllText(downloaded, Encryption.EncryptString("Id\tVersion\nolder\t1\n"));
-		Assert.Equal(1, TSVParser.GetVersionWithFilename(name));
-		Assert.Equal("built-in", parser.Parse()[0]["Id"]);
+			File.WriteAllText(downloaded, Encryption.EncryptString("Id\tVersion\nolder\t1\n"));
+			Assert.Equal(1, TSVParser.GetVersionWithFilename(name));
+			Assert.Equal("built-in", parser.Parse()[0]["Id"]);
 
-		File.WriteAllText(downloaded, Encryption.EncryptString("Id\tVersion\nnewer\t3\n"));
-		Assert.Equal("newer", parser.Parse()[0]["Id"]);
+			File.WriteAllText(downloaded, Encryption.EncryptString("Id\tVersion\nnewer\t3\n"));
+			Assert.Equal("newer", parser.Parse()[0]["Id"]);
+		}
+		finally
+		{
+			File.Delete(builtIn);
+			File.Delete(downloaded);
+		}
 	}
 }
