@@ -4,6 +4,7 @@
 // players with sibling data folders share one server.
 using System;
 using System.IO;
+using UnityEngine;
 
 namespace BrainCloudUnity
 {
@@ -18,7 +19,7 @@ namespace BrainCloudUnity
 				string path = Environment.GetEnvironmentVariable("BRAINCLOUD_STORE");
 				if (string.IsNullOrEmpty(path))
 				{
-					path = Path.Combine(AppContext.BaseDirectory, "braincloud-server.json");
+					path = Path.Combine(Path.GetDirectoryName(Application.persistentDataPath.TrimEnd('/', '\\')), "braincloud-server.json");
 				}
 				return new Uri(Path.GetFullPath(path)).AbsoluteUri;
 			}

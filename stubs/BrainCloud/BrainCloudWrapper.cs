@@ -15,10 +15,11 @@ public class BrainCloudWrapper : MonoBehaviour
 	public static void Initialize(string serverUrl, string secretKey, string appId, string version)
 	{
 		client = new BrainCloudClient(serverUrl);
-		if (instance == null)
+		if (instance != null)
 		{
-			instance = new BrainCloudWrapper();
+			Destroy(instance.gameObject);
 		}
+		instance = new GameObject("BrainCloudWrapper").AddComponent<BrainCloudWrapper>();
 	}
 
 	public static BrainCloudWrapper GetInstance()
