@@ -121,11 +121,11 @@ namespace BrainCloud
 		{
 			try
 			{
-				return JsonNode.Parse(json);
+				return JsonNode.Parse(json ?? string.Empty);
 			}
 			catch (JsonException)
 			{
-				return JsonValue.Create(json);
+				return JsonValue.Create(json ?? string.Empty);
 			}
 		}
 
