@@ -17,7 +17,7 @@ public class RotationDetection : MonoBehaviour
 		get
 		{
 			if (instance == null)
-				instance = new GameObject("RotationDetection").AddComponent<RotationDetection>();
+				instance = new GameObject().AddComponent<RotationDetection>();
 			return instance;
 		}
 	}
