@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.RectOffset: the engine can't be had here.
 namespace UnityEngine
 {
+	[System.Serializable]
 	public class RectOffset
 	{
 		public int left { get; set; }

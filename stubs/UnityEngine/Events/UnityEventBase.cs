@@ -4,9 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
+	[Serializable]
 	public abstract class UnityEventBase
 	{
-		readonly List<Delegate> listeners = new List<Delegate>();
+		List<Delegate> listeners = new List<Delegate>();
 
 		protected void Add(Delegate call)
 		{
