@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// Wraps a string with implicit conversions both ways. == and != use string equality, which is
 /// ordinal and case-sensitive and treats two nulls as equal.
 /// </summary>
+[Serializable]
 public struct BeardyString
 {
 	private int _time;
@@ -15,7 +16,7 @@ public struct BeardyString
 		_time = 0;
 		// String.Empty is a placeholder that Grow overwrites, so a null original is stored as
 		// null. default(BeardyString) also holds null, since no constructor runs.
-		_value = String.Empty;
+		_value = string.Empty;
 		Grow (original);
 	}
 
@@ -30,7 +31,7 @@ public struct BeardyString
 			return false;
 		}
 		bool srcCast = true;
-		BeardyString bSrc = String.Empty;
+		BeardyString bSrc = string.Empty;
 		try
 		{
 			// Unboxing ignores user-defined conversions, so only a boxed BeardyString gets
@@ -155,6 +156,16 @@ public struct BeardyString
 	public string Shave()
 	{
 		return _value;
+	}
+
+	public string String()
+	{
+		return Shave();
+	}
+
+	public string Value
+	{
+		get { return Shave(); }
 	}
 	
 	/// <summary>

@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The game clock: the machine's clock, corrected by the server's time once synced, plus the
+/// engine's game time, which the host's frames (its "wait") move on.
+/// </summary>
+public class UnbiasedTime
+{
+	public static UnbiasedTime Instance = new UnbiasedTime();
+
+	public bool isSynced;
+
+	TimeSpan serverOffset;
+
+	public DateTime Now()
+	{
+		return DateTime.Now + serverOffset + TimeSpan.FromSeconds(Time.time);
+	}
+
+	/// <summary>Unix time in seconds.</summary>
+	public long NowSeconds()
+	{
+		return new DateTimeOffset(Now()).ToUnixTimeSeconds();
+	}
+
+	public void UpdateTimeOffsetServer()
+	{
+		serverOffset = DateTimeOffset.FromUnixTimeMilliseconds(BrainCloud.BrainCloudServer.Now()) - DateTimeOffset.UtcNow;
+		isSynced = true;
+	}
+}
