@@ -565,7 +565,7 @@ public class StatusEffect : MonoBehaviour
 		List<StatusEffectPhase> tmp = new List<StatusEffectPhase>(active);
 		foreach( StatusEffectPhase phase in tmp)
 		{
-			phase.DoUpdate(Time.deltaTime);
+			phase.DoUpdate(deltaTime);
 		}
 	}
 	
