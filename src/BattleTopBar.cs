@@ -94,7 +94,7 @@ public class BattleTopBar : MonoBehaviour
 		if (timerText == null) {
 			return;
 		}
-		TimeSpan time = TimeSpan.FromSeconds(Mathf.Max(0, missionTimer));
+		TimeSpan time = TimeSpan.FromSeconds(Math.Max(0f, missionTimer));
 		timerText.text = ((int)time.TotalMinutes).ToString("00") + ":" + time.Seconds.ToString("00");
 	}
 

@@ -46,7 +46,7 @@ public class SceneryGenerator : MonoBehaviour
 			int index = choices[random.Next(choices.Count)];
 			items.Add(index);
 
-			Vector3 position = transform.position + Vector3.right * ((float)random.NextDouble() * data.width);
+			Vector3 position = transform.position + new Vector3((float)random.NextDouble() * data.width, 0, 0);
 			GameObject item = Pooler.Instantiate(Pooler.PoolType.BattleOnly, data.prefabs[index], position, transform.rotation);
 			item.transform.SetParent(transform, true);
 			generated.Add(item);

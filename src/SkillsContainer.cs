@@ -1,4 +1,5 @@
 using UnityEngine;
+using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -28,7 +29,13 @@ public class SkillsContainer : MonoBehaviour
 	{
 		RectTransform rect = GetComponent<RectTransform>();
 		Vector2 anchored = rect.anchoredPosition;
-		anchored.x = Mathf.MoveTowards(anchored.x, position * slideWidth, slideSpeed * Time.deltaTime);
+		float step = slideSpeed * Time.deltaTime;
+		float target = position * slideWidth;
+		if (Math.Abs(target - anchored.x) <= step) {
+			anchored.x = target;
+		} else {
+			anchored.x += Math.Sign(target - anchored.x) * step;
+		}
 		rect.anchoredPosition = anchored;
 	}
 
