@@ -119,6 +119,28 @@ public partial class PlayerData: MonoBehaviour
 		
 		playerSaveData.inventorySlots = newSlots;
 	}
+
+	public bool CanUpgradeInventory()
+	{
+		return GetInventorySlots() < DataManager.IntConstants["C_MaxInventorySlots"];
+	}
+
+	public bool InventoryIsFullyUpgraded()
+	{
+		return !CanUpgradeInventory();
+	}
+
+	public void UpgradeInventory()
+	{
+		if (!CanUpgradeInventory())
+		{
+			return;
+		}
+		RemoveGems(DataManager.IntConstants["G_InventorySlotUpgrade"], "Inventory");
+		int slots = GetInventorySlots() + DataManager.IntConstants["C_InventorySlotsIncrement"];
+		SetInventorySlots(Mathf.Min(slots, DataManager.IntConstants["C_MaxInventorySlots"]));
+		dataManager.Save();
+	}
 	
 	#endregion
 	#region FilteredVersion
@@ -270,6 +292,63 @@ public partial class PlayerData: MonoBehaviour
 		playerSaveData.bossesKilled = killed;
 		
 		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameKills, playerSaveData);
+	}
+	#endregion
+	#region EnemyKills
+	// Kills by enemy category, in the parallel enemyTypes and enemiesKilled lists.
+	public static List<string> GetEnemyTypes(PlayerSaveData playerSaveData)
+	{
+		return playerSaveData.enemyTypes;
+	}
+
+	public static void SetEnemyTypes(List<string> enemyTypes, PlayerSaveData playerSaveData)
+	{
+		playerSaveData.enemyTypes = enemyTypes;
+		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameKills, playerSaveData);
+	}
+
+	public static List<int> GetEnemyKills(PlayerSaveData playerSaveData)
+	{
+		return BeardyInt.IntListFromBeardyList(playerSaveData.enemiesKilled);
+	}
+
+	public static void SetEnemyKills(List<int> kills, PlayerSaveData playerSaveData)
+	{
+		playerSaveData.enemiesKilled = BeardyInt.BeardyListFromIntList(kills);
+		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameKills, playerSaveData);
+	}
+
+	public void AddEnemyKills(string category, int numKilled)
+	{
+		PlayerSaveData playerSaveData = GetSaveData();
+		List<string> enemyTypes = GetEnemyTypes(playerSaveData);
+		List<int> kills = GetEnemyKills(playerSaveData);
+		int index = enemyTypes.IndexOf(category);
+		if (index <= -1)
+		{
+			enemyTypes.Add(category);
+			kills.Add(0);
+			index = kills.Count - 1;
+		}
+		// A count never drops below zero.
+		kills[index] = Mathf.Max(0, kills[index] + numKilled);
+		SetEnemyTypes(enemyTypes, playerSaveData);
+		SetEnemyKills(kills, playerSaveData);
+	}
+
+	public void RemoveEnemyKills(string category, int numKilled)
+	{
+		AddEnemyKills(category, -numKilled);
+	}
+
+	public int NumEnemiesKilled(PlayerData.DataMode mode)
+	{
+		int total = 0;
+		foreach (int kills in GetEnemyKills(GetSaveData(mode)))
+		{
+			total += kills;
+		}
+		return total;
 	}
 	#endregion
 	#endregion

@@ -1003,6 +1003,19 @@ public partial class PlayerData : MonoBehaviour
 
 		SetViewedMapIndices(currentIndices, playerSaveData);
 	}
+
+	public bool ViewedMap(int index)
+	{
+		return GetViewedMapIndices().Contains(index);
+	}
+
+	public void SetViewedMap(int index)
+	{
+		if (!ViewedMap(index))
+		{
+			AddViewedMapIndex(index);
+		}
+	}
 	#endregion
 
 	#region Replay
@@ -1267,6 +1280,233 @@ public partial class PlayerData : MonoBehaviour
 	public void SetMissionsPlayed(List<string> newData)
 	{
 		SetMissionsPlayed(newData, GetSaveData());
+	}
+
+	static public void SetMissionsPlayed(List<string> newData, PlayerSaveData playerSaveData)
+	{
+		playerSaveData.missionPlayed = BeardyString.BeardyListFromStringList(newData);
+
+		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameMissions, playerSaveData);
+	}
+
+	static public List<string> GetMissionsOpened(PlayerSaveData playerSaveData)
+	{
+		return BeardyString.StringListFromBeardyList(playerSaveData.missionOpened);
+	}
+
+	static public void SetMissionsOpened(List<string> newData, PlayerSaveData playerSaveData)
+	{
+		playerSaveData.missionOpened = BeardyString.BeardyListFromStringList(newData);
+
+		SaveManager.DataSegmentIsDirty(SaveManager.SegmentNameMissions, playerSaveData);
+	}
+
+	// Played, opened and used times are "id;date" entries, one per id.
+	static bool GetTimeRecord(List<string> records, string id, ref System.DateTime time)
+	{
+		if (records == null)
+		{
+			return false;
+		}
+		foreach (string record in records)
+		{
+			string[] components = record.Split(';');
+			if (components.Length > 1 && components[0] == id)
+			{
+				time = TimeManager.ParseDateTime(components[1]);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	static List<string> RemoveTimeRecord(List<string> records, string id)
+	{
+		records.RemoveAll(record => record.Split(';')[0] == id);
+		return records;
+	}
+
+	static List<string> AddTimeRecord(List<string> records, string id)
+	{
+		RemoveTimeRecord(records, id);
+		records.Add(id + ";" + TimeManager.DateTimeToString(UnbiasedTime.Instance.Now()));
+		return records;
+	}
+
+	public void RecordMissionPlayed(string missionId)
+	{
+		SetMissionsPlayed(AddTimeRecord(GetMissionsPlayed(), missionId));
+	}
+
+	public bool GetLastPlayedMission(string missionId, ref System.DateTime lastPlayed)
+	{
+		return GetTimeRecord(GetMissionsPlayed(), missionId, ref lastPlayed);
+	}
+
+	public void RemoveRecordedMissionPlayed(string missionId)
+	{
+		SetMissionsPlayed(RemoveTimeRecord(GetMissionsPlayed(), missionId));
+	}
+
+	public void RecordMissionOpened(string missionId)
+	{
+		SetMissionsOpened(AddTimeRecord(GetMissionsOpened(GetSaveData()), missionId), GetSaveData());
+	}
+
+	public bool GetMissionOpened(string missionId, ref System.DateTime opened)
+	{
+		return GetTimeRecord(GetMissionsOpened(GetSaveData()), missionId, ref opened);
+	}
+
+	public void RemoveRecordedMissionOpened(string missionId)
+	{
+		SetMissionsOpened(RemoveTimeRecord(GetMissionsOpened(GetSaveData()), missionId), GetSaveData());
+	}
+	#endregion
+
+	#region Records By Id
+	// Levels and unlocks by id (missions and the generic records) are held at the same index of
+	// missionIds, missionLevels and missionUnlocked; a new id gets a new entry in all three.
+	static int RecordIndex(string id, int level, bool unlocked, PlayerSaveData playerSaveData)
+	{
+		int index = GetMissionDataIndexFromId(id, playerSaveData);
+		if (index <= -1)
+		{
+			AddMissionId(id, playerSaveData);
+			AddMissionLevel(level, playerSaveData);
+			AddMissionUnlocked(unlocked, playerSaveData);
+			index = GetMissionIds(playerSaveData).Count - 1;
+		}
+		return index;
+	}
+
+	public int GetMissionLevel(string id, int defaultLevel)
+	{
+		return GetMissionLevel(id, defaultLevel, GetSaveData());
+	}
+
+	public int GetMissionLevel(string id, int defaultLevel, PlayerSaveData playerSaveData)
+	{
+		int index = GetMissionDataIndexFromId(id, playerSaveData);
+		if (index <= -1)
+		{
+			return defaultLevel;
+		}
+		return GetMissionLevel(index, playerSaveData);
+	}
+
+	static public bool GetMissionUnlocked(string id, PlayerSaveData playerSaveData)
+	{
+		int index = GetMissionDataIndexFromId(id, playerSaveData);
+		if (index <= -1)
+		{
+			return false;
+		}
+		return GetMissionUnlocked(index, playerSaveData);
+	}
+
+	public void UnlockMission(string id, int level)
+	{
+		UnlockGeneric(id, level);
+	}
+
+	public int GenericData(string id, int defaultData)
+	{
+		return GetMissionLevel(id, defaultData);
+	}
+
+	public void SetGenericData(string id, int newData)
+	{
+		PlayerSaveData playerSaveData = GetSaveData();
+		SetMissionLevel(RecordIndex(id, newData, false, playerSaveData), newData, playerSaveData);
+	}
+
+	public void SetDefaultGenericData(string id, int defaultData)
+	{
+		SetGenericData(id, defaultData);
+	}
+
+	public void UnlockGeneric(string id, int newData)
+	{
+		SetGenericUnlocked(id, newData, true);
+	}
+
+	public void LockGeneric(string id, int newData)
+	{
+		SetGenericUnlocked(id, newData, false);
+	}
+
+	void SetGenericUnlocked(string id, int newData, bool unlocked)
+	{
+		PlayerSaveData playerSaveData = GetSaveData();
+		int index = RecordIndex(id, newData, unlocked, playerSaveData);
+		SetMissionLevel(index, newData, playerSaveData);
+		SetMissionUnlocked(index, unlocked, playerSaveData);
+	}
+
+	public bool GetUnlockedGeneric(string id)
+	{
+		return GetMissionUnlocked(id, GetSaveData());
+	}
+
+	/// <summary>
+	/// Whether a record exists for the id; a missing one is made with the given level and unlock.
+	/// </summary>
+	public bool HaveUnlockedGenericData(string id, int defaultData, bool defaultUnlocked)
+	{
+		PlayerSaveData playerSaveData = GetSaveData();
+		bool haveData = GetMissionDataIndexFromId(id, playerSaveData) > -1;
+		if (!haveData)
+		{
+			RecordIndex(id, defaultData, defaultUnlocked, playerSaveData);
+		}
+		return haveData;
+	}
+
+	public List<string> GetGenericDataIds(string idPrefix)
+	{
+		return GetMissionIds().FindAll(id => id.StartsWith(idPrefix));
+	}
+
+	public void RemoveGenericData(string id)
+	{
+		int index = GetMissionDataIndexFromId(id);
+		if (index <= -1)
+		{
+			return;
+		}
+		RemoveMissionIdAtIndex(index);
+		RemoveMissionLevelAtIndex(index);
+		RemoveMissionUnlockedAtIndex(index);
+	}
+
+	public void RemoveGenericDataIds(string idPrefix)
+	{
+		foreach (string id in GetGenericDataIds(idPrefix))
+		{
+			RemoveGenericData(id);
+			RemoveRecordedGenericUsed(id);
+		}
+	}
+
+	public void RecordGenericUsed(string id)
+	{
+		RecordMissionPlayed(id);
+	}
+
+	public bool GetLastUsedGeneric(string id, ref System.DateTime lastUsed)
+	{
+		return GetLastUsedGeneric(id, ref lastUsed, GetSaveData());
+	}
+
+	static public bool GetLastUsedGeneric(string id, ref System.DateTime lastUsed, PlayerSaveData playerSaveData)
+	{
+		return GetTimeRecord(GetMissionsPlayed(playerSaveData), id, ref lastUsed);
+	}
+
+	public void RemoveRecordedGenericUsed(string id)
+	{
+		RemoveRecordedMissionPlayed(id);
 	}
 	#endregion
 }

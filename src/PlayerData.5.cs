@@ -13,9 +13,34 @@ public partial class PlayerData : MonoBehaviour
 		playerSaveData.timeOfLastPurchase = newTime;
 	}
 
+	public static DateTime GetTimeOfLastPurchase(PlayerSaveData playerSaveData)
+	{
+		return playerSaveData.timeOfLastPurchase;
+	}
+
 	//===============================================
 	//		Free Chest Data
 	//===============================================
+	public DateTime GetTimeOfLastFreeChest()
+	{
+		return GetTimeOfLastFreeChest(GetSaveData());
+	}
+
+	public static DateTime GetTimeOfLastFreeChest(PlayerSaveData playerSaveData)
+	{
+		return playerSaveData.timeOfLastFreeChest;
+	}
+
+	public static void SetTimeOfLastFreeChest(DateTime newTime, PlayerSaveData playerSaveData)
+	{
+		playerSaveData.timeOfLastFreeChest = newTime;
+	}
+
+	public int NumChestsOpenable()
+	{
+		return canOpenChests;
+	}
+
 	public bool FreeChestDue()
 	{
 		return FreeChestDue(GetSaveData());
@@ -154,6 +179,35 @@ public partial class PlayerData : MonoBehaviour
 	{
 		// make sure that snapshots are clean
 		return CleanSnapshots(playerSaveData.snapshots);
+	}
+
+	public List<string> BusyHeroes()
+	{
+		return BusyHeroes(GetSaveData());
+	}
+
+	/// <summary>
+	/// The heroes fighting in the save's suspended battles.
+	/// </summary>
+	public static List<string> BusyHeroes(PlayerSaveData playerSaveData)
+	{
+		List<string> busyHeroes = new List<string>();
+		List<Snapshot> snapshots = GetSnapshots(playerSaveData);
+		if (snapshots == null)
+		{
+			return busyHeroes;
+		}
+		foreach (Snapshot snapshot in snapshots)
+		{
+			foreach (SnapshotCharacter hero in snapshot.heroes)
+			{
+				if (!busyHeroes.Contains(hero.id))
+				{
+					busyHeroes.Add(hero.id);
+				}
+			}
+		}
+		return busyHeroes;
 	}
 
 	public void SetSnapshots(List<Snapshot> snapshots)

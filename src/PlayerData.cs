@@ -83,6 +83,40 @@ public partial class PlayerData : MonoBehaviour
         saveManager.ForceSave();
     }
 
+    public void PauseSaves()
+    {
+        canSave = false;
+    }
+
+    public void ResumeSaves()
+    {
+        canSave = true;
+    }
+
+    /// <summary>
+    /// Writes the items manager's live equipment back into the current save's stubs, once the
+    /// items are loaded. Consumables are kept as stubs all along (ItemsManager.AddItem), so their
+    /// stubs stay as they are.
+    /// </summary>
+    public void ReadyItemsForSaving()
+    {
+        ItemsManager itemsManager = dataManager.items;
+        if (itemsManager == null || !dataManager.loaded)
+        {
+            return;
+        }
+        List<MelneroItemStub> unusedStubs = GetUnusedItemStubs().FindAll(stub => stub.itemType == ItemsManager.ItemType.Consumable);
+        foreach (Item item in itemsManager.unusedItems)
+        {
+            if (item.data.itemType != ItemsManager.ItemType.Consumable)
+            {
+                unusedStubs.Add(Item.StubFromItem(item));
+            }
+        }
+        SetUnusedItemStubs(unusedStubs);
+        SetUsedItemStubs(itemsManager.usedItems.ConvertAll(item => Item.StubFromItem(item)));
+    }
+
     public bool SaveDataUsesPlayerPrefs(PlayerSaveData saveData)
     {
         // This is a reference comparison, so only the exact offline instance counts.
