@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 
 /// <summary>
-/// Loads the achievements sheet (the TSVParser on this object) on first use and works out which
-/// stages are complete and claimed. Columns: AchievementID, Group, GroupOrder, Description, Icon,
-/// Type, Target, Count, RewardType, RewardAmount, RewardDescription.
+/// Loads the achievements sheet (the TSVParser on this object, tsvName "Achievements") on first
+/// use and works out which stages are complete and claimed. Columns: AchievementID, Group,
+/// GroupOrder, Description, Icon, Type, Target, Count, RewardType, RewardAmount,
+/// RewardDescription.
 /// </summary>
 public class AchievementsManager : MonoBehaviour
 {
