@@ -33,7 +33,7 @@ public class MapMissionButton : MonoBehaviour
 		}
 		if (bossIcon != null && bossPortrait != null)
 		{
-			bossIcon.sprite = bossPortrait;
+			AssetsManager.SetSprite(bossIcon, bossPortrait);
 		}
 	}
 
@@ -44,7 +44,8 @@ public class MapMissionButton : MonoBehaviour
 		List<HeroData> current = heroes.GetCurrentHeroes();
 		if (swordsHeroIcon != null && current.Count > 0)
 		{
-			swordsHeroIcon.sprite = current[0].LoadPortrait(0);
+			HeroData lead = current[0];
+			AssetsManager.SetSprite(swordsHeroIcon, lead.LoadPortrait(lead.playerData.HeroEvolution(lead.id)));
 		}
 	}
 

@@ -75,7 +75,7 @@ public class MissionInfo : MonoBehaviour
 			bossIcon.gameObject.SetActive(boss != null);
 			if (boss != null)
 			{
-				bossIcon.sprite = boss.LoadPortrait(playerData.maximumEvolutionModelLevel);
+				AssetsManager.SetSprite(bossIcon, boss.LoadPortrait(playerData.maximumEvolutionModelLevel));
 			}
 		}
 	}
