@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// A player's heroes as posted with a leaderboard score or a battle: either the plain array of
 /// "id;level;evolution;rarity" entries, or the object {name, timestamp, heroes} that holds it
-/// (HeroesManager.HeroesJSONFromSaveData). The lists are parallel; an unknown hero id leaves
+/// (HeroesManager.HeroesJSONFromSaveData), whose timestamp tells when it was posted. The lists are parallel; an unknown hero id leaves
 /// null in data.
 /// </summary>
 public class HeroesListData
@@ -13,6 +13,7 @@ public class HeroesListData
 	public List<int> levels = new List<int>();
 	public List<int> evolution = new List<int>();
 	public List<ItemsManager.Rarity> rarity = new List<ItemsManager.Rarity>();
+	public DateTime timestamp;
 
 	public void FromJSON(JSONObject json, HeroesManager heroesManager)
 	{
@@ -20,6 +21,8 @@ public class HeroesListData
 		if (json == null)
 			return;
 
+		if (json.keys != null && json.keys.Contains("timestamp"))
+			timestamp = TimeManager.ParseDateTime(JsonIdleHelper.StringFromObject(json["timestamp"]));
 		if (json.keys != null && json.keys.Contains("heroes"))
 			json = json["heroes"];
 
@@ -52,5 +55,6 @@ public class HeroesListData
 		levels.Clear();
 		evolution.Clear();
 		rarity.Clear();
+		timestamp = new DateTime();
 	}
 }

@@ -52,6 +52,11 @@ public class SaveManager : MonoBehaviour
 	bool loaded;
 	bool remoteSavesEnabled = true;
 	bool allowConflict;
+	/// <summary>
+	/// A newer cloud copy of the offline save, held until the player picks it or this device's
+	/// copy in the SaveConflictPanel.
+	/// </summary>
+	public PlayerSaveData conflictData;
 	bool uploadPending;
 	float lastUploadTime = float.NegativeInfinity;
 	// entity id and version of each uploaded segment, by entity type and segment name
@@ -398,8 +403,9 @@ public class SaveManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Downloads the cloud copies. The offline copy replaces this device's data when it is newer
-	/// (unless SetAllowConflict was called), and this device's data is uploaded when it is newer.
+	/// Downloads the cloud copies. An offline copy newer than this device's data is held in
+	/// conflictData for the player to choose (unless SetAllowConflict was called); otherwise this
+	/// device's data is uploaded.
 	/// The online copy becomes the online data.
 	/// </summary>
 	public void GetRemoteSaveData(bool getOffline, bool getOnline, Action onComplete = null, Action<string> onFailed = null, Action onCompleteOffline = null, object progress = null)
@@ -465,9 +471,7 @@ public class SaveManager : MonoBehaviour
 			PlayerSaveData localData = playerData.GetSaveData(PlayerData.DataMode.Offline);
 			if (remoteData != null && !allowConflict && remoteData.saveTimeStamp > localData.saveTimeStamp)
 			{
-				playerData.SetOfflineData(remoteData);
-				dataManager.InitDataAfterLoading(true);
-				Save(false, MissionsManager.Modes.Invalid, false);
+				conflictData = remoteData;
 			}
 			else
 			{
