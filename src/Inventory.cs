@@ -52,7 +52,7 @@ public class Inventory : MonoBehaviour
 
 	static bool IsTwoHanded(Item item)
 	{
-		return item != null && item.data != null && item.data.slot.Contains("Hand") && item.data.armorType.Shave().Contains("2");
+		return item != null && item.data != null && ((string)item.data.slot).Contains("Hand") && item.data.armorType.Shave().Contains("2");
 	}
 
 	public static void SetIconFromItem(FramedIcon framedIcon, Item item)

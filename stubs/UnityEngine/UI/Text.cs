@@ -3,5 +3,6 @@ namespace UnityEngine.UI
 {
 	public class Text : Graphic
 	{
+		public string text = string.Empty;
 	}
 }
