@@ -519,7 +519,7 @@ public class SaveManager : MonoBehaviour
 		{
 			onProgress();
 		}
-		BrainCloudWrapper.GetBC().GetPlayerStateService().ReadUserState((response, cbObject) =>
+		BrainCloudWrapper.GetBC().GetPlayerStateService().ReadPlayerState((response, cbObject) =>
 		{
 			onComplete(response);
 		}, (status, reasonCode, message, cbObject) =>
@@ -577,7 +577,7 @@ public class SaveManager : MonoBehaviour
 		}
 		else
 		{
-			BrainCloudWrapper.GetBC().GetEntityService().GetSharedEntitiesForProfileId(profileId, success, failure, null);
+			BrainCloudWrapper.GetBC().GetEntityService().GetSharedEntitiesForPlayerId(profileId, success, failure, null);
 		}
 	}
 
