@@ -433,7 +433,7 @@ public class SaveManager : MonoBehaviour
 				}
 				return;
 			}
-			DownloadSaveData(PlayerData.DataMode.Online, null, (PlayerSaveData remoteData) =>
+			DownloadSaveData(PlayerData.DataMode.Online, null, null, (PlayerSaveData remoteData) =>
 			{
 				if (remoteData != null)
 				{
@@ -460,7 +460,7 @@ public class SaveManager : MonoBehaviour
 			getOnlineData();
 			return;
 		}
-		DownloadSaveData(PlayerData.DataMode.Offline, null, (PlayerSaveData remoteData) =>
+		DownloadSaveData(PlayerData.DataMode.Offline, null, null, (PlayerSaveData remoteData) =>
 		{
 			PlayerSaveData localData = playerData.GetSaveData(PlayerData.DataMode.Offline);
 			if (remoteData != null && !allowConflict && remoteData.saveTimeStamp > localData.saveTimeStamp)
@@ -495,19 +495,12 @@ public class SaveManager : MonoBehaviour
 	/// </summary>
 	public void GetArenaPlayerData(string profileId, List<string> segmentNames, Action<PlayerSaveData> onComplete, Action<int> onFailed)
 	{
-		DownloadSaveData(PlayerData.DataMode.Online, profileId, (PlayerSaveData remoteData) =>
+		DownloadSaveData(PlayerData.DataMode.Online, profileId, segmentNames, (PlayerSaveData remoteData) =>
 		{
 			if (remoteData == null)
 			{
 				onFailed(0);
 				return;
-			}
-			foreach (string segmentName in remoteData.haveSegments.Keys)
-			{
-				if (!segmentNames.Contains(segmentName))
-				{
-					OurLog.LogWarning("GetArenaPlayerData: unexpected segment " + segmentName);
-				}
 			}
 			onComplete(remoteData);
 		}, (int error, string message) => onFailed(error));
@@ -529,10 +522,11 @@ public class SaveManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The save of one mode from its segment entities: the player's own (profileId null), or
-	/// another player's shared ones. Null when the server holds none.
+	/// The save of one mode from its segment entities (only the named segments, if given): the
+	/// player's own (profileId null), or another player's shared ones. Null when the server holds
+	/// none.
 	/// </summary>
-	void DownloadSaveData(PlayerData.DataMode mode, string profileId, Action<PlayerSaveData> onComplete, Action<int, string> onFailed)
+	void DownloadSaveData(PlayerData.DataMode mode, string profileId, List<string> segmentNames, Action<PlayerSaveData> onComplete, Action<int, string> onFailed)
 	{
 		string entityType = EntityType(mode);
 		BrainCloud.SuccessCallback success = (response, cbObject) =>
@@ -546,6 +540,10 @@ public class SaveManager : MonoBehaviour
 				}
 				JsonElement data = entity.GetProperty("data");
 				string segmentName = data.GetProperty("segment").GetString();
+				if (segmentNames != null && !segmentNames.Contains(segmentName))
+				{
+					continue;
+				}
 				if (saveData == null)
 				{
 					saveData = new PlayerSaveData();
