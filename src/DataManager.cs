@@ -230,6 +230,27 @@ public class DataManager : MonoBehaviour
 		return Application.platform != RuntimePlatform.Android;
 	}
 
+	public void SetCanSave(bool canSave)
+	{
+		if (canSave)
+		{
+			playerData.ResumeSaves();
+		}
+		else
+		{
+			playerData.PauseSaves();
+		}
+	}
+
+	/// <summary>
+	/// The store page where the player rates the game; there is no store here, so the request is
+	/// logged.
+	/// </summary>
+	public void ShowAppStore()
+	{
+		OurLog.Log("DataManager ShowAppStore: the store's rating page would open");
+	}
+
 	public void SetScientificNotation(bool newValue)
 	{
 		scientificNotation = newValue;
