@@ -368,9 +368,13 @@ public class SaveManager : MonoBehaviour
 				string entityId = entity.TryGetProperty("entityId", out JsonElement idElement) ? idElement.GetString() : remoteEntities[key].Key;
 				int version = entity.TryGetProperty("version", out JsonElement versionElement) ? versionElement.GetInt32() : remoteEntities[key].Value + 1;
 				remoteEntities[key] = new KeyValuePair<string, int>(entityId, version);
-				if (--remaining == 0 && !failed && onComplete != null)
+				if (--remaining == 0 && !failed)
 				{
-					onComplete();
+					OurLog.Log("SaveManager uploaded " + entityType + ": " + dirty.Count + " segments");
+					if (onComplete != null)
+					{
+						onComplete();
+					}
 				}
 			};
 			BrainCloud.FailureCallback failure = (status, reasonCode, message, cbObject) =>
@@ -566,6 +570,7 @@ public class SaveManager : MonoBehaviour
 			{
 				playerData.VerifySaveData(ref saveData, PlayerData.DataMode.Defender);
 			}
+			OurLog.Log("SaveManager downloaded " + entityType + ": " + (saveData == null ? "none" : saveData.haveSegments.Count + " segments"));
 			onComplete(saveData);
 		};
 		BrainCloud.FailureCallback failure = (status, reasonCode, message, cbObject) =>
