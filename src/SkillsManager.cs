@@ -83,7 +83,7 @@ public class SkillsManager : MonoBehaviour
 			skill.hitClip = Resources.Load<AudioClip>(hitSound);
 		}
 		skill.effectValues = SplitList(TSVParser.SafelyGetDataString(row, "Effect Values", string.Empty));
-		IdleNumber.TryParse(TSVParser.SafelyGetDataString(row, "Upgrade Cost", "0"), out skill.upgradeCost);
+		IdleNumber.TryParse(TSVParser.SafelyGetDataString(row, "Upgrade Cost", "1"), out skill.upgradeCost);
 		skill.upgradeCostScaling = ParseFloat(TSVParser.SafelyGetDataString(row, "Upgrade Cost Scaling", "1"));
 
 		skill.skillName = Localised(TSVParser.SafelyGetDataString(row, "Name", skill.id));
