@@ -4,7 +4,8 @@ using System.Collections.Generic;
 /// <summary>
 /// Places the scenery of one theme component on one half of the scene. The seed given to Init
 /// decides the picks, so the same seed gives the same scenery; the partner generator on the other
-/// half is avoided where the prefabs allow, so the two halves don't repeat.
+/// half is avoided where the prefabs allow, so the two halves don't repeat. What it places
+/// belongs to the scene, which scrolls it.
 /// </summary>
 public class SceneryGenerator : MonoBehaviour
 {
@@ -48,7 +49,9 @@ public class SceneryGenerator : MonoBehaviour
 
 			Vector3 position = transform.position + new Vector3((float)random.NextDouble() * data.width, 0, 0);
 			GameObject item = Pooler.Instantiate(Pooler.PoolType.BattleOnly, data.prefabs[index], position, transform.rotation);
-			item.transform.SetParent(transform, true);
+			if (scene != null) {
+				item.transform.SetParent(scene.transform, true);
+			}
 			generated.Add(item);
 		}
 		return generated;
