@@ -111,6 +111,7 @@ namespace UnityEngine
 			coroutines.Clear();
 			invokes.Clear();
 			Resources.assets.Clear();
+			none.Clear();
 			loaded = false;
 			frame = 0;
 			Time.now = 0;
@@ -484,6 +485,15 @@ namespace UnityEngine
 			return !f.IsStatic && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly && !f.IsLiteral && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 		}
 
+		static HashSet<(Component, string)> none = new HashSet<(Component, string)>();
+
+		// Leaves these serialized fields at None, as the editor can.
+		public static void None(Component c, params string[] fields)
+		{
+			foreach (string f in fields)
+				none.Add((c, f));
+		}
+
 		static void BindFields(Component c)
 		{
 			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
@@ -491,7 +501,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(Members))
 				{
 					Type type = f.FieldType;
-					if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), false) || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+					if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), false) || none.Contains((c, f.Name)) || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
 						continue;
 					if (Object.Alive(f.GetValue(c) as Object))
 						continue;
@@ -502,24 +512,27 @@ namespace UnityEngine
 			}
 		}
 
-		// In the field's own hierarchy, then in the scene: the object named like the field, else the only one of
-		// the type (a GameObject field wants the name). Fields the editor can't set ([HideInInspector]) stay null.
+		// In the field's own object and its children, then its whole hierarchy, then the scene: the object named like
+		// the field, else the only one of the type (a GameObject field wants the name). A field never binds to its own
+		// component. Fields the editor can't set ([HideInInspector]) and those the host leaves at None stay null.
 		static Object Match(Component c, string fieldName, Type type)
 		{
-			List<Object> own = new List<Object>();
+			List<Object> near = new List<Object>(), own = new List<Object>(), scene = new List<Object>();
+			Collect(c.gameObject, type, near);
 			Collect(c.transform.root.gameObject, type, own);
-			List<Object> scene = new List<Object>();
 			foreach (GameObject go in SceneObjects())
 				Candidates(go, type, scene);
 			string key = Key(fieldName);
-			Object found = own.Find(o => Key(o.name) == key);
-			if (found == null && own.Count == 1 && type != typeof(GameObject))
-				found = own[0];
-			if (found == null)
-				found = scene.Find(o => Key(o.name) == key);
-			if (found == null && scene.Count == 1 && type != typeof(GameObject))
-				found = scene[0];
-			return found;
+			foreach (List<Object> list in new[] { near, own, scene })
+			{
+				list.Remove(c);
+				Object found = list.Find(o => Key(o.name) == key);
+				if (found == null && list.Count == 1 && type != typeof(GameObject))
+					found = list[0];
+				if (found != null)
+					return found;
+			}
+			return null;
 		}
 
 		static void Collect(GameObject go, Type type, List<Object> list)
