@@ -1,0 +1,223 @@
+// Builds the game's scene in code, as the editor holds it: the managers and their data sheets, the
+// objects the code finds by name, the screens with their tags, the lists and values set in the
+// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load.
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Scene
+{
+	static FrontendNavigation frontend;
+
+	// Adds the objects and prefabs; the caller then runs Engine.Load().
+	public static FrontendNavigation Build()
+	{
+		Managers();
+		frontend = Add<FrontendNavigation>("Frontend");
+		frontend.bar = Add<NavigationBar>("Top Bar");
+		frontend.frontendElements.Add(frontend.bar.gameObject);
+		Engine.None(frontend, "entryPoint", "lastScreen");
+		Screens();
+		BattleScene();
+		return frontend;
+	}
+
+	static void Managers()
+	{
+		Sheets(Add<DataManager>("DataManager"), "masterParser", "Master", "constantsParser", "Constants");
+		PlayerData player = Add<PlayerData>("PlayerData");
+		Sheet(player.gameObject, "Levels");
+		player.initialGold = 100;
+		player.initialGems = 20;
+		player.initialHeroEvolution = 1;
+		Add<SaveManager>("SaveManager");
+		HeroesManager heroes = Add<HeroesManager>("HeroesManager");
+		Sheet(heroes.gameObject, "Heroes");
+		Sheets(heroes, "statsParser", "HeroStats", "attackTimesParser", "AttackTimes");
+		ItemsManager items = Add<ItemsManager>("ItemsManager");
+		Sheet(items.gameObject, "Equipment");
+		Sheets(items, "namesParser", "ItemNames", "attributesParser", "Attributes", "colorsParser", "Colours",
+			"crusadeLootParser", "CrusadeLoot", "crusadeBigLootParser", "CrusadeBigLoot", "chestsLootParser", "ChestLoot",
+			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
+			"legacyParser", "Legacy");
+		items.chestPrefabs.Add(Chest());
+		Sheet(Add<SkillsManager>("SkillsManager").gameObject, "Skills");
+		Sheets(Add<MissionsManager>("MissionsManager"), "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
+			"campaignsParser", "Campaigns");
+		EnemiesManager enemies = Add<EnemiesManager>("EnemiesManager");
+		Sheet(enemies.gameObject, "Enemies");
+		foreach (string scaling in new[] { "bossScaling", "miniBossScaling", "eliteScaling" })
+			Add<SpecialEnemyScaling>(scaling, enemies.transform);
+		enemies.prefab = Character("Enemy");
+		enemies.bossPrefab = Character("Boss");
+		enemies.simulationPrefab = Character("Simulation");
+		Sheet(Add<RelicsManager>("RelicsManager").gameObject, "Relics");
+		Sheet(Add<UpgradesManager>("UpgradesManager").gameObject, "Upgrades");
+		Sheet(Add<EventsManager>("EventsManager").gameObject, "Events");
+		Sheet(Add<TutorialManager>("TutorialManager").gameObject, "Tutorial");
+		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
+		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
+		Add<ShopManager>("ShopManager");
+		Add<AudioManager>("AudioManager");
+		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
+		Add<AssetsManager>("Assets");
+		AuthenticationManager auth = Add<AuthenticationManager>("Authentication");
+		Add<UsernameEntry>("usernamePanel", auth.transform).gameObject.SetActive(false);
+		Add<Matchmaking>("Matchmaking");
+		Add<TimeManager>("TimeManager");
+		Add<ThemesManager>("ThemesManager");
+		Add<AchievementsManager>("AchievementsManager");
+		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
+		Add<AudioListener>("UI Camera");
+		Obj("ObjectPrefabs");
+	}
+
+	static void Screens()
+	{
+		MainMenu menu = AddScreen<MainMenu>("Main Menu", "mainmenu");
+		FrontendScreen campaign = AddScreen<CampaignMap>("Campaign Screen", "campaign").GetComponent<FrontendScreen>();
+		AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
+		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
+		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
+		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
+		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
+		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
+		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
+		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
+		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
+		AddScreen<DailyLogin>("Daily Login", "dailylogin");
+		AddScreen<Shop>("Shop Screen", "shop");
+		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
+		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
+		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
+		AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges").opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
+		AddScreen<FrontendScreen>("Online Setup", "onlinesetup");
+		AddScreen<Friends>("Friends", "friends");
+		AddScreen<Intro>("Intro", "intro");
+
+		GameObject menuButtons = Obj("menuButtons", menu.transform);
+		GameObject battleButtons = Obj("battleButtons", menu.transform);
+		MenuButton(menuButtons, "nonSeasonButton", null);
+		MenuButton(menuButtons, "seasonButton", null);
+		MenuButton(menuButtons, "battleButton", null);
+		MenuButton(menuButtons, "unlocksButton", upgrades);
+		MenuButton(menuButtons, "relicsButton", relics);
+		MenuButton(menuButtons, "merchantButton", merchant);
+		MenuButton(menuButtons, "chestsButton", chests);
+		MenuButton(menuButtons, "friendsButton", null);
+		MenuButton(menuButtons, "leaderboardsButton", null);
+		MenuButton(battleButtons, "campaignButton", campaign);
+		MenuButton(battleButtons, "eliteCampaignButton", null);
+		MenuButton(battleButtons, "trialsButton", trials);
+		MenuButton(battleButtons, "timedMissionsButton", timed);
+		MenuButton(battleButtons, "crusadeButton", crusade);
+		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
+		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
+	}
+
+	static void BattleScene()
+	{
+		Battle battle = Add<Battle>("Battle");
+		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
+		scene.enemies = new List<GameObject>();
+		for (int i = 0; i < 10; i++)
+			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
+		for (int i = 0; i < 2; i++)
+		{
+			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
+			engagement.damageNumbersPrefab = Numbers("Damage Numbers");
+			engagement.healNumbersPrefab = Numbers("Heal Numbers");
+			engagement.statusTextPrefab = Numbers("Status Text");
+			battle.engagements.Add(engagement);
+		}
+		UIHealth health = Prefab<UIHealth>("Health Bar");
+		Add<UIBar>("bar", health.transform);
+		battle.healthPrefab = health;
+		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
+		GameObject ui = Obj("Battle UI");
+		frontend.battleElements.Add(ui);
+		UIParty party = Add<UIParty>("Party", ui.transform);
+		for (int i = 0; i < 4; i++)
+			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
+		Add<BattleMenu>("Battle Menu", ui.transform);
+	}
+
+	// A screen: inactive until shown, with its tag, in the navigation's list (the main menu first).
+	static T AddScreen<T>(string name, string tag) where T : Component
+	{
+		FrontendScreen screen = Add<FrontendScreen>(name);
+		screen.restorePointTag = tag;
+		screen.gameObject.SetActive(false);
+		Engine.None(screen, "backToScreen", "initialTab");
+		frontend.screens.Add(screen);
+		return screen as T ?? screen.gameObject.AddComponent<T>();
+	}
+
+	// A menu button hooks its own Button when it goes to a screen by itself; the menu hooks the others.
+	static void MenuButton(GameObject group, string name, FrontendScreen toScreen)
+	{
+		GameObject go = Obj(name, group.transform);
+		go.AddComponent<Button>();
+		FrontendButton button = go.AddComponent<FrontendButton>();
+		button.toScreen = toScreen;
+		Engine.None(button, "button", "withTab");
+		if (toScreen == null)
+			Engine.None(button, "toScreen");
+	}
+
+	static GameObject Obj(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+			go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	static T Add<T>(string name, Transform parent = null) where T : Component
+	{
+		return Obj(name, parent).AddComponent<T>();
+	}
+
+	static TSVParser Sheet(GameObject go, string tsvName)
+	{
+		TSVParser parser = go.AddComponent<TSVParser>();
+		parser.tsvName = tsvName;
+		return parser;
+	}
+
+	// Parsers on children named like the owner's fields: field, sheet, field, sheet, ...
+	static void Sheets(Component owner, params string[] fieldsAndSheets)
+	{
+		for (int i = 0; i < fieldsAndSheets.Length; i += 2)
+			Sheet(Obj(fieldsAndSheets[i], owner.transform), fieldsAndSheets[i + 1]);
+	}
+
+	static T Prefab<T>(string name, bool fader = false) where T : Component
+	{
+		T component = Add<T>(name);
+		if (fader)
+			component.gameObject.AddComponent<UIFader>();
+		Engine.Prefab(component.gameObject);
+		return component;
+	}
+
+	static GameObject Numbers(string name)
+	{
+		GameObject go = Prefab<TextMeshProUGUI>(name).gameObject;
+		go.AddComponent<FloatUpRemove>();
+		return go;
+	}
+
+	static GameObject Character(string name)
+	{
+		return Prefab<Animator>(name).gameObject;
+	}
+
+	static GameObject Chest()
+	{
+		return Prefab<Animation>("Chest").gameObject;
+	}
+}
