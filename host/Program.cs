@@ -39,14 +39,21 @@ public static class Host
 		Engine.Run(seconds, Math.Max(FrameLength, seconds / 1000f));
 	}
 
-	// Taps an active, interactable Button, then lets a frame run.
+	// Taps an active, interactable Button, then lets a frame run. As in Unity, an exception in a handler is logged.
 	public static bool Tap(string path)
 	{
 		GameObject go = GameObject.Find(path);
 		Button button = go == null ? null : go.GetComponent<Button>();
 		if (button == null || !button.IsInteractable())
 			return false;
-		button.onClick.Invoke();
+		try
+		{
+			button.onClick.Invoke();
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+		}
 		Engine.RunFrame(FrameLength);
 		return true;
 	}

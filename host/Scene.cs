@@ -2,6 +2,7 @@
 // objects the code finds by name, the screens with their tags, the lists and values set in the
 // inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load.
 using System.Collections.Generic;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,6 +20,13 @@ public static class Scene
 		frontend.frontendElements.Add(frontend.bar.gameObject);
 		Engine.None(frontend, "entryPoint", "lastScreen");
 		Screens();
+		GameObject bar = frontend.bar.gameObject;
+		MenuButton(bar, "backButton", null);
+		MenuButton(bar, "dailyButton", frontend.ScreenWithTag("dailylogin"));
+		MenuButton(bar, "heroesButton", frontend.ScreenWithTag("heroprofile"));
+		MenuButton(bar, "inventoryButton", frontend.ScreenWithTag("heroprofile"));
+		MenuButton(bar, "achievementsButton", frontend.ScreenWithTag("achievements"));
+		MenuButton(bar, "shopButton", frontend.ScreenWithTag("shop"));
 		BattleScene();
 		return frontend;
 	}
@@ -29,7 +37,6 @@ public static class Scene
 		PlayerData player = Add<PlayerData>("PlayerData");
 		Sheet(player.gameObject, "Levels");
 		player.initialGold = 100;
-		player.initialGems = 20;
 		player.initialHeroEvolution = 1;
 		Add<SaveManager>("SaveManager");
 		HeroesManager heroes = Add<HeroesManager>("HeroesManager");
@@ -42,13 +49,15 @@ public static class Scene
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
 		items.chestPrefabs.Add(Chest());
-		Sheet(Add<SkillsManager>("SkillsManager").gameObject, "Skills");
+		SkillsManager skills = Add<SkillsManager>("SkillsManager");
+		Sheet(skills.gameObject, "Skills");
+		Sheets(skills, "statusEffectsParser", "StatusEffects");
 		Sheets(Add<MissionsManager>("MissionsManager"), "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
 			"campaignsParser", "Campaigns");
 		EnemiesManager enemies = Add<EnemiesManager>("EnemiesManager");
 		Sheet(enemies.gameObject, "Enemies");
-		foreach (string scaling in new[] { "bossScaling", "miniBossScaling", "eliteScaling" })
-			Add<SpecialEnemyScaling>(scaling, enemies.transform);
+		foreach (string scaling in new[] { "BossScaling", "MiniBossScaling", "EliteScaling" })
+			Sheet(Add<SpecialEnemyScaling>(scaling, enemies.transform).gameObject, scaling);
 		enemies.prefab = Character("Enemy");
 		enemies.bossPrefab = Character("Boss");
 		enemies.simulationPrefab = Character("Simulation");
@@ -58,7 +67,7 @@ public static class Scene
 		Sheet(Add<TutorialManager>("TutorialManager").gameObject, "Tutorial");
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
 		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
-		Add<ShopManager>("ShopManager");
+		Sheets(Add<ShopManager>("ShopManager"), "shopParser", "Shop");
 		Add<AudioManager>("AudioManager");
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
@@ -76,7 +85,15 @@ public static class Scene
 	static void Screens()
 	{
 		MainMenu menu = AddScreen<MainMenu>("Main Menu", "mainmenu");
-		FrontendScreen campaign = AddScreen<CampaignMap>("Campaign Screen", "campaign").GetComponent<FrontendScreen>();
+		CampaignMap map = AddScreen<CampaignMap>("Campaign Screen", "campaign");
+		FrontendScreen campaign = map.GetComponent<FrontendScreen>();
+		Transform viewport = Obj("viewport", map.transform).transform;
+		map.currentMap = Map(viewport, "currentMap");
+		map.nextMap = Map(viewport, "nextMap");
+		map.crusadeMap = Map(viewport, "crusadeMap");
+		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
+			if (f.FieldType == typeof(MapMissionButton))
+				f.SetValue(map, MissionButton(f.Name));
 		AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
@@ -87,7 +104,7 @@ public static class Scene
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
-		AddScreen<DailyLogin>("Daily Login", "dailylogin");
+		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
 		AddScreen<Shop>("Shop Screen", "shop");
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
@@ -115,6 +132,8 @@ public static class Scene
 		MenuButton(battleButtons, "timedMissionsButton", timed);
 		MenuButton(battleButtons, "crusadeButton", crusade);
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
+		menu.campaignScreen = campaign;
+		Toggles(menu, "soundToggle", "musicToggle");
 		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
 	}
 
@@ -133,16 +152,16 @@ public static class Scene
 			engagement.statusTextPrefab = Numbers("Status Text");
 			battle.engagements.Add(engagement);
 		}
-		UIHealth health = Prefab<UIHealth>("Health Bar");
+		UIHealth health = Add<UIHealth>("Health Bar");
 		Add<UIBar>("bar", health.transform);
-		battle.healthPrefab = health;
+		battle.healthPrefab = Engine.Prefab(health.gameObject).GetComponent<UIHealth>();
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
 		GameObject ui = Obj("Battle UI");
 		frontend.battleElements.Add(ui);
 		UIParty party = Add<UIParty>("Party", ui.transform);
 		for (int i = 0; i < 4; i++)
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-		Add<BattleMenu>("Battle Menu", ui.transform);
+		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
 	}
 
 	// A screen: inactive until shown, with its tag, in the navigation's list (the main menu first).
@@ -156,7 +175,28 @@ public static class Scene
 		return screen as T ?? screen.gameObject.AddComponent<T>();
 	}
 
-	// A menu button hooks its own Button when it goes to a screen by itself; the menu hooks the others.
+	// A map that scrolls in and out with its animation; its scenery lies along its line of mission slots.
+	static MapScroll Map(Transform viewport, string name)
+	{
+		MapScroll map = Add<MapScroll>(name, viewport);
+		map.gameObject.AddComponent<Animation>();
+		map.line = Add<MapLine>("line", map.transform);
+		map.scenery = Add<MapScenery>("scenery", map.transform);
+		map.scenery.line = map.line;
+		map.slotsContainer = map.scenery.slotsContainer = Obj("slotsContainer", map.transform);
+		return map;
+	}
+
+	static MapMissionButton MissionButton(string name)
+	{
+		MapMissionButton button = Add<MapMissionButton>(name);
+		button.gameObject.AddComponent<Button>();
+		Add<TextMeshProUGUI>("numberText", button.transform);
+		Engine.Prefab(button.gameObject);
+		return button;
+	}
+
+	// A menu button hooks its own Button when it goes to a screen by itself; the menu or the bar hooks the others.
 	static void MenuButton(GameObject group, string name, FrontendScreen toScreen)
 	{
 		GameObject go = Obj(name, group.transform);
@@ -166,6 +206,17 @@ public static class Scene
 		Engine.None(button, "button", "withTab");
 		if (toScreen == null)
 			Engine.None(button, "toScreen");
+	}
+
+	// Settings switches: a button that toggles, with its slider.
+	static void Toggles(Component owner, params string[] names)
+	{
+		foreach (string name in names)
+		{
+			OptionsToggle toggle = Add<OptionsToggle>(name, owner.transform);
+			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
+			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
+		}
 	}
 
 	static GameObject Obj(string name, Transform parent = null)
@@ -214,6 +265,15 @@ public static class Scene
 	static GameObject Character(string name)
 	{
 		return Prefab<Animator>(name).gameObject;
+	}
+
+	// A day of the daily login calendar: a button with its reward icon and its number.
+	static GameObject Day()
+	{
+		GameObject day = Add<Button>("Day").gameObject;
+		Add<Image>("icon", day.transform);
+		Add<TextMeshProUGUI>("number", day.transform);
+		return Engine.Prefab(day);
 	}
 
 	static GameObject Chest()

@@ -112,6 +112,7 @@ namespace UnityEngine
 			invokes.Clear();
 			Resources.assets.Clear();
 			none.Clear();
+			blanks.Clear();
 			loaded = false;
 			frame = 0;
 			Time.now = 0;
@@ -486,6 +487,7 @@ namespace UnityEngine
 		}
 
 		static HashSet<(Component, string)> none = new HashSet<(Component, string)>();
+		static HashSet<GameObject> blanks = new HashSet<GameObject>();
 
 		// Leaves these serialized fields at None, as the editor can.
 		public static void None(Component c, params string[] fields)
@@ -513,8 +515,9 @@ namespace UnityEngine
 		}
 
 		// In the field's own object and its children, then its whole hierarchy, then the scene: the object named like
-		// the field, else the only one of the type (a GameObject field wants the name). A field never binds to its own
-		// component. Fields the editor can't set ([HideInInspector]) and those the host leaves at None stay null.
+		// the field, else the only one of the type (a GameObject field wants the name); else the nearest parent of the
+		// type. A field never binds to its own component, nor to a blank made for another field. Fields the
+		// editor can't set ([HideInInspector]) and those the host leaves at None stay null.
 		static Object Match(Component c, string fieldName, Type type)
 		{
 			List<Object> near = new List<Object>(), own = new List<Object>(), scene = new List<Object>();
@@ -532,6 +535,9 @@ namespace UnityEngine
 				if (found != null)
 					return found;
 			}
+			for (Transform t = c.transform.parentT; t != null && type != typeof(GameObject); t = t.parentT)
+				if (t.gameObject.GetComponent(type) is Component parent)
+					return parent;
 			return null;
 		}
 
@@ -544,7 +550,7 @@ namespace UnityEngine
 
 		static void Candidates(GameObject go, Type type, List<Object> list)
 		{
-			if (!Object.Alive(go))
+			if (!Object.Alive(go) || blanks.Contains(go))
 				return;
 			if (type == typeof(GameObject))
 				list.Add(go);
@@ -568,6 +574,7 @@ namespace UnityEngine
 			if (type != typeof(GameObject) && (type.IsAbstract || type.ContainsGenericParameters))
 				return null;
 			GameObject child = new GameObject(fieldName);
+			blanks.Add(child);
 			child.inScene = c.owner.inScene;
 			child.transform.SetParent(c.transform, false);
 			if (type == typeof(GameObject))
