@@ -13,7 +13,7 @@ public static class Host
 
 	public static void Main()
 	{
-		FrontendNavigation frontend = Scene.Build();
+		Scene.Build();
 		Engine.Load();
 		Wait(1f);
 		string line;
@@ -25,7 +25,7 @@ public static class Host
 			{
 				case "tap": Console.WriteLine(Tap(argument) ? "tapped " + argument : "no button at " + argument); break;
 				case "wait": Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
-				case "show": Console.Write(Show(frontend)); break;
+				case "show": Console.Write(Show()); break;
 				case "quit": return;
 				case "": break;
 				default: Console.WriteLine("commands: tap PATH, wait SECONDS, show, quit"); break;
@@ -58,27 +58,24 @@ public static class Host
 		return true;
 	}
 
-	// The top bar and the active screens: each text, and the path of each button that can be tapped.
-	public static string Show(FrontendNavigation frontend)
+	// What is drawn: each active canvas (the top bar, the screens shown, the tutorial), its texts and the buttons to tap.
+	public static string Show()
 	{
 		StringBuilder sb = new StringBuilder();
-		Describe(frontend.bar.gameObject, sb);
-		foreach (FrontendScreen screen in frontend.screens)
-			if (screen.gameObject.activeInHierarchy)
-				Describe(screen.gameObject, sb);
+		foreach (Canvas canvas in Scene.canvases)
+		{
+			if (!canvas.gameObject.activeInHierarchy)
+				continue;
+			FrontendScreen screen = canvas.GetComponent<FrontendScreen>();
+			sb.AppendLine("[" + (screen != null ? screen.restorePointTag : canvas.name) + "]");
+			foreach (TMP_Text text in canvas.GetComponentsInChildren<TMP_Text>())
+				if (!string.IsNullOrEmpty(text.text))
+					sb.AppendLine("  " + text.name + ": " + text.text);
+			foreach (Button button in canvas.GetComponentsInChildren<Button>())
+				if (button.IsInteractable())
+					sb.AppendLine("  tap " + Path(button.transform));
+		}
 		return sb.ToString();
-	}
-
-	static void Describe(GameObject root, StringBuilder sb)
-	{
-		FrontendScreen screen = root.GetComponent<FrontendScreen>();
-		sb.AppendLine("[" + (screen != null ? screen.restorePointTag : root.name) + "]");
-		foreach (TMP_Text text in root.GetComponentsInChildren<TMP_Text>())
-			if (!string.IsNullOrEmpty(text.text))
-				sb.AppendLine("  " + text.name + ": " + text.text);
-		foreach (Button button in root.GetComponentsInChildren<Button>())
-			if (button.IsInteractable())
-				sb.AppendLine("  tap " + Path(button.transform));
 	}
 
 	static string Path(Transform t)

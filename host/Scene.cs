@@ -11,12 +11,17 @@ public static class Scene
 {
 	static FrontendNavigation frontend;
 
+	// What is drawn: the UI under these, while active.
+	public static List<Canvas> canvases = new List<Canvas>();
+
 	// Adds the objects and prefabs; the caller then runs Engine.Load().
 	public static FrontendNavigation Build()
 	{
+		canvases.Clear();
 		Managers();
 		frontend = Add<FrontendNavigation>("Frontend");
 		frontend.bar = Add<NavigationBar>("Top Bar");
+		Draw(frontend.bar);
 		frontend.frontendElements.Add(frontend.bar.gameObject);
 		Engine.None(frontend, "entryPoint", "lastScreen");
 		Screens();
@@ -64,7 +69,9 @@ public static class Scene
 		Sheet(Add<RelicsManager>("RelicsManager").gameObject, "Relics");
 		Sheet(Add<UpgradesManager>("UpgradesManager").gameObject, "Upgrades");
 		Sheet(Add<EventsManager>("EventsManager").gameObject, "Events");
-		Sheet(Add<TutorialManager>("TutorialManager").gameObject, "Tutorial");
+		TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
+		Sheet(tutorial.gameObject, "Tutorial");
+		Tutorial(tutorial.transform);
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
 		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
 		Sheets(Add<ShopManager>("ShopManager"), "shopParser", "Shop");
@@ -156,7 +163,7 @@ public static class Scene
 		Add<UIBar>("bar", health.transform);
 		battle.healthPrefab = Engine.Prefab(health.gameObject).GetComponent<UIHealth>();
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
-		GameObject ui = Obj("Battle UI");
+		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UIParty party = Add<UIParty>("Party", ui.transform);
 		for (int i = 0; i < 4; i++)
@@ -164,10 +171,33 @@ public static class Scene
 		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
 	}
 
+	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
+	static void Tutorial(Transform manager)
+	{
+		Transform canvas = Draw(Obj("tutorialCanvas", manager).transform).transform;
+		canvas.gameObject.SetActive(false);
+		Transform content = Add<UIFader>("content", canvas).transform;
+		Obj("tutorialDimmer", content);
+		Add<Button>("screenButton", content);
+		foreach (string who in new[] { "Divinity", "Twitch" })
+			Add<TextMeshProUGUI>(who.ToLower() + "Speech", Add<UIFader>("bubble" + who, content).transform);
+		Transform option = Obj("optionObject", content).transform;
+		foreach (string choice in new[] { "accept", "decline" })
+			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
+	}
+
+	static Canvas Draw(Component ui)
+	{
+		Canvas canvas = ui.gameObject.AddComponent<Canvas>();
+		canvases.Add(canvas);
+		return canvas;
+	}
+
 	// A screen: inactive until shown, with its tag, in the navigation's list (the main menu first).
 	static T AddScreen<T>(string name, string tag) where T : Component
 	{
 		FrontendScreen screen = Add<FrontendScreen>(name);
+		Draw(screen);
 		screen.restorePointTag = tag;
 		screen.gameObject.SetActive(false);
 		Engine.None(screen, "backToScreen", "initialTab");
@@ -201,6 +231,7 @@ public static class Scene
 	{
 		GameObject go = Obj(name, group.transform);
 		go.AddComponent<Button>();
+		Add<Button>("padlockButton", go.transform).gameObject.SetActive(false);
 		FrontendButton button = go.AddComponent<FrontendButton>();
 		button.toScreen = toScreen;
 		Engine.None(button, "button", "withTab");
