@@ -78,8 +78,12 @@ public static class Scene
 		Add<AudioManager>("AudioManager");
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
-		AuthenticationManager auth = Add<AuthenticationManager>("Authentication");
-		Add<UsernameEntry>("usernamePanel", auth.transform).gameObject.SetActive(false);
+		Transform auth = Add<AuthenticationManager>("Authentication").transform;
+		Popup<Authentication>(auth, "authenticationPanel");
+		Popup<LoginPanel>(auth, "loginPanel");
+		Popup<UsernameEntry>(auth, "usernamePanel");
+		Popup<SaveConflictPanel>(auth, "saveConflictPanel");
+		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
 		Add<ThemesManager>("ThemesManager");
@@ -184,6 +188,11 @@ public static class Scene
 		Transform option = Obj("optionObject", content).transform;
 		foreach (string choice in new[] { "accept", "decline" })
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
+	}
+
+	static void Popup<T>(Transform parent, string name) where T : Component
+	{
+		Draw(Add<T>(name, parent)).gameObject.SetActive(false);
 	}
 
 	static Canvas Draw(Component ui)
