@@ -10,6 +10,7 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
+	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -47,6 +48,7 @@ public static class Scene
 		HeroesManager heroes = Add<HeroesManager>("HeroesManager");
 		Sheet(heroes.gameObject, "Heroes");
 		Sheets(heroes, "statsParser", "HeroStats", "attackTimesParser", "AttackTimes");
+		Engine.None(heroes, "currentHero");
 		ItemsManager items = Add<ItemsManager>("ItemsManager");
 		Sheet(items.gameObject, "Equipment");
 		Sheets(items, "namesParser", "ItemNames", "attributesParser", "Attributes", "colorsParser", "Colours",
@@ -54,6 +56,9 @@ public static class Scene
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
 		items.chestPrefabs.Add(Chest());
+		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch",
+			"C001_Warrior_Brute", "C002_Archer_Sylva", "N001_Santa" })
+			Engine.Prefab(Character(hero), hero);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
@@ -88,7 +93,7 @@ public static class Scene
 		Add<TimeManager>("TimeManager");
 		Add<ThemesManager>("ThemesManager");
 		Add<AchievementsManager>("AchievementsManager");
-		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
+		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
 	}
@@ -106,7 +111,7 @@ public static class Scene
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
 		AddScreen<MissionInfo>("Mission Info", "missioninfo");
-		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
+		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
@@ -173,6 +178,83 @@ public static class Scene
 		for (int i = 0; i < 4; i++)
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
 		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
+	}
+
+	// The hero profile's lists: equipment slots in Inventory's order, the tabs (items, skills, stats, evolution) with
+	// their close buttons, stars, potion slots, the evolution panel's rows, and the cells of the hero bar, the item
+	// list and the skills list.
+	static void Profile(HeroProfile profile)
+	{
+		Transform t = profile.transform;
+		profile.HeroParticles = Add<Animator>("HeroParticles", t).gameObject;
+		profile.heroSwipe = Add<HeroRotator>("heroSwipe", t);
+		profile.heroSwipe.gameObject.AddComponent<UIFader>();
+		profile.tokensBar = Add<UIBar>("tokensBar", t);
+		profile.tokensBar.bar = (RectTransform)Obj("bar", profile.tokensBar.transform).transform;
+		Transform slots = Obj("slots", t).transform;
+		foreach (string type in slotTypes)
+		{
+			HeroProfileSlot slot = Add<HeroProfileSlot>(type, slots);
+			slot.type = type;
+			slot.button = slot.gameObject.AddComponent<Button>();
+			slot.item = Icon("item", slot.transform, false);
+			slot.newText = Add<TextMeshProUGUI>("newText", slot.transform);
+			profile.slotButtons.Add(slot);
+		}
+		Transform tabs = Obj("tabs", t).transform;
+		foreach (string tab in new[] { "items", "skills", "stats", "evolution" })
+		{
+			profile.tabButtons.Add(Add<Button>(tab + "Tab", tabs));
+			profile.tabCloseButtons.Add(Add<Button>(tab + "Close", tabs));
+		}
+		for (int i = 0; i < 4; i++)
+			profile.stars.Add(Add<Image>("star" + (i + 1), t));
+		Transform potions = Obj("potionButtons", t).transform;
+		foreach (ItemsManager.PotionType type in new[] { ItemsManager.PotionType.XP, ItemsManager.PotionType.Damage })
+		{
+			ProfilePotion potion = Add<ProfilePotion>(type + "Potion", potions);
+			potion.type = type;
+			potion.button = potion.gameObject.AddComponent<Button>();
+			profile.potions.Add(potion);
+		}
+		profile.feed = Add<ProfilePotion>("feed", potions);
+		profile.feed.button = profile.feed.gameObject.AddComponent<Button>();
+		HeroProfileEvolutionPanel evolution = Add<HeroProfileEvolutionPanel>("evolutionContent", t);
+		for (int i = 0; i < 4; i++)
+			evolution.stars.Add(Add<Image>("star" + (i + 1), evolution.transform));
+		foreach (string type in slotTypes)
+		{
+			evolution.equipment.Add(Icon(type, evolution.transform, false));
+			evolution.ticksAndCrosses.Add(Add<Image>(type + "Tick", evolution.transform));
+		}
+		HeroProfileButtons bar = Add<HeroProfileButtons>("heroButtons", t);
+		HeroButtonCellView heroCell = Prefab<HeroButtonCellView>("Hero Cell");
+		heroCell.icon = Add<HeroIcon>("icon", heroCell.transform);
+		heroCell.button = heroCell.icon.gameObject.AddComponent<Button>();
+		bar.cellViewPrefab = heroCell;
+		InventoryCellView itemCell = Prefab<InventoryCellView>("Item Cell");
+		for (int i = 0; i < 3; i++)
+			itemCell.icons.Add(Icon("icon" + i, itemCell.transform, true));
+		profile.cellViewPrefab = itemCell;
+		ScrollingList skills = Add<ScrollingList>("skillsContent", t);
+		skills.container = (RectTransform)Obj("container", skills.transform).transform;
+		skills.slots.Add((RectTransform)Obj("slot", skills.transform).transform);
+		HeroSkillPanel skill = Prefab<HeroSkillPanel>("Skill Panel");
+		skill.content = Obj("content", skill.transform);
+		skills.itemPrefab = skill.gameObject;
+	}
+
+	// An item's icon, frame and texts; in a list, tapped through its own Button.
+	static FramedIcon Icon(string name, Transform parent, bool button)
+	{
+		FramedIcon icon = Add<FramedIcon>(name, parent);
+		icon.icon = Add<Image>("icon", icon.transform);
+		icon.equipmentFrame = Add<Image>("equipmentFrame", icon.transform);
+		icon.text = Add<TextMeshProUGUI>("text", icon.transform);
+		icon.textb = Add<TextMeshProUGUI>("textb", icon.transform);
+		if (button)
+			icon.gameObject.AddComponent<Button>();
+		return icon;
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.

@@ -645,6 +645,11 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
         RemoveHero();
         heroSwipe.gameObject.SetActive(false);
 
+        if (heroesManager.GetCurrentHero() == null)
+        {
+            // Opened before a hero was chosen: the first one in the hero bar.
+            heroesManager.SetCurrentHero(heroesManager.ListSortedByLevel()[0]);
+        }
         heroData = heroesManager.GetCurrentHero();
         equippedItems = playerData.GetHeroItems(heroData.id, itemsManager);
 

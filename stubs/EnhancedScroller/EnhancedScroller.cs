@@ -1,6 +1,6 @@
 // Stand-in for the EnhancedScroller UI-list asset (EnhancedUI.EnhancedScroller): a small working
 // list. ReloadData asks the delegate for the number of cells and for each cell's view, which it
-// makes (or reuses) from the prefab the delegate names, as children of the list, laid out top to
+// makes (or reuses) from the prefab the delegate names, as children of the list named "Cell <n>", laid out top to
 // bottom by the sizes the delegate gives. Nothing is drawn; every cell is built, not only those
 // on screen.
 using System.Collections.Generic;
@@ -49,6 +49,7 @@ namespace EnhancedUI.EnhancedScroller
 				{
 					continue;
 				}
+				cell.name = "Cell " + cells.Count;
 				cell.transform.SetSiblingIndex(cells.Count);
 				cell.transform.localPosition = new Vector3(0.0f, -offset, 0.0f);
 				offset += Delegate.GetCellViewSize(this, i);
