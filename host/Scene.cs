@@ -186,6 +186,12 @@ public static class Scene
 	static void Profile(HeroProfile profile)
 	{
 		Transform t = profile.transform;
+		Engine.None(profile, "currentItem", "heroData", "battleCharacter", "currentSlot");
+		ItemComparison comparison = profile.itemComparison = Add<ItemComparison>("itemComparison", t);
+		Engine.None(comparison, "slot");
+		comparison.current = Compared("current", comparison.transform);
+		comparison.current.current = true;
+		comparison.next = Compared("next", comparison.transform);
 		profile.HeroParticles = Add<Animator>("HeroParticles", t).gameObject;
 		profile.heroSwipe = Add<HeroRotator>("heroSwipe", t);
 		profile.heroSwipe.gameObject.AddComponent<UIFader>();
@@ -242,6 +248,17 @@ public static class Scene
 		HeroSkillPanel skill = Prefab<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
 		skills.itemPrefab = skill.gameObject;
+	}
+
+	// One side of the item comparison: the item (none until one is shown), its equip and upgrade buttons.
+	static ComparisonItem Compared(string name, Transform parent)
+	{
+		ComparisonItem side = Add<ComparisonItem>(name, parent);
+		Engine.None(side, "item");
+		side.framedIcon = Icon("framedIcon", side.transform, false);
+		side.equipButtonContainer = Obj("equipButtonContainer", side.transform);
+		side.equipButton = Add<Button>("equipButton", side.equipButtonContainer.transform);
+		return side;
 	}
 
 	// An item's icon, frame and texts; in a list, tapped through its own Button.
