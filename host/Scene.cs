@@ -258,6 +258,8 @@ public static class Scene
 		side.framedIcon = Icon("framedIcon", side.transform, false);
 		side.equipButtonContainer = Obj("equipButtonContainer", side.transform);
 		side.equipButton = Add<Button>("equipButton", side.equipButtonContainer.transform);
+		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
+		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
 		return side;
 	}
 

@@ -1507,6 +1507,12 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
             {
                 if (onSlot != null)
                 {
+                    // The partner's own item (a shield beside the new two-hander) goes back to the
+                    // list first; the replaced item, if it was two-handed too, is back already.
+                    if (ItemInSlot(onSlot) != currentItem)
+                    {
+                        UnequipItemInSlot(onSlot, itemIndex);
+                    }
                     // The nested call saves on its own, so this call skips a second save.
                     EquipItemInSlot(icon, item, onSlot, false);
                     saveDelayed = false;

@@ -28,4 +28,59 @@ public class HeroProfileTests
 		Assert.True(Host.Tap(Profile + "tabs/itemsTab"));
 		Assert.True(profile.itemsContent.activeSelf);
 	}
+
+	// An item in the bag, as loot leaves it.
+	static Item Loot(string stub)
+	{
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		Item item = items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, stub));
+		Assert.True(items.AddUnusedItem(item));
+		return item;
+	}
+
+	static IdleNumber Strength(HeroProfile profile)
+	{
+		return profile.battleCharacter.data.FullStrength(profile.battleCharacter, new System.Collections.Generic.List<StatusEffectPhase>());
+	}
+
+	static HeroProfile OpenProfile()
+	{
+		Assert.True(Host.Tap("Top Bar/heroesButton"));
+		Host.Wait(2f);
+		return HostGame.Get<HeroProfile>("Hero Profile");
+	}
+
+	[Fact]
+	public void EquipATwoHanderTakesBothHandsAndUnequipGivesThemBack()
+	{
+		HostGame.Start();
+		Item great = Loot("Sword_Great,Epic,5,0");
+		HeroProfile profile = OpenProfile();
+		Item sword = profile.equippedItems[0];
+		Item shield = profile.equippedItems[1];
+		IdleNumber strength = Strength(profile);
+
+		Assert.True(Host.Tap(Profile + "slots/Weapon"));
+		Assert.Equal(new[] { great }, profile.filteredItems);
+		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item00"));
+		Assert.Equal(sword, profile.itemComparison.current.item);
+		Assert.Equal(great, profile.itemComparison.next.item);
+		Assert.True(Host.Tap(Profile + "itemComparison/next/equipButtonContainer/equipButton"));
+		Host.Wait(0.5f);
+		Assert.Equal(great, profile.equippedItems[0]);
+		Assert.Equal(great, profile.equippedItems[1]);
+		Assert.Contains(sword, profile.filteredItems);
+		Assert.Contains(shield, profile.filteredItems);
+		Assert.True(Strength(profile) > strength);
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		Assert.Equal(great.data, player.GetHeroItems(profile.heroData.id, HostGame.Get<ItemsManager>("ItemsManager"))[1].data);
+
+		// The old sword back in the right hand: the two-hander leaves both, the off-hand stays empty.
+		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item0" + profile.filteredItems.IndexOf(sword)));
+		Assert.True(Host.Tap(Profile + "itemComparison/next/equipButtonContainer/equipButton"));
+		Host.Wait(0.5f);
+		Assert.Equal(sword, profile.equippedItems[0]);
+		Assert.Null(profile.equippedItems[1]);
+		Assert.Contains(great, profile.filteredItems);
+	}
 }
