@@ -83,4 +83,45 @@ public class HeroProfileTests
 		Assert.Null(profile.equippedItems[1]);
 		Assert.Contains(great, profile.filteredItems);
 	}
+
+	[Fact]
+	public void UpgradeAnItemWithGoldUntilTheGoldRunsShort()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		player.UnlockFeature("EquipUpgrade");
+		HeroProfile profile = OpenProfile();
+		Item sword = profile.equippedItems[0];
+		IdleNumber cost = sword.UpgradeCost();
+		IdleNumber gold = player.GetGold();
+		IdleNumber damage = sword.damage;
+		Assert.True(Host.Tap(Profile + "slots/Weapon"));
+		Assert.True(Host.Tap(Profile + "itemComparison/current/upgradeButton"));
+		Assert.Equal(2, (int)sword.level);
+		Assert.True(sword.damage > damage);
+		Assert.Equal(gold - cost, player.GetGold());
+
+		player.SetGold(sword.UpgradeCost() - 1);
+		Assert.True(Host.Tap(Profile + "tabs/itemsClose"));
+		Assert.True(Host.Tap(Profile + "slots/Weapon"));
+		Assert.False(Host.Tap(Profile + "itemComparison/current/upgradeButton"));
+		Assert.Equal(2, (int)sword.level);
+	}
+
+	[Fact]
+	public void FragmentsRaiseTheHeroRarity()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		player.UnlockFeature("UpgradeHeroesRarity");
+		HeroProfile profile = OpenProfile();
+		string id = profile.heroData.id;
+		Assert.False(Host.Tap(Profile + "rarityNextButton"));
+		player.SetHeroFragments(id, 90);
+		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell 1/icon"));
+		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell " + HostGame.Get<HeroProfileButtons>("Hero Profile/heroButtons").heroesManager.ListSortedByLevel().FindIndex(h => h.id == id) + "/icon"));
+		Assert.True(Host.Tap(Profile + "rarityNextButton"));
+		Assert.Equal(ItemsManager.Rarity.Epic, player.HeroRarity(id));
+		Assert.Equal(10, (int)player.Hero(id).fragments);
+	}
 }
