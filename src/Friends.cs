@@ -57,7 +57,8 @@ public class Friends : MonoBehaviour
 
 	public int GetNumGiftsWaiting()
 	{
-		return playerData.GetGiftableHeroes().Count;
+		List<string> gifts = playerData.GetGiftableHeroes();
+		return gifts == null ? 0 : gifts.Count;
 	}
 
 	public int NumberOfFriendsActiveInLastDay()
