@@ -112,7 +112,8 @@ public static class Scene
 				f.SetValue(map, MissionButton(f.Name));
 		AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
-		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
+		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
+		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
 		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
@@ -121,7 +122,7 @@ public static class Scene
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
-		AddScreen<Shop>("Shop Screen", "shop");
+		chestsScreen.shopScreen = AddScreen<Shop>("Shop Screen", "shop").GetComponent<FrontendScreen>();
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -248,6 +249,22 @@ public static class Scene
 		HeroSkillPanel skill = Prefab<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
 		skills.itemPrefab = skill.gameObject;
+	}
+
+	// The chests screen's ten reward icons with their frames, and its progress bar.
+	static Chests ChestsScreen(Chests chests)
+	{
+		chests.framedIcons = new List<FramedIcon>();
+		chests.fancyFrames = new List<Image>();
+		Transform rewards = Obj("rewards", chests.transform).transform;
+		for (int i = 0; i < 10; i++)
+		{
+			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
+			chests.fancyFrames.Add(Add<Image>("fancyFrame" + i, rewards));
+		}
+		chests.chestXpBar = Add<UIBar>("chestXpBar", chests.transform);
+		chests.chestXpBar.bar = (RectTransform)Obj("bar", chests.chestXpBar.transform).transform;
+		return chests;
 	}
 
 	// One side of the item comparison: the item (none until one is shown), its equip and upgrade buttons.

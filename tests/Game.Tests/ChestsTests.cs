@@ -1,0 +1,28 @@
+using Xunit;
+
+public class ChestsTests
+{
+	[Fact]
+	public void ChestsOpenForGemsAndRefuseWhenShort()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		player.UnlockFeature("Chests");
+		player.AddGems(100);
+		// The menu shows the unlock when it is shown again.
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
+		int used = items.InventorySpaceUsed();
+		Assert.True(Host.Tap("Chests/buyTenButton"));
+		Assert.Equal(10, (int)player.GetGems());
+		Assert.True(items.InventorySpaceUsed() > used);
+
+		used = items.InventorySpaceUsed();
+		Assert.True(Host.Tap("Chests/buyTenButton"));
+		Assert.Equal(10, (int)player.GetGems());
+		Assert.Equal(used, items.InventorySpaceUsed());
+		Assert.NotNull(UnityEngine.GameObject.Find("Shop Screen"));
+	}
+}
