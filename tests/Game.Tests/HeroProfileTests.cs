@@ -16,7 +16,7 @@ public class HeroProfileTests
 		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell 1/icon"));
 		Host.Wait(1f);
 		Assert.NotEqual(first, profile.heroData);
-		Assert.Contains(profile.heroData.heroName, Host.Show());
+		Assert.Equal(profile.heroData.heroName, profile.heroNameText.text);
 
 		Assert.True(Host.Tap(Profile + "tabs/statsTab"));
 		Assert.Contains("Stat intelligence: 14", profile.statsContent.statsText.text);
