@@ -10,7 +10,7 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
-	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
+	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();

@@ -2134,8 +2134,13 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
 
     void EvolveNow(int gemCost)
     {
-        // Gems are removed after DoEvolve has run.
+        // Gems are removed after DoEvolve has run, and only when the hero evolved.
+        int evolution = playerData.HeroEvolution(heroData.id);
         DoEvolve(false);
+        if (playerData.HeroEvolution(heroData.id) == evolution)
+        {
+            return;
+        }
         if (heroData != null)
         {
             playerData.RemoveGems(gemCost, "Evolve " + heroData.heroName);

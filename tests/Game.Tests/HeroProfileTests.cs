@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -123,5 +124,39 @@ public class HeroProfileTests
 		Assert.True(Host.Tap(Profile + "rarityNextButton"));
 		Assert.Equal(ItemsManager.Rarity.Epic, player.HeroRarity(id));
 		Assert.Equal(10, (int)player.Hero(id).fragments);
+	}
+
+	// Sir Knight at level 10 in full gear with 50 gems: the profile offers Evolve Now (level and gear), the rule also
+	// asks for 10 stars.
+	[Fact]
+	public void EvolveIsRefusedWithoutStarsKeepingTheGemsThenEvolvesForGems()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		const string id = "C024_KnightErrant_SirKnight";
+		MelneroPlayerHeroData hero = player.Hero(id);
+		hero.level = 10;
+		player.SetHeroData(hero);
+		List<Item> gear = player.GetHeroItems(id, items);
+		gear.RemoveAll(i => i == null);
+		foreach (string piece in new[] { "Chest_Leather", "Legs_Leather", "Ring_Copper" })
+			gear.Add(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, piece)));
+		player.SetHeroItems(id, gear);
+		player.AddGems(50);
+		player.SetStars(5);
+		HeroProfile profile = OpenProfile();
+
+		Assert.True(Host.Tap(Profile + "tabs/evolutionTab"));
+		Assert.True(Host.Tap(Profile + "evolutionContent/evolveNowButton"));
+		Assert.Equal(1, player.HeroEvolution(id));
+		Assert.Equal(50, (int)player.GetGems());
+
+		player.SetStars(10);
+		Assert.True(Host.Tap(Profile + "tabs/evolutionTab"));
+		Assert.True(Host.Tap(Profile + "evolutionContent/evolveNowButton"));
+		Assert.Equal(2, player.HeroEvolution(id));
+		Assert.Equal(0, (int)player.GetGems());
+		Assert.Equal(0, (int)player.GetStars());
 	}
 }
