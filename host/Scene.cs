@@ -224,6 +224,17 @@ public static class Scene
 			potion.button = potion.gameObject.AddComponent<Button>();
 			profile.potions.Add(potion);
 		}
+		PotionSelector selector = profile.potionPopup = Add<PotionSelector>("potionPopup", t);
+		selector.container = Obj("container", selector.transform);
+		selector.closeButton = Add<Button>("closeButton", selector.container.transform);
+		foreach (ItemsManager.PotionSize size in new[] { ItemsManager.PotionSize.Small, ItemsManager.PotionSize.Medium, ItemsManager.PotionSize.Large })
+		{
+			FramedIcon icon = Icon(size.ToString(), selector.container.transform, true);
+			selector.potions.Add(icon);
+			selector.potionButtons.Add(icon.GetComponent<Button>());
+			selector.potionLabels.Add(Add<TextMeshProUGUI>("label", icon.transform));
+			selector.potionSizes.Add(size);
+		}
 		profile.feed = Add<ProfilePotion>("feed", potions);
 		profile.feed.button = profile.feed.gameObject.AddComponent<Button>();
 		HeroProfileEvolutionPanel evolution = Add<HeroProfileEvolutionPanel>("evolutionContent", t);

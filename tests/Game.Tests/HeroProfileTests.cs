@@ -159,4 +159,23 @@ public class HeroProfileTests
 		Assert.Equal(0, (int)player.GetGems());
 		Assert.Equal(0, (int)player.GetStars());
 	}
+
+	[Fact]
+	public void AnXPPotionStartsFromTheProfileAndRunsOut()
+	{
+		HostGame.Start();
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Potion_XP_Small,2"))));
+		HeroProfile profile = OpenProfile();
+		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
+		Assert.True(Host.Tap(Profile + "potionPopup/container/Small"));
+		CharacterPotion potion = profile.battleCharacter.GetPotions().Find(p => p.type == ItemsManager.PotionType.XP);
+		Assert.NotNull(potion);
+		Assert.Equal(1, items.NumPotionsOfType(ItemsManager.PotionType.XP));
+		Assert.False(Host.Tap(Profile + "potionButtons/XPPotion"));
+
+		Host.Wait(3601f);
+		Assert.DoesNotContain(profile.battleCharacter.GetPotions(), p => p.type == ItemsManager.PotionType.XP && p.lifetime > 0);
+		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
+	}
 }
