@@ -25,4 +25,28 @@ public class ChestsTests
 		Assert.Equal(used, items.InventorySpaceUsed());
 		Assert.NotNull(UnityEngine.GameObject.Find("Shop Screen"));
 	}
+
+	[Fact]
+	public void AFullBagWarnsAndBuysSlotsForGems()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		player.UnlockFeature("Chests");
+		player.AddGems(100);
+		while (!items.InventoryFull())
+			Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, "Helm_Leather"))));
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
+		int slots = player.GetInventorySlots();
+
+		Assert.True(Host.Tap("Chests/buyTenButton"));
+		Assert.NotNull(UnityEngine.GameObject.Find("Chests/fullWarning"));
+		Assert.Equal(100, (int)player.GetGems());
+		Assert.True(Host.Tap("Chests/fullWarning/upgradeButton"));
+		Assert.Equal(slots + 10, player.GetInventorySlots());
+		Assert.Equal(50, (int)player.GetGems());
+		Assert.Null(UnityEngine.GameObject.Find("Chests/fullWarning"));
+	}
 }
