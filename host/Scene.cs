@@ -262,7 +262,7 @@ public static class Scene
 		skills.itemPrefab = skill.gameObject;
 	}
 
-	// The chests screen's ten reward icons with their frames, its full-bag warning and its progress bar.
+	// The chests screen's chest, its ten reward icons with their frames, its full-bag warning and its progress bar.
 	static Chests ChestsScreen(Chests chests)
 	{
 		chests.framedIcons = new List<FramedIcon>();
@@ -273,6 +273,7 @@ public static class Scene
 			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
 			chests.fancyFrames.Add(Add<Image>("fancyFrame" + i, rewards));
 		}
+		chests.chestPrefab = Chest();
 		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
 		chests.fullWarning.upgradeButton = Add<Button>("upgradeButton", chests.fullWarning.transform);
 		chests.fullWarning.closeButton = Add<Button>("closeButton", chests.fullWarning.transform);

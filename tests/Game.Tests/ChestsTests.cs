@@ -3,7 +3,7 @@ using Xunit;
 public class ChestsTests
 {
 	[Fact]
-	public void ChestsOpenForGemsAndRefuseWhenShort()
+	public void ChestsOpenFreeOnTheirTimerAndForGemsAndRefuseWhenShort()
 	{
 		HostGame.Start();
 		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
@@ -14,7 +14,18 @@ public class ChestsTests
 		Assert.True(Host.Tap("Top Bar/achievementsButton"));
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
+		Chests chests = HostGame.Get<Chests>("Chests");
 		int used = items.InventorySpaceUsed();
+		Assert.True(chests.freeIsActive);
+		Assert.True(Host.Tap("Chests/buyOneButton"));
+		Assert.Equal(100, (int)player.GetGems());
+		// The first free chest holds an XP or damage potion.
+		Assert.Equal(1, items.NumPotionsOfType(ItemsManager.PotionType.XP) + items.NumPotionsOfType(ItemsManager.PotionType.Damage));
+		Assert.False(chests.freeIsActive);
+		Host.Wait(4 * 3600 + 60);
+		Assert.True(chests.freeIsActive);
+
+		used = items.InventorySpaceUsed();
 		Assert.True(Host.Tap("Chests/buyTenButton"));
 		Assert.Equal(10, (int)player.GetGems());
 		Assert.True(items.InventorySpaceUsed() > used);
