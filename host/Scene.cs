@@ -114,7 +114,7 @@ public static class Scene
 		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
 		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
 		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
-		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
+		FrontendScreen relics = RelicsScreen(AddScreen<Relics>("Relics", "relics")).GetComponent<FrontendScreen>();
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
 		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
 		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
@@ -260,6 +260,33 @@ public static class Scene
 		HeroSkillPanel skill = Prefab<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
 		skills.itemPrefab = skill.gameObject;
+	}
+
+	// The relics screen: an allocation a relic effect in the effects' order with its - and + buttons, the list of relic
+	// items and the panel that activates relics for gems.
+	static Relics RelicsScreen(Relics relics)
+	{
+		foreach (RelicsManager.RelicEffect effect in new[] { RelicsManager.RelicEffect.SPBoost, RelicsManager.RelicEffect.Gold,
+			RelicsManager.RelicEffect.SkillBoost, RelicsManager.RelicEffect.Hero })
+		{
+			RelicAllocation allocation = Add<RelicAllocation>(effect.ToString(), relics.transform);
+			allocation.type = effect;
+			allocation.minusButton = Add<HoldButton>("minusButton", allocation.transform);
+			allocation.plusButton = Add<HoldButton>("plusButton", allocation.transform);
+			relics.relicAllocations.Add(allocation);
+		}
+		relics.itemsList = Add<ScrollingList>("itemsList", relics.transform);
+		relics.itemsList.container = (RectTransform)Obj("container", relics.itemsList.transform).transform;
+		relics.itemsList.slots.Add((RectTransform)Obj("slot", relics.itemsList.transform).transform);
+		RelicItem item = Prefab<RelicItem>("Relic Item");
+		item.button = item.gameObject.AddComponent<Button>();
+		relics.itemsList.itemPrefab = item.gameObject;
+		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
+		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
+		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.plusButton = Add<Button>("plusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.gameObject.SetActive(false);
+		return relics;
 	}
 
 	// The chests screen's chest, its ten reward icons with their frames, its full-bag warning and its progress bar.
