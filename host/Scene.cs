@@ -57,7 +57,7 @@ public static class Scene
 			"legacyParser", "Legacy");
 		items.chestPrefabs.Add(Chest());
 		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch",
-			"C001_Warrior_Brute", "C002_Archer_Sylva", "N001_Santa" })
+			"C001_Warrior_Brute", "C002_Archer_Sylva", "N001_Santa", "E001_Egg" })
 			Engine.Prefab(Character(hero), hero);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");

@@ -178,4 +178,27 @@ public class HeroProfileTests
 		Assert.DoesNotContain(profile.battleCharacter.GetPotions(), p => p.type == ItemsManager.PotionType.XP && p.lifetime > 0);
 		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
 	}
+
+	// The egg hatches into Twitch, who lacks one fragment of the 20 he needs.
+	[Fact]
+	public void FeedingTheEggGivesTwitchAFragmentAndHatchesHim()
+	{
+		HostGame.Start();
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		HeroesManager heroes = HostGame.Get<HeroesManager>("HeroesManager");
+		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Carrot,2"))));
+		heroes.AddHeroFragment("C004_GoblinWarrior_Twitch", 19);
+		HeroProfile profile = OpenProfile();
+		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell " + heroes.ListSortedByLevel().FindIndex(h => h.id == "E001_Egg") + "/icon"));
+		Host.Wait(1f);
+		Assert.True(profile.IsHatchable());
+
+		Assert.True(Host.Tap(Profile + "potionButtons/feed"));
+		Assert.Equal(1, items.NumPotionsOfType(ItemsManager.PotionType.Carrot));
+		Assert.Equal(20, (int)heroes.HeroFromId("C004_GoblinWarrior_Twitch").fragmentCount);
+		Assert.False(heroes.HeroFromId("C004_GoblinWarrior_Twitch").unlocked);
+		Host.Wait(8f);
+		Assert.True(heroes.HeroFromId("C004_GoblinWarrior_Twitch").unlocked);
+		Assert.Equal("C004_GoblinWarrior_Twitch", profile.heroData.id);
+	}
 }
