@@ -86,11 +86,33 @@ public static class Scene
 		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
-		Add<ThemesManager>("ThemesManager");
+		Themes(Add<ThemesManager>("ThemesManager"));
 		Add<AchievementsManager>("AchievementsManager");
 		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
+	}
+
+	// A battle theme, with its map's look, for each theme the campaigns and missions name; one for PvP.
+	static void Themes(ThemesManager manager)
+	{
+		foreach (string sheet in new[] { "Campaigns", "Missions" })
+		{
+			foreach (Dictionary<string, string> row in TSVParser.Parse(Resources.Load<TextAsset>(sheet).text))
+			{
+				string name = TSVParser.SafelyGetDataString(row, "Theme");
+				if (name.Length > 0 && manager.GetTheme(name) == null)
+					manager.themes.Add(AddTheme(manager.transform, name));
+			}
+		}
+		manager.pvpTheme = AddTheme(manager.transform, "PvP");
+	}
+
+	static Theme AddTheme(Transform parent, string name)
+	{
+		Theme theme = Add<Theme>(name, parent);
+		theme.map = Add<MapTheme>("map", theme.transform);
+		return theme;
 	}
 
 	static void Screens()
@@ -105,7 +127,7 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
-		AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.nextScreen = AddScreen<MissionInfo>("Mission Info", "missioninfo").GetComponent<FrontendScreen>();
 		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
