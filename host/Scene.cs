@@ -93,7 +93,7 @@ public static class Scene
 		Obj("ObjectPrefabs");
 	}
 
-	// A battle theme, with its map's look, for each theme the campaigns and missions name; one for PvP.
+	// A battle theme, with its map's look and blank scenery for each layer, for each theme the campaigns and missions name; one for PvP.
 	static void Themes(ThemesManager manager)
 	{
 		foreach (string sheet in new[] { "Campaigns", "Missions" })
@@ -112,6 +112,9 @@ public static class Scene
 	{
 		Theme theme = Add<Theme>(name, parent);
 		theme.map = Add<MapTheme>("map", theme.transform);
+		GameObject art = Engine.Prefab(new GameObject(name + " Scenery"));
+		foreach (List<GameObject> layer in new[] { theme.prefabGround, theme.prefabHills, theme.prefabMountains, theme.prefabMountainsBack, theme.prefabSky })
+			layer.Add(art);
 		return theme;
 	}
 
@@ -173,10 +176,18 @@ public static class Scene
 	static void BattleScene()
 	{
 		Battle battle = Add<Battle>("Battle");
+		SpawnPoints spawn = Add<SpawnPoints>("spawnPoints", battle.transform);
+		for (int i = 0; i < 6; i++)
+		{
+			spawn.left.Add(Obj("Left " + (i + 1), spawn.transform).transform);
+			spawn.right.Add(Obj("Right " + (i + 1), spawn.transform).transform);
+		}
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
+		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
+			tiles.Add(Obj("Tile", scene.transform));
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
@@ -191,7 +202,20 @@ public static class Scene
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
+		UISkills skills = Add<UISkills>("skills", ui.transform);
+		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		{
+			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
+			for (int i = 0; i < 6; i++)
+			{
+				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
+				HoldButton(skill.transform, "infoButton");
+				container.list.Add(skill);
+			}
+		}
 		UIParty party = Add<UIParty>("Party", ui.transform);
+		HoldButton(party.transform, "vipInfoButton");
+		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
 		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
@@ -279,6 +303,11 @@ public static class Scene
 			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
 			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
 		}
+	}
+
+	static void HoldButton(Transform parent, string name)
+	{
+		Add<Button>(name, parent).gameObject.AddComponent<HoldButton>();
 	}
 
 	static GameObject Obj(string name, Transform parent = null)

@@ -515,8 +515,7 @@ namespace UnityEngine
 		}
 
 		// In the field's own object and its children, then its whole hierarchy, then the scene: the object named like
-		// the field, else the only one of the type (a GameObject field wants the name); else the nearest parent of the
-		// type. A field never binds to its own component, nor to a blank made for another field. Fields the
+		// the field, else the only one of the type (a GameObject field wants the name). A field never binds to its own component, nor to a blank made for another field. Fields the
 		// editor can't set ([HideInInspector]) and those the host leaves at None stay null.
 		static Object Match(Component c, string fieldName, Type type)
 		{
@@ -535,9 +534,11 @@ namespace UnityEngine
 				if (found != null)
 					return found;
 			}
-			for (Transform t = c.transform.parentT; t != null && type != typeof(GameObject); t = t.parentT)
-				if (t.gameObject.GetComponent(type) is Component parent)
-					return parent;
+			// A blank's field of a type above it (a cycle of types) takes the nearest one, rather than a blank again.
+			if (blanks.Contains(c.gameObject) && type != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(type))
+				for (Transform t = c.transform.parentT; t != null; t = t.parentT)
+					if (t.gameObject.GetComponent(type) is Component parent)
+						return parent;
 			return null;
 		}
 
