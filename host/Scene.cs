@@ -218,7 +218,20 @@ public static class Scene
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
+		Add<Button>("menuButton", ui.transform);
+		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
+		Transform menuPanel = Obj("menuPanel", menu.transform).transform;
+		Toggles(menuPanel, "hideSkillsToggle", "soundToggle", "musicToggle");
+		foreach (string name in new[] { "abortMissionButton", "exitMissionButton", "returnButton" })
+			Add<Button>(name, menuPanel);
+		menuPanel.gameObject.SetActive(false);
+		Transform panel = Obj("panel", Add<MissionRewards>("rewards", menu.transform).transform).transform;
+		foreach (string name in new[] { "repeatButton", "nextButton", "exitButton", "quickButton" })
+			Add<Button>(name, panel);
+		panel.gameObject.SetActive(false);
+		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
+			Obj(name, menu.transform).SetActive(false);
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
