@@ -368,9 +368,13 @@ public class SaveManager : MonoBehaviour
 				string entityId = entity.TryGetProperty("entityId", out JsonElement idElement) ? idElement.GetString() : remoteEntities[key].Key;
 				int version = entity.TryGetProperty("version", out JsonElement versionElement) ? versionElement.GetInt32() : remoteEntities[key].Value + 1;
 				remoteEntities[key] = new KeyValuePair<string, int>(entityId, version);
-				if (--remaining == 0 && !failed && onComplete != null)
+				if (--remaining == 0 && !failed)
 				{
-					onComplete();
+					OurLog.Log("SaveManager uploaded " + entityType + ": " + dirty.Count + " segments");
+					if (onComplete != null)
+					{
+						onComplete();
+					}
 				}
 			};
 			BrainCloud.FailureCallback failure = (status, reasonCode, message, cbObject) =>
@@ -439,7 +443,7 @@ public class SaveManager : MonoBehaviour
 				}
 				return;
 			}
-			DownloadSaveData(PlayerData.DataMode.Online, null, (PlayerSaveData remoteData) =>
+			DownloadSaveData(PlayerData.DataMode.Online, null, null, (PlayerSaveData remoteData) =>
 			{
 				if (remoteData != null)
 				{
@@ -466,7 +470,7 @@ public class SaveManager : MonoBehaviour
 			getOnlineData();
 			return;
 		}
-		DownloadSaveData(PlayerData.DataMode.Offline, null, (PlayerSaveData remoteData) =>
+		DownloadSaveData(PlayerData.DataMode.Offline, null, null, (PlayerSaveData remoteData) =>
 		{
 			PlayerSaveData localData = playerData.GetSaveData(PlayerData.DataMode.Offline);
 			if (remoteData != null && !allowConflict && remoteData.saveTimeStamp > localData.saveTimeStamp)
@@ -499,19 +503,12 @@ public class SaveManager : MonoBehaviour
 	/// </summary>
 	public void GetArenaPlayerData(string profileId, List<string> segmentNames, Action<PlayerSaveData> onComplete, Action<int> onFailed)
 	{
-		DownloadSaveData(PlayerData.DataMode.Online, profileId, (PlayerSaveData remoteData) =>
+		DownloadSaveData(PlayerData.DataMode.Online, profileId, segmentNames, (PlayerSaveData remoteData) =>
 		{
 			if (remoteData == null)
 			{
 				onFailed(0);
 				return;
-			}
-			foreach (string segmentName in remoteData.haveSegments.Keys)
-			{
-				if (!segmentNames.Contains(segmentName))
-				{
-					OurLog.LogWarning("GetArenaPlayerData: unexpected segment " + segmentName);
-				}
 			}
 			onComplete(remoteData);
 		}, (int error, string message) => onFailed(error));
@@ -523,7 +520,7 @@ public class SaveManager : MonoBehaviour
 		{
 			onProgress();
 		}
-		BrainCloudWrapper.GetBC().GetPlayerStateService().ReadUserState((response, cbObject) =>
+		BrainCloudWrapper.GetBC().GetPlayerStateService().ReadPlayerState((response, cbObject) =>
 		{
 			onComplete(response);
 		}, (status, reasonCode, message, cbObject) =>
@@ -533,10 +530,11 @@ public class SaveManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The save of one mode from its segment entities: the player's own (profileId null), or
-	/// another player's shared ones. Null when the server holds none.
+	/// The save of one mode from its segment entities (only the named segments, if given): the
+	/// player's own (profileId null), or another player's shared ones. Null when the server holds
+	/// none.
 	/// </summary>
-	void DownloadSaveData(PlayerData.DataMode mode, string profileId, Action<PlayerSaveData> onComplete, Action<int, string> onFailed)
+	void DownloadSaveData(PlayerData.DataMode mode, string profileId, List<string> segmentNames, Action<PlayerSaveData> onComplete, Action<int, string> onFailed)
 	{
 		string entityType = EntityType(mode);
 		BrainCloud.SuccessCallback success = (response, cbObject) =>
@@ -550,6 +548,10 @@ public class SaveManager : MonoBehaviour
 				}
 				JsonElement data = entity.GetProperty("data");
 				string segmentName = data.GetProperty("segment").GetString();
+				if (segmentNames != null && !segmentNames.Contains(segmentName))
+				{
+					continue;
+				}
 				if (saveData == null)
 				{
 					saveData = new PlayerSaveData();
@@ -568,6 +570,7 @@ public class SaveManager : MonoBehaviour
 			{
 				playerData.VerifySaveData(ref saveData, PlayerData.DataMode.Defender);
 			}
+			OurLog.Log("SaveManager downloaded " + entityType + ": " + (saveData == null ? "none" : saveData.haveSegments.Count + " segments"));
 			onComplete(saveData);
 		};
 		BrainCloud.FailureCallback failure = (status, reasonCode, message, cbObject) =>
@@ -581,7 +584,7 @@ public class SaveManager : MonoBehaviour
 		}
 		else
 		{
-			BrainCloudWrapper.GetBC().GetEntityService().GetSharedEntitiesForProfileId(profileId, success, failure, null);
+			BrainCloudWrapper.GetBC().GetEntityService().GetSharedEntitiesForPlayerId(profileId, success, failure, null);
 		}
 	}
 
