@@ -24,7 +24,10 @@ public static class Host
 			switch (words[0])
 			{
 				case "tap": Console.WriteLine(Tap(argument) ? "tapped " + argument : "no button at " + argument); break;
-				case "wait": Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
+				case "wait":
+					if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+						Wait(seconds);
+					break;
 				case "show": Console.Write(Show()); break;
 				case "quit": return;
 				case "": break;

@@ -15,7 +15,7 @@ public static class Scene
 	public static List<Canvas> canvases = new List<Canvas>();
 
 	// Adds the objects and prefabs; the caller then runs Engine.Load().
-	public static FrontendNavigation Build()
+	public static void Build()
 	{
 		canvases.Clear();
 		Managers();
@@ -33,7 +33,6 @@ public static class Scene
 		MenuButton(bar, "achievementsButton", frontend.ScreenWithTag("achievements"));
 		MenuButton(bar, "shopButton", frontend.ScreenWithTag("shop"));
 		BattleScene();
-		return frontend;
 	}
 
 	static void Managers()
@@ -53,7 +52,7 @@ public static class Scene
 			"crusadeLootParser", "CrusadeLoot", "crusadeBigLootParser", "CrusadeBigLoot", "chestsLootParser", "ChestLoot",
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
-		items.chestPrefabs.Add(Chest());
+		items.chestPrefabs.Add(Prefab<Animation>("Chest").gameObject);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
@@ -336,11 +335,9 @@ public static class Scene
 		return Obj(name, parent).AddComponent<T>();
 	}
 
-	static TSVParser Sheet(GameObject go, string tsvName)
+	static void Sheet(GameObject go, string tsvName)
 	{
-		TSVParser parser = go.AddComponent<TSVParser>();
-		parser.tsvName = tsvName;
-		return parser;
+		go.AddComponent<TSVParser>().tsvName = tsvName;
 	}
 
 	// Parsers on children named like the owner's fields: field, sheet, field, sheet, ...
@@ -378,10 +375,5 @@ public static class Scene
 		Add<Image>("icon", day.transform);
 		Add<TextMeshProUGUI>("number", day.transform);
 		return Engine.Prefab(day);
-	}
-
-	static GameObject Chest()
-	{
-		return Prefab<Animation>("Chest").gameObject;
 	}
 }

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	[Fact]
+	public void StartReachesTheMainMenuAndAMenuButtonOpensItsScreen()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory().FullName);
+		Engine.Reset();
+		Scene.Build();
+		Engine.Load();
+		Host.Wait(1f);
+
+		string shown = Host.Show();
+		Assert.Contains("[mainmenu]", shown);
+		Assert.Contains("goldText: " + DataManager.Instance.playerData.GetGold().ToRoundedString(), shown);
+		Assert.Contains("gemsText: " + DataManager.Instance.playerData.GetGems().ToRoundedString(), shown);
+		Assert.Contains("tap Main Menu/menuButtons/battleButton", shown);
+
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
+		Assert.Contains("[campaign]", Host.Show());
+	}
+}
