@@ -1,6 +1,7 @@
 // Builds the game's scene in code, as the editor holds it: the managers and their data sheets, the
 // objects the code finds by name, the screens with their tags, the lists and values set in the
-// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load.
+// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load, but
+// those the game fills as it runs, which the editor leaves at None.
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
@@ -44,6 +45,7 @@ public static class Scene
 		player.initialHeroEvolution = 1;
 		Add<SaveManager>("SaveManager");
 		HeroesManager heroes = Add<HeroesManager>("HeroesManager");
+		Engine.None(heroes, "currentHero");
 		Sheet(heroes.gameObject, "Heroes");
 		Sheets(heroes, "statsParser", "HeroStats", "attackTimesParser", "AttackTimes");
 		ItemsManager items = Add<ItemsManager>("ItemsManager");
@@ -56,7 +58,9 @@ public static class Scene
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
-		Sheets(Add<MissionsManager>("MissionsManager"), "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
+		MissionsManager missions = Add<MissionsManager>("MissionsManager");
+		Engine.None(missions, "currentMission", "nextMission");
+		Sheets(missions, "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
 			"campaignsParser", "Campaigns");
 		EnemiesManager enemies = Add<EnemiesManager>("EnemiesManager");
 		Sheet(enemies.gameObject, "Enemies");
@@ -130,7 +134,7 @@ public static class Scene
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
 		map.nextScreen = AddScreen<MissionInfo>("Mission Info", "missioninfo").GetComponent<FrontendScreen>();
-		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
+		Engine.None(AddScreen<HeroProfile>("Hero Profile", "heroprofile"), "currentItem", "heroData", "battleCharacter");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
@@ -190,6 +194,7 @@ public static class Scene
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
+			Engine.None(engagement, "mission", "bossData");
 			engagement.damageNumbersPrefab = Numbers("Damage Numbers");
 			engagement.healNumbersPrefab = Numbers("Heal Numbers");
 			engagement.statusTextPrefab = Numbers("Status Text");
@@ -205,9 +210,11 @@ public static class Scene
 		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
 		{
 			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
+			Engine.None(container, "character");
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
+				Engine.None(skill, "battleSkill", "hero");
 				HoldButton(skill.transform, "infoButton");
 				container.list.Add(skill);
 			}
@@ -216,7 +223,11 @@ public static class Scene
 		HoldButton(party.transform, "vipInfoButton");
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
-			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
+		{
+			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
+			Engine.None(character, "heroData", "battleHero");
+			party.characters.Add(character);
+		}
 		Add<Button>("menuButton", ui.transform);
 		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
 		Transform menuPanel = Obj("menuPanel", menu.transform).transform;
@@ -276,6 +287,7 @@ public static class Scene
 	static MapScroll Map(Transform viewport, string name)
 	{
 		MapScroll map = Add<MapScroll>(name, viewport);
+		Engine.None(map, "campaign");
 		map.gameObject.AddComponent<Animation>();
 		map.line = Add<MapLine>("line", map.transform);
 		map.scenery = Add<MapScenery>("scenery", map.transform);
