@@ -8,7 +8,8 @@ public class StartTests
 	[Fact]
 	public void StartReachesTheMainMenuAndAMenuButtonOpensItsScreen()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory().FullName);
+		string folder = Directory.CreateTempSubdirectory().FullName;
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
 		Engine.Reset();
 		Scene.Build();
 		Engine.Load();
@@ -23,5 +24,7 @@ public class StartTests
 		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
 		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
 		Assert.Contains("[campaign]", Host.Show());
+		Engine.Reset();
+		Directory.Delete(folder, true);
 	}
 }
