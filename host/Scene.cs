@@ -1,6 +1,7 @@
 // Builds the game's scene in code, as the editor holds it: the managers and their data sheets, the
 // objects the code finds by name, the screens with their tags, the lists and values set in the
-// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load.
+// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load, but
+// those the game fills as it runs, which the editor leaves at None.
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
@@ -16,7 +17,7 @@ public static class Scene
 	public static List<Canvas> canvases = new List<Canvas>();
 
 	// Adds the objects and prefabs; the caller then runs Engine.Load().
-	public static FrontendNavigation Build()
+	public static void Build()
 	{
 		canvases.Clear();
 		Managers();
@@ -34,7 +35,6 @@ public static class Scene
 		MenuButton(bar, "achievementsButton", frontend.ScreenWithTag("achievements"));
 		MenuButton(bar, "shopButton", frontend.ScreenWithTag("shop"));
 		BattleScene();
-		return frontend;
 	}
 
 	static void Managers()
@@ -46,23 +46,25 @@ public static class Scene
 		player.initialHeroEvolution = 1;
 		Add<SaveManager>("SaveManager");
 		HeroesManager heroes = Add<HeroesManager>("HeroesManager");
+		Engine.None(heroes, "currentHero");
 		Sheet(heroes.gameObject, "Heroes");
 		Sheets(heroes, "statsParser", "HeroStats", "attackTimesParser", "AttackTimes");
-		Engine.None(heroes, "currentHero");
 		ItemsManager items = Add<ItemsManager>("ItemsManager");
 		Sheet(items.gameObject, "Equipment");
 		Sheets(items, "namesParser", "ItemNames", "attributesParser", "Attributes", "colorsParser", "Colours",
 			"crusadeLootParser", "CrusadeLoot", "crusadeBigLootParser", "CrusadeBigLoot", "chestsLootParser", "ChestLoot",
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
-		items.chestPrefabs.Add(Chest());
+		items.chestPrefabs.Add(Prefab<Animation>("Chest").gameObject);
 		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch",
 			"C001_Warrior_Brute", "C002_Archer_Sylva", "N001_Santa", "E001_Egg" })
 			Engine.Prefab(Character(hero), hero);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
-		Sheets(Add<MissionsManager>("MissionsManager"), "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
+		MissionsManager missions = Add<MissionsManager>("MissionsManager");
+		Engine.None(missions, "currentMission", "nextMission");
+		Sheets(missions, "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
 			"campaignsParser", "Campaigns");
 		EnemiesManager enemies = Add<EnemiesManager>("EnemiesManager");
 		Sheet(enemies.gameObject, "Enemies");
@@ -91,11 +93,36 @@ public static class Scene
 		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
-		Add<ThemesManager>("ThemesManager");
+		Themes(Add<ThemesManager>("ThemesManager"));
 		Add<AchievementsManager>("AchievementsManager");
 		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
+	}
+
+	// A battle theme, with its map's look and blank scenery for each layer, for each theme the campaigns and missions name; one for PvP.
+	static void Themes(ThemesManager manager)
+	{
+		foreach (string sheet in new[] { "Campaigns", "Missions" })
+		{
+			foreach (Dictionary<string, string> row in TSVParser.Parse(Resources.Load<TextAsset>(sheet).text))
+			{
+				string name = TSVParser.SafelyGetDataString(row, "Theme");
+				if (name.Length > 0 && manager.GetTheme(name) == null)
+					manager.themes.Add(AddTheme(manager.transform, name));
+			}
+		}
+		manager.pvpTheme = AddTheme(manager.transform, "PvP");
+	}
+
+	static Theme AddTheme(Transform parent, string name)
+	{
+		Theme theme = Add<Theme>(name, parent);
+		theme.map = Add<MapTheme>("map", theme.transform);
+		GameObject art = Engine.Prefab(new GameObject(name + " Scenery"));
+		foreach (List<GameObject> layer in new[] { theme.prefabGround, theme.prefabHills, theme.prefabMountains, theme.prefabMountainsBack, theme.prefabSky })
+			layer.Add(art);
+		return theme;
 	}
 
 	static void Screens()
@@ -110,7 +137,7 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
-		AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.nextScreen = AddScreen<MissionInfo>("Mission Info", "missioninfo").GetComponent<FrontendScreen>();
 		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
 		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
 		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
@@ -157,13 +184,22 @@ public static class Scene
 	static void BattleScene()
 	{
 		Battle battle = Add<Battle>("Battle");
+		SpawnPoints spawn = Add<SpawnPoints>("spawnPoints", battle.transform);
+		for (int i = 0; i < 6; i++)
+		{
+			spawn.left.Add(Obj("Left " + (i + 1), spawn.transform).transform);
+			spawn.right.Add(Obj("Right " + (i + 1), spawn.transform).transform);
+		}
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
+		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
+			tiles.Add(Obj("Tile", scene.transform));
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
+			Engine.None(engagement, "mission", "bossData");
 			engagement.damageNumbersPrefab = Numbers("Damage Numbers");
 			engagement.healNumbersPrefab = Numbers("Heal Numbers");
 			engagement.statusTextPrefab = Numbers("Status Text");
@@ -175,10 +211,42 @@ public static class Scene
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
+		UISkills skills = Add<UISkills>("skills", ui.transform);
+		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		{
+			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
+			Engine.None(container, "character");
+			for (int i = 0; i < 6; i++)
+			{
+				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
+				Engine.None(skill, "battleSkill", "hero");
+				HoldButton(skill.transform, "infoButton");
+				container.list.Add(skill);
+			}
+		}
 		UIParty party = Add<UIParty>("Party", ui.transform);
+		HoldButton(party.transform, "vipInfoButton");
+		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
-			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
+		{
+			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
+			Engine.None(character, "heroData", "battleHero");
+			party.characters.Add(character);
+		}
+		Add<Button>("menuButton", ui.transform);
+		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
+		Transform menuPanel = Obj("menuPanel", menu.transform).transform;
+		Toggles(menuPanel, "hideSkillsToggle", "soundToggle", "musicToggle");
+		foreach (string name in new[] { "abortMissionButton", "exitMissionButton", "returnButton" })
+			Add<Button>(name, menuPanel);
+		menuPanel.gameObject.SetActive(false);
+		Transform panel = Obj("panel", Add<MissionRewards>("rewards", menu.transform).transform).transform;
+		foreach (string name in new[] { "repeatButton", "nextButton", "exitButton", "quickButton" })
+			Add<Button>(name, panel);
+		panel.gameObject.SetActive(false);
+		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
+			Obj(name, menu.transform).SetActive(false);
 	}
 
 	// The hero profile's lists: equipment slots in Inventory's order, the tabs (items, skills, stats, evolution) with
@@ -300,7 +368,7 @@ public static class Scene
 			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
 			chests.fancyFrames.Add(Add<Image>("fancyFrame" + i, rewards));
 		}
-		chests.chestPrefab = Chest();
+		chests.chestPrefab = Prefab<Animation>("Chest").gameObject;
 		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
 		chests.fullWarning.upgradeButton = Add<Button>("upgradeButton", chests.fullWarning.transform);
 		chests.fullWarning.closeButton = Add<Button>("closeButton", chests.fullWarning.transform);
@@ -379,6 +447,7 @@ public static class Scene
 	static MapScroll Map(Transform viewport, string name)
 	{
 		MapScroll map = Add<MapScroll>(name, viewport);
+		Engine.None(map, "campaign");
 		map.gameObject.AddComponent<Animation>();
 		map.line = Add<MapLine>("line", map.transform);
 		map.scenery = Add<MapScenery>("scenery", map.transform);
@@ -420,6 +489,11 @@ public static class Scene
 		}
 	}
 
+	static void HoldButton(Transform parent, string name)
+	{
+		Add<Button>(name, parent).gameObject.AddComponent<HoldButton>();
+	}
+
 	static GameObject Obj(string name, Transform parent = null)
 	{
 		GameObject go = new GameObject(name);
@@ -433,11 +507,9 @@ public static class Scene
 		return Obj(name, parent).AddComponent<T>();
 	}
 
-	static TSVParser Sheet(GameObject go, string tsvName)
+	static void Sheet(GameObject go, string tsvName)
 	{
-		TSVParser parser = go.AddComponent<TSVParser>();
-		parser.tsvName = tsvName;
-		return parser;
+		go.AddComponent<TSVParser>().tsvName = tsvName;
 	}
 
 	// Parsers on children named like the owner's fields: field, sheet, field, sheet, ...
@@ -475,10 +547,5 @@ public static class Scene
 		Add<Image>("icon", day.transform);
 		Add<TextMeshProUGUI>("number", day.transform);
 		return Engine.Prefab(day);
-	}
-
-	static GameObject Chest()
-	{
-		return Prefab<Animation>("Chest").gameObject;
 	}
 }
