@@ -142,7 +142,11 @@ public static class Scene
 		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
 		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
 		FrontendScreen relics = RelicsScreen(AddScreen<Relics>("Relics", "relics")).GetComponent<FrontendScreen>();
-		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
+		Upgrades upgradesScreen = AddScreen<Upgrades>("Upgrades", "upgrades");
+		Button panel = Add<Button>("Upgrade Panel");
+		Add<TextMeshProUGUI>("text", panel.transform);
+		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
+		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
 		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
 		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
@@ -322,12 +326,9 @@ public static class Scene
 		for (int i = 0; i < 3; i++)
 			itemCell.icons.Add(Icon("icon" + i, itemCell.transform, true));
 		profile.cellViewPrefab = itemCell;
-		ScrollingList skills = Add<ScrollingList>("skillsContent", t);
-		skills.container = (RectTransform)Obj("container", skills.transform).transform;
-		skills.slots.Add((RectTransform)Obj("slot", skills.transform).transform);
-		HeroSkillPanel skill = Prefab<HeroSkillPanel>("Skill Panel");
+		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
-		skills.itemPrefab = skill.gameObject;
+		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
 	}
 
 	// The relics screen: an allocation a relic effect in the effects' order with its - and + buttons, the list of relic
@@ -343,12 +344,9 @@ public static class Scene
 			allocation.plusButton = Add<HoldButton>("plusButton", allocation.transform);
 			relics.relicAllocations.Add(allocation);
 		}
-		relics.itemsList = Add<ScrollingList>("itemsList", relics.transform);
-		relics.itemsList.container = (RectTransform)Obj("container", relics.itemsList.transform).transform;
-		relics.itemsList.slots.Add((RectTransform)Obj("slot", relics.itemsList.transform).transform);
 		RelicItem item = Prefab<RelicItem>("Relic Item");
 		item.button = item.gameObject.AddComponent<Button>();
-		relics.itemsList.itemPrefab = item.gameObject;
+		relics.itemsList = List("itemsList", relics.transform, item.gameObject);
 		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
 		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
 		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
@@ -389,6 +387,16 @@ public static class Scene
 		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
 		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
 		return side;
+	}
+
+	// A list laid out from one slot into its container.
+	static ScrollingList List(string name, Transform parent, GameObject itemPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>(name, parent);
+		list.container = (RectTransform)Obj("container", list.transform).transform;
+		list.slots.Add((RectTransform)Obj("slot", list.transform).transform);
+		list.itemPrefab = itemPrefab;
+		return list;
 	}
 
 	// An item's icon, frame and texts; in a list, tapped through its own Button.

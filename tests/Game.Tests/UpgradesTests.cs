@@ -1,0 +1,31 @@
+using UnityEngine;
+using Xunit;
+
+public class UpgradesTests
+{
+	[Fact]
+	public void UpgradesActivateForTheirCostAndATimedOneExpires()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		UpgradesManager upgrades = HostGame.Get<UpgradesManager>("UpgradesManager");
+		player.AddGems(60);
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.False(Host.Tap("Upgrades/list/container/merchant"));
+
+		Assert.True(Host.Tap("Upgrades/list/container/equipupgrade"));
+		Assert.Equal(80, (int)player.GetGold());
+		Assert.True(player.FeatureAvailable("EquipUpgrade"));
+		Assert.Null(GameObject.Find("Upgrades/list/container/equipupgrade"));
+
+		Assert.True(Host.Tap("Upgrades/list/container/goldboost"));
+		Assert.Equal(10, (int)player.GetGems());
+		Assert.Equal(2f, upgrades.GoldMultiplier());
+		Assert.False(Host.Tap("Upgrades/list/container/goldboost"));
+
+		Host.Wait(24 * 3600 + 60);
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.NotNull(GameObject.Find("Upgrades/list/container/goldboost"));
+	}
+}
