@@ -90,7 +90,8 @@ public class HeroProfileTests
 	{
 		HostGame.Start();
 		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		player.UnlockFeature("EquipUpgrade");
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Upgrades/list/container/equipupgrade"));
 		HeroProfile profile = OpenProfile();
 		Item sword = profile.equippedItems[0];
 		IdleNumber cost = sword.UpgradeCost();
@@ -114,7 +115,8 @@ public class HeroProfileTests
 	{
 		HostGame.Start();
 		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		player.UnlockFeature("UpgradeHeroesRarity");
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Upgrades/list/container/rarity"));
 		HeroProfile profile = OpenProfile();
 		string id = profile.heroData.id;
 		Assert.False(Host.Tap(Profile + "rarityNextButton"));
