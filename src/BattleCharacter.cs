@@ -2155,7 +2155,7 @@ public class BattleCharacter : MonoBehaviour
 
         foreach (ItemsManager.PotionType potionType in (ItemsManager.PotionType[])Enum.GetValues(typeof(ItemsManager.PotionType)))
         {   
-            // None and Heal are skipped, so only timed potion types are restored from save data.
+            // Invalid and Heal are skipped, so only timed potion types are restored from save data.
             if (potionType == ItemsManager.PotionType.Invalid)
             {
                 continue;

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Field bag with no logic; the defaults describe a common misc item with no sub-types.
+/// Field bag with no logic; the defaults describe a common item with no type or sub-types.
 /// </summary>
 [System.Serializable]
 public class MelneroItemStub {

@@ -162,18 +162,35 @@ public class ShopManager : MonoBehaviour
 			return;
 		}
 
-		UnityEngine.Purchasing.StoreController.InitiatePurchase(CompleteItemSku(offer), (string transactionId) =>
+		UnityEngine.Purchasing.StoreController.InitiatePurchase(CompleteItemSku(offer), (UnityEngine.Purchasing.Product product) =>
 		{
-			OurLog.Log("Purchased " + offer.id + ", transaction " + transactionId);
-			playerData.RecordGenericUsed(LastPurchasedId);
-			PlayerData.SetTimeOfLastPurchase(UnbiasedTime.Instance.Now(), playerData.GetSaveData(PlayerData.DataMode.Offline));
-			Grant(offer);
+			CompleteTransaction(new OurTransaction(product));
 			onComplete(PurchaseCompletionState.Succeeded);
 		}, (string error) =>
 		{
 			OurLog.Log("Purchase of " + offer.id + " failed: " + error);
 			onComplete(PurchaseCompletionState.Failed);
 		});
+	}
+
+	/// <summary>
+	/// A paid transaction stays pending in the save until its offer is granted; one cut short is
+	/// granted when the main menu next initialises the shop (UnlockDLC).
+	/// </summary>
+	void CompleteTransaction(OurTransaction transaction)
+	{
+		if (playerData.GetPendingTransactions() == null)
+			playerData.SetPendingTransactions(new List<SerializableTransaction>());
+		playerData.AddPendingTransaction(transaction);
+		ShopItem offer = OfferFromId(transaction.productId);
+		if (offer != null)
+		{
+			OurLog.Log("Purchased " + offer.id + ", transaction " + transaction.transactionId);
+			playerData.RecordGenericUsed(LastPurchasedId);
+			PlayerData.SetTimeOfLastPurchase(UnbiasedTime.Instance.Now(), playerData.GetSaveData(PlayerData.DataMode.Offline));
+			Grant(offer);
+		}
+		playerData.RemovePendingTransaction(transaction);
 	}
 
 	void Grant(ShopItem offer)
@@ -209,6 +226,11 @@ public class ShopManager : MonoBehaviour
 
 	public void UnlockDLC()
 	{
+		if (playerData.GetPendingTransactions() != null)
+		{
+			foreach (SerializableTransaction pending in playerData.GetPendingTransactions().ToArray())
+				CompleteTransaction(new OurTransaction(pending));
+		}
 		foreach (ShopItem offer in offers)
 		{
 			string sku = CompleteItemSku(offer);

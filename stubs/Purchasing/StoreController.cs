@@ -1,5 +1,6 @@
-// Stand-in for the app store's purchase flow (Unity IAP): there is no store here, so every
-// purchase answers unpaid. Only a test's own call to ApproveNextPurchase lets one succeed.
+// Stand-in for Unity IAP's store controller (store billing, not rebuilt): there is no store here,
+// so every purchase answers unpaid. Only a test's own call to ApproveNextPurchase lets one through,
+// as a Product with a transaction.
 using System;
 using System.Collections.Generic;
 
@@ -15,16 +16,18 @@ namespace UnityEngine.Purchasing
 			approveNext = true;
 		}
 
-		public static void InitiatePurchase(string productId, Action<string> onPurchased, Action<string> onFailed)
+		public static void InitiatePurchase(string productId, Action<Product> onPurchased, Action<string> onFailed)
 		{
 			bool approved = approveNext;
 			approveNext = false;
-			if (approved)
-				owned.Add(productId);
-			if (approved)
-				onPurchased(Guid.NewGuid().ToString("N"));
-			else
+			if (!approved)
+			{
 				onFailed("unpaid");
+				return;
+			}
+			owned.Add(productId);
+			string transactionId = Guid.NewGuid().ToString("N");
+			onPurchased(new Product(new ProductDefinition(productId), new ProductMetadata(string.Empty, productId, string.Empty), transactionId, transactionId));
 		}
 
 		public static bool Owns(string productId)
