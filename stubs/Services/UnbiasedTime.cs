@@ -1,10 +1,9 @@
+// Stand-in for the UnbiasedTime clock asset (a device clock that resists changes to the device's
+// time): the machine's clock, corrected by the server stand-in's time once synced, plus the
+// engine's game time, which the host's frames (its "wait") move on.
 using System;
 using UnityEngine;
 
-/// <summary>
-/// The game clock: the machine's clock, corrected by the server's time once synced, plus the
-/// engine's game time, which the host's frames (its "wait") move on.
-/// </summary>
 public class UnbiasedTime
 {
 	public static UnbiasedTime Instance = new UnbiasedTime();
