@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// Starts the game as the host does, on a data folder; what the game keeps in statics between starts is reset here.
+static class FreshGame
+{
+	// A player's data folder; the server stand-in's store sits in its parent, so each test has its own server.
+	public static string NewFolder()
+	{
+		return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "player");
+	}
+
+	public static FrontendNavigation Start(string folder)
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
+		Engine.Reset();
+		Localisation.Reset();
+		FrontendNavigation frontend = Scene.Build();
+		Engine.Load();
+		Host.Wait(1f);
+		return frontend;
+	}
+
+	public static T Find<T>(string path) where T : Component
+	{
+		return GameObject.Find(path).GetComponent<T>();
+	}
+}
