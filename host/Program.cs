@@ -1,6 +1,7 @@
 // The start: plays Unity's part. Builds the scene, loads it and runs its frames, and takes typed lines:
-// tap PATH (the Button on the object at that path), wait SECONDS, show, quit. The game logs to the console.
+// tap PATH (the Button or Toggle on the object at that path), wait SECONDS, show, quit. The game logs to the console.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using TMPro;
@@ -39,16 +40,19 @@ public static class Host
 		Engine.Run(seconds, Math.Max(FrameLength, seconds / 1000f));
 	}
 
-	// Taps an active, interactable Button, then lets a frame run. As in Unity, an exception in a handler is logged.
+	// Taps an active, interactable Button (or flips a Toggle), then lets a frame run. As in Unity, an exception in a handler is logged.
 	public static bool Tap(string path)
 	{
-		GameObject go = GameObject.Find(path);
-		Button button = go == null ? null : go.GetComponent<Button>();
-		if (button == null || !button.IsInteractable())
+		GameObject go = Find(path);
+		Selectable target = go == null ? null : (Selectable)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
+		if (target == null || !target.IsInteractable())
 			return false;
 		try
 		{
-			button.onClick.Invoke();
+			if (target is Toggle toggle)
+				toggle.isOn = !toggle.isOn;
+			else
+				((Button)target).onClick.Invoke();
 		}
 		catch (Exception e)
 		{
@@ -68,18 +72,52 @@ public static class Host
 				continue;
 			FrontendScreen screen = canvas.GetComponent<FrontendScreen>();
 			sb.AppendLine("[" + (screen != null ? screen.restorePointTag : canvas.name) + "]");
-			foreach (TMP_Text text in canvas.GetComponentsInChildren<TMP_Text>())
-				if (!string.IsNullOrEmpty(text.text))
-					sb.AppendLine("  " + text.name + ": " + text.text);
-			foreach (Button button in canvas.GetComponentsInChildren<Button>())
-				if (button.IsInteractable())
-					sb.AppendLine("  tap " + Path(button.transform));
+			foreach (Graphic text in canvas.GetComponentsInChildren<Graphic>())
+			{
+				string value = text is TMP_Text tmp ? tmp.text : text is Text legacy ? legacy.text : null;
+				if (!string.IsNullOrEmpty(value))
+					sb.AppendLine("  " + text.name + ": " + value);
+			}
+			foreach (Selectable button in canvas.GetComponentsInChildren<Selectable>())
+				if ((button is Button || button is Toggle) && button.IsInteractable())
+					sb.AppendLine("  tap " + Path(button.transform) + (button is Toggle toggle ? (toggle.isOn ? " (on)" : " (off)") : ""));
 		}
 		return sb.ToString();
 	}
 
+	// Cells made from one prefab share a name: the path of the second is PARENT/NAME#2.
 	static string Path(Transform t)
 	{
-		return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+		if (t.parent == null)
+			return t.name;
+		List<Transform> twins = Twins(t.parent, t.name);
+		return Path(t.parent) + "/" + t.name + (twins.Count > 1 ? "#" + (twins.IndexOf(t) + 1) : "");
+	}
+
+	// A path's steps after the first NAME#N go down from the Nth of the twins.
+	static GameObject Find(string path)
+	{
+		string[] steps = path.Split('/');
+		int first = Array.FindIndex(steps, step => step.Contains('#'));
+		if (first < 1)
+			return GameObject.Find(path);
+		GameObject go = GameObject.Find(string.Join("/", steps, 0, first));
+		for (int i = first; i < steps.Length && go != null; i++)
+		{
+			string[] nameAndN = steps[i].Split('#');
+			List<Transform> twins = Twins(go.transform, nameAndN[0]);
+			int n = 1;
+			go = (nameAndN.Length == 1 || int.TryParse(nameAndN[1], out n)) && n >= 1 && n <= twins.Count ? twins[n - 1].gameObject : null;
+		}
+		return go;
+	}
+
+	static List<Transform> Twins(Transform parent, string name)
+	{
+		List<Transform> twins = new List<Transform>();
+		for (int i = 0; i < parent.childCount; i++)
+			if (parent.GetChild(i).name == name && parent.GetChild(i).gameObject.activeSelf)
+				twins.Add(parent.GetChild(i));
+		return twins;
 	}
 }

@@ -10,6 +10,7 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
+	static AudioSource menuMusic;
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -75,7 +76,7 @@ public static class Scene
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
 		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
 		Sheets(Add<ShopManager>("ShopManager"), "shopParser", "Shop");
-		Add<AudioManager>("AudioManager");
+		menuMusic = Add<AudioSource>("Menu Music", Obj("musicContainer", Add<AudioManager>("AudioManager").transform).transform);
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
@@ -138,7 +139,8 @@ public static class Scene
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
-		AddScreen<Shop>("Shop Screen", "shop");
+		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
+		shop.list = List(shop, Prefab<CashShopButton>("Offer").gameObject);
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -166,8 +168,32 @@ public static class Scene
 		MenuButton(battleButtons, "crusadeButton", crusade);
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
-		Toggles(menu, "soundToggle", "musicToggle");
+		Settings(menu);
 		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
+	}
+
+	// The settings panel: its switches, sign-in, intro, credits and the language list.
+	static void Settings(MainMenu menu)
+	{
+		Transform settings = Obj("settingsPanel", menu.transform).transform;
+		Toggles(settings, "soundToggle", "musicToggle");
+		Add<Toggle>("scientificToggle", settings);
+		Add<Button>("authButton", Obj("authContainer", settings).transform);
+		Add<Button>("introButton", settings);
+		Add<Button>("creditsButton", settings);
+		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
+		Draw(languages).gameObject.SetActive(false);
+		languages.panelPrefab = Prefab<LanguageButton>("Language").gameObject;
+		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
+	}
+
+	// A list whose cells are laid out from one slot.
+	static ScrollingList List(Component owner, GameObject cellPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>("list", owner.transform);
+		list.itemPrefab = cellPrefab;
+		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
+		return list;
 	}
 
 	static void BattleScene()
@@ -230,6 +256,7 @@ public static class Scene
 		FrontendScreen screen = Add<FrontendScreen>(name);
 		Draw(screen);
 		screen.restorePointTag = tag;
+		screen.music = menuMusic;
 		screen.gameObject.SetActive(false);
 		Engine.None(screen, "backToScreen", "initialTab");
 		frontend.screens.Add(screen);

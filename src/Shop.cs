@@ -95,8 +95,8 @@ public class Shop : MonoBehaviour
 	{
 		shopManager.AttemptPurchase(shopManager.CompleteItemSku(offer), (ShopManager.PurchaseCompletionState state) =>
 		{
-			messageText.text = Localisation.LocString(state == ShopManager.PurchaseCompletionState.Succeeded ? "PURCHASE_SUCCEEDED" : "PURCHASE_FAILED");
 			Populate();
+			messageText.text = Localisation.LocString(state == ShopManager.PurchaseCompletionState.Succeeded ? "PURCHASE_SUCCEEDED" : "PURCHASE_FAILED");
 		});
 	}
 
