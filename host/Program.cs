@@ -95,7 +95,7 @@ public static class Host
 	}
 
 	// A path's steps after the first NAME#N go down from the Nth of the twins.
-	static GameObject Find(string path)
+	public static GameObject Find(string path)
 	{
 		string[] steps = path.Split('/');
 		int first = Array.FindIndex(steps, step => step.Contains('#'));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using TMPro;
 
@@ -51,8 +52,9 @@ public class NavigationBar : MonoBehaviour
 			case PlayerData.DataType.Gems: text = gemsText; break;
 			case PlayerData.DataType.Keys: text = keysText; break;
 		}
+		// The settings' scientific notation shows a big number's power of ten: "1.5e9" for 1.5B.
 		if (text != null)
-			text.text = value.ToRoundedString();
+			text.text = DataManager.Instance.scientificNotation && value.range > 0 ? value.number.ToString("0.##", CultureInfo.InvariantCulture) + "e" + value.range * 3 : value.ToRoundedString();
 	}
 
 	public void PlayStarsEffect()

@@ -24,6 +24,6 @@ static class FreshGame
 
 	public static T Find<T>(string path) where T : Component
 	{
-		return GameObject.Find(path).GetComponent<T>();
+		return Host.Find(path).GetComponent<T>();
 	}
 }

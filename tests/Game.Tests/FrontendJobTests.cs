@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The front end's jobs, each run from the start with taps as a player types them to the host.
@@ -30,5 +32,97 @@ public class FrontendJobTests
 		Assert.Equal(gems, player.GetGems().ToRoundedString());
 		Assert.Equal(heroes, PlayerData.GetHeroIds(player.GetSaveData()));
 		Assert.Equal(items, player.GetUnusedItemStubs().Count);
+	}
+
+	// A new player first claims the day's login reward; the calendar comes back until they do.
+	static FrontendNavigation StartAndClaim(string folder)
+	{
+		FrontendNavigation frontend = FreshGame.Start(folder);
+		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
+		Assert.True(Host.Tap("Daily Login/closeButton"));
+		return frontend;
+	}
+
+	[Fact]
+	public void AMenuButtonOpensItsScreenWithItsMusicAndBackReturns()
+	{
+		FrontendNavigation frontend = StartAndClaim(FreshGame.NewFolder());
+		FrontendScreen menu = frontend.ScreenWithTag("mainmenu");
+		FrontendScreen upgrades = frontend.ScreenWithTag("upgrades");
+
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(upgrades.gameObject.activeSelf);
+		Assert.False(menu.gameObject.activeSelf);
+		Assert.True(upgrades.music.isPlaying);
+
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(menu.gameObject.activeSelf);
+		Assert.False(upgrades.gameObject.activeSelf);
+		Assert.True(menu.music.isPlaying);
+		Assert.Null(GameObject.Find("Top Bar/backButton"));
+	}
+
+	[Fact]
+	public void SettingsMuteAndUnmuteSwitchNotationAndOpenTheIntro()
+	{
+		StartAndClaim(FreshGame.NewFolder());
+		AudioManager audio = FreshGame.Find<AudioManager>("AudioManager");
+		FreshGame.Find<PlayerData>("PlayerData").AddGold(new IdleNumber(1.5, 3));
+		TextMeshProUGUI gold = FreshGame.Find<TextMeshProUGUI>("Top Bar/goldText");
+		Assert.Equal("1.5B", gold.text);
+
+		Assert.True(Host.Tap("Main Menu/settingsButton"));
+		Assert.True(Host.Tap("Main Menu/settingsPanel/soundToggle"));
+		Assert.True(Host.Tap("Main Menu/settingsPanel/musicToggle"));
+		Assert.True(audio.MutedUI());
+		Assert.True(FreshGame.Find<AudioSource>("AudioManager/musicContainer/Menu Music").mute);
+		Assert.True(Host.Tap("Main Menu/settingsPanel/soundToggle"));
+		Assert.True(Host.Tap("Main Menu/settingsPanel/musicToggle"));
+		Assert.False(audio.MutedUI());
+		Assert.False(audio.MutedMusic());
+
+		Assert.True(Host.Tap("Main Menu/settingsPanel/scientificToggle"));
+		Assert.Equal("1.5e9", gold.text);
+		Assert.True(Host.Tap("Main Menu/settingsPanel/scientificToggle"));
+		Assert.Equal("1.5B", gold.text);
+
+		Assert.True(Host.Tap("Main Menu/settingsPanel/creditsButton"));
+		Assert.Equal("Credits", FreshGame.Find<TextMeshProUGUI>("Intro/headingText").text);
+		Assert.True(Host.Tap("Intro/continueButton"));
+		Assert.True(GameObject.Find("Main Menu").activeSelf);
+	}
+
+	[Fact]
+	public void AChosenLanguageShowsAtTheNextStart()
+	{
+		string folder = FreshGame.NewFolder();
+		StartAndClaim(folder);
+		Assert.True(Host.Tap("Main Menu/settingsButton"));
+		Assert.True(Host.Tap("Main Menu/settingsPanel/languageButton"));
+		Assert.Equal("Français", FreshGame.Find<TextMeshProUGUI>("Language Selector/list/Language(Clone)#2/nameText").text);
+		Assert.True(Host.Tap("Language Selector/list/Language(Clone)#2/button"));
+		Assert.True(Host.Tap("Language Selector/closeButton"));
+		Assert.Equal("Season", FreshGame.Find<TextMeshProUGUI>("Main Menu/menuButtons/seasonButton/text").text);
+
+		FreshGame.Start(folder);
+		Assert.Equal("fr", PlayerData.GetLanguagePreference());
+		Assert.Equal("Saison", FreshGame.Find<TextMeshProUGUI>("Main Menu/menuButtons/seasonButton/text").text);
+	}
+
+	[Fact]
+	public void TheShopListsItsOffersAndAnUnpaidPurchaseGrantsNothing()
+	{
+		StartAndClaim(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.True(Host.Tap("Top Bar/shopButton"));
+		Assert.Equal("$4.99", FreshGame.Find<Text>("Shop Screen/Offer(Clone)#2/costText").text);
+		Assert.Equal("50 Gems", FreshGame.Find<Text>("Shop Screen/Offer(Clone)#4/costText").text);
+
+		Assert.True(Host.Tap("Shop Screen/Offer(Clone)#2/buyButton"));
+		Assert.Equal("Purchase failed", FreshGame.Find<TextMeshProUGUI>("Shop Screen/messageText").text);
+		Assert.False(player.IsShopItemPurchased("gold_booster"));
+		Assert.False(player.FeatureAvailable(ShopManager.GoldBoosterFeatureId));
+		Assert.False(ShopManager.IsVIP());
+		Assert.True(Host.Find("Shop Screen/Offer(Clone)#2/buyPanel").activeSelf);
 	}
 }
