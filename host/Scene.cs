@@ -186,7 +186,9 @@ public static class Scene
 		Add<Button>("creditsButton", settings);
 		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
 		Draw(languages).gameObject.SetActive(false);
-		languages.panelPrefab = Prefab<LanguageButton>("Language").gameObject;
+		LanguageButton language = Add<LanguageButton>("Language");
+		Add<Button>("button", language.transform);
+		languages.panelPrefab = Engine.Prefab(language.gameObject);
 		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
 	}
 

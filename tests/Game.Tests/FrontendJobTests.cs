@@ -115,14 +115,14 @@ public class FrontendJobTests
 		StartAndClaim(FreshGame.NewFolder());
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		Assert.True(Host.Tap("Top Bar/shopButton"));
-		Assert.Equal("$4.99", FreshGame.Find<Text>("Shop Screen/Offer(Clone)#2/costText").text);
-		Assert.Equal("50 Gems", FreshGame.Find<Text>("Shop Screen/Offer(Clone)#4/costText").text);
+		Assert.Equal("$4.99", FreshGame.Find<Text>("Shop Screen/list/container/Offer(Clone)#2/costText").text);
+		Assert.Equal("50 Gems", FreshGame.Find<Text>("Shop Screen/list/container/Offer(Clone)#4/costText").text);
 
-		Assert.True(Host.Tap("Shop Screen/Offer(Clone)#2/buyButton"));
+		Assert.True(Host.Tap("Shop Screen/list/container/Offer(Clone)#2/buyButton"));
 		Assert.Equal("Purchase failed", FreshGame.Find<TextMeshProUGUI>("Shop Screen/messageText").text);
 		Assert.False(player.IsShopItemPurchased("gold_booster"));
 		Assert.False(player.FeatureAvailable(ShopManager.GoldBoosterFeatureId));
 		Assert.False(ShopManager.IsVIP());
-		Assert.True(Host.Find("Shop Screen/Offer(Clone)#2/buyPanel").activeSelf);
+		Assert.True(Host.Find("Shop Screen/list/container/Offer(Clone)#2/buyPanel").activeSelf);
 	}
 }
