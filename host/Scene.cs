@@ -143,7 +143,9 @@ public static class Scene
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
-		shop.list = List(shop, Prefab<CashShopButton>("Offer").gameObject);
+		CashShopButton offer = Add<CashShopButton>("Offer");
+		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
+		shop.list = List(shop, Engine.Prefab(offer.gameObject));
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -115,14 +116,67 @@ public class FrontendJobTests
 		StartAndClaim(FreshGame.NewFolder());
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		Assert.True(Host.Tap("Top Bar/shopButton"));
-		Assert.Equal("$4.99", FreshGame.Find<Text>("Shop Screen/list/container/Offer(Clone)#2/costText").text);
+		Assert.Equal("$4.99", FreshGame.Find<Text>(Offers + "2/costText").text);
 		Assert.Equal("50 Gems", FreshGame.Find<Text>("Shop Screen/list/container/Offer(Clone)#4/costText").text);
 
-		Assert.True(Host.Tap("Shop Screen/list/container/Offer(Clone)#2/buyButton"));
+		Assert.True(Host.Tap(Offers + "2/buyPanel/buyButton"));
 		Assert.Equal("Purchase failed", FreshGame.Find<TextMeshProUGUI>("Shop Screen/messageText").text);
 		Assert.False(player.IsShopItemPurchased("gold_booster"));
 		Assert.False(player.FeatureAvailable(ShopManager.GoldBoosterFeatureId));
 		Assert.False(ShopManager.IsVIP());
-		Assert.True(Host.Find("Shop Screen/list/container/Offer(Clone)#2/buyPanel").activeSelf);
+		Assert.True(Host.Find(Offers + "2/buyPanel").activeSelf);
+	}
+
+	const string Offers = "Shop Screen/list/container/Offer(Clone)#";
+
+	[Fact]
+	public void AGemOfferNeedsTheGemsAndASingleUseOneSellsOnce()
+	{
+		StartAndClaim(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.True(Host.Tap("Top Bar/shopButton"));
+		Assert.True(Host.Tap(Offers + "4/buyPanel/buyButton"));
+		Assert.Equal("Purchase failed", FreshGame.Find<TextMeshProUGUI>("Shop Screen/messageText").text);
+		Assert.False(player.HeroUnlocked("C001_Warrior_Brute"));
+		Assert.Equal("10", player.GetGems().ToRoundedString());
+
+		player.AddGems(90);
+		Assert.True(Host.Tap(Offers + "4/buyPanel/buyButton"));
+		Assert.Equal("Purchase succeeded", FreshGame.Find<TextMeshProUGUI>("Shop Screen/messageText").text);
+		Assert.True(player.HeroUnlocked("C001_Warrior_Brute"));
+		Assert.Equal("50", player.GetGems().ToRoundedString());
+		Assert.True(Host.Find(Offers + "4/purchasedPanel").activeSelf);
+		Assert.False(Host.Tap(Offers + "4/buyPanel/buyButton"));
+	}
+
+	[Fact]
+	public void AnApprovedRealMoneyPurchaseGrantsItsGemsAndVIPForItsDays()
+	{
+		StartAndClaim(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.True(Host.Tap("Top Bar/shopButton"));
+		UnityEngine.Purchasing.StoreController.ApproveNextPurchase();
+		Assert.True(Host.Tap(Offers + "1/buyPanel/buyButton"));
+		Assert.Equal("110", player.GetGems().ToRoundedString());
+		Assert.True(ShopManager.IsVIP());
+		Assert.Equal(30, Math.Round(ShopManager.VIPTimeRemaining().TotalDays));
+
+		Assert.True(Host.Tap(Offers + "1/buyPanel/buyButton"));
+		Assert.Equal("110", player.GetGems().ToRoundedString());
+	}
+
+	[Fact]
+	public void ALanguageNotApprovedFallsBackToTheFirstApproved()
+	{
+		string folder = FreshGame.NewFolder();
+		StartAndClaim(folder);
+		Assert.True(Host.Tap("Main Menu/settingsButton"));
+		Assert.True(Host.Tap("Main Menu/settingsPanel/languageButton"));
+		Assert.True(Host.Tap("Language Selector/list/Language(Clone)#4/button"));
+
+		FreshGame.Start(folder);
+		Assert.Equal("ge", PlayerData.GetLanguagePreference());
+		Assert.Equal("en", Localisation.currentCode);
+		Assert.Equal("Season", FreshGame.Find<TextMeshProUGUI>("Main Menu/menuButtons/seasonButton/text").text);
 	}
 }
