@@ -323,6 +323,11 @@ public static class Scene
 		Engine.None(button, "button", "withTab");
 		if (toScreen == null)
 			Engine.None(button, "toScreen");
+		// The menu's buttons carry their label and their badge: unlocksNotification, its count in unlocksBadge.
+		if (group == frontend.bar.gameObject)
+			return;
+		Add<TextMeshProUGUI>("text", go.transform);
+		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
 	}
 
 	// Settings switches: a button that toggles, with its slider.

@@ -127,6 +127,29 @@ public class FrontendJobTests
 		Assert.True(Host.Find(Offers + "2/buyPanel").activeSelf);
 	}
 
+	[Fact]
+	public void ALockedButtonShowsItsPadlockWhichOpensOnceUnlockedAndTheBadgesCount()
+	{
+		StartAndClaim(FreshGame.NewFolder());
+		UpgradesManager upgrades = FreshGame.Find<UpgradesManager>("UpgradesManager");
+		Button chests = FreshGame.Find<Button>("Main Menu/menuButtons/chestsButton");
+		Assert.False(chests.interactable);
+		Assert.True(Host.Find("Main Menu/menuButtons/chestsButton/padlockButton").activeSelf);
+		Assert.Null(Host.Find("Main Menu/menuButtons/chestsButton/chestsNotification"));
+		Assert.Equal(upgrades.NumberOfUpgradesAvailable().ToString(), FreshGame.Find<TextMeshProUGUI>("Main Menu/menuButtons/unlocksButton/unlocksNotification/unlocksBadge").text);
+
+		upgrades.ActivateUpgrade(upgrades.UpgradeFromId("chests"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(chests.interactable);
+		Assert.True(Host.Find("Main Menu/menuButtons/chestsButton/padlockButton").activeSelf);
+		Assert.Equal("!", FreshGame.Find<TextMeshProUGUI>("Main Menu/menuButtons/chestsButton/chestsNotification/chestsBadge").text);
+
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.Null(Host.Find("Main Menu/menuButtons/chestsButton/padlockButton"));
+	}
+
 	const string Offers = "Shop Screen/list/container/Offer(Clone)#";
 
 	[Fact]
