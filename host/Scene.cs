@@ -11,6 +11,7 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
+	static AudioSource menuMusic;
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -78,7 +79,7 @@ public static class Scene
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
 		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
 		Sheets(Add<ShopManager>("ShopManager"), "shopParser", "Shop");
-		Add<AudioManager>("AudioManager");
+		menuMusic = Add<AudioSource>("Menu Music", Obj("musicContainer", Add<AudioManager>("AudioManager").transform).transform);
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
@@ -144,7 +145,10 @@ public static class Scene
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
-		AddScreen<Shop>("Shop Screen", "shop");
+		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
+		CashShopButton offer = Add<CashShopButton>("Offer");
+		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
+		shop.list = List(shop, Engine.Prefab(offer.gameObject));
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -172,8 +176,34 @@ public static class Scene
 		MenuButton(battleButtons, "crusadeButton", crusade);
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
-		Toggles(menu, "soundToggle", "musicToggle");
+		Settings(menu);
 		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
+	}
+
+	// The settings panel: its switches, sign-in, intro, credits and the language list.
+	static void Settings(MainMenu menu)
+	{
+		Transform settings = Obj("settingsPanel", menu.transform).transform;
+		Toggles(settings, "soundToggle", "musicToggle");
+		Add<Toggle>("scientificToggle", settings);
+		Add<Button>("authButton", Obj("authContainer", settings).transform);
+		Add<Button>("introButton", settings);
+		Add<Button>("creditsButton", settings);
+		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
+		Draw(languages).gameObject.SetActive(false);
+		LanguageButton language = Add<LanguageButton>("Language");
+		Add<Button>("button", language.transform);
+		languages.panelPrefab = Engine.Prefab(language.gameObject);
+		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
+	}
+
+	// A list whose cells are laid out from one slot.
+	static ScrollingList List(Component owner, GameObject cellPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>("list", owner.transform);
+		list.itemPrefab = cellPrefab;
+		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
+		return list;
 	}
 
 	static void BattleScene()
@@ -277,6 +307,7 @@ public static class Scene
 		FrontendScreen screen = Add<FrontendScreen>(name);
 		Draw(screen);
 		screen.restorePointTag = tag;
+		screen.music = menuMusic;
 		screen.gameObject.SetActive(false);
 		Engine.None(screen, "backToScreen", "initialTab");
 		frontend.screens.Add(screen);
@@ -316,6 +347,11 @@ public static class Scene
 		Engine.None(button, "button", "withTab");
 		if (toScreen == null)
 			Engine.None(button, "toScreen");
+		// The menu's buttons carry their label and their badge: unlocksNotification, its count in unlocksBadge.
+		if (group == frontend.bar.gameObject)
+			return;
+		Add<TextMeshProUGUI>("text", go.transform);
+		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
 	}
 
 	// Settings switches: a button that toggles, with its slider.
