@@ -105,7 +105,8 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
-		AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
 		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
@@ -155,6 +156,12 @@ public static class Scene
 		scene.enemies = new List<GameObject>();
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
+		battle.spawnPoints = Add<SpawnPoints>("Spawn Points", battle.transform);
+		for (int i = 0; i < 4; i++)
+		{
+			battle.spawnPoints.left.Add(Obj("Left " + (i + 1), battle.spawnPoints.transform).transform);
+			battle.spawnPoints.right.Add(Obj("Right " + (i + 1), battle.spawnPoints.transform).transform);
+		}
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
