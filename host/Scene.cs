@@ -86,7 +86,15 @@ public static class Scene
 		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
-		Add<ThemesManager>("ThemesManager");
+		ThemesManager themes = Add<ThemesManager>("ThemesManager");
+		foreach (string name in new[] { "Forest", "Desert" })
+		{
+			Theme theme = Add<Theme>(name, themes.transform);
+			Add<MapTheme>("map", theme.transform);
+			foreach (List<GameObject> scenery in new[] { theme.prefabGround, theme.prefabHills, theme.prefabMountains, theme.prefabMountainsBack, theme.prefabSky })
+				scenery.Add(Engine.Prefab(Obj(name + " Scenery")));
+			themes.themes.Add(theme);
+		}
 		Add<AchievementsManager>("AchievementsManager");
 		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
 		Add<AudioListener>("UI Camera");
@@ -154,6 +162,13 @@ public static class Scene
 		Battle battle = Add<Battle>("Battle");
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
+		scene.swapPosition = 0.5f;
+		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
+		{
+			GameObject tile = Obj("Tile", scene.transform);
+			tile.transform.localPosition = new Vector3(tiles == scene.nextGroundTiles || tiles == scene.nextSkyTiles ? 20 : 0, 0, 0);
+			tiles.Add(tile);
+		}
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
 		battle.spawnPoints = Add<SpawnPoints>("Spawn Points", battle.transform);
@@ -179,7 +194,17 @@ public static class Scene
 		UIParty party = Add<UIParty>("Party", ui.transform);
 		for (int i = 0; i < 4; i++)
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
+		party.levelBar = Bar("levelBar", party.transform);
+		UISkills skills = Add<UISkills>("skills", party.transform);
+		foreach (string name in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		{
+			SkillsContainer container = Add<SkillsContainer>(name, skills.transform);
+			for (int i = 0; i < 6; i++)
+				container.list.Add(Add<UISkill>("Skill " + (i + 1), container.transform));
+		}
+		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
+		Toggles(menu, "hideSkillsToggle", "soundToggle", "musicToggle");
+		menu.menuPanel = Obj("menuPanel", menu.transform).GetComponent<RectTransform>();
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
@@ -264,6 +289,15 @@ public static class Scene
 			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
 			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
 		}
+	}
+
+	// A bar that fills: its fill and the container it fills.
+	static UIBar Bar(string name, Transform parent)
+	{
+		UIBar bar = Add<UIBar>(name, parent);
+		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		return bar;
 	}
 
 	static GameObject Obj(string name, Transform parent = null)

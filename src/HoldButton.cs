@@ -5,6 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// A button that reports being pressed and released; ButtonEvents sets what runs on each.
 /// </summary>
+[RequireComponent(typeof(Button))]
 public class HoldButton : MonoBehaviour
 {
 	internal Action onDown;
