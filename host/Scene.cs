@@ -202,9 +202,24 @@ public static class Scene
 			for (int i = 0; i < 6; i++)
 				container.list.Add(Add<UISkill>("Skill " + (i + 1), container.transform));
 		}
+		battle.menuButton = Add<Button>("menuButton", ui.transform);
+		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
+		battle.chestTestButton = Add<Button>("chestTestButton", battle.chestButtonContainer);
 		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
-		Toggles(menu, "hideSkillsToggle", "soundToggle", "musicToggle");
-		menu.menuPanel = Obj("menuPanel", menu.transform).GetComponent<RectTransform>();
+		GameObject panel = Obj("menuPanel", menu.transform);
+		menu.menuPanel = panel.GetComponent<RectTransform>();
+		Toggles(panel.transform, "hideSkillsToggle", "soundToggle", "musicToggle");
+		Buttons(panel, "abortMissionButton", "exitMissionButton", "returnButton");
+		MissionRewards rewards = Add<MissionRewards>("rewards", menu.transform);
+		rewards.panel = Obj("panel", rewards.transform);
+		for (int i = 0; i < 3; i++)
+			rewards.chestButtons.Add(Add<Button>("chest " + (i + 1), rewards.panel.transform));
+		Buttons(rewards.panel, "repeatButton", "nextButton", "exitButton");
+		rewards.quickPanel = Obj("quickPanel", rewards.transform);
+		rewards.quickName = Add<TextMeshProUGUI>("quickName", rewards.quickPanel.transform);
+		Buttons(rewards.quickPanel, "quickButton");
+		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
+			hidden.SetActive(false);
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
@@ -289,6 +304,12 @@ public static class Scene
 			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
 			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
 		}
+	}
+
+	static void Buttons(GameObject parent, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, parent.transform);
 	}
 
 	// A bar that fills: its fill and the container it fills.
