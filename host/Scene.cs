@@ -10,6 +10,7 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
+	static AudioSource menuMusic;
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -75,7 +76,7 @@ public static class Scene
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
 		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
 		Sheets(Add<ShopManager>("ShopManager"), "shopParser", "Shop");
-		Add<AudioManager>("AudioManager");
+		menuMusic = Add<AudioSource>("Menu Music", Obj("musicContainer", Add<AudioManager>("AudioManager").transform).transform);
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
@@ -86,19 +87,36 @@ public static class Scene
 		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
-		ThemesManager themes = Add<ThemesManager>("ThemesManager");
-		foreach (string name in new[] { "Forest", "Desert" })
-		{
-			Theme theme = Add<Theme>(name, themes.transform);
-			Add<MapTheme>("map", theme.transform);
-			foreach (List<GameObject> scenery in new[] { theme.prefabGround, theme.prefabHills, theme.prefabMountains, theme.prefabMountainsBack, theme.prefabSky })
-				scenery.Add(Engine.Prefab(Obj(name + " Scenery")));
-			themes.themes.Add(theme);
-		}
+		Themes(Add<ThemesManager>("ThemesManager"));
 		Add<AchievementsManager>("AchievementsManager");
 		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
+	}
+
+	// A battle theme, with its map's look and blank scenery for each layer, for each theme the campaigns and missions name; one for PvP.
+	static void Themes(ThemesManager manager)
+	{
+		foreach (string sheet in new[] { "Campaigns", "Missions" })
+		{
+			foreach (Dictionary<string, string> row in TSVParser.Parse(Resources.Load<TextAsset>(sheet).text))
+			{
+				string name = TSVParser.SafelyGetDataString(row, "Theme");
+				if (name.Length > 0 && manager.GetTheme(name) == null)
+					manager.themes.Add(AddTheme(manager.transform, name));
+			}
+		}
+		manager.pvpTheme = AddTheme(manager.transform, "PvP");
+	}
+
+	static Theme AddTheme(Transform parent, string name)
+	{
+		Theme theme = Add<Theme>(name, parent);
+		theme.map = Add<MapTheme>("map", theme.transform);
+		GameObject art = Engine.Prefab(new GameObject(name + " Scenery"));
+		foreach (List<GameObject> layer in new[] { theme.prefabGround, theme.prefabHills, theme.prefabMountains, theme.prefabMountainsBack, theme.prefabSky })
+			layer.Add(art);
+		return theme;
 	}
 
 	static void Screens()
@@ -125,7 +143,8 @@ public static class Scene
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
-		AddScreen<Shop>("Shop Screen", "shop");
+		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
+		shop.list = List(shop, Prefab<CashShopButton>("Offer").gameObject);
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -153,30 +172,50 @@ public static class Scene
 		MenuButton(battleButtons, "crusadeButton", crusade);
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
-		Toggles(menu, "soundToggle", "musicToggle");
+		Settings(menu);
 		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
+	}
+
+	// The settings panel: its switches, sign-in, intro, credits and the language list.
+	static void Settings(MainMenu menu)
+	{
+		Transform settings = Obj("settingsPanel", menu.transform).transform;
+		Toggles(settings, "soundToggle", "musicToggle");
+		Add<Toggle>("scientificToggle", settings);
+		Add<Button>("authButton", Obj("authContainer", settings).transform);
+		Add<Button>("introButton", settings);
+		Add<Button>("creditsButton", settings);
+		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
+		Draw(languages).gameObject.SetActive(false);
+		languages.panelPrefab = Prefab<LanguageButton>("Language").gameObject;
+		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
+	}
+
+	// A list whose cells are laid out from one slot.
+	static ScrollingList List(Component owner, GameObject cellPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>("list", owner.transform);
+		list.itemPrefab = cellPrefab;
+		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
+		return list;
 	}
 
 	static void BattleScene()
 	{
 		Battle battle = Add<Battle>("Battle");
+		SpawnPoints spawn = Add<SpawnPoints>("spawnPoints", battle.transform);
+		for (int i = 0; i < 6; i++)
+		{
+			spawn.left.Add(Obj("Left " + (i + 1), spawn.transform).transform);
+			spawn.right.Add(Obj("Right " + (i + 1), spawn.transform).transform);
+		}
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
 		scene.swapPosition = 0.5f;
-		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
-		{
-			GameObject tile = Obj("Tile", scene.transform);
-			tile.transform.localPosition = new Vector3(tiles == scene.nextGroundTiles || tiles == scene.nextSkyTiles ? 20 : 0, 0, 0);
-			tiles.Add(tile);
-		}
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
-		battle.spawnPoints = Add<SpawnPoints>("Spawn Points", battle.transform);
-		for (int i = 0; i < 4; i++)
-		{
-			battle.spawnPoints.left.Add(Obj("Left " + (i + 1), battle.spawnPoints.transform).transform);
-			battle.spawnPoints.right.Add(Obj("Right " + (i + 1), battle.spawnPoints.transform).transform);
-		}
+		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
+			tiles.Add(Obj("Tile", scene.transform));
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
@@ -191,17 +230,23 @@ public static class Scene
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
+		UISkills skills = Add<UISkills>("skills", ui.transform);
+		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		{
+			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
+			for (int i = 0; i < 6; i++)
+			{
+				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
+				HoldButton(skill.transform, "infoButton");
+				container.list.Add(skill);
+			}
+		}
 		UIParty party = Add<UIParty>("Party", ui.transform);
+		party.levelBar = Bar("levelBar", party.transform);
+		HoldButton(party.transform, "vipInfoButton");
+		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-		party.levelBar = Bar("levelBar", party.transform);
-		UISkills skills = Add<UISkills>("skills", party.transform);
-		foreach (string name in new[] { "currentSkills", "leftSkills", "rightSkills" })
-		{
-			SkillsContainer container = Add<SkillsContainer>(name, skills.transform);
-			for (int i = 0; i < 6; i++)
-				container.list.Add(Add<UISkill>("Skill " + (i + 1), container.transform));
-		}
 		battle.menuButton = Add<Button>("menuButton", ui.transform);
 		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
 		battle.chestTestButton = Add<Button>("chestTestButton", battle.chestButtonContainer);
@@ -255,6 +300,7 @@ public static class Scene
 		FrontendScreen screen = Add<FrontendScreen>(name);
 		Draw(screen);
 		screen.restorePointTag = tag;
+		screen.music = menuMusic;
 		screen.gameObject.SetActive(false);
 		Engine.None(screen, "backToScreen", "initialTab");
 		frontend.screens.Add(screen);
@@ -319,6 +365,11 @@ public static class Scene
 		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
 		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
 		return bar;
+	}
+
+	static void HoldButton(Transform parent, string name)
+	{
+		Add<Button>(name, parent).gameObject.AddComponent<HoldButton>();
 	}
 
 	static GameObject Obj(string name, Transform parent = null)
