@@ -231,13 +231,16 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
-		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		// Two rows of skills; the current one is either.
+		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
+		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
+		foreach (SkillsContainer container in new[] { skills.leftSkills, skills.rightSkills })
 		{
-			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
 				HoldButton(skill.transform, "infoButton");
+				Buttons(skill.gameObject, "activeButton", "upgradeButton");
 				container.list.Add(skill);
 			}
 		}
@@ -246,7 +249,10 @@ public static class Scene
 		HoldButton(party.transform, "vipInfoButton");
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
+		{
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
+			Buttons(party.characters[i].gameObject, "button");
+		}
 		battle.menuButton = Add<Button>("menuButton", ui.transform);
 		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
 		battle.chestTestButton = Add<Button>("chestTestButton", battle.chestButtonContainer);
@@ -261,7 +267,6 @@ public static class Scene
 			rewards.chestButtons.Add(Add<Button>("chest " + (i + 1), rewards.panel.transform));
 		Buttons(rewards.panel, "repeatButton", "nextButton", "exitButton");
 		rewards.quickPanel = Obj("quickPanel", rewards.transform);
-		rewards.quickName = Add<TextMeshProUGUI>("quickName", rewards.quickPanel.transform);
 		Buttons(rewards.quickPanel, "quickButton");
 		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
 			hidden.SetActive(false);
