@@ -82,4 +82,62 @@ public class BattleJobTests
 		Assert.Equal(2, player.GetHighestCampaignMissionCompleted(MissionsManager.Modes.Campaign));
 		Assert.False(battle.InProgress);
 	}
+
+	static string PathOf(Component c)
+	{
+		return c.transform.parent == null ? c.name : PathOf(c.transform.parent) + "/" + c.name;
+	}
+
+	static IdleNumber EnemiesHealth()
+	{
+		IdleNumber sum = 0f;
+		foreach (BattleCharacter enemy in battle.CurrentEngagement.defenders)
+			sum = sum + (IdleNumber)enemy.hitpoints;
+		return sum;
+	}
+
+	[Fact]
+	public void TappingASkillFiresItAndUpgradingItWithSPRaisesItsLevelAndCostAndIsSaved()
+	{
+		string folder = FreshGame.NewFolder();
+		StartFirstMission(folder);
+		WaitFor(() => battle.InProgress);
+		UISkill bar = battle.party.skills.currentSkills.list[0];
+		BattleSkill skill = bar.battleSkill;
+		WaitFor(() => skill.currentTime > 0.3f && skill.currentTime < skill.timeSeconds - 0.3f && battle.CurrentEngagement.defenders.Count > 0);
+		float before = skill.currentTime;
+		IdleNumber health = EnemiesHealth();
+		Assert.True(Host.Tap(PathOf(bar.activeButton)));
+		Assert.True(skill.currentTime > before);
+		Assert.True(EnemiesHealth() < health);
+
+		string hero = battle.party.active[0].heroData.id;
+		IdleNumber cost = skill.UpgradeCost(false);
+		WaitFor(() => player.GetHeroSP(hero) >= cost);
+		IdleNumber sp = player.GetHeroSP(hero);
+		int heroLevel = player.HeroLevel(hero);
+		Assert.True(Host.Tap(PathOf(bar.upgradeButton)));
+		Assert.Equal(2, skill.Level());
+		Assert.True(skill.UpgradeCost(false) > cost);
+		Assert.Equal(sp - cost, player.GetHeroSP(hero));
+		Assert.Equal(heroLevel + 1, player.HeroLevel(hero));
+
+		// Saves wait while the battle runs; leaving it saves.
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/abortMissionButton"));
+		FreshGame.Start(folder);
+		Assert.Equal(2, FreshGame.Find<PlayerData>("PlayerData").SkillLevel(hero, skill.template.id, 0));
+	}
+
+	[Fact]
+	public void TappingTheSecondHeroShowsItsSkills()
+	{
+		StartFirstMission();
+		WaitFor(() => battle.InProgress);
+		UICharacter second = battle.party.active[1];
+		Assert.NotSame(second, battle.party.skills.currentSkills.character);
+		Assert.True(Host.Tap("Battle UI/Party/Character 2/button"));
+		Assert.Same(second, battle.party.skills.currentSkills.character);
+		Assert.Same(second.GetSkills()[0], battle.party.skills.currentSkills.list[0].battleSkill);
+	}
 }
