@@ -140,4 +140,20 @@ public class BattleJobTests
 		Assert.Same(second, battle.party.skills.currentSkills.character);
 		Assert.Same(second.GetSkills()[0], battle.party.skills.currentSkills.list[0].battleSkill);
 	}
+
+	[Fact]
+	public void AHealthPotionHealsThePartyAndUsesOnePotion()
+	{
+		StartFirstMission();
+		WaitFor(() => battle.InProgress && battle.party.active.Exists(h => (IdleNumber)h.battleHero.battleCharacter.hitpoints < (IdleNumber)h.battleHero.battleCharacter.maxHitpoints));
+		int potions = Potions();
+		Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+		Assert.All(battle.party.active, h => Assert.Equal((IdleNumber)h.battleHero.battleCharacter.maxHitpoints, (IdleNumber)h.battleHero.battleCharacter.hitpoints));
+		Assert.Equal(potions - 1, Potions());
+	}
+
+	static int Potions()
+	{
+		return PlayerData.GetUnusedItemStubs(player.GetSaveData(PlayerData.DataMode.Offline)).Find(s => s.itemDataId == "Potion_Health").quantity;
+	}
 }
