@@ -156,4 +156,31 @@ public class BattleJobTests
 	{
 		return PlayerData.GetUnusedItemStubs(player.GetSaveData(PlayerData.DataMode.Offline)).Find(s => s.itemDataId == "Potion_Health").quantity;
 	}
+
+	// The first campaign won, a potion drunk when a hero falls to the boss: the second campaign's first mission drops a chest.
+	[Fact]
+	public void TheChestDroppedOnAWaveOpensOnATapAndGivesItsItem()
+	{
+		StartFirstMission();
+		for (int mission = 1; mission <= 3; mission++)
+		{
+			WaitFor(() => rewards.showing || battle.party.active.Exists(h => h.dead));
+			if (!rewards.showing)
+				Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+			WaitFor(() => rewards.showing);
+			Assert.True(Host.Tap(Rewards + (mission < 3 ? "nextButton" : "exitButton")));
+		}
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
+		Host.Wait(5);
+		Assert.True(Host.Tap("Campaign Screen/viewport/nextMap/slotsContainer/nextMap_Slot0/prefabNext(Clone)"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(1);
+		Assert.Equal(4, (int)battle.Mission.overallNumber);
+		WaitFor(() => Host.Tap("Battle UI/chestButtonContainer/chestTestButton") && rewards.quickPanel.activeSelf, 120);
+		Assert.NotEmpty(rewards.quickName.text);
+		Assert.False(battle.InProgress);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/quickPanel/quickButton"));
+		Assert.True(battle.InProgress);
+	}
 }
