@@ -1,6 +1,7 @@
 // Builds the game's scene in code, as the editor holds it: the managers and their data sheets, the
 // objects the code finds by name, the screens with their tags, the lists and values set in the
-// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load.
+// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load, but
+// those the game fills as it runs, which the editor leaves at None.
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
@@ -16,7 +17,7 @@ public static class Scene
 	public static List<Canvas> canvases = new List<Canvas>();
 
 	// Adds the objects and prefabs; the caller then runs Engine.Load().
-	public static FrontendNavigation Build()
+	public static void Build()
 	{
 		canvases.Clear();
 		Managers();
@@ -34,7 +35,6 @@ public static class Scene
 		MenuButton(bar, "achievementsButton", frontend.ScreenWithTag("achievements"));
 		MenuButton(bar, "shopButton", frontend.ScreenWithTag("shop"));
 		BattleScene();
-		return frontend;
 	}
 
 	static void Managers()
@@ -46,6 +46,7 @@ public static class Scene
 		player.initialHeroEvolution = 1;
 		Add<SaveManager>("SaveManager");
 		HeroesManager heroes = Add<HeroesManager>("HeroesManager");
+		Engine.None(heroes, "currentHero");
 		Sheet(heroes.gameObject, "Heroes");
 		Sheets(heroes, "statsParser", "HeroStats", "attackTimesParser", "AttackTimes");
 		ItemsManager items = Add<ItemsManager>("ItemsManager");
@@ -54,11 +55,13 @@ public static class Scene
 			"crusadeLootParser", "CrusadeLoot", "crusadeBigLootParser", "CrusadeBigLoot", "chestsLootParser", "ChestLoot",
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
-		items.chestPrefabs.Add(Chest());
+		items.chestPrefabs.Add(Prefab<Animation>("Chest").gameObject);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
-		Sheets(Add<MissionsManager>("MissionsManager"), "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
+		MissionsManager missions = Add<MissionsManager>("MissionsManager");
+		Engine.None(missions, "currentMission", "nextMission");
+		Sheets(missions, "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
 			"campaignsParser", "Campaigns");
 		EnemiesManager enemies = Add<EnemiesManager>("EnemiesManager");
 		Sheet(enemies.gameObject, "Enemies");
@@ -133,7 +136,7 @@ public static class Scene
 				f.SetValue(map, MissionButton(f.Name));
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
-		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
+		Engine.None(AddScreen<HeroProfile>("Hero Profile", "heroprofile"), "currentItem", "heroData", "battleCharacter");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
@@ -219,6 +222,7 @@ public static class Scene
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
+			Engine.None(engagement, "mission", "bossData");
 			engagement.damageNumbersPrefab = Numbers("Damage Numbers");
 			engagement.healNumbersPrefab = Numbers("Heal Numbers");
 			engagement.statusTextPrefab = Numbers("Status Text");
@@ -236,9 +240,11 @@ public static class Scene
 		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
 		foreach (SkillsContainer container in new[] { skills.leftSkills, skills.rightSkills })
 		{
+			Engine.None(container, "character");
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
+				Engine.None(skill, "battleSkill", "hero");
 				HoldButton(skill.transform, "infoButton");
 				Buttons(skill.gameObject, "activeButton", "upgradeButton");
 				container.list.Add(skill);
@@ -250,8 +256,10 @@ public static class Scene
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 		{
-			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-			Buttons(party.characters[i].gameObject, "button");
+			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
+			Engine.None(character, "heroData", "battleHero");
+			Buttons(character.gameObject, "button");
+			party.characters.Add(character);
 		}
 		battle.menuButton = Add<Button>("menuButton", ui.transform);
 		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
@@ -270,6 +278,9 @@ public static class Scene
 		Buttons(rewards.quickPanel, "quickButton");
 		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
 			hidden.SetActive(false);
+		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
+			Obj(name, menu.transform).SetActive(false);
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
@@ -316,6 +327,7 @@ public static class Scene
 	static MapScroll Map(Transform viewport, string name)
 	{
 		MapScroll map = Add<MapScroll>(name, viewport);
+		Engine.None(map, "campaign");
 		map.gameObject.AddComponent<Animation>();
 		map.line = Add<MapLine>("line", map.transform);
 		map.scenery = Add<MapScenery>("scenery", map.transform);
@@ -390,11 +402,9 @@ public static class Scene
 		return Obj(name, parent).AddComponent<T>();
 	}
 
-	static TSVParser Sheet(GameObject go, string tsvName)
+	static void Sheet(GameObject go, string tsvName)
 	{
-		TSVParser parser = go.AddComponent<TSVParser>();
-		parser.tsvName = tsvName;
-		return parser;
+		go.AddComponent<TSVParser>().tsvName = tsvName;
 	}
 
 	// Parsers on children named like the owner's fields: field, sheet, field, sheet, ...
@@ -432,10 +442,5 @@ public static class Scene
 		Add<Image>("icon", day.transform);
 		Add<TextMeshProUGUI>("number", day.transform);
 		return Engine.Prefab(day);
-	}
-
-	static GameObject Chest()
-	{
-		return Prefab<Animation>("Chest").gameObject;
 	}
 }
