@@ -134,7 +134,8 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
-		map.nextScreen = AddScreen<MissionInfo>("Mission Info", "missioninfo").GetComponent<FrontendScreen>();
+		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
 		Engine.None(AddScreen<HeroProfile>("Hero Profile", "heroprofile"), "currentItem", "heroData", "battleCharacter");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
@@ -217,6 +218,7 @@ public static class Scene
 		}
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
+		scene.swapPosition = 0.5f;
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
 		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
@@ -237,38 +239,49 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
-		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		// Two rows of skills; the current one is either.
+		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
+		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
+		foreach (SkillsContainer container in new[] { skills.leftSkills, skills.rightSkills })
 		{
-			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
 			Engine.None(container, "character");
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
 				Engine.None(skill, "battleSkill", "hero");
 				HoldButton(skill.transform, "infoButton");
+				Buttons(skill.gameObject, "activeButton", "upgradeButton");
 				container.list.Add(skill);
 			}
 		}
 		UIParty party = Add<UIParty>("Party", ui.transform);
+		party.levelBar = Bar("levelBar", party.transform);
 		HoldButton(party.transform, "vipInfoButton");
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 		{
 			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
 			Engine.None(character, "heroData", "battleHero");
+			Buttons(character.gameObject, "button");
 			party.characters.Add(character);
 		}
-		Add<Button>("menuButton", ui.transform);
+		battle.menuButton = Add<Button>("menuButton", ui.transform);
+		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
+		battle.chestTestButton = Add<Button>("chestTestButton", battle.chestButtonContainer);
 		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
-		Transform menuPanel = Obj("menuPanel", menu.transform).transform;
-		Toggles(menuPanel, "hideSkillsToggle", "soundToggle", "musicToggle");
-		foreach (string name in new[] { "abortMissionButton", "exitMissionButton", "returnButton" })
-			Add<Button>(name, menuPanel);
-		menuPanel.gameObject.SetActive(false);
-		Transform panel = Obj("panel", Add<MissionRewards>("rewards", menu.transform).transform).transform;
-		foreach (string name in new[] { "repeatButton", "nextButton", "exitButton", "quickButton" })
-			Add<Button>(name, panel);
-		panel.gameObject.SetActive(false);
+		GameObject panel = Obj("menuPanel", menu.transform);
+		menu.menuPanel = panel.GetComponent<RectTransform>();
+		Toggles(panel.transform, "hideSkillsToggle", "soundToggle", "musicToggle");
+		Buttons(panel, "abortMissionButton", "exitMissionButton", "returnButton");
+		MissionRewards rewards = Add<MissionRewards>("rewards", menu.transform);
+		rewards.panel = Obj("panel", rewards.transform);
+		for (int i = 0; i < 3; i++)
+			rewards.chestButtons.Add(Add<Button>("chest " + (i + 1), rewards.panel.transform));
+		Buttons(rewards.panel, "repeatButton", "nextButton", "exitButton");
+		rewards.quickPanel = Obj("quickPanel", rewards.transform);
+		Buttons(rewards.quickPanel, "quickButton");
+		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
+			hidden.SetActive(false);
 		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
@@ -363,6 +376,21 @@ public static class Scene
 			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
 			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
 		}
+	}
+
+	static void Buttons(GameObject parent, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, parent.transform);
+	}
+
+	// A bar that fills: its fill and the container it fills.
+	static UIBar Bar(string name, Transform parent)
+	{
+		UIBar bar = Add<UIBar>(name, parent);
+		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		return bar;
 	}
 
 	static void HoldButton(Transform parent, string name)
