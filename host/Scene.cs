@@ -12,6 +12,7 @@ public static class Scene
 {
 	static FrontendNavigation frontend;
 	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
+	static AudioSource menuMusic;
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -82,7 +83,7 @@ public static class Scene
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
 		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
 		Sheets(Add<ShopManager>("ShopManager"), "shopParser", "Shop");
-		Add<AudioManager>("AudioManager");
+		menuMusic = Add<AudioSource>("Menu Music", Obj("musicContainer", Add<AudioManager>("AudioManager").transform).transform);
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
@@ -137,7 +138,8 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
-		map.nextScreen = AddScreen<MissionInfo>("Mission Info", "missioninfo").GetComponent<FrontendScreen>();
+		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
 		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
 		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
 		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
@@ -145,7 +147,7 @@ public static class Scene
 		Upgrades upgradesScreen = AddScreen<Upgrades>("Upgrades", "upgrades");
 		Button panel = Add<Button>("Upgrade Panel");
 		Add<TextMeshProUGUI>("text", panel.transform);
-		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
+		upgradesScreen.list = List(upgradesScreen, Engine.Prefab(panel.gameObject));
 		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
 		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
 		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
@@ -153,7 +155,11 @@ public static class Scene
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
-		chestsScreen.shopScreen = AddScreen<Shop>("Shop Screen", "shop").GetComponent<FrontendScreen>();
+		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
+		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
+		CashShopButton offer = Add<CashShopButton>("Offer");
+		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
+		shop.list = List(shop, Engine.Prefab(offer.gameObject));
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -181,8 +187,35 @@ public static class Scene
 		MenuButton(battleButtons, "crusadeButton", crusade);
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
-		Toggles(menu, "soundToggle", "musicToggle");
+		Settings(menu);
 		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
+	}
+
+	// The settings panel: its switches, sign-in, intro, credits and the language list.
+	static void Settings(MainMenu menu)
+	{
+		Transform settings = Obj("settingsPanel", menu.transform).transform;
+		Toggles(settings, "soundToggle", "musicToggle");
+		Add<Toggle>("scientificToggle", settings);
+		Add<Button>("authButton", Obj("authContainer", settings).transform);
+		Add<Button>("introButton", settings);
+		Add<Button>("creditsButton", settings);
+		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
+		Draw(languages).gameObject.SetActive(false);
+		LanguageButton language = Add<LanguageButton>("Language");
+		Add<Button>("button", language.transform);
+		languages.panelPrefab = Engine.Prefab(language.gameObject);
+		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
+	}
+
+	// A list whose cells are laid out from one slot.
+	static ScrollingList List(Component owner, GameObject cellPrefab, string name = "list")
+	{
+		ScrollingList list = Add<ScrollingList>(name, owner.transform);
+		list.container = (RectTransform)Obj("container", list.transform).transform;
+		list.itemPrefab = cellPrefab;
+		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
+		return list;
 	}
 
 	static void BattleScene()
@@ -196,6 +229,7 @@ public static class Scene
 		}
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
+		scene.swapPosition = 0.5f;
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
 		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
@@ -216,38 +250,49 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
-		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		// Two rows of skills; the current one is either.
+		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
+		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
+		foreach (SkillsContainer container in new[] { skills.leftSkills, skills.rightSkills })
 		{
-			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
 			Engine.None(container, "character");
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
 				Engine.None(skill, "battleSkill", "hero");
 				HoldButton(skill.transform, "infoButton");
+				Buttons(skill.gameObject, "activeButton", "upgradeButton");
 				container.list.Add(skill);
 			}
 		}
 		UIParty party = Add<UIParty>("Party", ui.transform);
+		party.levelBar = Bar("levelBar", party.transform);
 		HoldButton(party.transform, "vipInfoButton");
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 		{
 			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
 			Engine.None(character, "heroData", "battleHero");
+			Buttons(character.gameObject, "button");
 			party.characters.Add(character);
 		}
-		Add<Button>("menuButton", ui.transform);
+		battle.menuButton = Add<Button>("menuButton", ui.transform);
+		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
+		battle.chestTestButton = Add<Button>("chestTestButton", battle.chestButtonContainer);
 		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
-		Transform menuPanel = Obj("menuPanel", menu.transform).transform;
-		Toggles(menuPanel, "hideSkillsToggle", "soundToggle", "musicToggle");
-		foreach (string name in new[] { "abortMissionButton", "exitMissionButton", "returnButton" })
-			Add<Button>(name, menuPanel);
-		menuPanel.gameObject.SetActive(false);
-		Transform panel = Obj("panel", Add<MissionRewards>("rewards", menu.transform).transform).transform;
-		foreach (string name in new[] { "repeatButton", "nextButton", "exitButton", "quickButton" })
-			Add<Button>(name, panel);
-		panel.gameObject.SetActive(false);
+		GameObject panel = Obj("menuPanel", menu.transform);
+		menu.menuPanel = panel.GetComponent<RectTransform>();
+		Toggles(panel.transform, "hideSkillsToggle", "soundToggle", "musicToggle");
+		Buttons(panel, "abortMissionButton", "exitMissionButton", "returnButton");
+		MissionRewards rewards = Add<MissionRewards>("rewards", menu.transform);
+		rewards.panel = Obj("panel", rewards.transform);
+		for (int i = 0; i < 3; i++)
+			rewards.chestButtons.Add(Add<Button>("chest " + (i + 1), rewards.panel.transform));
+		Buttons(rewards.panel, "repeatButton", "nextButton", "exitButton");
+		rewards.quickPanel = Obj("quickPanel", rewards.transform);
+		Buttons(rewards.quickPanel, "quickButton");
+		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
+			hidden.SetActive(false);
 		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
@@ -328,7 +373,7 @@ public static class Scene
 		profile.cellViewPrefab = itemCell;
 		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
-		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
+		profile.skillsContent = List(profile, Engine.Prefab(skill.gameObject), "skillsContent");
 	}
 
 	// The relics screen: an allocation a relic effect in the effects' order with its - and + buttons, the list of relic
@@ -346,7 +391,7 @@ public static class Scene
 		}
 		RelicItem item = Prefab<RelicItem>("Relic Item");
 		item.button = item.gameObject.AddComponent<Button>();
-		relics.itemsList = List("itemsList", relics.transform, item.gameObject);
+		relics.itemsList = List(relics, item.gameObject, "itemsList");
 		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
 		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
 		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
@@ -387,16 +432,6 @@ public static class Scene
 		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
 		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
 		return side;
-	}
-
-	// A list laid out from one slot into its container.
-	static ScrollingList List(string name, Transform parent, GameObject itemPrefab)
-	{
-		ScrollingList list = Add<ScrollingList>(name, parent);
-		list.container = (RectTransform)Obj("container", list.transform).transform;
-		list.slots.Add((RectTransform)Obj("slot", list.transform).transform);
-		list.itemPrefab = itemPrefab;
-		return list;
 	}
 
 	// An item's icon, frame and texts; in a list, tapped through its own Button.
@@ -445,6 +480,7 @@ public static class Scene
 		FrontendScreen screen = Add<FrontendScreen>(name);
 		Draw(screen);
 		screen.restorePointTag = tag;
+		screen.music = menuMusic;
 		screen.gameObject.SetActive(false);
 		Engine.None(screen, "backToScreen", "initialTab");
 		frontend.screens.Add(screen);
@@ -484,6 +520,11 @@ public static class Scene
 		Engine.None(button, "button", "withTab");
 		if (toScreen == null)
 			Engine.None(button, "toScreen");
+		// The menu's buttons carry their label and their badge: unlocksNotification, its count in unlocksBadge.
+		if (group == frontend.bar.gameObject)
+			return;
+		Add<TextMeshProUGUI>("text", go.transform);
+		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
 	}
 
 	// Settings switches: a button that toggles, with its slider.
@@ -495,6 +536,21 @@ public static class Scene
 			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
 			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
 		}
+	}
+
+	static void Buttons(GameObject parent, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, parent.transform);
+	}
+
+	// A bar that fills: its fill and the container it fills.
+	static UIBar Bar(string name, Transform parent)
+	{
+		UIBar bar = Add<UIBar>(name, parent);
+		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		return bar;
 	}
 
 	static void HoldButton(Transform parent, string name)
