@@ -314,7 +314,7 @@ public static class Scene
 		profile.heroSwipe = Add<HeroRotator>("heroSwipe", t);
 		profile.heroSwipe.gameObject.AddComponent<UIFader>();
 		profile.tokensBar = Add<UIBar>("tokensBar", t);
-		profile.tokensBar.bar = (RectTransform)Obj("bar", profile.tokensBar.transform).transform;
+		profile.tokensBar.bar = (RectTransform)Obj("fill", profile.tokensBar.transform).transform;
 		Transform slots = Obj("slots", t).transform;
 		foreach (string type in slotTypes)
 		{
@@ -325,7 +325,7 @@ public static class Scene
 			slot.newText = Add<TextMeshProUGUI>("newText", slot.transform);
 			profile.slotButtons.Add(slot);
 		}
-		Transform tabs = Obj("tabs", t).transform;
+		Transform tabs = Obj("tabBar", t).transform;
 		foreach (string tab in new[] { "items", "skills", "stats", "evolution" })
 		{
 			profile.tabButtons.Add(Add<Button>(tab + "Tab", tabs));
@@ -342,8 +342,8 @@ public static class Scene
 			profile.potions.Add(potion);
 		}
 		PotionSelector selector = profile.potionPopup = Add<PotionSelector>("potionPopup", t);
-		selector.container = Obj("container", selector.transform);
-		selector.closeButton = Add<Button>("closeButton", selector.container.transform);
+		selector.container = Obj("panel", selector.transform);
+		selector.closeButton = Add<Button>("close", selector.container.transform);
 		foreach (ItemsManager.PotionSize size in new[] { ItemsManager.PotionSize.Small, ItemsManager.PotionSize.Medium, ItemsManager.PotionSize.Large })
 		{
 			FramedIcon icon = Icon(size.ToString(), selector.container.transform, true);
@@ -385,17 +385,17 @@ public static class Scene
 		{
 			RelicAllocation allocation = Add<RelicAllocation>(effect.ToString(), relics.transform);
 			allocation.type = effect;
-			allocation.minusButton = Add<HoldButton>("minusButton", allocation.transform);
-			allocation.plusButton = Add<HoldButton>("plusButton", allocation.transform);
+			allocation.minusButton = Add<HoldButton>("minus", allocation.transform);
+			allocation.plusButton = Add<HoldButton>("plus", allocation.transform);
 			relics.relicAllocations.Add(allocation);
 		}
 		RelicItem item = Prefab<RelicItem>("Relic Item");
 		item.button = item.gameObject.AddComponent<Button>();
 		relics.itemsList = List(relics, item.gameObject, "itemsList");
 		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
-		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
-		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
-		relics.gemsPanel.plusButton = Add<Button>("plusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.gemsConfirm = Add<Button>("confirm", relics.gemsPanel.transform);
+		relics.gemsPanel.minusButton = Add<Button>("minus", relics.gemsPanel.transform);
+		relics.gemsPanel.plusButton = Add<Button>("plus", relics.gemsPanel.transform);
 		relics.gemsPanel.gameObject.SetActive(false);
 		return relics;
 	}
@@ -405,7 +405,7 @@ public static class Scene
 	{
 		chests.framedIcons = new List<FramedIcon>();
 		chests.fancyFrames = new List<Image>();
-		Transform rewards = Obj("rewards", chests.transform).transform;
+		Transform rewards = (chests.rewards = Obj("rewardIcons", chests.transform)).transform;
 		for (int i = 0; i < 10; i++)
 		{
 			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
@@ -413,11 +413,11 @@ public static class Scene
 		}
 		chests.chestPrefab = Prefab<Animation>("Chest").gameObject;
 		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
-		chests.fullWarning.upgradeButton = Add<Button>("upgradeButton", chests.fullWarning.transform);
-		chests.fullWarning.closeButton = Add<Button>("closeButton", chests.fullWarning.transform);
+		chests.fullWarning.upgradeButton = Add<Button>("upgrade", chests.fullWarning.transform);
+		chests.fullWarning.closeButton = Add<Button>("close", chests.fullWarning.transform);
 		chests.fullWarning.gameObject.SetActive(false);
 		chests.chestXpBar = Add<UIBar>("chestXpBar", chests.transform);
-		chests.chestXpBar.bar = (RectTransform)Obj("bar", chests.chestXpBar.transform).transform;
+		chests.chestXpBar.bar = (RectTransform)Obj("fill", chests.chestXpBar.transform).transform;
 		return chests;
 	}
 
@@ -427,10 +427,10 @@ public static class Scene
 		ComparisonItem side = Add<ComparisonItem>(name, parent);
 		Engine.None(side, "item");
 		side.framedIcon = Icon("framedIcon", side.transform, false);
-		side.equipButtonContainer = Obj("equipButtonContainer", side.transform);
-		side.equipButton = Add<Button>("equipButton", side.equipButtonContainer.transform);
-		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
-		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
+		side.equipButtonContainer = Obj("equipPanel", side.transform);
+		side.equipButton = Add<Button>("equip", side.equipButtonContainer.transform);
+		side.upgradeButton = Add<Button>("upgrade", side.transform);
+		side.upgradeCostText = Add<TextMeshProUGUI>("cost", side.upgradeButton.transform);
 		return side;
 	}
 
@@ -438,10 +438,10 @@ public static class Scene
 	static FramedIcon Icon(string name, Transform parent, bool button)
 	{
 		FramedIcon icon = Add<FramedIcon>(name, parent);
-		icon.icon = Add<Image>("icon", icon.transform);
-		icon.equipmentFrame = Add<Image>("equipmentFrame", icon.transform);
-		icon.text = Add<TextMeshProUGUI>("text", icon.transform);
-		icon.textb = Add<TextMeshProUGUI>("textb", icon.transform);
+		icon.icon = Add<Image>("image", icon.transform);
+		icon.equipmentFrame = Add<Image>("border", icon.transform);
+		icon.text = Add<TextMeshProUGUI>("count", icon.transform);
+		icon.textb = Add<TextMeshProUGUI>("countb", icon.transform);
 		if (button)
 			icon.gameObject.AddComponent<Button>();
 		return icon;

@@ -55,7 +55,7 @@ public class ChestsTests
 		Assert.True(Host.Tap("Chests/buyTenButton"));
 		Assert.NotNull(UnityEngine.GameObject.Find("Chests/fullWarning"));
 		Assert.Equal(100, (int)player.GetGems());
-		Assert.True(Host.Tap("Chests/fullWarning/upgradeButton"));
+		Assert.True(Host.Tap("Chests/fullWarning/upgrade"));
 		Assert.Equal(slots + 10, player.GetInventorySlots());
 		Assert.Equal(50, (int)player.GetGems());
 		Assert.Null(UnityEngine.GameObject.Find("Chests/fullWarning"));

@@ -19,14 +19,14 @@ public class HeroProfileTests
 		Assert.NotEqual(first, profile.heroData);
 		Assert.Equal(profile.heroData.heroName, profile.heroNameText.text);
 
-		Assert.True(Host.Tap(Profile + "tabs/statsTab"));
+		Assert.True(Host.Tap(Profile + "tabBar/statsTab"));
 		Assert.Contains("Stat intelligence: 14", profile.statsContent.statsText.text);
-		Assert.True(Host.Tap(Profile + "tabs/evolutionTab"));
+		Assert.True(Host.Tap(Profile + "tabBar/evolutionTab"));
 		Assert.False(profile.statsContent.gameObject.activeSelf);
 		Assert.Equal("/ 10", profile.evolutionContent.levelRequiredText.text);
-		Assert.True(Host.Tap(Profile + "tabs/skillsTab"));
+		Assert.True(Host.Tap(Profile + "tabBar/skillsTab"));
 		Assert.Equal(profile.heroData.characterData.skills.Count, profile.skillListIcons.Count);
-		Assert.True(Host.Tap(Profile + "tabs/itemsTab"));
+		Assert.True(Host.Tap(Profile + "tabBar/itemsTab"));
 		Assert.True(profile.itemsContent.activeSelf);
 	}
 
@@ -66,7 +66,7 @@ public class HeroProfileTests
 		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item00"));
 		Assert.Equal(sword, profile.itemComparison.current.item);
 		Assert.Equal(great, profile.itemComparison.next.item);
-		Assert.True(Host.Tap(Profile + "itemComparison/next/equipButtonContainer/equipButton"));
+		Assert.True(Host.Tap(Profile + "itemComparison/next/equipPanel/equip"));
 		Host.Wait(0.5f);
 		Assert.Equal(great, profile.equippedItems[0]);
 		Assert.Equal(great, profile.equippedItems[1]);
@@ -78,7 +78,7 @@ public class HeroProfileTests
 
 		// The old sword back in the right hand: the two-hander leaves both, the off-hand stays empty.
 		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item0" + profile.filteredItems.IndexOf(sword)));
-		Assert.True(Host.Tap(Profile + "itemComparison/next/equipButtonContainer/equipButton"));
+		Assert.True(Host.Tap(Profile + "itemComparison/next/equipPanel/equip"));
 		Host.Wait(0.5f);
 		Assert.Equal(sword, profile.equippedItems[0]);
 		Assert.Null(profile.equippedItems[1]);
@@ -98,15 +98,15 @@ public class HeroProfileTests
 		IdleNumber gold = player.GetGold();
 		IdleNumber damage = sword.damage;
 		Assert.True(Host.Tap(Profile + "slots/Weapon"));
-		Assert.True(Host.Tap(Profile + "itemComparison/current/upgradeButton"));
+		Assert.True(Host.Tap(Profile + "itemComparison/current/upgrade"));
 		Assert.Equal(2, (int)sword.level);
 		Assert.True(sword.damage > damage);
 		Assert.Equal(gold - cost, player.GetGold());
 
 		player.SetGold(sword.UpgradeCost() - 1);
-		Assert.True(Host.Tap(Profile + "tabs/itemsClose"));
+		Assert.True(Host.Tap(Profile + "tabBar/itemsClose"));
 		Assert.True(Host.Tap(Profile + "slots/Weapon"));
-		Assert.False(Host.Tap(Profile + "itemComparison/current/upgradeButton"));
+		Assert.False(Host.Tap(Profile + "itemComparison/current/upgrade"));
 		Assert.Equal(2, (int)sword.level);
 	}
 
@@ -149,13 +149,13 @@ public class HeroProfileTests
 		player.SetStars(5);
 		HeroProfile profile = OpenProfile();
 
-		Assert.True(Host.Tap(Profile + "tabs/evolutionTab"));
+		Assert.True(Host.Tap(Profile + "tabBar/evolutionTab"));
 		Assert.True(Host.Tap(Profile + "evolutionContent/evolveNowButton"));
 		Assert.Equal(1, player.HeroEvolution(id));
 		Assert.Equal(50, (int)player.GetGems());
 
 		player.SetStars(10);
-		Assert.True(Host.Tap(Profile + "tabs/evolutionTab"));
+		Assert.True(Host.Tap(Profile + "tabBar/evolutionTab"));
 		Assert.True(Host.Tap(Profile + "evolutionContent/evolveNowButton"));
 		Assert.Equal(2, player.HeroEvolution(id));
 		Assert.Equal(0, (int)player.GetGems());
@@ -170,7 +170,7 @@ public class HeroProfileTests
 		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Potion_XP_Small,2"))));
 		HeroProfile profile = OpenProfile();
 		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
-		Assert.True(Host.Tap(Profile + "potionPopup/container/Small"));
+		Assert.True(Host.Tap(Profile + "potionPopup/panel/Small"));
 		CharacterPotion potion = profile.battleCharacter.GetPotions().Find(p => p.type == ItemsManager.PotionType.XP);
 		Assert.NotNull(potion);
 		Assert.Equal(1, items.NumPotionsOfType(ItemsManager.PotionType.XP));

@@ -20,7 +20,7 @@ public class RelicsTests
 		Assert.Equal(0, relics.GetInactiveRelics());
 		Assert.Equal(5, relics.GetAvailableRelics());
 
-		HoldButton plus = GameObject.Find("Relics/Gold/plusButton").GetComponent<HoldButton>();
+		HoldButton plus = GameObject.Find("Relics/Gold/plus").GetComponent<HoldButton>();
 		plus.OnPointerDown();
 		Host.Wait(0.3f);
 		plus.OnPointerUp();
@@ -28,7 +28,7 @@ public class RelicsTests
 		float gold = relics.ActiveMultiplier(RelicsManager.RelicEffect.Gold);
 		Assert.Equal(1f + 2 * relics.ActiveRelicsEffectMultiplier(RelicsManager.RelicEffect.Gold), gold, 3);
 
-		HoldButton minus = GameObject.Find("Relics/Gold/minusButton").GetComponent<HoldButton>();
+		HoldButton minus = GameObject.Find("Relics/Gold/minus").GetComponent<HoldButton>();
 		minus.OnPointerDown();
 		minus.OnPointerUp();
 		Assert.Equal(4, relics.GetAvailableRelics());
