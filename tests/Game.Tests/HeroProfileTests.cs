@@ -203,4 +203,20 @@ public class HeroProfileTests
 		Assert.True(heroes.HeroFromId("C004_GoblinWarrior_Twitch").unlocked);
 		Assert.Equal("C004_GoblinWarrior_Twitch", profile.heroData.id);
 	}
+
+	[Fact]
+	public void BuyingALockedHeroGoesToTheStoreWhichRefusesItUnpaid()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		HeroesManager heroes = HostGame.Get<HeroesManager>("HeroesManager");
+		HeroProfile profile = OpenProfile();
+		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell " + heroes.ListSortedByLevel().FindIndex(h => h.id == "C002_Archer_Sylva") + "/icon"));
+		Assert.Equal("$1.99", profile.buyCostText.text);
+		Assert.True(Host.Tap(Profile + "buyButton"));
+		Host.Wait(1f);
+		Assert.True(profile.purchasePanel.activeSelf);
+		Assert.Equal("Purchase failed", profile.purchaseHeading.text);
+		Assert.False(player.HeroUnlocked("C002_Archer_Sylva"));
+	}
 }
