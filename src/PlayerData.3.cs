@@ -709,9 +709,9 @@ public partial class PlayerData : MonoBehaviour {
 	}
 
 	public static ItemsManager.Rarity HeroLowestEquippedRarity(MelneroPlayerHeroData data) {
-		ItemsManager.Rarity lowestRarity = ItemsManager.Rarity.Common;
+		ItemsManager.Rarity lowestRarity = data.items.Count > 0 ? data.items[0].rarity : ItemsManager.Rarity.Common;
 		foreach (MelneroItemStub stub in data.items) {
-			if (stub.rarity > lowestRarity) {
+			if (stub.rarity < lowestRarity) {
 				lowestRarity = stub.rarity;
 			}
 		}

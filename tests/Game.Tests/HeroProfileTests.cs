@@ -219,4 +219,28 @@ public class HeroProfileTests
 		Assert.Equal("Purchase failed", profile.purchaseHeading.text);
 		Assert.False(player.HeroUnlocked("C002_Archer_Sylva"));
 	}
+
+	// From evolution 2 the rule asks for Rare gear in every slot: one Rare piece among Uncommon ones is not enough.
+	[Fact]
+	public void EvolvingNeedsEveryPieceOfGearAtTheRequiredRarity()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		const string id = "C024_KnightErrant_SirKnight";
+		MelneroPlayerHeroData hero = player.Hero(id);
+		hero.level = 25;
+		hero.evolution = 2;
+		player.SetHeroData(hero);
+		player.SetStars(50);
+		List<Item> gear = new List<Item>();
+		foreach (string piece in new[] { "Sword_Iron,Rare", "Shield_Wood,Uncommon", "Helm_Leather,Rare", "Chest_Leather,Rare", "Legs_Leather,Rare", "Ring_Copper,Rare" })
+			gear.Add(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, piece)));
+		player.SetHeroItems(id, gear);
+		Assert.False(player.CanEvolveHero(id));
+
+		gear[1] = items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, "Shield_Wood,Epic"));
+		player.SetHeroItems(id, gear);
+		Assert.True(player.CanEvolveHero(id));
+	}
 }
