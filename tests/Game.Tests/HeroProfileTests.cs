@@ -243,4 +243,25 @@ public class HeroProfileTests
 		player.SetHeroItems(id, gear);
 		Assert.True(player.CanEvolveHero(id));
 	}
+
+	// Sir Knight wields Sword or Sword2 and holds a Shield.
+	[Fact]
+	public void SlotsTakeTheItemsTheirRulesAllow()
+	{
+		HostGame.Start();
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		string[] weapons = { "Sword", "Sword2" }, offhands = { "Shield" };
+		System.Func<string, string, bool> fits = (piece, slot) => Inventory.ItemCanBeEquippedInSlot(
+			items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, piece)), slot, weapons, offhands);
+		Assert.True(fits("Sword_Iron", "Weapon"));
+		Assert.False(fits("Sword_Iron", "OH"));
+		Assert.True(fits("Shield_Wood", "OH"));
+		Assert.False(fits("Shield_Wood", "Weapon"));
+		Assert.True(fits("Sword_Great", "Weapon"));
+		Assert.True(fits("Sword_Great", "OH"));
+		Assert.False(fits("Staff_Oak", "Weapon"));
+		Assert.True(fits("Helm_Leather", "Head"));
+		Assert.False(fits("Helm_Leather", "Chest"));
+		Assert.True(fits("Ring_Copper", "Trinket"));
+	}
 }
