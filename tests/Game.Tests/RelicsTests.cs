@@ -38,4 +38,24 @@ public class RelicsTests
 		Assert.Contains(relics.GetRelicItems(), r => r.activated);
 		Assert.Equal(3, relics.GetAvailableRelics());
 	}
+
+	[Fact]
+	public void ActivatingRelicsByResetStartsTheGameOverWithThemActive()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		RelicsManager relics = HostGame.Get<RelicsManager>("RelicsManager");
+		player.UnlockFeature("Relics");
+		player.AddInactiveRelics(3);
+		player.AddGold(500);
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/relicsButton"));
+		Assert.True(Host.Tap("Relics/activateResetButton"));
+		Assert.True(Host.Tap("Relics/resetConfirm"));
+		Host.Wait(2f);
+		Assert.Equal(0, relics.GetInactiveRelics());
+		Assert.Equal(3, relics.GetAvailableRelics());
+		Assert.Equal(0, (int)player.GetGold());
+	}
 }
