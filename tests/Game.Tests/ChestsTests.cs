@@ -5,16 +5,16 @@ public class ChestsTests
 	[Fact]
 	public void ChestsOpenFreeOnTheirTimerAndForGemsAndRefuseWhenShort()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		player.UnlockFeature("Chests");
 		player.AddGems(100);
 		// The menu shows the unlock when it is shown again.
 		Assert.True(Host.Tap("Top Bar/achievementsButton"));
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
-		Chests chests = HostGame.Get<Chests>("Chests");
+		Chests chests = FreshGame.Find<Chests>("Chests");
 		int used = items.InventorySpaceUsed();
 		Assert.True(chests.freeIsActive);
 		Assert.True(Host.Tap("Chests/buyOneButton"));
@@ -40,9 +40,9 @@ public class ChestsTests
 	[Fact]
 	public void AFullBagWarnsAndBuysSlotsForGems()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		player.UnlockFeature("Chests");
 		player.AddGems(100);
 		while (!items.InventoryFull())

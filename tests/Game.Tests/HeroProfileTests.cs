@@ -9,10 +9,10 @@ public class HeroProfileTests
 	[Fact]
 	public void ProfileSwitchesHeroesAndShowsTheirTabs()
 	{
-		HostGame.Start();
+		FreshGame.Start(FreshGame.NewFolder());
 		Assert.True(Host.Tap("Top Bar/heroesButton"));
 		Host.Wait(2f);
-		HeroProfile profile = HostGame.Get<HeroProfile>("Hero Profile");
+		HeroProfile profile = FreshGame.Find<HeroProfile>("Hero Profile");
 		HeroData first = profile.heroData;
 		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell 1/icon"));
 		Host.Wait(1f);
@@ -33,7 +33,7 @@ public class HeroProfileTests
 	// An item in the bag, as loot leaves it.
 	static Item Loot(string stub)
 	{
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		Item item = items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, stub));
 		Assert.True(items.AddUnusedItem(item));
 		return item;
@@ -48,13 +48,13 @@ public class HeroProfileTests
 	{
 		Assert.True(Host.Tap("Top Bar/heroesButton"));
 		Host.Wait(2f);
-		return HostGame.Get<HeroProfile>("Hero Profile");
+		return FreshGame.Find<HeroProfile>("Hero Profile");
 	}
 
 	[Fact]
 	public void EquipATwoHanderTakesBothHandsAndUnequipGivesThemBack()
 	{
-		HostGame.Start();
+		FreshGame.Start(FreshGame.NewFolder());
 		Item great = Loot("Sword_Great,Epic,5,0");
 		HeroProfile profile = OpenProfile();
 		Item sword = profile.equippedItems[0];
@@ -73,8 +73,8 @@ public class HeroProfileTests
 		Assert.Contains(sword, profile.filteredItems);
 		Assert.Contains(shield, profile.filteredItems);
 		Assert.True(Strength(profile) > strength);
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		Assert.Equal(great.data, player.GetHeroItems(profile.heroData.id, HostGame.Get<ItemsManager>("ItemsManager"))[1].data);
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.Equal(great.data, player.GetHeroItems(profile.heroData.id, FreshGame.Find<ItemsManager>("ItemsManager"))[1].data);
 
 		// The old sword back in the right hand: the two-hander leaves both, the off-hand stays empty.
 		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item0" + profile.filteredItems.IndexOf(sword)));
@@ -88,8 +88,8 @@ public class HeroProfileTests
 	[Fact]
 	public void UpgradeAnItemWithGoldUntilTheGoldRunsShort()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
 		Assert.True(Host.Tap("Upgrades/list/container/equipupgrade"));
 		HeroProfile profile = OpenProfile();
@@ -113,8 +113,8 @@ public class HeroProfileTests
 	[Fact]
 	public void FragmentsRaiseTheHeroRarity()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
 		Assert.True(Host.Tap("Upgrades/list/container/rarity"));
 		HeroProfile profile = OpenProfile();
@@ -122,7 +122,7 @@ public class HeroProfileTests
 		Assert.False(Host.Tap(Profile + "rarityNextButton"));
 		player.SetHeroFragments(id, 90);
 		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell 1/icon"));
-		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell " + HostGame.Get<HeroProfileButtons>("Hero Profile/heroButtons").heroesManager.ListSortedByLevel().FindIndex(h => h.id == id) + "/icon"));
+		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell " + FreshGame.Find<HeroProfileButtons>("Hero Profile/heroButtons").heroesManager.ListSortedByLevel().FindIndex(h => h.id == id) + "/icon"));
 		Assert.True(Host.Tap(Profile + "rarityNextButton"));
 		Assert.Equal(ItemsManager.Rarity.Epic, player.HeroRarity(id));
 		Assert.Equal(10, (int)player.Hero(id).fragments);
@@ -133,9 +133,9 @@ public class HeroProfileTests
 	[Fact]
 	public void EvolveIsRefusedWithoutStarsKeepingTheGemsThenEvolvesForGems()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		const string id = "C024_KnightErrant_SirKnight";
 		MelneroPlayerHeroData hero = player.Hero(id);
 		hero.level = 10;
@@ -165,8 +165,8 @@ public class HeroProfileTests
 	[Fact]
 	public void AnXPPotionStartsFromTheProfileAndRunsOut()
 	{
-		HostGame.Start();
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Potion_XP_Small,2"))));
 		HeroProfile profile = OpenProfile();
 		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
@@ -185,9 +185,9 @@ public class HeroProfileTests
 	[Fact]
 	public void FeedingTheEggGivesTwitchAFragmentAndHatchesHim()
 	{
-		HostGame.Start();
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
-		HeroesManager heroes = HostGame.Get<HeroesManager>("HeroesManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
+		HeroesManager heroes = FreshGame.Find<HeroesManager>("HeroesManager");
 		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Carrot,2"))));
 		heroes.AddHeroFragment("C004_GoblinWarrior_Twitch", 19);
 		HeroProfile profile = OpenProfile();
@@ -207,9 +207,9 @@ public class HeroProfileTests
 	[Fact]
 	public void BuyingALockedHeroGoesToTheStoreWhichRefusesItUnpaid()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		HeroesManager heroes = HostGame.Get<HeroesManager>("HeroesManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		HeroesManager heroes = FreshGame.Find<HeroesManager>("HeroesManager");
 		HeroProfile profile = OpenProfile();
 		Assert.True(Host.Tap(Profile + "heroButtons/buttonsScroller/Cell " + heroes.ListSortedByLevel().FindIndex(h => h.id == "C002_Archer_Sylva") + "/icon"));
 		Assert.Equal("$1.99", profile.buyCostText.text);
@@ -224,9 +224,9 @@ public class HeroProfileTests
 	[Fact]
 	public void EvolvingNeedsEveryPieceOfGearAtTheRequiredRarity()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		const string id = "C024_KnightErrant_SirKnight";
 		MelneroPlayerHeroData hero = player.Hero(id);
 		hero.level = 25;
@@ -248,8 +248,8 @@ public class HeroProfileTests
 	[Fact]
 	public void SlotsTakeTheItemsTheirRulesAllow()
 	{
-		HostGame.Start();
-		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		string[] weapons = { "Sword", "Sword2" }, offhands = { "Shield" };
 		System.Func<string, string, bool> fits = (piece, slot) => Inventory.ItemCanBeEquippedInSlot(
 			items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, piece)), slot, weapons, offhands);

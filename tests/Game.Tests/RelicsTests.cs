@@ -6,9 +6,9 @@ public class RelicsTests
 	[Fact]
 	public void RelicsActivateAllocateToAMultiplierAndBuyAnItem()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		RelicsManager relics = HostGame.Get<RelicsManager>("RelicsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		RelicsManager relics = FreshGame.Find<RelicsManager>("RelicsManager");
 		player.UnlockFeature("Relics");
 		player.AddInactiveRelics(5);
 		Assert.True(Host.Tap("Top Bar/achievementsButton"));
@@ -42,9 +42,9 @@ public class RelicsTests
 	[Fact]
 	public void ActivatingRelicsByResetStartsTheGameOverWithThemActive()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		RelicsManager relics = HostGame.Get<RelicsManager>("RelicsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		RelicsManager relics = FreshGame.Find<RelicsManager>("RelicsManager");
 		player.UnlockFeature("Relics");
 		player.AddInactiveRelics(3);
 		player.AddGold(500);

@@ -6,9 +6,9 @@ public class UpgradesTests
 	[Fact]
 	public void UpgradesActivateForTheirCostAndATimedOneExpires()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		UpgradesManager upgrades = HostGame.Get<UpgradesManager>("UpgradesManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		UpgradesManager upgrades = FreshGame.Find<UpgradesManager>("UpgradesManager");
 		player.AddGems(60);
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
 		Assert.False(Host.Tap("Upgrades/list/container/merchant"));
