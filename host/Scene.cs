@@ -12,6 +12,7 @@ public static class Scene
 {
 	static FrontendNavigation frontend;
 	static AudioSource menuMusic;
+	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -56,6 +57,9 @@ public static class Scene
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
 		items.chestPrefabs.Add(Prefab<Animation>("Chest").gameObject);
+		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch",
+			"C001_Warrior_Brute", "C002_Archer_Sylva", "N001_Santa", "E001_Egg" })
+			Engine.Prefab(Character(hero), hero);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
@@ -92,7 +96,7 @@ public static class Scene
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
 		Add<AchievementsManager>("AchievementsManager");
-		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
+		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
 	}
@@ -136,10 +140,15 @@ public static class Scene
 				f.SetValue(map, MissionButton(f.Name));
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
-		Engine.None(AddScreen<HeroProfile>("Hero Profile", "heroprofile"), "currentItem", "heroData", "battleCharacter");
-		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
-		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
-		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
+		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
+		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
+		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
+		FrontendScreen relics = RelicsScreen(AddScreen<Relics>("Relics", "relics")).GetComponent<FrontendScreen>();
+		Upgrades upgradesScreen = AddScreen<Upgrades>("Upgrades", "upgrades");
+		Button panel = Add<Button>("Upgrade Panel");
+		Add<TextMeshProUGUI>("text", panel.transform);
+		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
+		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
 		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
 		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
@@ -149,7 +158,8 @@ public static class Scene
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
 		CashShopButton offer = Add<CashShopButton>("Offer");
 		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
-		shop.list = List(shop, Engine.Prefab(offer.gameObject));
+		shop.list = List("list", shop.transform, Engine.Prefab(offer.gameObject));
+		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -196,15 +206,6 @@ public static class Scene
 		Add<Button>("button", language.transform);
 		languages.panelPrefab = Engine.Prefab(language.gameObject);
 		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
-	}
-
-	// A list whose cells are laid out from one slot.
-	static ScrollingList List(Component owner, GameObject cellPrefab)
-	{
-		ScrollingList list = Add<ScrollingList>("list", owner.transform);
-		list.itemPrefab = cellPrefab;
-		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
-		return list;
 	}
 
 	static void BattleScene()
@@ -285,6 +286,165 @@ public static class Scene
 		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
+	}
+
+	// The hero profile's lists: equipment slots in Inventory's order, the tabs (items, skills, stats, evolution) with
+	// their close buttons, stars, potion slots, the evolution panel's rows, and the cells of the hero bar, the item
+	// list and the skills list.
+	static void Profile(HeroProfile profile)
+	{
+		Transform t = profile.transform;
+		Engine.None(profile, "currentItem", "heroData", "battleCharacter", "currentSlot");
+		ItemComparison comparison = profile.itemComparison = Add<ItemComparison>("itemComparison", t);
+		Engine.None(comparison, "slot");
+		comparison.current = Compared("current", comparison.transform);
+		comparison.current.current = true;
+		comparison.next = Compared("next", comparison.transform);
+		profile.HeroParticles = Add<Animator>("HeroParticles", t).gameObject;
+		profile.heroSwipe = Add<HeroRotator>("heroSwipe", t);
+		profile.heroSwipe.gameObject.AddComponent<UIFader>();
+		profile.tokensBar = Add<UIBar>("tokensBar", t);
+		profile.tokensBar.bar = (RectTransform)Obj("bar", profile.tokensBar.transform).transform;
+		Transform slots = Obj("slots", t).transform;
+		foreach (string type in slotTypes)
+		{
+			HeroProfileSlot slot = Add<HeroProfileSlot>(type, slots);
+			slot.type = type;
+			slot.button = slot.gameObject.AddComponent<Button>();
+			slot.item = Icon("item", slot.transform, false);
+			slot.newText = Add<TextMeshProUGUI>("newText", slot.transform);
+			profile.slotButtons.Add(slot);
+		}
+		Transform tabs = Obj("tabs", t).transform;
+		foreach (string tab in new[] { "items", "skills", "stats", "evolution" })
+		{
+			profile.tabButtons.Add(Add<Button>(tab + "Tab", tabs));
+			profile.tabCloseButtons.Add(Add<Button>(tab + "Close", tabs));
+		}
+		for (int i = 0; i < 4; i++)
+			profile.stars.Add(Add<Image>("star" + (i + 1), t));
+		Transform potions = Obj("potionButtons", t).transform;
+		foreach (ItemsManager.PotionType type in new[] { ItemsManager.PotionType.XP, ItemsManager.PotionType.Damage })
+		{
+			ProfilePotion potion = Add<ProfilePotion>(type + "Potion", potions);
+			potion.type = type;
+			potion.button = potion.gameObject.AddComponent<Button>();
+			profile.potions.Add(potion);
+		}
+		PotionSelector selector = profile.potionPopup = Add<PotionSelector>("potionPopup", t);
+		selector.container = Obj("container", selector.transform);
+		selector.closeButton = Add<Button>("closeButton", selector.container.transform);
+		foreach (ItemsManager.PotionSize size in new[] { ItemsManager.PotionSize.Small, ItemsManager.PotionSize.Medium, ItemsManager.PotionSize.Large })
+		{
+			FramedIcon icon = Icon(size.ToString(), selector.container.transform, true);
+			selector.potions.Add(icon);
+			selector.potionButtons.Add(icon.GetComponent<Button>());
+			selector.potionLabels.Add(Add<TextMeshProUGUI>("label", icon.transform));
+			selector.potionSizes.Add(size);
+		}
+		profile.feed = Add<ProfilePotion>("feed", potions);
+		profile.feed.button = profile.feed.gameObject.AddComponent<Button>();
+		HeroProfileEvolutionPanel evolution = Add<HeroProfileEvolutionPanel>("evolutionContent", t);
+		for (int i = 0; i < 4; i++)
+			evolution.stars.Add(Add<Image>("star" + (i + 1), evolution.transform));
+		foreach (string type in slotTypes)
+		{
+			evolution.equipment.Add(Icon(type, evolution.transform, false));
+			evolution.ticksAndCrosses.Add(Add<Image>(type + "Tick", evolution.transform));
+		}
+		HeroProfileButtons bar = Add<HeroProfileButtons>("heroButtons", t);
+		HeroButtonCellView heroCell = Prefab<HeroButtonCellView>("Hero Cell");
+		heroCell.icon = Add<HeroIcon>("icon", heroCell.transform);
+		heroCell.button = heroCell.icon.gameObject.AddComponent<Button>();
+		bar.cellViewPrefab = heroCell;
+		InventoryCellView itemCell = Prefab<InventoryCellView>("Item Cell");
+		for (int i = 0; i < 3; i++)
+			itemCell.icons.Add(Icon("icon" + i, itemCell.transform, true));
+		profile.cellViewPrefab = itemCell;
+		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
+		skill.content = Obj("content", skill.transform);
+		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
+	}
+
+	// The relics screen: an allocation a relic effect in the effects' order with its - and + buttons, the list of relic
+	// items and the panel that activates relics for gems.
+	static Relics RelicsScreen(Relics relics)
+	{
+		foreach (RelicsManager.RelicEffect effect in new[] { RelicsManager.RelicEffect.SPBoost, RelicsManager.RelicEffect.Gold,
+			RelicsManager.RelicEffect.SkillBoost, RelicsManager.RelicEffect.Hero })
+		{
+			RelicAllocation allocation = Add<RelicAllocation>(effect.ToString(), relics.transform);
+			allocation.type = effect;
+			allocation.minusButton = Add<HoldButton>("minusButton", allocation.transform);
+			allocation.plusButton = Add<HoldButton>("plusButton", allocation.transform);
+			relics.relicAllocations.Add(allocation);
+		}
+		RelicItem item = Prefab<RelicItem>("Relic Item");
+		item.button = item.gameObject.AddComponent<Button>();
+		relics.itemsList = List("itemsList", relics.transform, item.gameObject);
+		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
+		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
+		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.plusButton = Add<Button>("plusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.gameObject.SetActive(false);
+		return relics;
+	}
+
+	// The chests screen's chest, its ten reward icons with their frames, its full-bag warning and its progress bar.
+	static Chests ChestsScreen(Chests chests)
+	{
+		chests.framedIcons = new List<FramedIcon>();
+		chests.fancyFrames = new List<Image>();
+		Transform rewards = Obj("rewards", chests.transform).transform;
+		for (int i = 0; i < 10; i++)
+		{
+			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
+			chests.fancyFrames.Add(Add<Image>("fancyFrame" + i, rewards));
+		}
+		chests.chestPrefab = Prefab<Animation>("Chest").gameObject;
+		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
+		chests.fullWarning.upgradeButton = Add<Button>("upgradeButton", chests.fullWarning.transform);
+		chests.fullWarning.closeButton = Add<Button>("closeButton", chests.fullWarning.transform);
+		chests.fullWarning.gameObject.SetActive(false);
+		chests.chestXpBar = Add<UIBar>("chestXpBar", chests.transform);
+		chests.chestXpBar.bar = (RectTransform)Obj("bar", chests.chestXpBar.transform).transform;
+		return chests;
+	}
+
+	// One side of the item comparison: the item (none until one is shown), its equip and upgrade buttons.
+	static ComparisonItem Compared(string name, Transform parent)
+	{
+		ComparisonItem side = Add<ComparisonItem>(name, parent);
+		Engine.None(side, "item");
+		side.framedIcon = Icon("framedIcon", side.transform, false);
+		side.equipButtonContainer = Obj("equipButtonContainer", side.transform);
+		side.equipButton = Add<Button>("equipButton", side.equipButtonContainer.transform);
+		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
+		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
+		return side;
+	}
+
+	// A list laid out from one slot into its container.
+	static ScrollingList List(string name, Transform parent, GameObject itemPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>(name, parent);
+		list.container = (RectTransform)Obj("container", list.transform).transform;
+		list.slots.Add((RectTransform)Obj("slot", list.transform).transform);
+		list.itemPrefab = itemPrefab;
+		return list;
+	}
+
+	// An item's icon, frame and texts; in a list, tapped through its own Button.
+	static FramedIcon Icon(string name, Transform parent, bool button)
+	{
+		FramedIcon icon = Add<FramedIcon>(name, parent);
+		icon.icon = Add<Image>("icon", icon.transform);
+		icon.equipmentFrame = Add<Image>("equipmentFrame", icon.transform);
+		icon.text = Add<TextMeshProUGUI>("text", icon.transform);
+		icon.textb = Add<TextMeshProUGUI>("textb", icon.transform);
+		if (button)
+			icon.gameObject.AddComponent<Button>();
+		return icon;
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.

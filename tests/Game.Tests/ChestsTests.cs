@@ -1,0 +1,63 @@
+using Xunit;
+
+public class ChestsTests
+{
+	[Fact]
+	public void ChestsOpenFreeOnTheirTimerAndForGemsAndRefuseWhenShort()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		player.UnlockFeature("Chests");
+		player.AddGems(100);
+		// The menu shows the unlock when it is shown again.
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
+		Chests chests = HostGame.Get<Chests>("Chests");
+		int used = items.InventorySpaceUsed();
+		Assert.True(chests.freeIsActive);
+		Assert.True(Host.Tap("Chests/buyOneButton"));
+		Assert.Equal(100, (int)player.GetGems());
+		// The first free chest holds an XP or damage potion.
+		Assert.Equal(1, items.NumPotionsOfType(ItemsManager.PotionType.XP) + items.NumPotionsOfType(ItemsManager.PotionType.Damage));
+		Assert.False(chests.freeIsActive);
+		Host.Wait(4 * 3600 + 60);
+		Assert.True(chests.freeIsActive);
+
+		used = items.InventorySpaceUsed();
+		Assert.True(Host.Tap("Chests/buyTenButton"));
+		Assert.Equal(10, (int)player.GetGems());
+		Assert.True(items.InventorySpaceUsed() > used);
+
+		used = items.InventorySpaceUsed();
+		Assert.True(Host.Tap("Chests/buyTenButton"));
+		Assert.Equal(10, (int)player.GetGems());
+		Assert.Equal(used, items.InventorySpaceUsed());
+		Assert.NotNull(UnityEngine.GameObject.Find("Shop Screen"));
+	}
+
+	[Fact]
+	public void AFullBagWarnsAndBuysSlotsForGems()
+	{
+		HostGame.Start();
+		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
+		ItemsManager items = HostGame.Get<ItemsManager>("ItemsManager");
+		player.UnlockFeature("Chests");
+		player.AddGems(100);
+		while (!items.InventoryFull())
+			Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Equipment, "Helm_Leather"))));
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
+		int slots = player.GetInventorySlots();
+
+		Assert.True(Host.Tap("Chests/buyTenButton"));
+		Assert.NotNull(UnityEngine.GameObject.Find("Chests/fullWarning"));
+		Assert.Equal(100, (int)player.GetGems());
+		Assert.True(Host.Tap("Chests/fullWarning/upgradeButton"));
+		Assert.Equal(slots + 10, player.GetInventorySlots());
+		Assert.Equal(50, (int)player.GetGems());
+		Assert.Null(UnityEngine.GameObject.Find("Chests/fullWarning"));
+	}
+}
