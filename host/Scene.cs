@@ -86,7 +86,13 @@ public static class Scene
 		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
-		Add<ThemesManager>("ThemesManager");
+		ThemesManager themes = Add<ThemesManager>("ThemesManager");
+		foreach (string name in new[] { "Forest", "Desert" })
+		{
+			Theme theme = Add<Theme>(name, themes.transform);
+			theme.map = Add<MapTheme>("map", theme.transform);
+			themes.themes.Add(theme);
+		}
 		Add<AchievementsManager>("AchievementsManager");
 		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
 		Add<AudioListener>("UI Camera");

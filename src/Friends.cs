@@ -57,7 +57,8 @@ public class Friends : MonoBehaviour
 
 	public int GetNumGiftsWaiting()
 	{
-		return playerData.GetGiftableHeroes().Count;
+		List<string> heroes = playerData.GetGiftableHeroes();
+		return heroes == null ? 0 : heroes.Count;
 	}
 
 	public int NumberOfFriendsActiveInLastDay()
