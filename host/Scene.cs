@@ -10,6 +10,7 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
+	static TutorialManager tutorial;
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -69,7 +70,7 @@ public static class Scene
 		Sheet(Add<RelicsManager>("RelicsManager").gameObject, "Relics");
 		Sheet(Add<UpgradesManager>("UpgradesManager").gameObject, "Upgrades");
 		Sheet(Add<EventsManager>("EventsManager").gameObject, "Events");
-		TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
+		tutorial = Add<TutorialManager>("TutorialManager");
 		Sheet(tutorial.gameObject, "Tutorial");
 		Tutorial(tutorial.transform);
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
@@ -111,7 +112,8 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
-		AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
 		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
@@ -148,6 +150,7 @@ public static class Scene
 		MenuButton(battleButtons, "trialsButton", trials);
 		MenuButton(battleButtons, "timedMissionsButton", timed);
 		MenuButton(battleButtons, "crusadeButton", crusade);
+		Pointer(menuButtons.transform.Find("battleButton"), "Battle");
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
 		Toggles(menu, "soundToggle", "musicToggle");
@@ -192,6 +195,9 @@ public static class Scene
 		foreach (string who in new[] { "Divinity", "Twitch" })
 			Add<TextMeshProUGUI>(who.ToLower() + "Speech", Add<UIFader>("bubble" + who, content).transform);
 		Transform option = Obj("optionObject", content).transform;
+		option.gameObject.SetActive(false);
+		tutorial.divinityPrefab = Prefab<UIFader>("Divinity").gameObject;
+		tutorial.twitchPrefab = Prefab<UIFader>("Twitch").gameObject;
 		foreach (string choice in new[] { "accept", "decline" })
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
 	}
@@ -237,6 +243,8 @@ public static class Scene
 		MapMissionButton button = Add<MapMissionButton>(name);
 		button.gameObject.AddComponent<Button>();
 		Add<TextMeshProUGUI>("numberText", button.transform);
+		button.tutorialPointer = Pointer(button.transform, "Mission");
+		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);
 		return button;
 	}
@@ -252,6 +260,15 @@ public static class Scene
 		Engine.None(button, "button", "withTab");
 		if (toScreen == null)
 			Engine.None(button, "toScreen");
+	}
+
+	// The tutorial's pointer at a button, hidden until a step names it.
+	static TutorialPointer Pointer(Transform button, string name)
+	{
+		TutorialPointer pointer = Add<TutorialPointer>(TutorialManager.pointerPrefix + name, button);
+		pointer.gameObject.SetActive(false);
+		tutorial.pointers.Add(pointer);
+		return pointer;
 	}
 
 	// Settings switches: a button that toggles, with its slider.

@@ -177,10 +177,11 @@ public class TutorialManager : MonoBehaviour
 			step.funnelStep = (AnalyticsManager.TutorialSteps) Enum.Parse(typeof(AnalyticsManager.TutorialSteps), funnelStepString, true);
 
 		// Add To Chunk
-		AddStepToChunk(id, trigger, requirementId, requirementValue, requirementComparison, step);
+		bool online = StringHelper.ParseBool(TSVParser.SafelyGetDataString(data, "Online", string.Empty));
+		AddStepToChunk(id, trigger, online, requirementId, requirementValue, requirementComparison, step);
 	}
 
-	void AddStepToChunk(string id, string trigger, List<string> requirementId, List<string> requirementValue, List<TutorialStep.RequirementComparison> requirementComparison, TutorialStep step)
+	void AddStepToChunk(string id, string trigger, bool online, List<string> requirementId, List<string> requirementValue, List<TutorialStep.RequirementComparison> requirementComparison, TutorialStep step)
 	{
 		// The first row with a given StepID sets the chunk's trigger and requirements. Later rows
 		// with that ID only append substeps, in table order, and their own trigger and
@@ -189,6 +190,7 @@ public class TutorialManager : MonoBehaviour
 		{
 			steps[id] = new TutorialChunk();
 			steps[id].id = id;
+			steps[id].online = online;
 			if (trigger.Length > 0)
 				steps[id].trigger = trigger;
 			if (requirementId.Count > 0)
