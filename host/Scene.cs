@@ -11,6 +11,7 @@ public static class Scene
 {
 	static FrontendNavigation frontend;
 	static TutorialManager tutorial;
+	static AudioSource menuMusic;
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -76,7 +77,7 @@ public static class Scene
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
 		Sheets(Add<OnlineClient>("OnlineClient"), "rewardsParser", "SeasonRewards", "seasonsParser", "Seasons");
 		Sheets(Add<ShopManager>("ShopManager"), "shopParser", "Shop");
-		Add<AudioManager>("AudioManager");
+		menuMusic = Add<AudioSource>("Menu Music", Obj("musicContainer", Add<AudioManager>("AudioManager").transform).transform);
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
@@ -87,17 +88,33 @@ public static class Scene
 		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
-		ThemesManager themes = Add<ThemesManager>("ThemesManager");
-		foreach (string name in new[] { "Forest", "Desert" })
-		{
-			Theme theme = Add<Theme>(name, themes.transform);
-			theme.map = Add<MapTheme>("map", theme.transform);
-			themes.themes.Add(theme);
-		}
+		Themes(Add<ThemesManager>("ThemesManager"));
 		Add<AchievementsManager>("AchievementsManager");
 		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
+	}
+
+	// A battle theme, with its map's look, for each theme the campaigns and missions name; one for PvP.
+	static void Themes(ThemesManager manager)
+	{
+		foreach (string sheet in new[] { "Campaigns", "Missions" })
+		{
+			foreach (Dictionary<string, string> row in TSVParser.Parse(Resources.Load<TextAsset>(sheet).text))
+			{
+				string name = TSVParser.SafelyGetDataString(row, "Theme");
+				if (name.Length > 0 && manager.GetTheme(name) == null)
+					manager.themes.Add(AddTheme(manager.transform, name));
+			}
+		}
+		manager.pvpTheme = AddTheme(manager.transform, "PvP");
+	}
+
+	static Theme AddTheme(Transform parent, string name)
+	{
+		Theme theme = Add<Theme>(name, parent);
+		theme.map = Add<MapTheme>("map", theme.transform);
+		return theme;
 	}
 
 	static void Screens()
@@ -124,7 +141,8 @@ public static class Scene
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
-		AddScreen<Shop>("Shop Screen", "shop");
+		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
+		shop.list = List(shop, Prefab<CashShopButton>("Offer").gameObject);
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -153,8 +171,32 @@ public static class Scene
 		Pointer(menuButtons.transform.Find("battleButton"), "Battle");
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
-		Toggles(menu, "soundToggle", "musicToggle");
+		Settings(menu);
 		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
+	}
+
+	// The settings panel: its switches, sign-in, intro, credits and the language list.
+	static void Settings(MainMenu menu)
+	{
+		Transform settings = Obj("settingsPanel", menu.transform).transform;
+		Toggles(settings, "soundToggle", "musicToggle");
+		Add<Toggle>("scientificToggle", settings);
+		Add<Button>("authButton", Obj("authContainer", settings).transform);
+		Add<Button>("introButton", settings);
+		Add<Button>("creditsButton", settings);
+		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
+		Draw(languages).gameObject.SetActive(false);
+		languages.panelPrefab = Prefab<LanguageButton>("Language").gameObject;
+		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
+	}
+
+	// A list whose cells are laid out from one slot.
+	static ScrollingList List(Component owner, GameObject cellPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>("list", owner.transform);
+		list.itemPrefab = cellPrefab;
+		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
+		return list;
 	}
 
 	static void BattleScene()
@@ -220,6 +262,7 @@ public static class Scene
 		FrontendScreen screen = Add<FrontendScreen>(name);
 		Draw(screen);
 		screen.restorePointTag = tag;
+		screen.music = menuMusic;
 		screen.gameObject.SetActive(false);
 		Engine.None(screen, "backToScreen", "initialTab");
 		frontend.screens.Add(screen);
