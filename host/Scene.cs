@@ -129,6 +129,8 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
+		Add<Button>("eliteButton", map.transform).onClick.AddListener(map.ShowElite);
+		Add<Button>("normalButton", map.transform).onClick.AddListener(map.ShowNormal);
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
 		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
@@ -286,6 +288,8 @@ public static class Scene
 		MapMissionButton button = Add<MapMissionButton>(name);
 		button.gameObject.AddComponent<Button>();
 		Add<TextMeshProUGUI>("numberText", button.transform);
+		for (int i = 1; i <= MissionsManager.MaxStarsPerMission; i++)
+			button.stars.Add(Obj("star" + i, button.transform));
 		button.tutorialPointer = Pointer(button.transform, "Mission");
 		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);

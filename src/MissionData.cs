@@ -713,7 +713,8 @@ public class MissionData : MonoBehaviour {
 
                 // only award new, higher stars for this mission, not star count per snapshot
                 if (stars > stateStars) {
-                    int newStars = stars - stateStars;
+                    // A first completion counts up from no stars, not from UncompletedStars (-1).
+                    int newStars = stars - Math.Max((int)stateStars, 0);
                     stateStars = stars;
 
                     // so only awarding max stars per mission

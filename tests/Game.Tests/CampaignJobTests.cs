@@ -8,6 +8,85 @@ public class CampaignJobTests
 {
 	const string FirstMission = "Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)";
 
+	// Past the calendar and the guide to the first mission, back on the map.
+	static PlayerData ToTheMap()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		Host.Tap("Daily Login/Day(Clone)");
+		Host.Tap("Daily Login/closeButton");
+		Host.Tap("Main Menu/menuButtons/battleButton");
+		Host.Wait(1f);
+		Host.Tap(FirstMission);
+		Host.Tap("Top Bar/backButton");
+		return FreshGame.Find<PlayerData>("PlayerData");
+	}
+
+	// Wins each mission of a campaign as a battle's end does.
+	static void Win(int campaign, MissionsManager.Modes mode)
+	{
+		foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, mode).missions)
+			mission.Completed(true, null);
+	}
+
+	static void ReopenMap()
+	{
+		Host.Tap("Top Bar/backButton");
+		Host.Tap("Main Menu/menuButtons/battleButton");
+		Host.Wait(1f);
+	}
+
+	static int Stars(string slot)
+	{
+		int n = 0;
+		foreach (Transform child in GameObject.Find("Campaign Screen/viewport/currentMap/slotsContainer/" + slot).transform)
+			if (child.name.StartsWith("star") && child.gameObject.activeSelf)
+				n++;
+		return n;
+	}
+
+	static string Title()
+	{
+		return FreshGame.Find<TMPro.TextMeshProUGUI>("Campaign Screen/campaignNameText").text;
+	}
+
+	[Fact]
+	public void CampaignMapShowsProgressBrowsesAndSwitchesToElite()
+	{
+		PlayerData player = ToTheMap();
+		Win(1, MissionsManager.Modes.Campaign);
+		Assert.Equal(9, player.GetStars());
+		ReopenMap();
+		Assert.EndsWith(" 1", Title());
+		Assert.Equal(3, Stars("currentMap_Slot0/prefabPerfect(Clone)"));
+		// The beaten boss's map moves on to the next campaign by itself.
+		Host.Wait(5f);
+		Assert.EndsWith(" 2", Title());
+		Assert.NotNull(GameObject.Find("Campaign Screen/viewport/nextMap/slotsContainer/nextMap_Slot0/prefabNext(Clone)"));
+		Assert.False(Host.Tap("Campaign Screen/viewport/nextMap/slotsContainer/nextMap_Slot1/prefabUnavailable(Clone)"));
+		Assert.False(Host.Tap("Campaign Screen/nextButton"));
+		Assert.True(Host.Tap("Campaign Screen/previousButton"));
+		Host.Wait(2f);
+		Assert.EndsWith(" 1", Title());
+		Assert.True(Host.Tap("Campaign Screen/nextButton"));
+		Host.Wait(2f);
+		Assert.EndsWith(" 2", Title());
+
+		player.UnlockFeature("Elite");
+		Assert.True(Host.Tap("Campaign Screen/eliteButton"));
+		Assert.Equal("Elite campaign 2", Title());
+		Assert.False(Host.Tap(Slot(0, "prefabUnavailable")));
+		Assert.True(Host.Tap("Campaign Screen/previousButton"));
+		Host.Wait(2f);
+		Assert.True(Host.Tap(Slot(0, "prefabNext")));
+		Assert.StartsWith("Elite", FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/missionNameText").text);
+	}
+
+	static string Slot(int i, string prefab)
+	{
+		string map = FreshGame.Find<CampaignMap>("Campaign Screen").currentMap.name;
+		return "Campaign Screen/viewport/" + map + "/slotsContainer/" + map + "_Slot" + i + "/" + prefab + "(Clone)";
+	}
+
 	[Fact]
 	public void DailyLoginGivesTodaysRewardOnceAndTheNextDayTheNext()
 	{
