@@ -57,8 +57,8 @@ public class Friends : MonoBehaviour
 
 	public int GetNumGiftsWaiting()
 	{
-		List<string> heroes = playerData.GetGiftableHeroes();
-		return heroes == null ? 0 : heroes.Count;
+		List<string> gifts = playerData.GetGiftableHeroes();
+		return gifts == null ? 0 : gifts.Count;
 	}
 
 	public int NumberOfFriendsActiveInLastDay()
