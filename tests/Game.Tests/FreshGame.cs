@@ -16,6 +16,7 @@ static class FreshGame
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
 		Engine.Reset();
 		Localisation.Reset();
+		ButtonEvents.RestoreClickEvents();
 		FrontendNavigation frontend = Scene.Build();
 		Engine.Load();
 		Host.Wait(1f);
