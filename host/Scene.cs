@@ -137,8 +137,8 @@ public static class Scene
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
-		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
-		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
+		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
+		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
@@ -294,6 +294,22 @@ public static class Scene
 		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);
 		return button;
+	}
+
+	// The trials or timed missions screen: a panel for each mission, its header a button.
+	static FrontendScreen Panels(TrialsTimed screen, MissionsManager.Modes mode, params string[] missionIds)
+	{
+		screen.gameMode = mode;
+		foreach (string id in missionIds)
+		{
+			TrialPanel panel = Add<TrialPanel>(id, screen.transform);
+			panel.missionId = id;
+			panel.buttonComponent = panel.gameObject.AddComponent<Button>();
+			panel.content = Obj("content", panel.transform);
+			panel.playButton = Add<Button>("playButton", panel.content.transform);
+			screen.panels.Add(panel);
+		}
+		return screen.GetComponent<FrontendScreen>();
 	}
 
 	// A menu button hooks its own Button when it goes to a screen by itself; the menu or the bar hooks the others.

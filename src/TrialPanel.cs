@@ -31,9 +31,18 @@ public class TrialPanel : MonoBehaviour
 	Action onAvailabilityChanged;
 	MissionData mission;
 
+	// The screen may be hidden (the main menu counts what is available), so inactive parents count.
 	TrialsTimed Owner()
 	{
-		return GetComponentInParent<TrialsTimed>();
+		for (Transform t = transform; t != null; t = t.parent)
+		{
+			TrialsTimed owner = t.GetComponent<TrialsTimed>();
+			if (owner != null)
+			{
+				return owner;
+			}
+		}
+		return null;
 	}
 
 	InstancedMissionData InstancedMission()

@@ -9,9 +9,9 @@ public class CampaignJobTests
 	const string FirstMission = "Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)";
 
 	// Past the calendar and the guide to the first mission, back on the map.
-	static PlayerData ToTheMap()
+	static PlayerData ToTheMap(string folder = null)
 	{
-		FreshGame.Start(FreshGame.NewFolder());
+		FreshGame.Start(folder ?? FreshGame.NewFolder());
 		Host.Tap("Daily Login/Day(Clone)");
 		Host.Tap("Daily Login/closeButton");
 		Host.Tap("Main Menu/menuButtons/battleButton");
@@ -85,6 +85,45 @@ public class CampaignJobTests
 	{
 		string map = FreshGame.Find<CampaignMap>("Campaign Screen").currentMap.name;
 		return "Campaign Screen/viewport/" + map + "/slotsContainer/" + map + "_Slot" + i + "/" + prefab + "(Clone)";
+	}
+
+	[Fact]
+	public void TrialStartsItsBattleThenReopensForGemsOrTheShop()
+	{
+		string folder = FreshGame.NewFolder();
+		PlayerData player = ToTheMap(folder);
+		// As winning the third mission and buying the trials upgrade leave it.
+		player.SetTutorialFlag("Mission3", true);
+		player.UnlockFeature("Trial1");
+		ToTheTrials();
+		Assert.False(GameObject.Find("Trials/Trial2") != null);
+		Assert.True(Host.Tap("Trials/Trial1/content/playButton"));
+		Host.Wait(1f);
+		Assert.Equal("Trial1", FreshGame.Find<MissionsManager>("MissionsManager").GetCurrentMission().id);
+		Assert.False(GameObject.Find("Trials") != null);
+
+		FreshGame.Start(folder);
+		player = FreshGame.Find<PlayerData>("PlayerData");
+		ToTheTrials();
+		Assert.False(Host.Tap("Trials/Trial1/content/playButton"));
+		Assert.True(Host.Tap("Trials/useButton"));
+		Assert.True(GameObject.Find("Shop Screen").activeInHierarchy);
+		player.AddGems(20);
+		Host.Tap("Top Bar/backButton");
+		Host.Wait(1f);
+		Assert.True(Host.Tap("Trials/useButton"));
+		Assert.Equal("10", player.GetGems().ToRoundedString());
+		Assert.True(Host.Tap("Trials/Trial1/content/playButton"));
+	}
+
+	static void ToTheTrials()
+	{
+		Host.Tap("Top Bar/backButton");
+		Host.Tap("Main Menu/menuButtons/battleButton");
+
+		Assert.True(Host.Tap("Main Menu/battleButtons/trialsButton"));
+
+		Host.Wait(1f);
 	}
 
 	[Fact]
