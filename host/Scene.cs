@@ -95,7 +95,7 @@ public static class Scene
 		Obj("ObjectPrefabs");
 	}
 
-	// A battle theme, with its map's look, for each theme the campaigns and missions name; one for PvP.
+	// A battle theme, with its map's look and blank scenery for each layer, for each theme the campaigns and missions name; one for PvP.
 	static void Themes(ThemesManager manager)
 	{
 		foreach (string sheet in new[] { "Campaigns", "Missions" })
@@ -114,6 +114,9 @@ public static class Scene
 	{
 		Theme theme = Add<Theme>(name, parent);
 		theme.map = Add<MapTheme>("map", theme.transform);
+		GameObject art = Engine.Prefab(new GameObject(name + " Scenery"));
+		foreach (List<GameObject> layer in new[] { theme.prefabGround, theme.prefabHills, theme.prefabMountains, theme.prefabMountainsBack, theme.prefabSky })
+			layer.Add(art);
 		return theme;
 	}
 
@@ -204,10 +207,19 @@ public static class Scene
 	static void BattleScene()
 	{
 		Battle battle = Add<Battle>("Battle");
+		SpawnPoints spawn = Add<SpawnPoints>("spawnPoints", battle.transform);
+		for (int i = 0; i < 6; i++)
+		{
+			spawn.left.Add(Obj("Left " + (i + 1), spawn.transform).transform);
+			spawn.right.Add(Obj("Right " + (i + 1), spawn.transform).transform);
+		}
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
+		scene.swapPosition = 0.5f;
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
+		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
+			tiles.Add(Obj("Tile", scene.transform));
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
@@ -222,10 +234,46 @@ public static class Scene
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
+		UISkills skills = Add<UISkills>("skills", ui.transform);
+		// Two rows of skills; the current one is either.
+		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
+		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
+		foreach (SkillsContainer container in new[] { skills.leftSkills, skills.rightSkills })
+		{
+			for (int i = 0; i < 6; i++)
+			{
+				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
+				HoldButton(skill.transform, "infoButton");
+				Buttons(skill.gameObject, "activeButton", "upgradeButton");
+				container.list.Add(skill);
+			}
+		}
 		UIParty party = Add<UIParty>("Party", ui.transform);
+		party.levelBar = Bar("levelBar", party.transform);
+		HoldButton(party.transform, "vipInfoButton");
+		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
+		{
 			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-		Toggles(Add<BattleMenu>("Battle Menu", ui.transform), "hideSkillsToggle", "soundToggle", "musicToggle");
+			Buttons(party.characters[i].gameObject, "button");
+		}
+		battle.menuButton = Add<Button>("menuButton", ui.transform);
+		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
+		battle.chestTestButton = Add<Button>("chestTestButton", battle.chestButtonContainer);
+		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
+		GameObject panel = Obj("menuPanel", menu.transform);
+		menu.menuPanel = panel.GetComponent<RectTransform>();
+		Toggles(panel.transform, "hideSkillsToggle", "soundToggle", "musicToggle");
+		Buttons(panel, "abortMissionButton", "exitMissionButton", "returnButton");
+		MissionRewards rewards = Add<MissionRewards>("rewards", menu.transform);
+		rewards.panel = Obj("panel", rewards.transform);
+		for (int i = 0; i < 3; i++)
+			rewards.chestButtons.Add(Add<Button>("chest " + (i + 1), rewards.panel.transform));
+		Buttons(rewards.panel, "repeatButton", "nextButton", "exitButton");
+		rewards.quickPanel = Obj("quickPanel", rewards.transform);
+		Buttons(rewards.quickPanel, "quickButton");
+		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
+			hidden.SetActive(false);
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
@@ -343,6 +391,26 @@ public static class Scene
 			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
 			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
 		}
+	}
+
+	static void Buttons(GameObject parent, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, parent.transform);
+	}
+
+	// A bar that fills: its fill and the container it fills.
+	static UIBar Bar(string name, Transform parent)
+	{
+		UIBar bar = Add<UIBar>(name, parent);
+		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		return bar;
+	}
+
+	static void HoldButton(Transform parent, string name)
+	{
+		Add<Button>(name, parent).gameObject.AddComponent<HoldButton>();
 	}
 
 	static GameObject Obj(string name, Transform parent = null)
