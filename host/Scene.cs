@@ -354,7 +354,7 @@ public static class Scene
 			panel.missionId = id;
 			panel.buttonComponent = panel.gameObject.AddComponent<Button>();
 			panel.content = Obj("content", panel.transform);
-			panel.playButton = Add<Button>("playButton", panel.content.transform);
+			panel.playButton = Add<Button>("play", panel.content.transform);
 			screen.panels.Add(panel);
 		}
 		return screen.GetComponent<FrontendScreen>();

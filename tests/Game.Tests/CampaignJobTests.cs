@@ -8,17 +8,21 @@ public class CampaignJobTests
 {
 	const string FirstMission = "Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)";
 
-	// Past the calendar and the guide to the first mission, back on the map.
+	// Past the calendar to the campaign map.
 	static PlayerData ToTheMap(string folder = null)
 	{
 		FreshGame.Start(folder ?? FreshGame.NewFolder());
 		Host.Tap("Daily Login/Day(Clone)");
 		Host.Tap("Daily Login/closeButton");
-		Host.Tap("Main Menu/menuButtons/battleButton");
-		Host.Wait(1f);
-		Host.Tap(FirstMission);
-		Host.Tap("Top Bar/backButton");
+		ToThe("campaignButton");
 		return FreshGame.Find<PlayerData>("PlayerData");
+	}
+
+	static void ToThe(string battleButton)
+	{
+		Host.Tap("Main Menu/menuButtons/battleButton");
+		Assert.True(Host.Tap("Main Menu/battleButtons/" + battleButton));
+		Host.Wait(1f);
 	}
 
 	// Wins each mission of a campaign as a battle's end does.
@@ -31,8 +35,7 @@ public class CampaignJobTests
 	static void ReopenMap()
 	{
 		Host.Tap("Top Bar/backButton");
-		Host.Tap("Main Menu/menuButtons/battleButton");
-		Host.Wait(1f);
+		ToThe("campaignButton");
 	}
 
 	static int Stars(string slot)
@@ -92,12 +95,11 @@ public class CampaignJobTests
 	{
 		string folder = FreshGame.NewFolder();
 		PlayerData player = ToTheMap(folder);
-		// As winning the third mission and buying the trials upgrade leave it.
-		player.SetTutorialFlag("Mission3", true);
+		// As buying the trials upgrade leaves it.
 		player.UnlockFeature("Trial1");
 		ToTheTrials();
 		Assert.False(GameObject.Find("Trials/Trial2") != null);
-		Assert.True(Host.Tap("Trials/Trial1/content/playButton"));
+		Assert.True(Host.Tap("Trials/Trial1/content/play"));
 		Host.Wait(1f);
 		Assert.Equal("Trial1", FreshGame.Find<MissionsManager>("MissionsManager").GetCurrentMission().id);
 		Assert.False(GameObject.Find("Trials") != null);
@@ -105,7 +107,7 @@ public class CampaignJobTests
 		FreshGame.Start(folder);
 		player = FreshGame.Find<PlayerData>("PlayerData");
 		ToTheTrials();
-		Assert.False(Host.Tap("Trials/Trial1/content/playButton"));
+		Assert.False(Host.Tap("Trials/Trial1/content/play"));
 		Assert.True(Host.Tap("Trials/useButton"));
 		Assert.True(GameObject.Find("Shop Screen").activeInHierarchy);
 		player.AddGems(20);
@@ -113,7 +115,7 @@ public class CampaignJobTests
 		Host.Wait(1f);
 		Assert.True(Host.Tap("Trials/useButton"));
 		Assert.Equal("10", player.GetGems().ToRoundedString());
-		Assert.True(Host.Tap("Trials/Trial1/content/playButton"));
+		Assert.True(Host.Tap("Trials/Trial1/content/play"));
 	}
 
 	static void ToTheTrials()
@@ -137,10 +139,8 @@ public class CampaignJobTests
 		Assert.False(Host.Tap("Daily Login/Day(Clone)"));
 		Assert.True(Host.Tap("Daily Login/closeButton"));
 
-		Host.Tap("Main Menu/menuButtons/battleButton");
 		Host.Wait(86400f);
-		Host.Tap(FirstMission);
-		Host.Tap("Top Bar/backButton");
+		ToThe("campaignButton");
 		Host.Tap("Top Bar/backButton");
 		Host.Wait(1f);
 		Assert.True(GameObject.Find("Daily Login").activeInHierarchy);
@@ -154,7 +154,7 @@ public class CampaignJobTests
 	public void NewPlayerIsGuidedToTheFirstMissionOnce()
 	{
 		string folder = FreshGame.NewFolder();
-		FreshGame.Start(folder);
+		FreshGame.Start(folder, true);
 		TutorialManager tutorial = FreshGame.Find<TutorialManager>("TutorialManager");
 		Host.Tap("Daily Login/Day(Clone)");
 		Host.Tap("Daily Login/closeButton");
@@ -172,7 +172,7 @@ public class CampaignJobTests
 		Assert.False(tutorial.Showing());
 		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
 
-		FreshGame.Start(folder);
+		FreshGame.Start(folder, true);
 		Host.Wait(1f);
 		Assert.False(FreshGame.Find<TutorialManager>("TutorialManager").Showing());
 	}

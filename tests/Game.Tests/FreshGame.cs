@@ -11,7 +11,9 @@ static class FreshGame
 		return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "player");
 	}
 
-	public static FrontendNavigation Start(string folder)
+	// Unless guided, the player is past the tutorial's first steps (its flags as the guide, the third
+	// mission and the first chest leave them), so that other jobs start from the menu.
+	public static FrontendNavigation Start(string folder, bool guided = false)
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
 		Engine.Reset();
@@ -20,6 +22,9 @@ static class FreshGame
 		FrontendNavigation frontend = Scene.Build();
 		Engine.Load();
 		Host.Wait(1f);
+		if (!guided)
+			foreach (string flag in new[] { "TutorialAccept", "FirstCombat", "Mission1", "Mission3", "SeenChest" })
+				Find<PlayerData>("PlayerData").SetTutorialFlag(flag, true);
 		return frontend;
 	}
 
