@@ -1,6 +1,7 @@
 // Builds the game's scene in code, as the editor holds it: the managers and their data sheets, the
 // objects the code finds by name, the screens with their tags, the lists and values set in the
-// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load.
+// inspector, and the prefabs the code instantiates. Every other field is bound by Engine.Load, but
+// those the game fills as it runs, which the editor leaves at None.
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
@@ -17,7 +18,7 @@ public static class Scene
 	public static List<Canvas> canvases = new List<Canvas>();
 
 	// Adds the objects and prefabs; the caller then runs Engine.Load().
-	public static FrontendNavigation Build()
+	public static void Build()
 	{
 		canvases.Clear();
 		Managers();
@@ -35,7 +36,6 @@ public static class Scene
 		MenuButton(bar, "achievementsButton", frontend.ScreenWithTag("achievements"));
 		MenuButton(bar, "shopButton", frontend.ScreenWithTag("shop"));
 		BattleScene();
-		return frontend;
 	}
 
 	static void Managers()
@@ -47,6 +47,7 @@ public static class Scene
 		player.initialHeroEvolution = 1;
 		Add<SaveManager>("SaveManager");
 		HeroesManager heroes = Add<HeroesManager>("HeroesManager");
+		Engine.None(heroes, "currentHero");
 		Sheet(heroes.gameObject, "Heroes");
 		Sheets(heroes, "statsParser", "HeroStats", "attackTimesParser", "AttackTimes");
 		ItemsManager items = Add<ItemsManager>("ItemsManager");
@@ -55,11 +56,13 @@ public static class Scene
 			"crusadeLootParser", "CrusadeLoot", "crusadeBigLootParser", "CrusadeBigLoot", "chestsLootParser", "ChestLoot",
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
-		items.chestPrefabs.Add(Chest());
+		items.chestPrefabs.Add(Prefab<Animation>("Chest").gameObject);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
-		Sheets(Add<MissionsManager>("MissionsManager"), "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
+		MissionsManager missions = Add<MissionsManager>("MissionsManager");
+		Engine.None(missions, "currentMission", "nextMission");
+		Sheets(missions, "missionsParser", "Missions", "missionEnemiesParser", "MissionEnemies",
 			"campaignsParser", "Campaigns");
 		EnemiesManager enemies = Add<EnemiesManager>("EnemiesManager");
 		Sheet(enemies.gameObject, "Enemies");
@@ -136,7 +139,7 @@ public static class Scene
 		Add<Button>("normalButton", map.transform).onClick.AddListener(map.ShowNormal);
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
-		AddScreen<HeroProfile>("Hero Profile", "heroprofile");
+		Engine.None(AddScreen<HeroProfile>("Hero Profile", "heroprofile"), "currentItem", "heroData", "battleCharacter");
 		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
 		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
@@ -147,7 +150,9 @@ public static class Scene
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
-		shop.list = List(shop, Prefab<CashShopButton>("Offer").gameObject);
+		CashShopButton offer = Add<CashShopButton>("Offer");
+		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
+		shop.list = List(shop, Engine.Prefab(offer.gameObject));
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -191,7 +196,9 @@ public static class Scene
 		Add<Button>("creditsButton", settings);
 		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
 		Draw(languages).gameObject.SetActive(false);
-		languages.panelPrefab = Prefab<LanguageButton>("Language").gameObject;
+		LanguageButton language = Add<LanguageButton>("Language");
+		Add<Button>("button", language.transform);
+		languages.panelPrefab = Engine.Prefab(language.gameObject);
 		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
 	}
 
@@ -223,6 +230,7 @@ public static class Scene
 		for (int i = 0; i < 2; i++)
 		{
 			Engagement engagement = Add<Engagement>("Engagement " + (i + 1), battle.transform);
+			Engine.None(engagement, "mission", "bossData");
 			engagement.damageNumbersPrefab = Numbers("Damage Numbers");
 			engagement.healNumbersPrefab = Numbers("Heal Numbers");
 			engagement.statusTextPrefab = Numbers("Status Text");
@@ -243,6 +251,7 @@ public static class Scene
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
+				Engine.None(skill, "battleSkill", "hero");
 				HoldButton(skill.transform, "infoButton");
 				Buttons(skill.gameObject, "activeButton", "upgradeButton");
 				container.list.Add(skill);
@@ -274,6 +283,9 @@ public static class Scene
 		Buttons(rewards.quickPanel, "quickButton");
 		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
 			hidden.SetActive(false);
+		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
+			Obj(name, menu.transform).SetActive(false);
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
@@ -323,6 +335,7 @@ public static class Scene
 	static MapScroll Map(Transform viewport, string name)
 	{
 		MapScroll map = Add<MapScroll>(name, viewport);
+		Engine.None(map, "campaign");
 		map.gameObject.AddComponent<Animation>();
 		map.line = Add<MapLine>("line", map.transform);
 		map.scenery = Add<MapScenery>("scenery", map.transform);
@@ -371,6 +384,11 @@ public static class Scene
 		Engine.None(button, "button", "withTab");
 		if (toScreen == null)
 			Engine.None(button, "toScreen");
+		// The menu's buttons carry their label and their badge: unlocksNotification, its count in unlocksBadge.
+		if (group == frontend.bar.gameObject)
+			return;
+		Add<TextMeshProUGUI>("text", go.transform);
+		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
 	}
 
 	// The tutorial's pointer at a button, hidden until a step names it.
@@ -426,11 +444,9 @@ public static class Scene
 		return Obj(name, parent).AddComponent<T>();
 	}
 
-	static TSVParser Sheet(GameObject go, string tsvName)
+	static void Sheet(GameObject go, string tsvName)
 	{
-		TSVParser parser = go.AddComponent<TSVParser>();
-		parser.tsvName = tsvName;
-		return parser;
+		go.AddComponent<TSVParser>().tsvName = tsvName;
 	}
 
 	// Parsers on children named like the owner's fields: field, sheet, field, sheet, ...
@@ -468,10 +484,5 @@ public static class Scene
 		Add<Image>("icon", day.transform);
 		Add<TextMeshProUGUI>("number", day.transform);
 		return Engine.Prefab(day);
-	}
-
-	static GameObject Chest()
-	{
-		return Prefab<Animation>("Chest").gameObject;
 	}
 }

@@ -19,13 +19,13 @@ static class FreshGame
 		Engine.Reset();
 		Localisation.Reset();
 		ButtonEvents.RestoreClickEvents();
-		FrontendNavigation frontend = Scene.Build();
+		Scene.Build();
 		Engine.Load();
 		Host.Wait(1f);
 		if (!guided)
 			foreach (string flag in new[] { "TutorialAccept", "FirstCombat", "Mission1", "Mission3", "SeenChest" })
 				Find<PlayerData>("PlayerData").SetTutorialFlag(flag, true);
-		return frontend;
+		return Find<FrontendNavigation>("Frontend");
 	}
 
 	public static T Find<T>(string path) where T : Component
