@@ -366,7 +366,7 @@ public static class Scene
 			TrialPanel panel = Add<TrialPanel>(id, screen.transform);
 			panel.missionId = id;
 			panel.buttonComponent = panel.gameObject.AddComponent<Button>();
-			panel.content = Obj("content", panel.transform);
+			panel.content = Obj("details", panel.transform);
 			panel.playButton = Add<Button>("play", panel.content.transform);
 			screen.panels.Add(panel);
 		}

@@ -99,7 +99,7 @@ public class CampaignJobTests
 		player.UnlockFeature("Trial1");
 		ToTheTrials();
 		Assert.False(GameObject.Find("Trials/Trial2") != null);
-		Assert.True(Host.Tap("Trials/Trial1/content/play"));
+		Assert.True(Host.Tap("Trials/Trial1/details/play"));
 		Host.Wait(1f);
 		Assert.Equal("Trial1", FreshGame.Find<MissionsManager>("MissionsManager").GetCurrentMission().id);
 		Assert.False(GameObject.Find("Trials") != null);
@@ -107,7 +107,7 @@ public class CampaignJobTests
 		FreshGame.Start(folder);
 		player = FreshGame.Find<PlayerData>("PlayerData");
 		ToTheTrials();
-		Assert.False(Host.Tap("Trials/Trial1/content/play"));
+		Assert.False(Host.Tap("Trials/Trial1/details/play"));
 		Assert.True(Host.Tap("Trials/useButton"));
 		Assert.True(GameObject.Find("Shop Screen").activeInHierarchy);
 		player.AddGems(20);
@@ -115,7 +115,7 @@ public class CampaignJobTests
 		Host.Wait(1f);
 		Assert.True(Host.Tap("Trials/useButton"));
 		Assert.Equal("10", player.GetGems().ToRoundedString());
-		Assert.True(Host.Tap("Trials/Trial1/content/play"));
+		Assert.True(Host.Tap("Trials/Trial1/details/play"));
 	}
 
 	static void ToTheTrials()
