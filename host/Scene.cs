@@ -135,6 +135,8 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
 		Add<Button>("eliteButton", map.transform).onClick.AddListener(map.ShowElite);
 		Add<Button>("normalButton", map.transform).onClick.AddListener(map.ShowNormal);
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
