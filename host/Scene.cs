@@ -209,6 +209,7 @@ public static class Scene
 	{
 		ScrollingList list = Add<ScrollingList>("list", owner.transform);
 		list.itemPrefab = cellPrefab;
+		list.container = Obj("container", list.transform).GetComponent<RectTransform>();
 		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
 		return list;
 	}
