@@ -11,6 +11,7 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
+	static TutorialManager tutorial;
 	static AudioSource menuMusic;
 	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
 
@@ -77,7 +78,7 @@ public static class Scene
 		Sheet(Add<RelicsManager>("RelicsManager").gameObject, "Relics");
 		Sheet(Add<UpgradesManager>("UpgradesManager").gameObject, "Upgrades");
 		Sheet(Add<EventsManager>("EventsManager").gameObject, "Events");
-		TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
+		tutorial = Add<TutorialManager>("TutorialManager");
 		Sheet(tutorial.gameObject, "Tutorial");
 		Tutorial(tutorial.transform);
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
@@ -138,6 +139,10 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
+		Add<Button>("eliteButton", map.transform).onClick.AddListener(map.ShowElite);
+		Add<Button>("normalButton", map.transform).onClick.AddListener(map.ShowNormal);
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
 		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
@@ -149,8 +154,8 @@ public static class Scene
 		Add<TextMeshProUGUI>("text", panel.transform);
 		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
 		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
-		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
-		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
+		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
+		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
@@ -185,6 +190,7 @@ public static class Scene
 		MenuButton(battleButtons, "trialsButton", trials);
 		MenuButton(battleButtons, "timedMissionsButton", timed);
 		MenuButton(battleButtons, "crusadeButton", crusade);
+		Pointer(menuButtons.transform.Find("battleButton"), "Battle");
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
 		Settings(menu);
@@ -458,6 +464,9 @@ public static class Scene
 		foreach (string who in new[] { "Divinity", "Twitch" })
 			Add<TextMeshProUGUI>(who.ToLower() + "Speech", Add<UIFader>("bubble" + who, content).transform);
 		Transform option = Obj("optionObject", content).transform;
+		option.gameObject.SetActive(false);
+		tutorial.divinityPrefab = Prefab<UIFader>("Divinity").gameObject;
+		tutorial.twitchPrefab = Prefab<UIFader>("Twitch").gameObject;
 		foreach (string choice in new[] { "accept", "decline" })
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
 	}
@@ -505,8 +514,28 @@ public static class Scene
 		MapMissionButton button = Add<MapMissionButton>(name);
 		button.gameObject.AddComponent<Button>();
 		Add<TextMeshProUGUI>("numberText", button.transform);
+		for (int i = 1; i <= MissionsManager.MaxStarsPerMission; i++)
+			button.stars.Add(Obj("star" + i, button.transform));
+		button.tutorialPointer = Pointer(button.transform, "Mission");
+		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);
 		return button;
+	}
+
+	// The trials or timed missions screen: a panel for each mission, its header a button.
+	static FrontendScreen Panels(TrialsTimed screen, MissionsManager.Modes mode, params string[] missionIds)
+	{
+		screen.gameMode = mode;
+		foreach (string id in missionIds)
+		{
+			TrialPanel panel = Add<TrialPanel>(id, screen.transform);
+			panel.missionId = id;
+			panel.buttonComponent = panel.gameObject.AddComponent<Button>();
+			panel.content = Obj("details", panel.transform);
+			panel.playButton = Add<Button>("play", panel.content.transform);
+			screen.panels.Add(panel);
+		}
+		return screen.GetComponent<FrontendScreen>();
 	}
 
 	// A menu button hooks its own Button when it goes to a screen by itself; the menu or the bar hooks the others.
@@ -525,6 +554,15 @@ public static class Scene
 			return;
 		Add<TextMeshProUGUI>("text", go.transform);
 		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
+	}
+
+	// The tutorial's pointer at a button, hidden until a step names it.
+	static TutorialPointer Pointer(Transform button, string name)
+	{
+		TutorialPointer pointer = Add<TutorialPointer>(TutorialManager.pointerPrefix + name, button);
+		pointer.gameObject.SetActive(false);
+		tutorial.pointers.Add(pointer);
+		return pointer;
 	}
 
 	// Settings switches: a button that toggles, with its slider.
