@@ -1,5 +1,6 @@
 // The start: plays Unity's part. Builds the scene, loads it and runs its frames, and takes typed lines:
-// tap PATH (the Button or Toggle on the object at that path), wait SECONDS, show, quit. The game logs to the console.
+// tap PATH (the Button or Toggle on the object at that path), type PATH TEXT (into the InputField there), wait SECONDS, show,
+// quit. The game logs to the console.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,11 +26,12 @@ public static class Host
 			switch (words[0])
 			{
 				case "tap": Console.WriteLine(Tap(argument) ? "tapped " + argument : "no button at " + argument); break;
+				case "type": Console.WriteLine(Type(argument) ? "typed " + argument : "no input at " + argument); break;
 				case "wait": Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
 				case "show": Console.Write(Show()); break;
 				case "quit": return;
 				case "": break;
-				default: Console.WriteLine("commands: tap PATH, wait SECONDS, show, quit"); break;
+				default: Console.WriteLine("commands: tap PATH, type PATH TEXT, wait SECONDS, show, quit"); break;
 			}
 		}
 	}
@@ -62,6 +64,19 @@ public static class Host
 		return true;
 	}
 
+	// Types into an active InputField (PATH TEXT; the text may be empty), as a player's keystrokes change its value.
+	public static bool Type(string pathAndText)
+	{
+		string[] words = pathAndText.Split(' ', 2);
+		GameObject go = Find(words[0]);
+		InputField input = go == null ? null : go.GetComponent<InputField>();
+		if (input == null || !go.activeInHierarchy)
+			return false;
+		input.text = words.Length > 1 ? words[1] : "";
+		Engine.RunFrame(FrameLength);
+		return true;
+	}
+
 	// What is drawn: each active canvas (the top bar, the screens shown, the tutorial), its texts and the buttons to tap.
 	public static string Show()
 	{
@@ -81,6 +96,8 @@ public static class Host
 			foreach (Selectable button in canvas.GetComponentsInChildren<Selectable>())
 				if ((button is Button || button is Toggle) && button.IsInteractable())
 					sb.AppendLine("  tap " + Path(button.transform) + (button is Toggle toggle ? (toggle.isOn ? " (on)" : " (off)") : ""));
+			foreach (InputField input in canvas.GetComponentsInChildren<InputField>())
+				sb.AppendLine("  type " + Path(input.transform) + " (" + input.text + ")");
 		}
 		return sb.ToString();
 	}

@@ -80,8 +80,8 @@ public static class Scene
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
-		Popup<Authentication>(auth, "authenticationPanel");
-		Popup<LoginPanel>(auth, "loginPanel");
+		Popup<Authentication>(auth, "authenticationPanel", "facebookButton", "emailButton", "backButton");
+		Popup<LoginPanel>(auth, "loginPanel", "loginButton", "resetPasswordButton", "backButton");
 		Popup<UsernameEntry>(auth, "usernamePanel");
 		Popup<SaveConflictPanel>(auth, "saveConflictPanel");
 		Popup<SimplePopup>(auth, "progressPopup");
@@ -238,9 +238,13 @@ public static class Scene
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
 	}
 
-	static void Popup<T>(Transform parent, string name) where T : Component
+	// A popup, hidden until shown; its own buttons named like others in the scene are made here.
+	static void Popup<T>(Transform parent, string name, params string[] buttons) where T : Component
 	{
-		Draw(Add<T>(name, parent)).gameObject.SetActive(false);
+		T popup = Add<T>(name, parent);
+		foreach (string button in buttons)
+			Add<Button>(button, popup.transform);
+		Draw(popup).gameObject.SetActive(false);
 	}
 
 	static Canvas Draw(Component ui)
