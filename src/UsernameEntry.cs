@@ -21,7 +21,7 @@ public class UsernameEntry : MonoBehaviour
     /// <summary>
     /// Only characters in this string pass; anything else, including spaces, rejects the name.
     /// </summary>
-    private static string validCharacters = "0123456789aAbBcCdDeEfFgGhHiIjJkKlLmMnNoOPpQqRrSsTtUuVvWwXxYyZz";
+    private static string validCharacters = "0123456789aAbBcCdDeEfFgGhHiIjJkKlLmMnNOoPpQqRrSsTtUuVvWwXxYyZz";
     public static bool NameContainsValidCharactersOnly(string username)
     {
         // An empty name is rejected here, so an empty default needs no separate check in Show.
