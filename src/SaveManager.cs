@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -407,9 +408,8 @@ public class SaveManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Downloads the cloud copies. An offline copy newer than this device's data is held in
-	/// conflictData for the player to choose (unless SetAllowConflict was called); otherwise this
-	/// device's data is uploaded.
+	/// Downloads the cloud copies. An existing offline copy is held in conflictData for the player
+	/// to choose (unless SetAllowConflict was called); otherwise this device's data is uploaded.
 	/// The online copy becomes the online data.
 	/// </summary>
 	public void GetRemoteSaveData(bool getOffline, bool getOnline, Action onComplete = null, Action<string> onFailed = null, Action onCompleteOffline = null, object progress = null)
@@ -473,7 +473,7 @@ public class SaveManager : MonoBehaviour
 		DownloadSaveData(PlayerData.DataMode.Offline, null, null, (PlayerSaveData remoteData) =>
 		{
 			PlayerSaveData localData = playerData.GetSaveData(PlayerData.DataMode.Offline);
-			if (remoteData != null && !allowConflict && remoteData.saveTimeStamp > localData.saveTimeStamp)
+			if (remoteData != null && !allowConflict)
 			{
 				conflictData = remoteData;
 			}
@@ -540,6 +540,12 @@ public class SaveManager : MonoBehaviour
 		BrainCloud.SuccessCallback success = (response, cbObject) =>
 		{
 			PlayerSaveData saveData = null;
+			// Our own download lists the signed-in player's entities: ids kept from another account are dropped.
+			if (profileId == null)
+			{
+				remoteEntities = remoteEntities.Where(pair => !pair.Key.StartsWith(entityType + "/") || segmentNames != null && !segmentNames.Contains(pair.Key.Substring(entityType.Length + 1)))
+					.ToDictionary(pair => pair.Key, pair => pair.Value);
+			}
 			foreach (JsonElement entity in ResponseData(response).GetProperty("entities").EnumerateArray())
 			{
 				if (entity.GetProperty("entityType").GetString() != entityType)
