@@ -1,0 +1,128 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The online jobs, each run from the start with taps and typing as a player gives them to the host;
+// two players are two data folders beside one server store.
+public class OnlineJobTests
+{
+	const string Panel = "Authentication/authenticationPanel/", Login = "Authentication/loginPanel/", Name = "Authentication/usernamePanel/";
+
+	static void Type(string path, string text)
+	{
+		Assert.True(Host.Type(path + " " + text));
+	}
+
+	static void OpenSignIn()
+	{
+		Host.Tap("Daily Login/closeButton");
+		Assert.True(Host.Tap("Main Menu/settingsButton"));
+		Assert.True(Host.Tap("Main Menu/settingsPanel/authContainer/authButton"));
+		Host.Wait(1f);
+	}
+
+	// A new email account from the sign-in panel, named through the username entry; a minute later
+	// (the uploads' spacing) the daily reward is claimed and saved.
+	static void SignUp(string folder, string name)
+	{
+		FreshGame.Start(folder);
+		OpenSignIn();
+		Type(Panel + "emailInput", "a@b.c");
+		Type(Panel + "passwordInput", "secret");
+		Assert.True(Host.Tap(Panel + "emailButton"));
+		Host.Wait(2f);
+		Type(Name + "usernameInput", name);
+		Assert.True(Host.Tap(Name + "goButton"));
+		Host.Wait(60f);
+		Assert.True(Host.Tap("Top Bar/dailyButton"));
+		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
+		Host.Wait(2f);
+	}
+
+	[Fact]
+	public void GuestAtStartThenEmailAccountThenLoginPanelRefusesAWrongPassword()
+	{
+		string first = FreshGame.NewFolder();
+		FreshGame.Start(first);
+		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
+		Assert.True(online.Authenticated());
+		Assert.False(online.HaveRealUser());
+		string guest = online.GetOnlineProfileId();
+		SignUp(first, "Nina");
+		string account = FreshGame.Find<OnlineClient>("OnlineClient").GetOnlineProfileId();
+		Assert.NotEqual(guest, account);
+
+		FreshGame.Start(Path.Combine(Path.GetDirectoryName(first), "second"));
+		OpenSignIn();
+		Assert.True(Host.Tap(Panel + "backButton"));
+		Type(Login + "emailInput", "a@b.c");
+		Type(Login + "passwordInput", "wrong");
+		Assert.True(Host.Tap(Login + "loginButton"));
+		Host.Wait(2f);
+		Assert.Equal("Token does not match user", FreshGame.Find<TMPro.TextMeshProUGUI>(Login + "warning").text);
+		Assert.True(Host.Tap(Login + "resetPasswordButton"));
+		Host.Wait(1f);
+		Assert.Contains("a@b.c", FreshGame.Find<TMPro.TextMeshProUGUI>(Login + "warning").text);
+		Type(Login + "passwordInput", "secret");
+		Assert.True(Host.Tap(Login + "loginButton"));
+		Host.Wait(2f);
+		Assert.Equal(account, FreshGame.Find<OnlineClient>("OnlineClient").GetOnlineProfileId());
+	}
+
+	[Fact]
+	public void FacebookSignInMakesARealUser()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		OpenSignIn();
+		Assert.True(Host.Tap(Panel + "facebookButton"));
+		Host.Wait(3f);
+		Assert.True(FreshGame.Find<OnlineClient>("OnlineClient").HaveRealUser());
+		Assert.Equal("facebook", PlayerData.GetAuthMethod());
+		Assert.True(GameObject.Find(Name + "usernameInput").activeInHierarchy);
+	}
+
+	[Fact]
+	public void UsernameEntryRefusesShortAndSpacedNamesAndStoresAValidOne()
+	{
+		string folder = FreshGame.NewFolder();
+		FreshGame.Start(folder);
+		OpenSignIn();
+		Type(Panel + "emailInput", "a@b.c");
+		Type(Panel + "passwordInput", "secret");
+		Assert.True(Host.Tap(Panel + "emailButton"));
+		Host.Wait(2f);
+		Type(Name + "usernameInput", "Al");
+		Assert.False(Host.Tap(Name + "goButton"));
+		Type(Name + "usernameInput", "Al Bo");
+		Assert.False(Host.Tap(Name + "goButton"));
+		Type(Name + "usernameInput", "Nina");
+		Assert.True(Host.Tap(Name + "goButton"));
+		Host.Wait(2f);
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.Equal("Nina", PlayerData.GetPlayerName(player.GetSaveData(PlayerData.DataMode.Offline)));
+		Assert.Equal("Nina", PlayerData.GetPlayerName(player.GetSaveData(PlayerData.DataMode.Online)));
+		Assert.Contains("\"playerName\":\"Nina\"", File.ReadAllText(Path.Combine(Path.GetDirectoryName(folder), "braincloud-server.json")));
+	}
+
+	[Fact]
+	public void SigningInOnASecondFolderOffersTheCloudSaveAndTakesIt()
+	{
+		string first = FreshGame.NewFolder();
+		SignUp(first, "Nina");
+		FreshGame.Start(Path.Combine(Path.GetDirectoryName(first), "second"));
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.Equal("0", player.GetGems().ToRoundedString());
+		OpenSignIn();
+		Assert.True(Host.Tap(Panel + "backButton"));
+		Type(Login + "emailInput", "a@b.c");
+		Type(Login + "passwordInput", "secret");
+		Assert.True(Host.Tap(Login + "loginButton"));
+		Host.Wait(2f);
+		Assert.Contains("Nina", FreshGame.Find<TMPro.TextMeshProUGUI>("Authentication/saveConflictPanel/remoteText").text);
+		Assert.True(Host.Tap("Authentication/saveConflictPanel/useRemoteButton"));
+		Host.Wait(1f);
+		Assert.Equal("10", player.GetGems().ToRoundedString());
+		Assert.Equal("Nina", player.GetPlayerName());
+	}
+}
