@@ -146,7 +146,8 @@ public static class Scene
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
 		AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges").opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
-		AddScreen<FrontendScreen>("Online Setup", "onlinesetup");
+		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
+		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
 		AddScreen<Friends>("Friends", "friends");
 		AddScreen<Intro>("Intro", "intro");
 

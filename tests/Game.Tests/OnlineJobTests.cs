@@ -24,7 +24,7 @@ public class OnlineJobTests
 
 	// A new email account from the sign-in panel, named through the username entry; a minute later
 	// (the uploads' spacing) the daily reward is claimed and saved.
-	static void SignUp(string folder, string name)
+	public static void SignUp(string folder, string name)
 	{
 		FreshGame.Start(folder);
 		OpenSignIn();
@@ -38,6 +38,18 @@ public class OnlineJobTests
 		Assert.True(Host.Tap("Top Bar/dailyButton"));
 		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
 		Host.Wait(2f);
+		Assert.True(Host.Tap("Top Bar/backButton"));
+	}
+
+	// A third hero and the Online upgrade, as the heroes' and upgrades' screens give them; back to the menu.
+	public static void ThirdHeroAndOnline()
+	{
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		FreshGame.Find<PlayerData>("PlayerData").UnlockHero("C004_GoblinWarrior_Twitch");
+		UpgradesManager upgrades = FreshGame.Find<UpgradesManager>("UpgradesManager");
+		upgrades.ActivateUpgrade(upgrades.UpgradeFromId("online"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Host.Wait(1f);
 	}
 
 	[Fact]
@@ -124,5 +136,20 @@ public class OnlineJobTests
 		Host.Wait(1f);
 		Assert.Equal("10", player.GetGems().ToRoundedString());
 		Assert.Equal("Nina", player.GetPlayerName());
+	}
+}
+
+public class OnlineScratch
+{
+	[Fact]
+	public void Scratch()
+	{
+		string folder = FreshGame.NewFolder();
+		OnlineJobTests.SignUp(folder, "Nina");
+		OnlineJobTests.ThirdHeroAndOnline();
+		System.IO.File.WriteAllText("/tmp/jo/show1.txt", Host.Show());
+		Host.Tap("Main Menu/menuButtons/seasonButton");
+		Host.Wait(2f);
+		System.IO.File.WriteAllText("/tmp/jo/show2.txt", Host.Show());
 	}
 }
