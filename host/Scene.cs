@@ -144,10 +144,15 @@ public static class Scene
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
-		AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges").opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
+		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		pvp.opponentPanelPrefab.AddComponent<Button>();
+		Add<ScrollingList>("scrollingList", pvp.transform).itemPrefab = pvp.opponentPanelPrefab;
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
 		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
 		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
+		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
+		setup.startButton = Add<Button>("startButton", setup.transform);
 		AddScreen<Friends>("Friends", "friends");
 		AddScreen<Intro>("Intro", "intro");
 
