@@ -27,7 +27,10 @@ public static class Host
 			{
 				case "tap": Console.WriteLine(Tap(argument) ? "tapped " + argument : "no button at " + argument); break;
 				case "type": Console.WriteLine(Type(argument) ? "typed " + argument : "no input at " + argument); break;
-				case "wait": Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
+				case "wait":
+					if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+						Wait(seconds);
+					break;
 				case "show": Console.Write(Show()); break;
 				case "quit": return;
 				case "": break;
@@ -112,7 +115,7 @@ public static class Host
 	}
 
 	// A path's steps after the first NAME#N go down from the Nth of the twins.
-	static GameObject Find(string path)
+	public static GameObject Find(string path)
 	{
 		string[] steps = path.Split('/');
 		int first = Array.FindIndex(steps, step => step.Contains('#'));
