@@ -155,12 +155,13 @@ public static class Scene
 		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
 		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		pvp.opponentPanelPrefab.AddComponent<Button>();
-		Add<ScrollingList>("scrollingList", pvp.transform).itemPrefab = pvp.opponentPanelPrefab;
+		pvp.scrollingList = List(pvp, pvp.opponentPanelPrefab);
+		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
 		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
 		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
 		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
-		setup.startButton = Add<Button>("startButton", setup.transform);
+		Buttons(setup, "startButton");
 		AddScreen<Friends>("Friends", "friends");
 		AddScreen<Intro>("Intro", "intro");
 
@@ -299,9 +300,15 @@ public static class Scene
 	static void Popup<T>(Transform parent, string name, params string[] buttons) where T : Component
 	{
 		T popup = Add<T>(name, parent);
-		foreach (string button in buttons)
-			Add<Button>(button, popup.transform);
+		Buttons(popup, buttons);
 		Draw(popup).gameObject.SetActive(false);
+	}
+
+	// An owner's own buttons, made where the editor's would bind by name before another of the scene's.
+	static void Buttons(Component owner, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, owner.transform);
 	}
 
 	static Canvas Draw(Component ui)

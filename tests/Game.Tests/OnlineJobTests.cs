@@ -28,7 +28,7 @@ public class OnlineJobTests
 	{
 		FreshGame.Start(folder);
 		OpenSignIn();
-		Type(Panel + "emailInput", "a@b.c");
+		Type(Panel + "emailInput", name + "@b.c");
 		Type(Panel + "passwordInput", "secret");
 		Assert.True(Host.Tap(Panel + "emailButton"));
 		Host.Wait(2f);
@@ -52,6 +52,19 @@ public class OnlineJobTests
 		Host.Wait(1f);
 	}
 
+	// A named player in the season with their three heroes, from the menu's season button.
+	public static void EnterSeason(string folder, string name)
+	{
+		SignUp(folder, name);
+		ThirdHeroAndOnline();
+		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
+		Host.Wait(1f);
+		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch" })
+			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
+		Assert.True(Host.Tap("Online Setup/startButton"));
+		Host.Wait(2f);
+	}
+
 	[Fact]
 	public void GuestAtStartThenEmailAccountThenLoginPanelRefusesAWrongPassword()
 	{
@@ -68,14 +81,14 @@ public class OnlineJobTests
 		FreshGame.Start(Path.Combine(Path.GetDirectoryName(first), "second"));
 		OpenSignIn();
 		Assert.True(Host.Tap(Panel + "backButton"));
-		Type(Login + "emailInput", "a@b.c");
+		Type(Login + "emailInput", "Nina@b.c");
 		Type(Login + "passwordInput", "wrong");
 		Assert.True(Host.Tap(Login + "loginButton"));
 		Host.Wait(2f);
 		Assert.Equal("Token does not match user", FreshGame.Find<TMPro.TextMeshProUGUI>(Login + "warning").text);
 		Assert.True(Host.Tap(Login + "resetPasswordButton"));
 		Host.Wait(1f);
-		Assert.Contains("a@b.c", FreshGame.Find<TMPro.TextMeshProUGUI>(Login + "warning").text);
+		Assert.Contains("Nina@b.c", FreshGame.Find<TMPro.TextMeshProUGUI>(Login + "warning").text);
 		Type(Login + "passwordInput", "secret");
 		Assert.True(Host.Tap(Login + "loginButton"));
 		Host.Wait(2f);
@@ -100,7 +113,7 @@ public class OnlineJobTests
 		string folder = FreshGame.NewFolder();
 		FreshGame.Start(folder);
 		OpenSignIn();
-		Type(Panel + "emailInput", "a@b.c");
+		Type(Panel + "emailInput", "Nina@b.c");
 		Type(Panel + "passwordInput", "secret");
 		Assert.True(Host.Tap(Panel + "emailButton"));
 		Host.Wait(2f);
@@ -127,7 +140,7 @@ public class OnlineJobTests
 		Assert.Equal("0", player.GetGems().ToRoundedString());
 		OpenSignIn();
 		Assert.True(Host.Tap(Panel + "backButton"));
-		Type(Login + "emailInput", "a@b.c");
+		Type(Login + "emailInput", "Nina@b.c");
 		Type(Login + "passwordInput", "secret");
 		Assert.True(Host.Tap(Login + "loginButton"));
 		Host.Wait(2f);
@@ -137,19 +150,52 @@ public class OnlineJobTests
 		Assert.Equal("10", player.GetGems().ToRoundedString());
 		Assert.Equal("Nina", player.GetPlayerName());
 	}
+
+	[Fact]
+	public void TheSeasonIsEnteredWithChosenHeroesAndLeftForOfflineData()
+	{
+		EnterSeason(FreshGame.NewFolder(), "Nina");
+		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.True(online.Online());
+		Assert.Equal(3, player.GetOnlineHeroes().Count);
+		Assert.Equal("0", player.GetGold().ToRoundedString());
+		Assert.StartsWith("Online season ends in", FreshGame.Find<MainMenu>("Main Menu").seasonButton.text.text);
+		Assert.True(Host.Tap("Main Menu/menuButtons/nonSeasonButton"));
+		Host.Wait(1f);
+		Assert.True(online.Offline());
+		Assert.Equal("100", player.GetGold().ToRoundedString());
+	}
 }
 
 public class OnlineScratch
 {
+	static int n;
+	static void Dump() { System.IO.File.WriteAllText("/tmp/jo/show" + (++n) + ".txt", Host.Show()); }
+
 	[Fact]
 	public void Scratch()
 	{
-		string folder = FreshGame.NewFolder();
-		OnlineJobTests.SignUp(folder, "Nina");
-		OnlineJobTests.ThirdHeroAndOnline();
-		System.IO.File.WriteAllText("/tmp/jo/show1.txt", Host.Show());
-		Host.Tap("Main Menu/menuButtons/seasonButton");
-		Host.Wait(2f);
-		System.IO.File.WriteAllText("/tmp/jo/show2.txt", Host.Show());
+		string first = FreshGame.NewFolder();
+		OnlineJobTests.EnterSeason(first, "Nina");
+		OnlineJobTests.EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
+		Dump();
+		System.IO.File.WriteAllText("/tmp/jo/flags.txt", FreshGame.Find<PlayerData>("PlayerData").GetTutorialFlag("TutorialAccept") + " " + FreshGame.Find<PlayerData>("PlayerData").GetTutorialFlag("Mission3"));
+		FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag("Mission3", true);
+		Host.Wait(1f);
+		Dump();
+		Host.Tap("Main Menu/menuButtons/battleButton");
+		Host.Wait(1f);
+		Dump();
+		Host.Tap("Main Menu/battleButtons/arenaContainer/arenaButton");
+		Host.Wait(3f);
+		Dump();
+		Host.Tap("PvP Challenges/list/container/Opponent Nina");
+		Dump();
+		Host.Tap("PvP Challenges/startButton");
+		Host.Wait(5f);
+		Dump();
+		Host.Wait(60f);
+		Dump();
 	}
 }
