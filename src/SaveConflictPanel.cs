@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// Shown when the cloud holds a newer offline save than this device: it sets the two side by
+/// Shown when the cloud holds an offline save this device didn't make or take: it sets the two side by
 /// side and the player keeps one. Keeping this device's uploads it; taking the cloud's loads it.
 /// </summary>
 public class SaveConflictPanel : MonoBehaviour
@@ -61,6 +61,7 @@ public class SaveConflictPanel : MonoBehaviour
 
 	void UseRemote()
 	{
+		saveManager.RecordCloudSave(saveManager.conflictData);
 		playerData.SetOfflineData(saveManager.conflictData);
 		saveManager.conflictData = null;
 		dataManager.InitDataAfterLoading(true);

@@ -20,6 +20,7 @@ public class SaveManager : MonoBehaviour
 	const string DataKeySaveData = "playerSaveData";
 	const string DataKeyBackupSaveData = "playerSaveDataBackup";
 	const string DataKeyDailyLogin = "dailyLogin";
+	const string DataKeyCloudSaveStamp = "cloudSaveStamp";
 
 	public const string DataStatsKey = "statistics";
 	public const string DataResponseKey = "response";
@@ -282,6 +283,12 @@ public class SaveManager : MonoBehaviour
 	/// <summary>
 	/// The next download keeps this device's offline data over the server's copy.
 	/// </summary>
+	// The stamp of the offline save the cloud holds from this device.
+	public void RecordCloudSave(PlayerSaveData saveData)
+	{
+		SetPlayerDataValue(DataKeyCloudSaveStamp, saveData.saveTimeStamp.ToString("R", CultureInfo.InvariantCulture));
+	}
+
 	public void SetAllowConflict()
 	{
 		allowConflict = true;
@@ -305,7 +312,8 @@ public class SaveManager : MonoBehaviour
 		uploadPending = false;
 		lastUploadTime = Time.time;
 		UpdateRemoteData(PlayerData.DataMode.Offline, null, null, null);
-		if (playerData.onlineData != null && playerData.onlineData.valid)
+		// The online data is uploaded only once the server's copy has been read.
+		if (playerData.onlineData != null && playerData.onlineData.valid && onlineClient.gotOnlineData)
 		{
 			UpdateRemoteData(PlayerData.DataMode.Online, null, null, null);
 		}
@@ -371,6 +379,10 @@ public class SaveManager : MonoBehaviour
 				remoteEntities[key] = new KeyValuePair<string, int>(entityId, version);
 				if (--remaining == 0 && !failed)
 				{
+					if (mode == PlayerData.DataMode.Offline)
+					{
+						RecordCloudSave(saveData);
+					}
 					OurLog.Log("SaveManager uploaded " + entityType + ": " + dirty.Count + " segments");
 					if (onComplete != null)
 					{
@@ -408,8 +420,9 @@ public class SaveManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Downloads the cloud copies. An existing offline copy is held in conflictData for the player
-	/// to choose (unless SetAllowConflict was called); otherwise this device's data is uploaded.
+	/// Downloads the cloud copies. An offline copy that this device didn't upload or take last is
+	/// held in conflictData for the player to choose (unless SetAllowConflict was called);
+	/// otherwise this device's data is uploaded.
 	/// The online copy becomes the online data.
 	/// </summary>
 	public void GetRemoteSaveData(bool getOffline, bool getOnline, Action onComplete = null, Action<string> onFailed = null, Action onCompleteOffline = null, object progress = null)
@@ -473,7 +486,9 @@ public class SaveManager : MonoBehaviour
 		DownloadSaveData(PlayerData.DataMode.Offline, null, null, (PlayerSaveData remoteData) =>
 		{
 			PlayerSaveData localData = playerData.GetSaveData(PlayerData.DataMode.Offline);
-			if (remoteData != null && !allowConflict)
+			double synced;
+			double.TryParse(GetPlayerDataValueString(DataKeyCloudSaveStamp), NumberStyles.Float, CultureInfo.InvariantCulture, out synced);
+			if (remoteData != null && !allowConflict && remoteData.saveTimeStamp != synced)
 			{
 				conflictData = remoteData;
 			}

@@ -39,6 +39,7 @@ public class OnlineJobTests
 		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
 		Host.Wait(2f);
 		Assert.True(Host.Tap("Top Bar/backButton"));
+		Host.Wait(1f);
 	}
 
 	// A third hero and the Online upgrade, as the heroes' and upgrades' screens give them; back to the menu.
@@ -63,6 +64,30 @@ public class OnlineJobTests
 			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
 		Assert.True(Host.Tap("Online Setup/startButton"));
 		Host.Wait(2f);
+	}
+
+	// From the menu to the challenges screen (its battles open once the first three missions are won).
+	public static void OpenChallenges()
+	{
+		FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag("Mission3", true);
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/arenaContainer/arenaButton"));
+		Host.Wait(3f);
+	}
+
+	// Nina and Otto enter the season; Otto attacks Nina and watches the replay.
+	public static string OttoAttacksNina()
+	{
+		string first = FreshGame.NewFolder();
+		EnterSeason(first, "Nina");
+		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
+		OpenChallenges();
+		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent Nina"));
+		Assert.True(Host.Tap("PvP Challenges/startButton"));
+		Host.Wait(70f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
+		Host.Wait(1f);
+		return first;
 	}
 
 	[Fact]
@@ -176,26 +201,19 @@ public class OnlineScratch
 	[Fact]
 	public void Scratch()
 	{
-		string first = FreshGame.NewFolder();
-		OnlineJobTests.EnterSeason(first, "Nina");
-		OnlineJobTests.EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
+		string first = OnlineJobTests.OttoAttacksNina();
 		Dump();
-		System.IO.File.WriteAllText("/tmp/jo/flags.txt", FreshGame.Find<PlayerData>("PlayerData").GetTutorialFlag("TutorialAccept") + " " + FreshGame.Find<PlayerData>("PlayerData").GetTutorialFlag("Mission3"));
-		FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag("Mission3", true);
-		Host.Wait(1f);
+		FreshGame.Start(first);
+		PlayerData p = FreshGame.Find<PlayerData>("PlayerData");
+		PlayerSaveData od = p.GetSaveData(PlayerData.DataMode.Online);
+		System.IO.File.WriteAllText("/tmp/jo/dbg.txt", string.Join(",", PlayerData.GetOnlineHeroes(od) ?? new System.Collections.Generic.List<string>()) + " season " + PlayerData.GetOnlineSeason(od) + " feat " + p.FeatureAvailable("Online", od) + " valid " + od.valid);
+		Host.Tap("Main Menu/menuButtons/seasonButton");
+		Host.Wait(2f);
 		Dump();
-		Host.Tap("Main Menu/menuButtons/battleButton");
-		Host.Wait(1f);
+		OnlineJobTests.OpenChallenges();
 		Dump();
-		Host.Tap("Main Menu/battleButtons/arenaContainer/arenaButton");
+		Host.Tap("PvP Challenges/defendButton");
 		Host.Wait(3f);
-		Dump();
-		Host.Tap("PvP Challenges/list/container/Opponent Nina");
-		Dump();
-		Host.Tap("PvP Challenges/startButton");
-		Host.Wait(5f);
-		Dump();
-		Host.Wait(60f);
 		Dump();
 	}
 }
