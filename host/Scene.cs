@@ -88,8 +88,8 @@ public static class Scene
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
-		Popup<Authentication>(auth, "authenticationPanel");
-		Popup<LoginPanel>(auth, "loginPanel");
+		Popup<Authentication>(auth, "authenticationPanel", "facebookButton", "emailButton", "backButton");
+		Popup<LoginPanel>(auth, "loginPanel", "loginButton", "resetPasswordButton", "backButton");
 		Popup<UsernameEntry>(auth, "usernamePanel");
 		Popup<SaveConflictPanel>(auth, "saveConflictPanel");
 		Popup<SimplePopup>(auth, "progressPopup");
@@ -168,9 +168,16 @@ public static class Scene
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
-		AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges").opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
+		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		pvp.opponentPanelPrefab.AddComponent<Button>();
+		pvp.scrollingList = List(pvp, pvp.opponentPanelPrefab);
+		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
-		AddScreen<FrontendScreen>("Online Setup", "onlinesetup");
+		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
+		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
+		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
+		Buttons(setup, "startButton");
 		AddScreen<Friends>("Friends", "friends");
 		AddScreen<Intro>("Intro", "intro");
 
@@ -471,9 +478,19 @@ public static class Scene
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
 	}
 
-	static void Popup<T>(Transform parent, string name) where T : Component
+	// A popup, hidden until shown; its own buttons named like others in the scene are made here.
+	static void Popup<T>(Transform parent, string name, params string[] buttons) where T : Component
 	{
-		Draw(Add<T>(name, parent)).gameObject.SetActive(false);
+		T popup = Add<T>(name, parent);
+		Buttons(popup, buttons);
+		Draw(popup).gameObject.SetActive(false);
+	}
+
+	// An owner's own buttons, made where the editor's would bind by name before another of the scene's.
+	static void Buttons(Component owner, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, owner.transform);
 	}
 
 	static Canvas Draw(Component ui)
