@@ -171,7 +171,7 @@ public static class Scene
 		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
 		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		pvp.opponentPanelPrefab.AddComponent<Button>();
-		pvp.scrollingList = List(pvp, pvp.opponentPanelPrefab);
+		pvp.scrollingList = List("list", pvp.transform, pvp.opponentPanelPrefab);
 		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
 		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
