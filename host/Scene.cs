@@ -11,8 +11,9 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
-	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
+	static TutorialManager tutorial;
 	static AudioSource menuMusic;
+	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -77,7 +78,7 @@ public static class Scene
 		Sheet(Add<RelicsManager>("RelicsManager").gameObject, "Relics");
 		Sheet(Add<UpgradesManager>("UpgradesManager").gameObject, "Upgrades");
 		Sheet(Add<EventsManager>("EventsManager").gameObject, "Events");
-		TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
+		tutorial = Add<TutorialManager>("TutorialManager");
 		Sheet(tutorial.gameObject, "Tutorial");
 		Tutorial(tutorial.transform);
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
@@ -87,8 +88,8 @@ public static class Scene
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
-		Popup<Authentication>(auth, "authenticationPanel");
-		Popup<LoginPanel>(auth, "loginPanel");
+		Popup<Authentication>(auth, "authenticationPanel", "facebookButton", "emailButton", "backButton");
+		Popup<LoginPanel>(auth, "loginPanel", "loginButton", "resetPasswordButton", "backButton");
 		Popup<UsernameEntry>(auth, "usernamePanel");
 		Popup<SaveConflictPanel>(auth, "saveConflictPanel");
 		Popup<SimplePopup>(auth, "progressPopup");
@@ -138,6 +139,10 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
+		Add<Button>("eliteButton", map.transform).onClick.AddListener(map.ShowElite);
+		Add<Button>("normalButton", map.transform).onClick.AddListener(map.ShowNormal);
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
 		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
@@ -147,25 +152,32 @@ public static class Scene
 		Upgrades upgradesScreen = AddScreen<Upgrades>("Upgrades", "upgrades");
 		Button panel = Add<Button>("Upgrade Panel");
 		Add<TextMeshProUGUI>("text", panel.transform);
-		upgradesScreen.list = List(upgradesScreen, Engine.Prefab(panel.gameObject));
+		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
 		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
-		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
-		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
+		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
+		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
-		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
 		CashShopButton offer = Add<CashShopButton>("Offer");
 		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
-		shop.list = List(shop, Engine.Prefab(offer.gameObject));
+		shop.list = List("list", shop.transform, Engine.Prefab(offer.gameObject));
+		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
-		AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges").opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
+		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		pvp.opponentPanelPrefab.AddComponent<Button>();
+		pvp.scrollingList = List("list", pvp.transform, pvp.opponentPanelPrefab);
+		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
-		AddScreen<FrontendScreen>("Online Setup", "onlinesetup");
+		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
+		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
+		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
+		Buttons(setup, "startButton");
 		AddScreen<Friends>("Friends", "friends");
 		AddScreen<Intro>("Intro", "intro");
 
@@ -185,6 +197,7 @@ public static class Scene
 		MenuButton(battleButtons, "trialsButton", trials);
 		MenuButton(battleButtons, "timedMissionsButton", timed);
 		MenuButton(battleButtons, "crusadeButton", crusade);
+		Pointer(menuButtons.transform.Find("battleButton"), "Battle");
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
 		Settings(menu);
@@ -206,16 +219,6 @@ public static class Scene
 		Add<Button>("button", language.transform);
 		languages.panelPrefab = Engine.Prefab(language.gameObject);
 		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
-	}
-
-	// A list whose cells are laid out from one slot.
-	static ScrollingList List(Component owner, GameObject cellPrefab, string name = "list")
-	{
-		ScrollingList list = Add<ScrollingList>(name, owner.transform);
-		list.container = (RectTransform)Obj("container", list.transform).transform;
-		list.itemPrefab = cellPrefab;
-		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
-		return list;
 	}
 
 	static void BattleScene()
@@ -373,7 +376,7 @@ public static class Scene
 		profile.cellViewPrefab = itemCell;
 		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
-		profile.skillsContent = List(profile, Engine.Prefab(skill.gameObject), "skillsContent");
+		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
 	}
 
 	// The relics screen: an allocation a relic effect in the effects' order with its - and + buttons, the list of relic
@@ -391,7 +394,7 @@ public static class Scene
 		}
 		RelicItem item = Prefab<RelicItem>("Relic Item");
 		item.button = item.gameObject.AddComponent<Button>();
-		relics.itemsList = List(relics, item.gameObject, "itemsList");
+		relics.itemsList = List("itemsList", relics.transform, item.gameObject);
 		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
 		relics.gemsPanel.gemsConfirm = Add<Button>("confirm", relics.gemsPanel.transform);
 		relics.gemsPanel.minusButton = Add<Button>("minus", relics.gemsPanel.transform);
@@ -434,6 +437,16 @@ public static class Scene
 		return side;
 	}
 
+	// A list laid out from one slot into its container.
+	static ScrollingList List(string name, Transform parent, GameObject itemPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>(name, parent);
+		list.container = (RectTransform)Obj("container", list.transform).transform;
+		list.slots.Add((RectTransform)Obj("slot", list.transform).transform);
+		list.itemPrefab = itemPrefab;
+		return list;
+	}
+
 	// An item's icon, frame and texts; in a list, tapped through its own Button.
 	static FramedIcon Icon(string name, Transform parent, bool button)
 	{
@@ -458,13 +471,26 @@ public static class Scene
 		foreach (string who in new[] { "Divinity", "Twitch" })
 			Add<TextMeshProUGUI>(who.ToLower() + "Speech", Add<UIFader>("bubble" + who, content).transform);
 		Transform option = Obj("optionObject", content).transform;
+		option.gameObject.SetActive(false);
+		tutorial.divinityPrefab = Prefab<UIFader>("Divinity").gameObject;
+		tutorial.twitchPrefab = Prefab<UIFader>("Twitch").gameObject;
 		foreach (string choice in new[] { "accept", "decline" })
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
 	}
 
-	static void Popup<T>(Transform parent, string name) where T : Component
+	// A popup, hidden until shown; its own buttons named like others in the scene are made here.
+	static void Popup<T>(Transform parent, string name, params string[] buttons) where T : Component
 	{
-		Draw(Add<T>(name, parent)).gameObject.SetActive(false);
+		T popup = Add<T>(name, parent);
+		Buttons(popup, buttons);
+		Draw(popup).gameObject.SetActive(false);
+	}
+
+	// An owner's own buttons, made where the editor's would bind by name before another of the scene's.
+	static void Buttons(Component owner, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, owner.transform);
 	}
 
 	static Canvas Draw(Component ui)
@@ -505,8 +531,28 @@ public static class Scene
 		MapMissionButton button = Add<MapMissionButton>(name);
 		button.gameObject.AddComponent<Button>();
 		Add<TextMeshProUGUI>("numberText", button.transform);
+		for (int i = 1; i <= MissionsManager.MaxStarsPerMission; i++)
+			button.stars.Add(Obj("star" + i, button.transform));
+		button.tutorialPointer = Pointer(button.transform, "Mission");
+		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);
 		return button;
+	}
+
+	// The trials or timed missions screen: a panel for each mission, its header a button.
+	static FrontendScreen Panels(TrialsTimed screen, MissionsManager.Modes mode, params string[] missionIds)
+	{
+		screen.gameMode = mode;
+		foreach (string id in missionIds)
+		{
+			TrialPanel panel = Add<TrialPanel>(id, screen.transform);
+			panel.missionId = id;
+			panel.buttonComponent = panel.gameObject.AddComponent<Button>();
+			panel.content = Obj("details", panel.transform);
+			panel.playButton = Add<Button>("play", panel.content.transform);
+			screen.panels.Add(panel);
+		}
+		return screen.GetComponent<FrontendScreen>();
 	}
 
 	// A menu button hooks its own Button when it goes to a screen by itself; the menu or the bar hooks the others.
@@ -525,6 +571,15 @@ public static class Scene
 			return;
 		Add<TextMeshProUGUI>("text", go.transform);
 		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
+	}
+
+	// The tutorial's pointer at a button, hidden until a step names it.
+	static TutorialPointer Pointer(Transform button, string name)
+	{
+		TutorialPointer pointer = Add<TutorialPointer>(TutorialManager.pointerPrefix + name, button);
+		pointer.gameObject.SetActive(false);
+		tutorial.pointers.Add(pointer);
+		return pointer;
 	}
 
 	// Settings switches: a button that toggles, with its slider.
