@@ -321,7 +321,7 @@ public static class Scene
 		Transform slots = Obj("slots", t).transform;
 		foreach (string type in slotTypes)
 		{
-			HeroProfileSlot slot = Add<HeroProfileSlot>(type, slots);
+			HeroProfileSlot slot = Add<HeroProfileSlot>(type + "Slot", slots);
 			slot.type = type;
 			slot.button = slot.gameObject.AddComponent<Button>();
 			slot.item = Icon("item", slot.transform, false);
@@ -345,7 +345,7 @@ public static class Scene
 			profile.potions.Add(potion);
 		}
 		PotionSelector selector = profile.potionPopup = Add<PotionSelector>("potionPopup", t);
-		selector.container = Obj("panel", selector.transform);
+		selector.container = Obj("potionPanel", selector.transform);
 		selector.closeButton = Add<Button>("close", selector.container.transform);
 		foreach (ItemsManager.PotionSize size in new[] { ItemsManager.PotionSize.Small, ItemsManager.PotionSize.Medium, ItemsManager.PotionSize.Large })
 		{
@@ -362,7 +362,7 @@ public static class Scene
 			evolution.stars.Add(Add<Image>("star" + (i + 1), evolution.transform));
 		foreach (string type in slotTypes)
 		{
-			evolution.equipment.Add(Icon(type, evolution.transform, false));
+			evolution.equipment.Add(Icon(type + "Gear", evolution.transform, false));
 			evolution.ticksAndCrosses.Add(Add<Image>(type + "Tick", evolution.transform));
 		}
 		HeroProfileButtons bar = Add<HeroProfileButtons>("heroButtons", t);
@@ -416,7 +416,7 @@ public static class Scene
 		}
 		chests.chestPrefab = Prefab<Animation>("Chest").gameObject;
 		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
-		chests.fullWarning.upgradeButton = Add<Button>("upgrade", chests.fullWarning.transform);
+		chests.fullWarning.upgradeButton = Add<Button>("buySlots", chests.fullWarning.transform);
 		chests.fullWarning.closeButton = Add<Button>("close", chests.fullWarning.transform);
 		chests.fullWarning.gameObject.SetActive(false);
 		chests.chestXpBar = Add<UIBar>("chestXpBar", chests.transform);
@@ -432,8 +432,8 @@ public static class Scene
 		side.framedIcon = Icon("framedIcon", side.transform, false);
 		side.equipButtonContainer = Obj("equipPanel", side.transform);
 		side.equipButton = Add<Button>("equip", side.equipButtonContainer.transform);
-		side.upgradeButton = Add<Button>("upgrade", side.transform);
-		side.upgradeCostText = Add<TextMeshProUGUI>("cost", side.upgradeButton.transform);
+		side.upgradeButton = Add<Button>("upgradeItem", side.transform);
+		side.upgradeCostText = Add<TextMeshProUGUI>("upgradePrice", side.upgradeButton.transform);
 		return side;
 	}
 
@@ -451,10 +451,10 @@ public static class Scene
 	static FramedIcon Icon(string name, Transform parent, bool button)
 	{
 		FramedIcon icon = Add<FramedIcon>(name, parent);
-		icon.icon = Add<Image>("image", icon.transform);
-		icon.equipmentFrame = Add<Image>("border", icon.transform);
-		icon.text = Add<TextMeshProUGUI>("count", icon.transform);
-		icon.textb = Add<TextMeshProUGUI>("countb", icon.transform);
+		icon.icon = Add<Image>("iconImage", icon.transform);
+		icon.equipmentFrame = Add<Image>("frameImage", icon.transform);
+		icon.text = Add<TextMeshProUGUI>("qtyText", icon.transform);
+		icon.textb = Add<TextMeshProUGUI>("qtyTextB", icon.transform);
 		if (button)
 			icon.gameObject.AddComponent<Button>();
 		return icon;

@@ -15,7 +15,6 @@ public class ChestsTests
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
 		Chests chests = FreshGame.Find<Chests>("Chests");
-		int used = items.InventorySpaceUsed();
 		Assert.True(chests.freeIsActive);
 		Assert.True(Host.Tap("Chests/buyOneButton"));
 		Assert.Equal(100, (int)player.GetGems());
@@ -25,12 +24,11 @@ public class ChestsTests
 		Host.Wait(4 * 3600 + 60);
 		Assert.True(chests.freeIsActive);
 
-		used = items.InventorySpaceUsed();
 		Assert.True(Host.Tap("Chests/buyTenButton"));
 		Assert.Equal(10, (int)player.GetGems());
-		Assert.True(items.InventorySpaceUsed() > used);
+		Assert.Equal(10, chests.framedIcons.FindAll(f => f.gameObject.activeSelf).Count);
 
-		used = items.InventorySpaceUsed();
+		int used = items.InventorySpaceUsed();
 		Assert.True(Host.Tap("Chests/buyTenButton"));
 		Assert.Equal(10, (int)player.GetGems());
 		Assert.Equal(used, items.InventorySpaceUsed());
@@ -55,7 +53,7 @@ public class ChestsTests
 		Assert.True(Host.Tap("Chests/buyTenButton"));
 		Assert.NotNull(UnityEngine.GameObject.Find("Chests/fullWarning"));
 		Assert.Equal(100, (int)player.GetGems());
-		Assert.True(Host.Tap("Chests/fullWarning/upgrade"));
+		Assert.True(Host.Tap("Chests/fullWarning/buySlots"));
 		Assert.Equal(slots + 10, player.GetInventorySlots());
 		Assert.Equal(50, (int)player.GetGems());
 		Assert.Null(UnityEngine.GameObject.Find("Chests/fullWarning"));

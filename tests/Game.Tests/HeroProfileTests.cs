@@ -61,7 +61,7 @@ public class HeroProfileTests
 		Item shield = profile.equippedItems[1];
 		IdleNumber strength = Strength(profile);
 
-		Assert.True(Host.Tap(Profile + "slots/Weapon"));
+		Assert.True(Host.Tap(Profile + "slots/WeaponSlot"));
 		Assert.Equal(new[] { great }, profile.filteredItems);
 		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item00"));
 		Assert.Equal(sword, profile.itemComparison.current.item);
@@ -97,16 +97,16 @@ public class HeroProfileTests
 		IdleNumber cost = sword.UpgradeCost();
 		IdleNumber gold = player.GetGold();
 		IdleNumber damage = sword.damage;
-		Assert.True(Host.Tap(Profile + "slots/Weapon"));
-		Assert.True(Host.Tap(Profile + "itemComparison/current/upgrade"));
+		Assert.True(Host.Tap(Profile + "slots/WeaponSlot"));
+		Assert.True(Host.Tap(Profile + "itemComparison/current/upgradeItem"));
 		Assert.Equal(2, (int)sword.level);
 		Assert.True(sword.damage > damage);
 		Assert.Equal(gold - cost, player.GetGold());
 
 		player.SetGold(sword.UpgradeCost() - 1);
 		Assert.True(Host.Tap(Profile + "tabBar/itemsClose"));
-		Assert.True(Host.Tap(Profile + "slots/Weapon"));
-		Assert.False(Host.Tap(Profile + "itemComparison/current/upgrade"));
+		Assert.True(Host.Tap(Profile + "slots/WeaponSlot"));
+		Assert.False(Host.Tap(Profile + "itemComparison/current/upgradeItem"));
 		Assert.Equal(2, (int)sword.level);
 	}
 
@@ -170,7 +170,7 @@ public class HeroProfileTests
 		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Potion_XP_Small,2"))));
 		HeroProfile profile = OpenProfile();
 		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
-		Assert.True(Host.Tap(Profile + "potionPopup/panel/Small"));
+		Assert.True(Host.Tap(Profile + "potionPopup/potionPanel/Small"));
 		CharacterPotion potion = profile.battleCharacter.GetPotions().Find(p => p.type == ItemsManager.PotionType.XP);
 		Assert.NotNull(potion);
 		Assert.Equal(1, items.NumPotionsOfType(ItemsManager.PotionType.XP));
