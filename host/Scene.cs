@@ -159,8 +159,12 @@ public static class Scene
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
-		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
+		DailyLogin daily = AddScreen<DailyLogin>("Daily Login", "dailylogin");
+		daily.dayPrefab = Day();
+		daily.daysContainer = daily.GetComponent<RectTransform>();
+		daily.closeButton = Add<Button>("closeButton", daily.transform);
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
+		shop.closeButton = Add<Button>("closeButton", shop.transform);
 		CashShopButton offer = Add<CashShopButton>("Offer");
 		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
 		shop.list = List("list", shop.transform, Engine.Prefab(offer.gameObject));
@@ -215,6 +219,7 @@ public static class Scene
 		Add<Button>("creditsButton", settings);
 		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
 		Draw(languages).gameObject.SetActive(false);
+		languages.closeButton = Add<Button>("closeButton", languages.transform);
 		LanguageButton language = Add<LanguageButton>("Language");
 		Add<Button>("button", language.transform);
 		languages.panelPrefab = Engine.Prefab(language.gameObject);

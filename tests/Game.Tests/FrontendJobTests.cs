@@ -17,7 +17,7 @@ public class FrontendJobTests
 		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
 		Assert.True(GameObject.Find("Main Menu").activeInHierarchy);
 		Assert.True(online.Authenticated());
-		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
+		Assert.True(Host.Tap("Daily Login/Day(Clone)#1"));
 		Assert.True(Host.Tap("Daily Login/closeButton"));
 		string profile = online.GetOnlineProfileId();
 		string gold = player.GetGold().ToRoundedString(), gems = player.GetGems().ToRoundedString();
@@ -39,7 +39,7 @@ public class FrontendJobTests
 	static FrontendNavigation StartAndClaim(string folder)
 	{
 		FrontendNavigation frontend = FreshGame.Start(folder);
-		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
+		Assert.True(Host.Tap("Daily Login/Day(Clone)#1"));
 		Assert.True(Host.Tap("Daily Login/closeButton"));
 		return frontend;
 	}
