@@ -137,6 +137,11 @@ public class FrontendJobTests
 		Assert.True(Host.Find("Main Menu/menuButtons/chestsButton/padlockButton").activeSelf);
 		Assert.Null(Host.Find("Main Menu/menuButtons/chestsButton/chestsNotification"));
 		Assert.Equal(upgrades.NumberOfUpgradesAvailable().ToString(), FreshGame.Find<TextMeshProUGUI>("Main Menu/menuButtons/unlocksButton/unlocksNotification/unlocksBadge").text);
+		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton/padlockButton"));
+		Assert.Equal("This is locked. Open it in the Upgrades.", FreshGame.Find<TextMeshProUGUI>("TutorialManager/tutorialCanvas/content/bubbleDivinity/divinitySpeech").text);
+		Host.Wait(1f);
+		Assert.True(Host.Tap("TutorialManager/tutorialCanvas/content/screenButton"));
+		Assert.False(FreshGame.Find<TutorialManager>("TutorialManager").Showing());
 
 		upgrades.ActivateUpgrade(upgrades.UpgradeFromId("chests"));
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
