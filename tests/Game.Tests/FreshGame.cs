@@ -16,10 +16,10 @@ static class FreshGame
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
 		Engine.Reset();
 		Localisation.Reset();
-		FrontendNavigation frontend = Scene.Build();
+		Scene.Build();
 		Engine.Load();
 		Host.Wait(1f);
-		return frontend;
+		return Find<FrontendNavigation>("Frontend");
 	}
 
 	public static T Find<T>(string path) where T : Component
