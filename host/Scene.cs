@@ -147,7 +147,9 @@ public static class Scene
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
-		shop.list = List(shop, Prefab<CashShopButton>("Offer").gameObject);
+		CashShopButton offer = Add<CashShopButton>("Offer");
+		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
+		shop.list = List(shop, Engine.Prefab(offer.gameObject));
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
@@ -190,7 +192,9 @@ public static class Scene
 		Add<Button>("creditsButton", settings);
 		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
 		Draw(languages).gameObject.SetActive(false);
-		languages.panelPrefab = Prefab<LanguageButton>("Language").gameObject;
+		LanguageButton language = Add<LanguageButton>("Language");
+		Add<Button>("button", language.transform);
+		languages.panelPrefab = Engine.Prefab(language.gameObject);
 		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
 	}
 
@@ -356,6 +360,11 @@ public static class Scene
 		Engine.None(button, "button", "withTab");
 		if (toScreen == null)
 			Engine.None(button, "toScreen");
+		// The menu's buttons carry their label and their badge: unlocksNotification, its count in unlocksBadge.
+		if (group == frontend.bar.gameObject)
+			return;
+		Add<TextMeshProUGUI>("text", go.transform);
+		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
 	}
 
 	// Settings switches: a button that toggles, with its slider.
