@@ -384,12 +384,12 @@ public static class Scene
 			Add<Button>(name, parent.transform);
 	}
 
-	// A bar that fills: its fill and the container it fills.
+	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name).
 	static UIBar Bar(string name, Transform parent)
 	{
 		UIBar bar = Add<UIBar>(name, parent);
-		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
-		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		bar.container = Obj("frame", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("fill", bar.container).GetComponent<RectTransform>();
 		return bar;
 	}
 
