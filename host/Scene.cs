@@ -239,6 +239,7 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
+		skills.gameObject.AddComponent<CanvasGroup>();
 		// Two rows of skills; the current one is either.
 		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
 		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);

@@ -183,4 +183,31 @@ public class BattleJobTests
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/quickPanel/quickButton"));
 		Assert.True(battle.InProgress);
 	}
+
+	[Fact]
+	public void TheBattleMenuTogglesSkillsSoundAndMusicReturnsAndAborts()
+	{
+		const string Menu = "Battle UI/Battle Menu/menuPanel/";
+		StartFirstMission();
+		WaitFor(() => battle.InProgress);
+		AudioManager audio = FreshGame.Find<AudioManager>("AudioManager");
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(battle.menu.ShowingMenu());
+		Assert.False(Host.Tap(Menu + "exitMissionButton"));
+		Assert.True(Host.Tap(Menu + "hideSkillsToggle"));
+		Assert.Equal(0f, battle.party.skills.GetComponent<CanvasGroup>().alpha);
+		Assert.True(Host.Tap(Menu + "soundToggle"));
+		Assert.True(audio.MutedUI());
+		Assert.True(Host.Tap(Menu + "musicToggle"));
+		Assert.True(audio.MutedMusic());
+		Assert.True(Host.Tap(Menu + "returnButton"));
+		Assert.False(battle.menu.ShowingMenu());
+		Assert.True(battle.InProgress);
+
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(Host.Tap(Menu + "abortMissionButton"));
+		Host.Wait(1);
+		Assert.False(battle.InProgress);
+		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
+	}
 }
