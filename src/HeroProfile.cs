@@ -645,6 +645,11 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
         RemoveHero();
         heroSwipe.gameObject.SetActive(false);
 
+        if (heroesManager.GetCurrentHero() == null)
+        {
+            // Opened before a hero was chosen: the first one in the hero bar.
+            heroesManager.SetCurrentHero(heroesManager.ListSortedByLevel()[0]);
+        }
         heroData = heroesManager.GetCurrentHero();
         equippedItems = playerData.GetHeroItems(heroData.id, itemsManager);
 
@@ -1502,6 +1507,12 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
             {
                 if (onSlot != null)
                 {
+                    // The partner's own item (a shield beside the new two-hander) goes back to the
+                    // list first; the replaced item, if it was two-handed too, is back already.
+                    if (ItemInSlot(onSlot) != currentItem)
+                    {
+                        UnequipItemInSlot(onSlot, itemIndex);
+                    }
                     // The nested call saves on its own, so this call skips a second save.
                     EquipItemInSlot(icon, item, onSlot, false);
                     saveDelayed = false;
@@ -2123,8 +2134,13 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
 
     void EvolveNow(int gemCost)
     {
-        // Gems are removed after DoEvolve has run.
+        // Gems are removed after DoEvolve has run, and only when the hero evolved.
+        int evolution = playerData.HeroEvolution(heroData.id);
         DoEvolve(false);
+        if (playerData.HeroEvolution(heroData.id) == evolution)
+        {
+            return;
+        }
         if (heroData != null)
         {
             playerData.RemoveGems(gemCost, "Evolve " + heroData.heroName);
