@@ -297,7 +297,19 @@ public static class Scene
 		Buttons(rewards.quickPanel, "quickButton");
 		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
 			hidden.SetActive(false);
-		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		// The offline-return screen: its claim panel holds a share to claim for free, one for VIP players and one for gems.
+		BattleReturned returned = Add<BattleReturned>("returned", menu.transform);
+		returned.spGoldPanel = Obj("spGoldPanel", returned.transform);
+		foreach (string type in new[] { "free", "vip", "gems" })
+		{
+			ReturnedButton share = Add<ReturnedButton>(type, returned.spGoldPanel.transform);
+			share.type = type;
+			Buttons(share.gameObject, "claimButton");
+			returned.buttons.Add(share);
+		}
+		Buttons(returned.spGoldPanel, "continueClaimsButton", "exitClaimsButton");
+		returned.spGoldPanel.SetActive(false);
+		returned.gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
 	}

@@ -1222,7 +1222,6 @@ public class TimeManager : MonoBehaviour
             offlineDiffData.goldAwarded += complete.goldAwarded * lootReceived;
             offlineDiffData.enemiesKilled += complete.enemiesKilled * lootReceived;
             offlineDiffData.knockdowns += complete.knockdowns * lootReceived;
-            offlineDiffData.goldAwarded += complete.goldAwarded * lootReceived;
             offlineDiffData.bossesKilled += (battle.Mission.IsBossMission() ? 1 : 0) * lootReceived;
             offlineDiffData.missionMode = battle.Mission.mode;
             offlineDiffData.numTimesCompleted += lootReceived;
@@ -1244,7 +1243,6 @@ public class TimeManager : MonoBehaviour
                 haltedData.goldAwarded += complete.goldAwarded * numHaltedRepeats;
                 haltedData.enemiesKilled += complete.enemiesKilled * numHaltedRepeats;
                 haltedData.knockdowns += complete.knockdowns * numHaltedRepeats;
-                haltedData.goldAwarded += complete.goldAwarded * numHaltedRepeats;
                 haltedData.enemyCategory = complete.enemyCategory;
                 for (int ii = 0; ii < heroCharacters.Count; ++ii)
                 {
@@ -1292,7 +1290,6 @@ public class TimeManager : MonoBehaviour
             updateTheseDiffs.goldAwarded += remainingDiffs.goldAwarded;
             updateTheseDiffs.enemiesKilled += remainingDiffs.enemiesKilled;
             updateTheseDiffs.knockdowns += remainingDiffs.knockdowns;
-            updateTheseDiffs.goldAwarded += remainingDiffs.goldAwarded;
             updateTheseDiffs.enemyCategory = remainingDiffs.enemyCategory;
             // Moving the index here can wrap the mission, which banks loot and may halt progress
             // before this step's hero XP is added.

@@ -210,4 +210,41 @@ public class BattleJobTests
 		Assert.False(battle.InProgress);
 		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
 	}
+
+	// The offline upgrade is taken first: then a mission can be left (suspended) from the menu and resumed.
+	[Fact]
+	public void ASuspendedBattleResumedAfterTimeAwayShowsItsLootClaimsTheFreeShareAndAnUnaffordableShareOpensTheShop()
+	{
+		const string Returned = "Battle UI/Battle Menu/returned/";
+		FreshGame.Start(FreshGame.NewFolder());
+		battle = FreshGame.Find<Battle>("Battle");
+		player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Upgrades/list/container/offline"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
+		Assert.True(Host.Tap("Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		WaitFor(() => battle.InProgress);
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/exitMissionButton"));
+		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
+		Assert.True(FreshGame.Find<TimeManager>("TimeManager").GetBattleSnapshot().valid);
+
+		Host.Wait(600);
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		WaitFor(() => battle.menu.returned.showing, 10);
+		TimeManager.EncounterDiffs diffs = FreshGame.Find<TimeManager>("TimeManager").DiffData();
+		Assert.True(diffs.enemiesKilled > 0);
+		Assert.Equal(battle.Mission.goldPerEnemy.Shave() * diffs.enemiesKilled, diffs.goldAwarded);
+
+		IdleNumber gold = player.GetGold();
+		Assert.True(Host.Tap(Returned + "lootPanel/continueButton"));
+		Host.Wait(2);
+		Assert.Equal(gold + diffs.goldAwarded / 3, player.GetGold());
+		Assert.False(Host.Tap(Returned + "spGoldPanel/free/claimButton"));
+		Assert.True(Host.Tap(Returned + "spGoldPanel/vip/claimButton"));
+		Assert.True(GameObject.Find("Shop Screen").activeInHierarchy);
+	}
 }
