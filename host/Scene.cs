@@ -258,6 +258,7 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
+		skills.gameObject.AddComponent<CanvasGroup>();
 		// Two rows of skills; the current one is either.
 		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
 		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
@@ -301,7 +302,19 @@ public static class Scene
 		Buttons(rewards.quickPanel, "quickButton");
 		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
 			hidden.SetActive(false);
-		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		// The offline-return screen: its claim panel holds a share to claim for free, one for VIP players and one for gems.
+		BattleReturned returned = Add<BattleReturned>("returned", menu.transform);
+		returned.spGoldPanel = Obj("spGoldPanel", returned.transform);
+		foreach (string type in new[] { "free", "vip", "gems" })
+		{
+			ReturnedButton share = Add<ReturnedButton>(type, returned.spGoldPanel.transform);
+			share.type = type;
+			Buttons(share.gameObject, "claimButton");
+			returned.buttons.Add(share);
+		}
+		Buttons(returned.spGoldPanel, "continueClaimsButton", "exitClaimsButton");
+		returned.spGoldPanel.SetActive(false);
+		returned.gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
 	}
@@ -604,12 +617,12 @@ public static class Scene
 			Add<Button>(name, parent.transform);
 	}
 
-	// A bar that fills: its fill and the container it fills.
+	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name).
 	static UIBar Bar(string name, Transform parent)
 	{
 		UIBar bar = Add<UIBar>(name, parent);
-		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
-		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		bar.container = Obj("frame", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("fill", bar.container).GetComponent<RectTransform>();
 		return bar;
 	}
 
