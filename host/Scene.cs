@@ -147,7 +147,7 @@ public static class Scene
 		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
 		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
 		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
-		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
+		FrontendScreen crusade = CrusadeMap(map);
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
@@ -358,6 +358,26 @@ public static class Scene
 		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);
 		return button;
+	}
+
+	// The crusade's screen: a map like the campaign's, in crusade mode, with the crusade's chests.
+	static FrontendScreen CrusadeMap(CampaignMap campaign)
+	{
+		CampaignMap map = AddScreen<CampaignMap>("Crusade", "crusade");
+		map.gameObject.AddComponent<Crusade>();
+		map.mode = MissionsManager.Modes.Crusade;
+		Transform viewport = Obj("viewport", map.transform).transform;
+		map.crusadeMap = Map(viewport, "crusadeMap");
+		map.currentMap = Map(viewport, "currentMap");
+		map.nextMap = Map(viewport, "nextMap");
+		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
+			if (f.FieldType == typeof(MapMissionButton))
+				f.SetValue(map, f.GetValue(campaign));
+		map.missionInfo = campaign.missionInfo;
+		map.nextScreen = campaign.nextScreen;
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
+		return map.GetComponent<FrontendScreen>();
 	}
 
 	// The trials or timed missions screen: a panel for each mission, its header a button.

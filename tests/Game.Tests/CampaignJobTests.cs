@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -126,6 +127,40 @@ public class CampaignJobTests
 		Assert.True(Host.Tap("Main Menu/battleButtons/trialsButton"));
 
 		Host.Wait(1f);
+	}
+
+	// What a chest can give: items, gold or gems.
+	static string Loot(PlayerData player)
+	{
+		return player.GetUnusedItemStubs().Count + " " + player.GetGold().ToRoundedString() + " " + player.GetGems().ToRoundedString();
+	}
+
+	[Fact]
+	public void CrusadePlaysInOrderAndItsChestIsClaimedOnceReached()
+	{
+		PlayerData player = ToTheMap();
+		// As buying the crusades upgrade leaves it.
+		player.UnlockFeature("Crusades");
+		const string Slots = "Crusade/viewport/crusadeMap/slotsContainer/crusadeMap_Slot";
+		Host.Tap("Top Bar/backButton");
+		ToThe("crusadeButton");
+		Assert.NotNull(GameObject.Find(Slots + "0/prefabNext(Clone)"));
+		Assert.False(Host.Tap(Slots + "31/prefabBoss(Clone)"));
+		Assert.True(Host.Tap(Slots + "21/prefabChestUnavailable(Clone)"));
+		string loot = Loot(player);
+		Assert.Equal(loot, Loot(player));
+
+		List<MissionData> crusade = FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(1, MissionsManager.Modes.Crusade).missions;
+		crusade[0].Completed(true, null);
+		crusade[1].Completed(true, null);
+		Host.Tap("Top Bar/backButton");
+		ToThe("crusadeButton");
+		Assert.True(Host.Tap(Slots + "21/prefabChestAvailable(Clone)"));
+		Assert.NotEqual(loot, loot = Loot(player));
+		Assert.True(Host.Tap(Slots + "21/prefabChestOpened(Clone)"));
+		Assert.Equal(loot, Loot(player));
+		Assert.True(Host.Tap(Slots + "31/prefabBoss(Clone)"));
+		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
 	}
 
 	[Fact]
