@@ -92,7 +92,7 @@ public static class Scene
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
-		Add<AchievementsManager>("AchievementsManager");
+		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
 		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
@@ -149,7 +149,9 @@ public static class Scene
 		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
 		FrontendScreen crusade = CrusadeMap(map);
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
-		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
+		Achievements achievements = AddScreen<Achievements>("Achievements", "achievements");
+		achievements.container = Obj("container", achievements.transform).GetComponent<RectTransform>();
+		achievements.panelPrefab = AchievementPanel();
 		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
 		CashShopButton offer = Add<CashShopButton>("Offer");
@@ -378,6 +380,23 @@ public static class Scene
 		map.nextButton = Add<Button>("nextButton", map.transform);
 		map.previousButton = Add<Button>("previousButton", map.transform);
 		return map.GetComponent<FrontendScreen>();
+	}
+
+	// An achievement group's panel: its stages, the button that claims a completed one and the one that shows the rewards.
+	static GameObject AchievementPanel()
+	{
+		AchievementPanel panel = Add<AchievementPanel>("Achievement Panel");
+		panel.gameObject.AddComponent<UIFader>();
+		panel.claimButton = Add<ClaimButton>("claimButton", panel.transform);
+		panel.buttonClaims = panel.claimButton.gameObject.AddComponent<Button>();
+		panel.rewardButton = Add<RewardButton>("rewardButton", panel.transform);
+		panel.buttonRewards = panel.rewardButton.gameObject.AddComponent<Button>();
+		for (int i = 1; i <= 3; i++)
+		{
+			panel.upgradeStages.Add(Add<Image>("stage" + i, panel.transform).gameObject);
+			panel.upgradeStagesText.Add(Add<TextMeshProUGUI>("stageText" + i, panel.transform).gameObject);
+		}
+		return Engine.Prefab(panel.gameObject);
 	}
 
 	// The trials or timed missions screen: a panel for each mission, its header a button.

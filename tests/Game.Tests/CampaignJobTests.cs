@@ -164,6 +164,29 @@ public class CampaignJobTests
 	}
 
 	[Fact]
+	public void AchievementStageIsClaimedOnceForItsReward()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		Host.Tap("Daily Login/Day(Clone)");
+		Host.Tap("Daily Login/closeButton");
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		const string Goblins = "Achievements/container/Goblins";
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Host.Wait(1f);
+		Assert.False(Host.Tap(Goblins + "/claimButton"));
+		Host.Tap("Top Bar/backButton");
+
+		// The kills a battle counts, enough for the first goblin stage.
+		player.AddEnemyKills("Goblin", 12);
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Host.Wait(1f);
+		Assert.True(Host.Tap(Goblins + "/claimButton"));
+		Assert.Equal("15", player.GetGems().ToRoundedString());
+		Assert.False(Host.Tap(Goblins + "/claimButton"));
+		Assert.Equal(new List<string> { "Goblins1" }, player.GetAllClaimedAchievements());
+	}
+
+	[Fact]
 	public void DailyLoginGivesTodaysRewardOnceAndTheNextDayTheNext()
 	{
 		FreshGame.Start(FreshGame.NewFolder());
