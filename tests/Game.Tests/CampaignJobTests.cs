@@ -186,6 +186,29 @@ public class CampaignJobTests
 		Assert.Equal(new List<string> { "Goblins1" }, player.GetAllClaimedAchievements());
 	}
 
+	// No screen of the first commit lists the events, so their claim is called as such a screen would.
+	[Fact]
+	public void DailyEventCountsLoginsAndIsClaimedOncePerDay()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		Host.Tap("Daily Login/Day(Clone)");
+		Host.Tap("Daily Login/closeButton");
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		EventsManager events = FreshGame.Find<EventsManager>("EventsManager");
+		EventData login = events.GetEvents("Daily").Find(e => e.id == "Login");
+		Assert.Equal(1, (int)login.progress);
+		Assert.True(events.EventCanBeClaimed("Login"));
+		events.ClaimEvent(login);
+		events.ClaimEvent(login);
+		Assert.Equal("15", player.GetGems().ToRoundedString());
+		Assert.False(events.EventCanBeClaimed("Login"));
+
+		Host.Wait(86400f);
+		ToThe("campaignButton");
+		Host.Tap("Top Bar/backButton");
+		Assert.True(events.EventCanBeClaimed("Login"));
+	}
+
 	[Fact]
 	public void DailyLoginGivesTodaysRewardOnceAndTheNextDayTheNext()
 	{
