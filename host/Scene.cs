@@ -13,6 +13,7 @@ public static class Scene
 	static FrontendNavigation frontend;
 	static TutorialManager tutorial;
 	static AudioSource menuMusic;
+	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -57,6 +58,9 @@ public static class Scene
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
 		items.chestPrefabs.Add(Prefab<Animation>("Chest").gameObject);
+		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch",
+			"C001_Warrior_Brute", "C002_Archer_Sylva", "N001_Santa", "E001_Egg" })
+			Engine.Prefab(Character(hero), hero);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
@@ -84,8 +88,8 @@ public static class Scene
 		Sheet(Add<Localisation>("Strings").gameObject, "Strings");
 		Add<AssetsManager>("Assets");
 		Transform auth = Add<AuthenticationManager>("Authentication").transform;
-		Popup<Authentication>(auth, "authenticationPanel");
-		Popup<LoginPanel>(auth, "loginPanel");
+		Popup<Authentication>(auth, "authenticationPanel", "facebookButton", "emailButton", "backButton");
+		Popup<LoginPanel>(auth, "loginPanel", "loginButton", "resetPasswordButton", "backButton");
 		Popup<UsernameEntry>(auth, "usernamePanel");
 		Popup<SaveConflictPanel>(auth, "saveConflictPanel");
 		Popup<SimplePopup>(auth, "progressPopup");
@@ -93,7 +97,7 @@ public static class Scene
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
 		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
-		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
+		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
 	}
@@ -141,10 +145,15 @@ public static class Scene
 		Add<Button>("normalButton", map.transform).onClick.AddListener(map.ShowNormal);
 		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
 		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
-		Engine.None(AddScreen<HeroProfile>("Hero Profile", "heroprofile"), "currentItem", "heroData", "battleCharacter");
-		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
-		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
-		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
+		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
+		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
+		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
+		FrontendScreen relics = RelicsScreen(AddScreen<Relics>("Relics", "relics")).GetComponent<FrontendScreen>();
+		Upgrades upgradesScreen = AddScreen<Upgrades>("Upgrades", "upgrades");
+		Button panel = Add<Button>("Upgrade Panel");
+		Add<TextMeshProUGUI>("text", panel.transform);
+		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
+		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
 		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
 		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
 		FrontendScreen crusade = CrusadeMap(map);
@@ -156,13 +165,21 @@ public static class Scene
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
 		CashShopButton offer = Add<CashShopButton>("Offer");
 		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
-		shop.list = List(shop, Engine.Prefab(offer.gameObject));
+		shop.list = List("list", shop.transform, Engine.Prefab(offer.gameObject));
+		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
-		AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges").opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
+		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
+		pvp.opponentPanelPrefab.AddComponent<Button>();
+		pvp.scrollingList = List(pvp, pvp.opponentPanelPrefab);
+		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
-		AddScreen<FrontendScreen>("Online Setup", "onlinesetup");
+		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
+		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
+		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
+		Buttons(setup, "startButton");
 		AddScreen<Friends>("Friends", "friends");
 		AddScreen<Intro>("Intro", "intro");
 
@@ -206,16 +223,6 @@ public static class Scene
 		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
 	}
 
-	// A list whose cells are laid out from one slot.
-	static ScrollingList List(Component owner, GameObject cellPrefab)
-	{
-		ScrollingList list = Add<ScrollingList>("list", owner.transform);
-		list.itemPrefab = cellPrefab;
-		list.container = Obj("container", list.transform).GetComponent<RectTransform>();
-		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
-		return list;
-	}
-
 	static void BattleScene()
 	{
 		Battle battle = Add<Battle>("Battle");
@@ -253,6 +260,7 @@ public static class Scene
 		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
 		foreach (SkillsContainer container in new[] { skills.leftSkills, skills.rightSkills })
 		{
+			Engine.None(container, "character");
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
@@ -268,8 +276,10 @@ public static class Scene
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 		{
-			party.characters.Add(Add<UICharacter>("Character " + (i + 1), party.transform));
-			Buttons(party.characters[i].gameObject, "button");
+			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
+			Engine.None(character, "heroData", "battleHero");
+			Buttons(character.gameObject, "button");
+			party.characters.Add(character);
 		}
 		battle.menuButton = Add<Button>("menuButton", ui.transform);
 		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
@@ -293,6 +303,165 @@ public static class Scene
 			Obj(name, menu.transform).SetActive(false);
 	}
 
+	// The hero profile's lists: equipment slots in Inventory's order, the tabs (items, skills, stats, evolution) with
+	// their close buttons, stars, potion slots, the evolution panel's rows, and the cells of the hero bar, the item
+	// list and the skills list.
+	static void Profile(HeroProfile profile)
+	{
+		Transform t = profile.transform;
+		Engine.None(profile, "currentItem", "heroData", "battleCharacter", "currentSlot");
+		ItemComparison comparison = profile.itemComparison = Add<ItemComparison>("itemComparison", t);
+		Engine.None(comparison, "slot");
+		comparison.current = Compared("current", comparison.transform);
+		comparison.current.current = true;
+		comparison.next = Compared("next", comparison.transform);
+		profile.HeroParticles = Add<Animator>("HeroParticles", t).gameObject;
+		profile.heroSwipe = Add<HeroRotator>("heroSwipe", t);
+		profile.heroSwipe.gameObject.AddComponent<UIFader>();
+		profile.tokensBar = Add<UIBar>("tokensBar", t);
+		profile.tokensBar.bar = (RectTransform)Obj("bar", profile.tokensBar.transform).transform;
+		Transform slots = Obj("slots", t).transform;
+		foreach (string type in slotTypes)
+		{
+			HeroProfileSlot slot = Add<HeroProfileSlot>(type, slots);
+			slot.type = type;
+			slot.button = slot.gameObject.AddComponent<Button>();
+			slot.item = Icon("item", slot.transform, false);
+			slot.newText = Add<TextMeshProUGUI>("newText", slot.transform);
+			profile.slotButtons.Add(slot);
+		}
+		Transform tabs = Obj("tabs", t).transform;
+		foreach (string tab in new[] { "items", "skills", "stats", "evolution" })
+		{
+			profile.tabButtons.Add(Add<Button>(tab + "Tab", tabs));
+			profile.tabCloseButtons.Add(Add<Button>(tab + "Close", tabs));
+		}
+		for (int i = 0; i < 4; i++)
+			profile.stars.Add(Add<Image>("star" + (i + 1), t));
+		Transform potions = Obj("potionButtons", t).transform;
+		foreach (ItemsManager.PotionType type in new[] { ItemsManager.PotionType.XP, ItemsManager.PotionType.Damage })
+		{
+			ProfilePotion potion = Add<ProfilePotion>(type + "Potion", potions);
+			potion.type = type;
+			potion.button = potion.gameObject.AddComponent<Button>();
+			profile.potions.Add(potion);
+		}
+		PotionSelector selector = profile.potionPopup = Add<PotionSelector>("potionPopup", t);
+		selector.container = Obj("container", selector.transform);
+		selector.closeButton = Add<Button>("closeButton", selector.container.transform);
+		foreach (ItemsManager.PotionSize size in new[] { ItemsManager.PotionSize.Small, ItemsManager.PotionSize.Medium, ItemsManager.PotionSize.Large })
+		{
+			FramedIcon icon = Icon(size.ToString(), selector.container.transform, true);
+			selector.potions.Add(icon);
+			selector.potionButtons.Add(icon.GetComponent<Button>());
+			selector.potionLabels.Add(Add<TextMeshProUGUI>("label", icon.transform));
+			selector.potionSizes.Add(size);
+		}
+		profile.feed = Add<ProfilePotion>("feed", potions);
+		profile.feed.button = profile.feed.gameObject.AddComponent<Button>();
+		HeroProfileEvolutionPanel evolution = Add<HeroProfileEvolutionPanel>("evolutionContent", t);
+		for (int i = 0; i < 4; i++)
+			evolution.stars.Add(Add<Image>("star" + (i + 1), evolution.transform));
+		foreach (string type in slotTypes)
+		{
+			evolution.equipment.Add(Icon(type, evolution.transform, false));
+			evolution.ticksAndCrosses.Add(Add<Image>(type + "Tick", evolution.transform));
+		}
+		HeroProfileButtons bar = Add<HeroProfileButtons>("heroButtons", t);
+		HeroButtonCellView heroCell = Prefab<HeroButtonCellView>("Hero Cell");
+		heroCell.icon = Add<HeroIcon>("icon", heroCell.transform);
+		heroCell.button = heroCell.icon.gameObject.AddComponent<Button>();
+		bar.cellViewPrefab = heroCell;
+		InventoryCellView itemCell = Prefab<InventoryCellView>("Item Cell");
+		for (int i = 0; i < 3; i++)
+			itemCell.icons.Add(Icon("icon" + i, itemCell.transform, true));
+		profile.cellViewPrefab = itemCell;
+		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
+		skill.content = Obj("content", skill.transform);
+		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
+	}
+
+	// The relics screen: an allocation a relic effect in the effects' order with its - and + buttons, the list of relic
+	// items and the panel that activates relics for gems.
+	static Relics RelicsScreen(Relics relics)
+	{
+		foreach (RelicsManager.RelicEffect effect in new[] { RelicsManager.RelicEffect.SPBoost, RelicsManager.RelicEffect.Gold,
+			RelicsManager.RelicEffect.SkillBoost, RelicsManager.RelicEffect.Hero })
+		{
+			RelicAllocation allocation = Add<RelicAllocation>(effect.ToString(), relics.transform);
+			allocation.type = effect;
+			allocation.minusButton = Add<HoldButton>("minusButton", allocation.transform);
+			allocation.plusButton = Add<HoldButton>("plusButton", allocation.transform);
+			relics.relicAllocations.Add(allocation);
+		}
+		RelicItem item = Prefab<RelicItem>("Relic Item");
+		item.button = item.gameObject.AddComponent<Button>();
+		relics.itemsList = List("itemsList", relics.transform, item.gameObject);
+		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
+		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
+		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.plusButton = Add<Button>("plusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.gameObject.SetActive(false);
+		return relics;
+	}
+
+	// The chests screen's chest, its ten reward icons with their frames, its full-bag warning and its progress bar.
+	static Chests ChestsScreen(Chests chests)
+	{
+		chests.framedIcons = new List<FramedIcon>();
+		chests.fancyFrames = new List<Image>();
+		Transform rewards = Obj("rewards", chests.transform).transform;
+		for (int i = 0; i < 10; i++)
+		{
+			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
+			chests.fancyFrames.Add(Add<Image>("fancyFrame" + i, rewards));
+		}
+		chests.chestPrefab = Prefab<Animation>("Chest").gameObject;
+		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
+		chests.fullWarning.upgradeButton = Add<Button>("upgradeButton", chests.fullWarning.transform);
+		chests.fullWarning.closeButton = Add<Button>("closeButton", chests.fullWarning.transform);
+		chests.fullWarning.gameObject.SetActive(false);
+		chests.chestXpBar = Add<UIBar>("chestXpBar", chests.transform);
+		chests.chestXpBar.bar = (RectTransform)Obj("bar", chests.chestXpBar.transform).transform;
+		return chests;
+	}
+
+	// One side of the item comparison: the item (none until one is shown), its equip and upgrade buttons.
+	static ComparisonItem Compared(string name, Transform parent)
+	{
+		ComparisonItem side = Add<ComparisonItem>(name, parent);
+		Engine.None(side, "item");
+		side.framedIcon = Icon("framedIcon", side.transform, false);
+		side.equipButtonContainer = Obj("equipButtonContainer", side.transform);
+		side.equipButton = Add<Button>("equipButton", side.equipButtonContainer.transform);
+		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
+		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
+		return side;
+	}
+
+	// A list laid out from one slot into its container.
+	static ScrollingList List(string name, Transform parent, GameObject itemPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>(name, parent);
+		list.container = (RectTransform)Obj("container", list.transform).transform;
+		list.slots.Add((RectTransform)Obj("slot", list.transform).transform);
+		list.itemPrefab = itemPrefab;
+		return list;
+	}
+
+	// An item's icon, frame and texts; in a list, tapped through its own Button.
+	static FramedIcon Icon(string name, Transform parent, bool button)
+	{
+		FramedIcon icon = Add<FramedIcon>(name, parent);
+		icon.icon = Add<Image>("icon", icon.transform);
+		icon.equipmentFrame = Add<Image>("equipmentFrame", icon.transform);
+		icon.text = Add<TextMeshProUGUI>("text", icon.transform);
+		icon.textb = Add<TextMeshProUGUI>("textb", icon.transform);
+		if (button)
+			icon.gameObject.AddComponent<Button>();
+		return icon;
+	}
+
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
 	static void Tutorial(Transform manager)
 	{
@@ -311,9 +480,19 @@ public static class Scene
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
 	}
 
-	static void Popup<T>(Transform parent, string name) where T : Component
+	// A popup, hidden until shown; its own buttons named like others in the scene are made here.
+	static void Popup<T>(Transform parent, string name, params string[] buttons) where T : Component
 	{
-		Draw(Add<T>(name, parent)).gameObject.SetActive(false);
+		T popup = Add<T>(name, parent);
+		Buttons(popup, buttons);
+		Draw(popup).gameObject.SetActive(false);
+	}
+
+	// An owner's own buttons, made where the editor's would bind by name before another of the scene's.
+	static void Buttons(Component owner, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, owner.transform);
 	}
 
 	static Canvas Draw(Component ui)

@@ -1,0 +1,219 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The online jobs, each run from the start with taps and typing as a player gives them to the host;
+// two players are two data folders beside one server store.
+public class OnlineJobTests
+{
+	const string Panel = "Authentication/authenticationPanel/", Login = "Authentication/loginPanel/", Name = "Authentication/usernamePanel/";
+
+	static void Type(string path, string text)
+	{
+		Assert.True(Host.Type(path + " " + text));
+	}
+
+	static void OpenSignIn()
+	{
+		Host.Tap("Daily Login/closeButton");
+		Assert.True(Host.Tap("Main Menu/settingsButton"));
+		Assert.True(Host.Tap("Main Menu/settingsPanel/authContainer/authButton"));
+		Host.Wait(1f);
+	}
+
+	// A new email account from the sign-in panel, named through the username entry; a minute later
+	// (the uploads' spacing) the daily reward is claimed and saved.
+	public static void SignUp(string folder, string name)
+	{
+		FreshGame.Start(folder);
+		OpenSignIn();
+		Type(Panel + "emailInput", name + "@b.c");
+		Type(Panel + "passwordInput", "secret");
+		Assert.True(Host.Tap(Panel + "emailButton"));
+		Host.Wait(2f);
+		Type(Name + "usernameInput", name);
+		Assert.True(Host.Tap(Name + "goButton"));
+		Host.Wait(60f);
+		Assert.True(Host.Tap("Top Bar/dailyButton"));
+		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
+		Host.Wait(2f);
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Host.Wait(1f);
+	}
+
+	// A third hero and the Online upgrade, as the heroes' and upgrades' screens give them; back to the menu.
+	public static void ThirdHeroAndOnline()
+	{
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		FreshGame.Find<PlayerData>("PlayerData").UnlockHero("C004_GoblinWarrior_Twitch");
+		UpgradesManager upgrades = FreshGame.Find<UpgradesManager>("UpgradesManager");
+		upgrades.ActivateUpgrade(upgrades.UpgradeFromId("online"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Host.Wait(1f);
+	}
+
+	// A named player in the season with their three heroes, from the menu's season button.
+	public static void EnterSeason(string folder, string name)
+	{
+		SignUp(folder, name);
+		ThirdHeroAndOnline();
+		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
+		Host.Wait(1f);
+		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch" })
+			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
+		Assert.True(Host.Tap("Online Setup/startButton"));
+		Host.Wait(2f);
+	}
+
+	// From the menu to the challenges screen (its battles open once the first three missions are won).
+	public static void OpenChallenges()
+	{
+		FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag("Mission3", true);
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/arenaContainer/arenaButton"));
+		Host.Wait(3f);
+	}
+
+	// Nina and Otto enter the season; Otto attacks Nina and watches the replay.
+	public static string OttoAttacksNina()
+	{
+		string first = FreshGame.NewFolder();
+		EnterSeason(first, "Nina");
+		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
+		OpenChallenges();
+		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent Nina"));
+		Assert.True(Host.Tap("PvP Challenges/startButton"));
+		Host.Wait(70f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
+		Host.Wait(1f);
+		return first;
+	}
+
+	[Fact]
+	public void GuestAtStartThenEmailAccountThenLoginPanelRefusesAWrongPassword()
+	{
+		string first = FreshGame.NewFolder();
+		FreshGame.Start(first);
+		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
+		Assert.True(online.Authenticated());
+		Assert.False(online.HaveRealUser());
+		string guest = online.GetOnlineProfileId();
+		SignUp(first, "Nina");
+		string account = FreshGame.Find<OnlineClient>("OnlineClient").GetOnlineProfileId();
+		Assert.NotEqual(guest, account);
+
+		FreshGame.Start(Path.Combine(Path.GetDirectoryName(first), "second"));
+		OpenSignIn();
+		Assert.True(Host.Tap(Panel + "backButton"));
+		Type(Login + "emailInput", "Nina@b.c");
+		Type(Login + "passwordInput", "wrong");
+		Assert.True(Host.Tap(Login + "loginButton"));
+		Host.Wait(2f);
+		Assert.Equal("Token does not match user", FreshGame.Find<TMPro.TextMeshProUGUI>(Login + "warning").text);
+		Assert.True(Host.Tap(Login + "resetPasswordButton"));
+		Host.Wait(1f);
+		Assert.Contains("Nina@b.c", FreshGame.Find<TMPro.TextMeshProUGUI>(Login + "warning").text);
+		Type(Login + "passwordInput", "secret");
+		Assert.True(Host.Tap(Login + "loginButton"));
+		Host.Wait(2f);
+		Assert.Equal(account, FreshGame.Find<OnlineClient>("OnlineClient").GetOnlineProfileId());
+	}
+
+	[Fact]
+	public void FacebookSignInMakesARealUser()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		OpenSignIn();
+		Assert.True(Host.Tap(Panel + "facebookButton"));
+		Host.Wait(3f);
+		Assert.True(FreshGame.Find<OnlineClient>("OnlineClient").HaveRealUser());
+		Assert.Equal("facebook", PlayerData.GetAuthMethod());
+		Assert.True(GameObject.Find(Name + "usernameInput").activeInHierarchy);
+	}
+
+	[Fact]
+	public void UsernameEntryRefusesShortAndSpacedNamesAndStoresAValidOne()
+	{
+		string folder = FreshGame.NewFolder();
+		FreshGame.Start(folder);
+		OpenSignIn();
+		Type(Panel + "emailInput", "Nina@b.c");
+		Type(Panel + "passwordInput", "secret");
+		Assert.True(Host.Tap(Panel + "emailButton"));
+		Host.Wait(2f);
+		Type(Name + "usernameInput", "Al");
+		Assert.False(Host.Tap(Name + "goButton"));
+		Type(Name + "usernameInput", "Al Bo");
+		Assert.False(Host.Tap(Name + "goButton"));
+		Type(Name + "usernameInput", "Nina");
+		Assert.True(Host.Tap(Name + "goButton"));
+		Host.Wait(2f);
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.Equal("Nina", PlayerData.GetPlayerName(player.GetSaveData(PlayerData.DataMode.Offline)));
+		Assert.Equal("Nina", PlayerData.GetPlayerName(player.GetSaveData(PlayerData.DataMode.Online)));
+		Assert.Contains("\"playerName\":\"Nina\"", File.ReadAllText(Path.Combine(Path.GetDirectoryName(folder), "braincloud-server.json")));
+	}
+
+	[Fact]
+	public void SigningInOnASecondFolderOffersTheCloudSaveAndTakesIt()
+	{
+		string first = FreshGame.NewFolder();
+		SignUp(first, "Nina");
+		FreshGame.Start(Path.Combine(Path.GetDirectoryName(first), "second"));
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.Equal("0", player.GetGems().ToRoundedString());
+		OpenSignIn();
+		Assert.True(Host.Tap(Panel + "backButton"));
+		Type(Login + "emailInput", "Nina@b.c");
+		Type(Login + "passwordInput", "secret");
+		Assert.True(Host.Tap(Login + "loginButton"));
+		Host.Wait(2f);
+		Assert.Contains("Nina", FreshGame.Find<TMPro.TextMeshProUGUI>("Authentication/saveConflictPanel/remoteText").text);
+		Assert.True(Host.Tap("Authentication/saveConflictPanel/useRemoteButton"));
+		Host.Wait(1f);
+		Assert.Equal("10", player.GetGems().ToRoundedString());
+		Assert.Equal("Nina", player.GetPlayerName());
+	}
+
+	[Fact]
+	public void TheSeasonIsEnteredWithChosenHeroesAndLeftForOfflineData()
+	{
+		EnterSeason(FreshGame.NewFolder(), "Nina");
+		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.True(online.Online());
+		Assert.Equal(3, player.GetOnlineHeroes().Count);
+		Assert.Equal("0", player.GetGold().ToRoundedString());
+		Assert.StartsWith("Online season ends in", FreshGame.Find<MainMenu>("Main Menu").seasonButton.text.text);
+		Assert.True(Host.Tap("Main Menu/menuButtons/nonSeasonButton"));
+		Host.Wait(1f);
+		Assert.True(online.Offline());
+		Assert.Equal("100", player.GetGold().ToRoundedString());
+	}
+}
+
+public class OnlineScratch
+{
+	static int n;
+	static void Dump() { System.IO.File.WriteAllText("/tmp/jo/show" + (++n) + ".txt", Host.Show()); }
+
+	[Fact]
+	public void Scratch()
+	{
+		string first = OnlineJobTests.OttoAttacksNina();
+		Dump();
+		FreshGame.Start(first);
+		PlayerData p = FreshGame.Find<PlayerData>("PlayerData");
+		PlayerSaveData od = p.GetSaveData(PlayerData.DataMode.Online);
+		System.IO.File.WriteAllText("/tmp/jo/dbg.txt", string.Join(",", PlayerData.GetOnlineHeroes(od) ?? new System.Collections.Generic.List<string>()) + " season " + PlayerData.GetOnlineSeason(od) + " feat " + p.FeatureAvailable("Online", od) + " valid " + od.valid);
+		Host.Tap("Main Menu/menuButtons/seasonButton");
+		Host.Wait(2f);
+		Dump();
+		OnlineJobTests.OpenChallenges();
+		Dump();
+		Host.Tap("PvP Challenges/defendButton");
+		Host.Wait(3f);
+		Dump();
+	}
+}
