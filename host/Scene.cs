@@ -161,7 +161,10 @@ public static class Scene
 		Achievements achievements = AddScreen<Achievements>("Achievements", "achievements");
 		achievements.container = Obj("container", achievements.transform).GetComponent<RectTransform>();
 		achievements.panelPrefab = AchievementPanel();
-		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
+		DailyLogin daily = AddScreen<DailyLogin>("Daily Login", "dailylogin");
+		daily.dayPrefab = Day();
+		daily.daysContainer = (RectTransform)daily.transform;
+		daily.closeButton = Add<Button>("closeButton", daily.transform);
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
 		CashShopButton offer = Add<CashShopButton>("Offer");
 		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
@@ -173,7 +176,7 @@ public static class Scene
 		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
 		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		pvp.opponentPanelPrefab.AddComponent<Button>();
-		pvp.scrollingList = List(pvp, pvp.opponentPanelPrefab);
+		pvp.scrollingList = List("list", pvp.transform, pvp.opponentPanelPrefab);
 		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
 		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
