@@ -96,7 +96,7 @@ public static class Scene
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
-		Add<AchievementsManager>("AchievementsManager");
+		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
 		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
@@ -156,12 +156,14 @@ public static class Scene
 		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
 		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
 		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
-		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
+		FrontendScreen crusade = CrusadeMap(map);
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
-		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
+		Achievements achievements = AddScreen<Achievements>("Achievements", "achievements");
+		achievements.container = Obj("container", achievements.transform).GetComponent<RectTransform>();
+		achievements.panelPrefab = AchievementPanel();
 		DailyLogin daily = AddScreen<DailyLogin>("Daily Login", "dailylogin");
 		daily.dayPrefab = Day();
-		daily.daysContainer = daily.GetComponent<RectTransform>();
+		daily.daysContainer = (RectTransform)daily.transform;
 		daily.closeButton = Add<Button>("closeButton", daily.transform);
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
 		shop.closeButton = Add<Button>("closeButton", shop.transform);
@@ -555,6 +557,43 @@ public static class Scene
 		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);
 		return button;
+	}
+
+	// The crusade's screen: a map like the campaign's, in crusade mode, with the crusade's chests.
+	static FrontendScreen CrusadeMap(CampaignMap campaign)
+	{
+		CampaignMap map = AddScreen<CampaignMap>("Crusade", "crusade");
+		map.gameObject.AddComponent<Crusade>();
+		map.mode = MissionsManager.Modes.Crusade;
+		Transform viewport = Obj("viewport", map.transform).transform;
+		map.crusadeMap = Map(viewport, "crusadeMap");
+		map.currentMap = Map(viewport, "currentMap");
+		map.nextMap = Map(viewport, "nextMap");
+		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
+			if (f.FieldType == typeof(MapMissionButton))
+				f.SetValue(map, f.GetValue(campaign));
+		map.missionInfo = campaign.missionInfo;
+		map.nextScreen = campaign.nextScreen;
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
+		return map.GetComponent<FrontendScreen>();
+	}
+
+	// An achievement group's panel: its stages, the button that claims a completed one and the one that shows the rewards.
+	static GameObject AchievementPanel()
+	{
+		AchievementPanel panel = Add<AchievementPanel>("Achievement Panel");
+		panel.gameObject.AddComponent<UIFader>();
+		panel.claimButton = Add<ClaimButton>("claimButton", panel.transform);
+		panel.buttonClaims = panel.claimButton.gameObject.AddComponent<Button>();
+		panel.rewardButton = Add<RewardButton>("rewardButton", panel.transform);
+		panel.buttonRewards = panel.rewardButton.gameObject.AddComponent<Button>();
+		for (int i = 1; i <= 3; i++)
+		{
+			panel.upgradeStages.Add(Add<Image>("stage" + i, panel.transform).gameObject);
+			panel.upgradeStagesText.Add(Add<TextMeshProUGUI>("stageText" + i, panel.transform).gameObject);
+		}
+		return Engine.Prefab(panel.gameObject);
 	}
 
 	// The trials or timed missions screen: a panel for each mission, its header a button.
