@@ -96,7 +96,7 @@ public static class Scene
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
-		Add<AchievementsManager>("AchievementsManager");
+		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
 		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
@@ -156,12 +156,14 @@ public static class Scene
 		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
 		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
 		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
-		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
+		FrontendScreen crusade = CrusadeMap(map);
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
-		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
+		Achievements achievements = AddScreen<Achievements>("Achievements", "achievements");
+		achievements.container = Obj("container", achievements.transform).GetComponent<RectTransform>();
+		achievements.panelPrefab = AchievementPanel();
 		DailyLogin daily = AddScreen<DailyLogin>("Daily Login", "dailylogin");
 		daily.dayPrefab = Day();
-		daily.daysContainer = daily.GetComponent<RectTransform>();
+		daily.daysContainer = (RectTransform)daily.transform;
 		daily.closeButton = Add<Button>("closeButton", daily.transform);
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
 		shop.closeButton = Add<Button>("closeButton", shop.transform);
@@ -258,6 +260,7 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
+		skills.gameObject.AddComponent<CanvasGroup>();
 		// Two rows of skills; the current one is either.
 		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
 		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
@@ -301,7 +304,19 @@ public static class Scene
 		Buttons(rewards.quickPanel, "quickButton");
 		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
 			hidden.SetActive(false);
-		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		// The offline-return screen: its claim panel holds a share to claim for free, one for VIP players and one for gems.
+		BattleReturned returned = Add<BattleReturned>("returned", menu.transform);
+		returned.spGoldPanel = Obj("spGoldPanel", returned.transform);
+		foreach (string type in new[] { "free", "vip", "gems" })
+		{
+			ReturnedButton share = Add<ReturnedButton>(type, returned.spGoldPanel.transform);
+			share.type = type;
+			Buttons(share.gameObject, "claimButton");
+			returned.buttons.Add(share);
+		}
+		Buttons(returned.spGoldPanel, "continueClaimsButton", "exitClaimsButton");
+		returned.spGoldPanel.SetActive(false);
+		returned.gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
 	}
@@ -322,7 +337,7 @@ public static class Scene
 		profile.heroSwipe = Add<HeroRotator>("heroSwipe", t);
 		profile.heroSwipe.gameObject.AddComponent<UIFader>();
 		profile.tokensBar = Add<UIBar>("tokensBar", t);
-		profile.tokensBar.bar = (RectTransform)Obj("bar", profile.tokensBar.transform).transform;
+		profile.tokensBar.bar = (RectTransform)Obj("fill", profile.tokensBar.transform).transform;
 		Transform slots = Obj("slots", t).transform;
 		foreach (string type in slotTypes)
 		{
@@ -333,7 +348,7 @@ public static class Scene
 			slot.newText = Add<TextMeshProUGUI>("newText", slot.transform);
 			profile.slotButtons.Add(slot);
 		}
-		Transform tabs = Obj("tabs", t).transform;
+		Transform tabs = Obj("tabBar", t).transform;
 		foreach (string tab in new[] { "items", "skills", "stats", "evolution" })
 		{
 			profile.tabButtons.Add(Add<Button>(tab + "Tab", tabs));
@@ -350,8 +365,8 @@ public static class Scene
 			profile.potions.Add(potion);
 		}
 		PotionSelector selector = profile.potionPopup = Add<PotionSelector>("potionPopup", t);
-		selector.container = Obj("container", selector.transform);
-		selector.closeButton = Add<Button>("closeButton", selector.container.transform);
+		selector.container = Obj("panel", selector.transform);
+		selector.closeButton = Add<Button>("close", selector.container.transform);
 		foreach (ItemsManager.PotionSize size in new[] { ItemsManager.PotionSize.Small, ItemsManager.PotionSize.Medium, ItemsManager.PotionSize.Large })
 		{
 			FramedIcon icon = Icon(size.ToString(), selector.container.transform, true);
@@ -393,17 +408,17 @@ public static class Scene
 		{
 			RelicAllocation allocation = Add<RelicAllocation>(effect.ToString(), relics.transform);
 			allocation.type = effect;
-			allocation.minusButton = Add<HoldButton>("minusButton", allocation.transform);
-			allocation.plusButton = Add<HoldButton>("plusButton", allocation.transform);
+			allocation.minusButton = Add<HoldButton>("minus", allocation.transform);
+			allocation.plusButton = Add<HoldButton>("plus", allocation.transform);
 			relics.relicAllocations.Add(allocation);
 		}
 		RelicItem item = Prefab<RelicItem>("Relic Item");
 		item.button = item.gameObject.AddComponent<Button>();
 		relics.itemsList = List("itemsList", relics.transform, item.gameObject);
 		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
-		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
-		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
-		relics.gemsPanel.plusButton = Add<Button>("plusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.gemsConfirm = Add<Button>("confirm", relics.gemsPanel.transform);
+		relics.gemsPanel.minusButton = Add<Button>("minus", relics.gemsPanel.transform);
+		relics.gemsPanel.plusButton = Add<Button>("plus", relics.gemsPanel.transform);
 		relics.gemsPanel.gameObject.SetActive(false);
 		return relics;
 	}
@@ -413,7 +428,7 @@ public static class Scene
 	{
 		chests.framedIcons = new List<FramedIcon>();
 		chests.fancyFrames = new List<Image>();
-		Transform rewards = Obj("rewards", chests.transform).transform;
+		Transform rewards = (chests.rewards = Obj("rewardIcons", chests.transform)).transform;
 		for (int i = 0; i < 10; i++)
 		{
 			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
@@ -421,11 +436,11 @@ public static class Scene
 		}
 		chests.chestPrefab = Prefab<Animation>("Chest").gameObject;
 		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
-		chests.fullWarning.upgradeButton = Add<Button>("upgradeButton", chests.fullWarning.transform);
-		chests.fullWarning.closeButton = Add<Button>("closeButton", chests.fullWarning.transform);
+		chests.fullWarning.upgradeButton = Add<Button>("upgrade", chests.fullWarning.transform);
+		chests.fullWarning.closeButton = Add<Button>("close", chests.fullWarning.transform);
 		chests.fullWarning.gameObject.SetActive(false);
 		chests.chestXpBar = Add<UIBar>("chestXpBar", chests.transform);
-		chests.chestXpBar.bar = (RectTransform)Obj("bar", chests.chestXpBar.transform).transform;
+		chests.chestXpBar.bar = (RectTransform)Obj("fill", chests.chestXpBar.transform).transform;
 		return chests;
 	}
 
@@ -435,10 +450,10 @@ public static class Scene
 		ComparisonItem side = Add<ComparisonItem>(name, parent);
 		Engine.None(side, "item");
 		side.framedIcon = Icon("framedIcon", side.transform, false);
-		side.equipButtonContainer = Obj("equipButtonContainer", side.transform);
-		side.equipButton = Add<Button>("equipButton", side.equipButtonContainer.transform);
-		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
-		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
+		side.equipButtonContainer = Obj("equipPanel", side.transform);
+		side.equipButton = Add<Button>("equip", side.equipButtonContainer.transform);
+		side.upgradeButton = Add<Button>("upgrade", side.transform);
+		side.upgradeCostText = Add<TextMeshProUGUI>("cost", side.upgradeButton.transform);
 		return side;
 	}
 
@@ -456,10 +471,10 @@ public static class Scene
 	static FramedIcon Icon(string name, Transform parent, bool button)
 	{
 		FramedIcon icon = Add<FramedIcon>(name, parent);
-		icon.icon = Add<Image>("icon", icon.transform);
-		icon.equipmentFrame = Add<Image>("equipmentFrame", icon.transform);
-		icon.text = Add<TextMeshProUGUI>("text", icon.transform);
-		icon.textb = Add<TextMeshProUGUI>("textb", icon.transform);
+		icon.icon = Add<Image>("image", icon.transform);
+		icon.equipmentFrame = Add<Image>("border", icon.transform);
+		icon.text = Add<TextMeshProUGUI>("count", icon.transform);
+		icon.textb = Add<TextMeshProUGUI>("countb", icon.transform);
 		if (button)
 			icon.gameObject.AddComponent<Button>();
 		return icon;
@@ -544,6 +559,43 @@ public static class Scene
 		return button;
 	}
 
+	// The crusade's screen: a map like the campaign's, in crusade mode, with the crusade's chests.
+	static FrontendScreen CrusadeMap(CampaignMap campaign)
+	{
+		CampaignMap map = AddScreen<CampaignMap>("Crusade", "crusade");
+		map.gameObject.AddComponent<Crusade>();
+		map.mode = MissionsManager.Modes.Crusade;
+		Transform viewport = Obj("viewport", map.transform).transform;
+		map.crusadeMap = Map(viewport, "crusadeMap");
+		map.currentMap = Map(viewport, "currentMap");
+		map.nextMap = Map(viewport, "nextMap");
+		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
+			if (f.FieldType == typeof(MapMissionButton))
+				f.SetValue(map, f.GetValue(campaign));
+		map.missionInfo = campaign.missionInfo;
+		map.nextScreen = campaign.nextScreen;
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
+		return map.GetComponent<FrontendScreen>();
+	}
+
+	// An achievement group's panel: its stages, the button that claims a completed one and the one that shows the rewards.
+	static GameObject AchievementPanel()
+	{
+		AchievementPanel panel = Add<AchievementPanel>("Achievement Panel");
+		panel.gameObject.AddComponent<UIFader>();
+		panel.claimButton = Add<ClaimButton>("claimButton", panel.transform);
+		panel.buttonClaims = panel.claimButton.gameObject.AddComponent<Button>();
+		panel.rewardButton = Add<RewardButton>("rewardButton", panel.transform);
+		panel.buttonRewards = panel.rewardButton.gameObject.AddComponent<Button>();
+		for (int i = 1; i <= 3; i++)
+		{
+			panel.upgradeStages.Add(Add<Image>("stage" + i, panel.transform).gameObject);
+			panel.upgradeStagesText.Add(Add<TextMeshProUGUI>("stageText" + i, panel.transform).gameObject);
+		}
+		return Engine.Prefab(panel.gameObject);
+	}
+
 	// The trials or timed missions screen: a panel for each mission, its header a button.
 	static FrontendScreen Panels(TrialsTimed screen, MissionsManager.Modes mode, params string[] missionIds)
 	{
@@ -604,12 +656,12 @@ public static class Scene
 			Add<Button>(name, parent.transform);
 	}
 
-	// A bar that fills: its fill and the container it fills.
+	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name).
 	static UIBar Bar(string name, Transform parent)
 	{
 		UIBar bar = Add<UIBar>(name, parent);
-		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
-		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		bar.container = Obj("frame", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("fill", bar.container).GetComponent<RectTransform>();
 		return bar;
 	}
 
