@@ -20,6 +20,10 @@ static class FreshGame
 		Localisation.Reset();
 		ButtonEvents.RestoreClickEvents();
 		Scene.Build();
+		// Sound and music start on, as in a new process (the mute switches are statics, not saved).
+		AudioManager audio = Find<AudioManager>("AudioManager");
+		audio.MuteUI(false);
+		audio.MuteMusic(false);
 		Engine.Load();
 		Host.Wait(1f);
 		if (!guided)

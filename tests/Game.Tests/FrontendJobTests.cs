@@ -12,13 +12,11 @@ public class FrontendJobTests
 	public void NewPlayerBootsToTheMenuAndASecondStartFindsThemAgain()
 	{
 		string folder = FreshGame.NewFolder();
-		FreshGame.Start(folder);
+		StartAndClaim(folder);
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
 		Assert.True(GameObject.Find("Main Menu").activeInHierarchy);
 		Assert.True(online.Authenticated());
-		Assert.True(Host.Tap("Daily Login/Day(Clone)#1"));
-		Assert.True(Host.Tap("Daily Login/closeButton"));
 		string profile = online.GetOnlineProfileId();
 		string gold = player.GetGold().ToRoundedString(), gems = player.GetGems().ToRoundedString();
 		List<string> heroes = PlayerData.GetHeroIds(player.GetSaveData());
