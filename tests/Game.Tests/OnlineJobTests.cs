@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,7 +25,7 @@ public class OnlineJobTests
 
 	// A new email account from the sign-in panel, named through the username entry; a minute later
 	// (the uploads' spacing) the daily reward is claimed and saved.
-	public static void SignUp(string folder, string name)
+	internal static void SignUp(string folder, string name)
 	{
 		FreshGame.Start(folder);
 		OpenSignIn();
@@ -43,31 +44,33 @@ public class OnlineJobTests
 	}
 
 	// A third hero and the Online upgrade, as the heroes' and upgrades' screens give them; back to the menu.
-	public static void ThirdHeroAndOnline()
+	internal static void ThirdHeroAndOnline(params string[] heroes)
 	{
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
-		FreshGame.Find<PlayerData>("PlayerData").UnlockHero("C004_GoblinWarrior_Twitch");
+		foreach (string hero in heroes)
+			FreshGame.Find<PlayerData>("PlayerData").UnlockHero(hero);
 		UpgradesManager upgrades = FreshGame.Find<UpgradesManager>("UpgradesManager");
 		upgrades.ActivateUpgrade(upgrades.UpgradeFromId("online"));
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Host.Wait(1f);
 	}
 
-	// A named player in the season with their three heroes, from the menu's season button.
-	public static void EnterSeason(string folder, string name)
+	// A named player in the season with their three heroes (and any more given), from the menu's season button.
+	internal static void EnterSeason(string folder, string name, params string[] extraHeroes)
 	{
 		SignUp(folder, name);
-		ThirdHeroAndOnline();
+		string[] unlocked = extraHeroes.Prepend("C004_GoblinWarrior_Twitch").ToArray();
+		ThirdHeroAndOnline(unlocked);
 		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
 		Host.Wait(1f);
-		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch" })
+		foreach (string hero in unlocked.Prepend("C027_Sorcerer_Mystikai").Prepend("C024_KnightErrant_SirKnight"))
 			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
 		Assert.True(Host.Tap("Online Setup/startButton"));
 		Host.Wait(2f);
 	}
 
 	// From the menu to the challenges screen (its battles open once the first three missions are won).
-	public static void OpenChallenges()
+	internal static void OpenChallenges()
 	{
 		FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag("Mission3", true);
 		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
@@ -75,12 +78,12 @@ public class OnlineJobTests
 		Host.Wait(3f);
 	}
 
-	// Nina and Otto enter the season; Otto attacks Nina and watches the replay.
-	public static string OttoAttacksNina()
+	// Nina and Otto enter the season, Otto with a fourth hero; Otto attacks Nina and watches the replay.
+	internal static string OttoAttacksNina()
 	{
 		string first = FreshGame.NewFolder();
 		EnterSeason(first, "Nina");
-		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
+		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", "C001_Warrior_Brute");
 		OpenChallenges();
 		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent Nina"));
 		Assert.True(Host.Tap("PvP Challenges/startButton"));
@@ -191,29 +194,49 @@ public class OnlineJobTests
 		Assert.True(online.Offline());
 		Assert.Equal("100", player.GetGold().ToRoundedString());
 	}
-}
-
-public class OnlineScratch
-{
-	static int n;
-	static void Dump() { System.IO.File.WriteAllText("/tmp/jo/show" + (++n) + ".txt", Host.Show()); }
 
 	[Fact]
-	public void Scratch()
+	public void AnAttackOnASecondPlayerIsFoughtRecordedAndRefreshCostsGems()
 	{
-		string first = OnlineJobTests.OttoAttacksNina();
-		Dump();
-		FreshGame.Start(first);
-		PlayerData p = FreshGame.Find<PlayerData>("PlayerData");
-		PlayerSaveData od = p.GetSaveData(PlayerData.DataMode.Online);
-		System.IO.File.WriteAllText("/tmp/jo/dbg.txt", string.Join(",", PlayerData.GetOnlineHeroes(od) ?? new System.Collections.Generic.List<string>()) + " season " + PlayerData.GetOnlineSeason(od) + " feat " + p.FeatureAvailable("Online", od) + " valid " + od.valid);
-		Host.Tap("Main Menu/menuButtons/seasonButton");
-		Host.Wait(2f);
-		Dump();
-		OnlineJobTests.OpenChallenges();
-		Dump();
-		Host.Tap("PvP Challenges/defendButton");
+		OttoAttacksNina();
+		PlayerData otto = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.Single(otto.GetLastBattles());
+		Assert.Equal("1", FreshGame.Find<TMPro.TextMeshProUGUI>("PvP Challenges/battlesNumberText").text);
+		Assert.Equal("10", otto.GetGems().ToRoundedString());
+		Assert.True(Host.Tap("PvP Challenges/refreshButton"));
 		Host.Wait(3f);
-		Dump();
+		Assert.Equal("5", otto.GetGems().ToRoundedString());
+	}
+
+	[Fact]
+	public void TheDefenderSeesTheBattleInTheHistoryAndTappingItClearsIt()
+	{
+		string nina = OttoAttacksNina();
+		FreshGame.Start(nina);
+		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
+		Host.Wait(2f);
+		OpenChallenges();
+		Assert.True(Host.Tap("PvP Challenges/defendButton"));
+		Host.Wait(3f);
+		TMPro.TextMeshProUGUI row = FreshGame.Find<TMPro.TextMeshProUGUI>("PvP Challenges/container/Opponent /playerNameText");
+		Assert.StartsWith("(Defend - Lost) Otto", row.text);
+		Assert.True(Host.Tap("PvP Challenges/container/Opponent "));
+		Host.Wait(3f);
+		Assert.Null(GameObject.Find("PvP Challenges/container/Opponent "));
+	}
+
+	[Fact]
+	public void ThePvpBoardRanksTheWinnerAndShowsTheRewardTiers()
+	{
+		OttoAttacksNina();
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Host.Wait(1f);
+		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
+		Host.Wait(3f);
+		Assert.Equal("1", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
+		Assert.Contains(FreshGame.Find<Transform>("Leaderboard/listScroller").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.name == "nameText" && text.text == "Otto");
+		Assert.True(Host.Tap("Leaderboard/showRewardsButton"));
+		Host.Wait(1f);
+		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
 	}
 }
