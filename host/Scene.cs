@@ -11,7 +11,9 @@ using UnityEngine.UI;
 public static class Scene
 {
 	static FrontendNavigation frontend;
+	static TutorialManager tutorial;
 	static AudioSource menuMusic;
+	static readonly string[] slotTypes = { "Weapon", "OH", "Head", "Chest", "Legs", "Trinket" };
 
 	// What is drawn: the UI under these, while active.
 	public static List<Canvas> canvases = new List<Canvas>();
@@ -56,6 +58,9 @@ public static class Scene
 			"chestLevelsParser", "ChestLevels", "chestsBattleParser", "BattleChests", "consumablesParser", "Consumables",
 			"legacyParser", "Legacy");
 		items.chestPrefabs.Add(Prefab<Animation>("Chest").gameObject);
+		foreach (string hero in new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch",
+			"C001_Warrior_Brute", "C002_Archer_Sylva", "N001_Santa", "E001_Egg" })
+			Engine.Prefab(Character(hero), hero);
 		SkillsManager skills = Add<SkillsManager>("SkillsManager");
 		Sheet(skills.gameObject, "Skills");
 		Sheets(skills, "statusEffectsParser", "StatusEffects");
@@ -73,7 +78,7 @@ public static class Scene
 		Sheet(Add<RelicsManager>("RelicsManager").gameObject, "Relics");
 		Sheet(Add<UpgradesManager>("UpgradesManager").gameObject, "Upgrades");
 		Sheet(Add<EventsManager>("EventsManager").gameObject, "Events");
-		TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
+		tutorial = Add<TutorialManager>("TutorialManager");
 		Sheet(tutorial.gameObject, "Tutorial");
 		Tutorial(tutorial.transform);
 		Sheets(Add<DailyLoginManager>("DailyLoginManager"), "loginDataParser", "DailyLogin");
@@ -92,7 +97,7 @@ public static class Scene
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
 		Add<AchievementsManager>("AchievementsManager");
-		Add<Inventory>("Inventory").slotTypes = new List<string> { "Weapon", "OH", "Head", "Chest", "Legs", "Accessory" };
+		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
 	}
@@ -134,13 +139,23 @@ public static class Scene
 		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
 			if (f.FieldType == typeof(MapMissionButton))
 				f.SetValue(map, MissionButton(f.Name));
-		map.nextScreen = AddScreen<MissionInfo>("Mission Info", "missioninfo").GetComponent<FrontendScreen>();
-		Engine.None(AddScreen<HeroProfile>("Hero Profile", "heroprofile"), "currentItem", "heroData", "battleCharacter");
-		FrontendScreen chests = AddScreen<Chests>("Chests", "chests").GetComponent<FrontendScreen>();
-		FrontendScreen relics = AddScreen<Relics>("Relics", "relics").GetComponent<FrontendScreen>();
-		FrontendScreen upgrades = AddScreen<FrontendScreen>("Upgrades", "upgrades");
-		FrontendScreen trials = AddScreen<TrialsTimed>("Trials", "trials").GetComponent<FrontendScreen>();
-		FrontendScreen timed = AddScreen<TrialsTimed>("Timed", "timed").GetComponent<FrontendScreen>();
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
+		Add<Button>("eliteButton", map.transform).onClick.AddListener(map.ShowElite);
+		Add<Button>("normalButton", map.transform).onClick.AddListener(map.ShowNormal);
+		map.missionInfo = AddScreen<MissionInfo>("Mission Info", "missioninfo");
+		map.nextScreen = map.missionInfo.GetComponent<FrontendScreen>();
+		Profile(AddScreen<HeroProfile>("Hero Profile", "heroprofile"));
+		Chests chestsScreen = ChestsScreen(AddScreen<Chests>("Chests", "chests"));
+		FrontendScreen chests = chestsScreen.GetComponent<FrontendScreen>();
+		FrontendScreen relics = RelicsScreen(AddScreen<Relics>("Relics", "relics")).GetComponent<FrontendScreen>();
+		Upgrades upgradesScreen = AddScreen<Upgrades>("Upgrades", "upgrades");
+		Button panel = Add<Button>("Upgrade Panel");
+		Add<TextMeshProUGUI>("text", panel.transform);
+		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
+		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
+		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
+		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
 		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
 		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
@@ -148,14 +163,15 @@ public static class Scene
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
 		CashShopButton offer = Add<CashShopButton>("Offer");
 		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
-		shop.list = List(shop, Engine.Prefab(offer.gameObject));
+		shop.list = List("list", shop.transform, Engine.Prefab(offer.gameObject));
+		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
 		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
 		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
 		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		pvp.opponentPanelPrefab.AddComponent<Button>();
-		pvp.scrollingList = List(pvp, pvp.opponentPanelPrefab);
+		pvp.scrollingList = List("list", pvp.transform, pvp.opponentPanelPrefab);
 		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
 		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
@@ -181,6 +197,7 @@ public static class Scene
 		MenuButton(battleButtons, "trialsButton", trials);
 		MenuButton(battleButtons, "timedMissionsButton", timed);
 		MenuButton(battleButtons, "crusadeButton", crusade);
+		Pointer(menuButtons.transform.Find("battleButton"), "Battle");
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
 		Settings(menu);
@@ -204,15 +221,6 @@ public static class Scene
 		Add<Button>("languageButton", settings).onClick.AddListener(languages.Show);
 	}
 
-	// A list whose cells are laid out from one slot.
-	static ScrollingList List(Component owner, GameObject cellPrefab)
-	{
-		ScrollingList list = Add<ScrollingList>("list", owner.transform);
-		list.itemPrefab = cellPrefab;
-		list.slots.Add(Obj("slot", list.transform).GetComponent<RectTransform>());
-		return list;
-	}
-
 	static void BattleScene()
 	{
 		Battle battle = Add<Battle>("Battle");
@@ -224,6 +232,7 @@ public static class Scene
 		}
 		SceneManager scene = Add<SceneManager>("Scene", battle.transform);
 		scene.enemies = new List<GameObject>();
+		scene.swapPosition = 0.5f;
 		for (int i = 0; i < 10; i++)
 			scene.sceneryNodes.Add(Add<MeshRenderer>("Scenery Node " + (i + 1), scene.transform).gameObject);
 		foreach (List<GameObject> tiles in new[] { scene.currentGroundTiles, scene.nextGroundTiles, scene.currentSkyTiles, scene.nextSkyTiles })
@@ -244,41 +253,211 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
-		foreach (string side in new[] { "currentSkills", "leftSkills", "rightSkills" })
+		// Two rows of skills; the current one is either.
+		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
+		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
+		foreach (SkillsContainer container in new[] { skills.leftSkills, skills.rightSkills })
 		{
-			SkillsContainer container = Add<SkillsContainer>(side, skills.transform);
 			Engine.None(container, "character");
 			for (int i = 0; i < 6; i++)
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
 				Engine.None(skill, "battleSkill", "hero");
 				HoldButton(skill.transform, "infoButton");
+				Buttons(skill.gameObject, "activeButton", "upgradeButton");
 				container.list.Add(skill);
 			}
 		}
 		UIParty party = Add<UIParty>("Party", ui.transform);
+		party.levelBar = Bar("levelBar", party.transform);
 		HoldButton(party.transform, "vipInfoButton");
 		HoldButton(Add<BattlePotions>("potions", party.transform).transform, "button");
 		for (int i = 0; i < 4; i++)
 		{
 			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
 			Engine.None(character, "heroData", "battleHero");
+			Buttons(character.gameObject, "button");
 			party.characters.Add(character);
 		}
-		Add<Button>("menuButton", ui.transform);
+		battle.menuButton = Add<Button>("menuButton", ui.transform);
+		battle.chestButtonContainer = Obj("chestButtonContainer", ui.transform).GetComponent<RectTransform>();
+		battle.chestTestButton = Add<Button>("chestTestButton", battle.chestButtonContainer);
 		BattleMenu menu = Add<BattleMenu>("Battle Menu", ui.transform);
-		Transform menuPanel = Obj("menuPanel", menu.transform).transform;
-		Toggles(menuPanel, "hideSkillsToggle", "soundToggle", "musicToggle");
-		foreach (string name in new[] { "abortMissionButton", "exitMissionButton", "returnButton" })
-			Add<Button>(name, menuPanel);
-		menuPanel.gameObject.SetActive(false);
-		Transform panel = Obj("panel", Add<MissionRewards>("rewards", menu.transform).transform).transform;
-		foreach (string name in new[] { "repeatButton", "nextButton", "exitButton", "quickButton" })
-			Add<Button>(name, panel);
-		panel.gameObject.SetActive(false);
+		GameObject panel = Obj("menuPanel", menu.transform);
+		menu.menuPanel = panel.GetComponent<RectTransform>();
+		Toggles(panel.transform, "hideSkillsToggle", "soundToggle", "musicToggle");
+		Buttons(panel, "abortMissionButton", "exitMissionButton", "returnButton");
+		MissionRewards rewards = Add<MissionRewards>("rewards", menu.transform);
+		rewards.panel = Obj("panel", rewards.transform);
+		for (int i = 0; i < 3; i++)
+			rewards.chestButtons.Add(Add<Button>("chest " + (i + 1), rewards.panel.transform));
+		Buttons(rewards.panel, "repeatButton", "nextButton", "exitButton");
+		rewards.quickPanel = Obj("quickPanel", rewards.transform);
+		Buttons(rewards.quickPanel, "quickButton");
+		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
+			hidden.SetActive(false);
 		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
+	}
+
+	// The hero profile's lists: equipment slots in Inventory's order, the tabs (items, skills, stats, evolution) with
+	// their close buttons, stars, potion slots, the evolution panel's rows, and the cells of the hero bar, the item
+	// list and the skills list.
+	static void Profile(HeroProfile profile)
+	{
+		Transform t = profile.transform;
+		Engine.None(profile, "currentItem", "heroData", "battleCharacter", "currentSlot");
+		ItemComparison comparison = profile.itemComparison = Add<ItemComparison>("itemComparison", t);
+		Engine.None(comparison, "slot");
+		comparison.current = Compared("current", comparison.transform);
+		comparison.current.current = true;
+		comparison.next = Compared("next", comparison.transform);
+		profile.HeroParticles = Add<Animator>("HeroParticles", t).gameObject;
+		profile.heroSwipe = Add<HeroRotator>("heroSwipe", t);
+		profile.heroSwipe.gameObject.AddComponent<UIFader>();
+		profile.tokensBar = Add<UIBar>("tokensBar", t);
+		profile.tokensBar.bar = (RectTransform)Obj("bar", profile.tokensBar.transform).transform;
+		Transform slots = Obj("slots", t).transform;
+		foreach (string type in slotTypes)
+		{
+			HeroProfileSlot slot = Add<HeroProfileSlot>(type, slots);
+			slot.type = type;
+			slot.button = slot.gameObject.AddComponent<Button>();
+			slot.item = Icon("item", slot.transform, false);
+			slot.newText = Add<TextMeshProUGUI>("newText", slot.transform);
+			profile.slotButtons.Add(slot);
+		}
+		Transform tabs = Obj("tabs", t).transform;
+		foreach (string tab in new[] { "items", "skills", "stats", "evolution" })
+		{
+			profile.tabButtons.Add(Add<Button>(tab + "Tab", tabs));
+			profile.tabCloseButtons.Add(Add<Button>(tab + "Close", tabs));
+		}
+		for (int i = 0; i < 4; i++)
+			profile.stars.Add(Add<Image>("star" + (i + 1), t));
+		Transform potions = Obj("potionButtons", t).transform;
+		foreach (ItemsManager.PotionType type in new[] { ItemsManager.PotionType.XP, ItemsManager.PotionType.Damage })
+		{
+			ProfilePotion potion = Add<ProfilePotion>(type + "Potion", potions);
+			potion.type = type;
+			potion.button = potion.gameObject.AddComponent<Button>();
+			profile.potions.Add(potion);
+		}
+		PotionSelector selector = profile.potionPopup = Add<PotionSelector>("potionPopup", t);
+		selector.container = Obj("container", selector.transform);
+		selector.closeButton = Add<Button>("closeButton", selector.container.transform);
+		foreach (ItemsManager.PotionSize size in new[] { ItemsManager.PotionSize.Small, ItemsManager.PotionSize.Medium, ItemsManager.PotionSize.Large })
+		{
+			FramedIcon icon = Icon(size.ToString(), selector.container.transform, true);
+			selector.potions.Add(icon);
+			selector.potionButtons.Add(icon.GetComponent<Button>());
+			selector.potionLabels.Add(Add<TextMeshProUGUI>("label", icon.transform));
+			selector.potionSizes.Add(size);
+		}
+		profile.feed = Add<ProfilePotion>("feed", potions);
+		profile.feed.button = profile.feed.gameObject.AddComponent<Button>();
+		HeroProfileEvolutionPanel evolution = Add<HeroProfileEvolutionPanel>("evolutionContent", t);
+		for (int i = 0; i < 4; i++)
+			evolution.stars.Add(Add<Image>("star" + (i + 1), evolution.transform));
+		foreach (string type in slotTypes)
+		{
+			evolution.equipment.Add(Icon(type, evolution.transform, false));
+			evolution.ticksAndCrosses.Add(Add<Image>(type + "Tick", evolution.transform));
+		}
+		HeroProfileButtons bar = Add<HeroProfileButtons>("heroButtons", t);
+		HeroButtonCellView heroCell = Prefab<HeroButtonCellView>("Hero Cell");
+		heroCell.icon = Add<HeroIcon>("icon", heroCell.transform);
+		heroCell.button = heroCell.icon.gameObject.AddComponent<Button>();
+		bar.cellViewPrefab = heroCell;
+		InventoryCellView itemCell = Prefab<InventoryCellView>("Item Cell");
+		for (int i = 0; i < 3; i++)
+			itemCell.icons.Add(Icon("icon" + i, itemCell.transform, true));
+		profile.cellViewPrefab = itemCell;
+		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
+		skill.content = Obj("content", skill.transform);
+		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
+	}
+
+	// The relics screen: an allocation a relic effect in the effects' order with its - and + buttons, the list of relic
+	// items and the panel that activates relics for gems.
+	static Relics RelicsScreen(Relics relics)
+	{
+		foreach (RelicsManager.RelicEffect effect in new[] { RelicsManager.RelicEffect.SPBoost, RelicsManager.RelicEffect.Gold,
+			RelicsManager.RelicEffect.SkillBoost, RelicsManager.RelicEffect.Hero })
+		{
+			RelicAllocation allocation = Add<RelicAllocation>(effect.ToString(), relics.transform);
+			allocation.type = effect;
+			allocation.minusButton = Add<HoldButton>("minusButton", allocation.transform);
+			allocation.plusButton = Add<HoldButton>("plusButton", allocation.transform);
+			relics.relicAllocations.Add(allocation);
+		}
+		RelicItem item = Prefab<RelicItem>("Relic Item");
+		item.button = item.gameObject.AddComponent<Button>();
+		relics.itemsList = List("itemsList", relics.transform, item.gameObject);
+		relics.gemsPanel = Add<RelicGems>("gemsPanel", relics.transform);
+		relics.gemsPanel.gemsConfirm = Add<Button>("gemsConfirm", relics.gemsPanel.transform);
+		relics.gemsPanel.minusButton = Add<Button>("minusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.plusButton = Add<Button>("plusButton", relics.gemsPanel.transform);
+		relics.gemsPanel.gameObject.SetActive(false);
+		return relics;
+	}
+
+	// The chests screen's chest, its ten reward icons with their frames, its full-bag warning and its progress bar.
+	static Chests ChestsScreen(Chests chests)
+	{
+		chests.framedIcons = new List<FramedIcon>();
+		chests.fancyFrames = new List<Image>();
+		Transform rewards = Obj("rewards", chests.transform).transform;
+		for (int i = 0; i < 10; i++)
+		{
+			chests.framedIcons.Add(Icon("reward" + i, rewards, true));
+			chests.fancyFrames.Add(Add<Image>("fancyFrame" + i, rewards));
+		}
+		chests.chestPrefab = Prefab<Animation>("Chest").gameObject;
+		chests.fullWarning = Add<InventoryFullWarning>("fullWarning", chests.transform);
+		chests.fullWarning.upgradeButton = Add<Button>("upgradeButton", chests.fullWarning.transform);
+		chests.fullWarning.closeButton = Add<Button>("closeButton", chests.fullWarning.transform);
+		chests.fullWarning.gameObject.SetActive(false);
+		chests.chestXpBar = Add<UIBar>("chestXpBar", chests.transform);
+		chests.chestXpBar.bar = (RectTransform)Obj("bar", chests.chestXpBar.transform).transform;
+		return chests;
+	}
+
+	// One side of the item comparison: the item (none until one is shown), its equip and upgrade buttons.
+	static ComparisonItem Compared(string name, Transform parent)
+	{
+		ComparisonItem side = Add<ComparisonItem>(name, parent);
+		Engine.None(side, "item");
+		side.framedIcon = Icon("framedIcon", side.transform, false);
+		side.equipButtonContainer = Obj("equipButtonContainer", side.transform);
+		side.equipButton = Add<Button>("equipButton", side.equipButtonContainer.transform);
+		side.upgradeButton = Add<Button>("upgradeButton", side.transform);
+		side.upgradeCostText = Add<TextMeshProUGUI>("upgradeCostText", side.upgradeButton.transform);
+		return side;
+	}
+
+	// A list laid out from one slot into its container.
+	static ScrollingList List(string name, Transform parent, GameObject itemPrefab)
+	{
+		ScrollingList list = Add<ScrollingList>(name, parent);
+		list.container = (RectTransform)Obj("container", list.transform).transform;
+		list.slots.Add((RectTransform)Obj("slot", list.transform).transform);
+		list.itemPrefab = itemPrefab;
+		return list;
+	}
+
+	// An item's icon, frame and texts; in a list, tapped through its own Button.
+	static FramedIcon Icon(string name, Transform parent, bool button)
+	{
+		FramedIcon icon = Add<FramedIcon>(name, parent);
+		icon.icon = Add<Image>("icon", icon.transform);
+		icon.equipmentFrame = Add<Image>("equipmentFrame", icon.transform);
+		icon.text = Add<TextMeshProUGUI>("text", icon.transform);
+		icon.textb = Add<TextMeshProUGUI>("textb", icon.transform);
+		if (button)
+			icon.gameObject.AddComponent<Button>();
+		return icon;
 	}
 
 	// The tutorial's overlay, hidden until a step shows: its characters' speech, the option to take it and the tap to go on.
@@ -292,6 +471,9 @@ public static class Scene
 		foreach (string who in new[] { "Divinity", "Twitch" })
 			Add<TextMeshProUGUI>(who.ToLower() + "Speech", Add<UIFader>("bubble" + who, content).transform);
 		Transform option = Obj("optionObject", content).transform;
+		option.gameObject.SetActive(false);
+		tutorial.divinityPrefab = Prefab<UIFader>("Divinity").gameObject;
+		tutorial.twitchPrefab = Prefab<UIFader>("Twitch").gameObject;
 		foreach (string choice in new[] { "accept", "decline" })
 			Add<TextMeshProUGUI>(choice + "ButtonText", Add<Button>(choice + "Button", option).transform);
 	}
@@ -349,8 +531,28 @@ public static class Scene
 		MapMissionButton button = Add<MapMissionButton>(name);
 		button.gameObject.AddComponent<Button>();
 		Add<TextMeshProUGUI>("numberText", button.transform);
+		for (int i = 1; i <= MissionsManager.MaxStarsPerMission; i++)
+			button.stars.Add(Obj("star" + i, button.transform));
+		button.tutorialPointer = Pointer(button.transform, "Mission");
+		tutorial.pointers.Remove(button.tutorialPointer);
 		Engine.Prefab(button.gameObject);
 		return button;
+	}
+
+	// The trials or timed missions screen: a panel for each mission, its header a button.
+	static FrontendScreen Panels(TrialsTimed screen, MissionsManager.Modes mode, params string[] missionIds)
+	{
+		screen.gameMode = mode;
+		foreach (string id in missionIds)
+		{
+			TrialPanel panel = Add<TrialPanel>(id, screen.transform);
+			panel.missionId = id;
+			panel.buttonComponent = panel.gameObject.AddComponent<Button>();
+			panel.content = Obj("details", panel.transform);
+			panel.playButton = Add<Button>("play", panel.content.transform);
+			screen.panels.Add(panel);
+		}
+		return screen.GetComponent<FrontendScreen>();
 	}
 
 	// A menu button hooks its own Button when it goes to a screen by itself; the menu or the bar hooks the others.
@@ -371,6 +573,15 @@ public static class Scene
 		Add<TextMeshProUGUI>(name.Replace("Button", "Badge"), Add<MainMenuNotification>(name.Replace("Button", "Notification"), go.transform).transform);
 	}
 
+	// The tutorial's pointer at a button, hidden until a step names it.
+	static TutorialPointer Pointer(Transform button, string name)
+	{
+		TutorialPointer pointer = Add<TutorialPointer>(TutorialManager.pointerPrefix + name, button);
+		pointer.gameObject.SetActive(false);
+		tutorial.pointers.Add(pointer);
+		return pointer;
+	}
+
 	// Settings switches: a button that toggles, with its slider.
 	static void Toggles(Component owner, params string[] names)
 	{
@@ -380,6 +591,21 @@ public static class Scene
 			toggle.gameObject.AddComponent<ButtonToggle>().ourButton = toggle.gameObject.AddComponent<Button>();
 			Add<Slider>("slider", toggle.transform).gameObject.AddComponent<SliderToggle>();
 		}
+	}
+
+	static void Buttons(GameObject parent, params string[] names)
+	{
+		foreach (string name in names)
+			Add<Button>(name, parent.transform);
+	}
+
+	// A bar that fills: its fill and the container it fills.
+	static UIBar Bar(string name, Transform parent)
+	{
+		UIBar bar = Add<UIBar>(name, parent);
+		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		return bar;
 	}
 
 	static void HoldButton(Transform parent, string name)

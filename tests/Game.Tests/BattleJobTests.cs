@@ -1,0 +1,186 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// The campaign battle's jobs, each run from the start with taps as a player types them to the host.
+public class BattleJobTests
+{
+	const string Rewards = "Battle UI/Battle Menu/rewards/panel/";
+
+	static Battle battle;
+	static PlayerData player;
+	static MissionRewards rewards;
+
+	// Main menu, battle, campaign, the first mission, its info, play.
+	static void StartFirstMission(string folder = null)
+	{
+		FreshGame.Start(folder ?? FreshGame.NewFolder());
+		battle = FreshGame.Find<Battle>("Battle");
+		player = FreshGame.Find<PlayerData>("PlayerData");
+		rewards = battle.menu.rewards;
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
+		Assert.True(Host.Tap("Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+	}
+
+	// Waits a second at a time, up to a limit, until the condition holds.
+	static void WaitFor(Func<bool> condition, float seconds = 300)
+	{
+		for (float waited = 0; !condition() && waited < seconds; waited++)
+			Host.Wait(1);
+		Assert.True(condition());
+	}
+
+	[Fact]
+	public void StartingAMissionWalksThePartyOnAndSpawnsTheFirstWave()
+	{
+		StartFirstMission();
+		Host.Wait(5);
+		Assert.True(battle.InProgress);
+		Assert.Equal(1, (int)battle.Mission.number);
+		Assert.NotEmpty(battle.CurrentEngagement.defenders);
+		Assert.All(battle.CurrentEngagement.defenders, enemy => Assert.True((IdleNumber)enemy.hitpoints > (IdleNumber)0f));
+		Assert.Equal(2, battle.party.active.Count);
+	}
+
+	[Fact]
+	public void WinningAwardsGoldAndSPOpensAChestRecordsTheMissionAndNextStartsMissionTwo()
+	{
+		StartFirstMission();
+		IdleNumber gold = player.GetGold();
+		Host.Wait(2);
+		string hero = battle.party.active[0].heroData.id;
+		WaitFor(() => rewards.showing);
+		Assert.True(player.GetGold() > gold);
+		Assert.True(player.GetHeroSP(hero) > (IdleNumber)0f);
+		Assert.True(Host.Tap(Rewards + "chest 1"));
+		Assert.True(rewards.ChestsStatus()[0].opened);
+		Assert.False(Host.Tap(Rewards + "chest 2"));
+
+		Assert.True(Host.Tap(Rewards + "nextButton"));
+		Assert.Equal(1, player.GetHighestCampaignMissionCompleted(MissionsManager.Modes.Campaign));
+		Host.Wait(5);
+		Assert.True(battle.InProgress);
+		Assert.Equal(2, (int)battle.Mission.number);
+	}
+
+	[Fact]
+	public void TheBossTooStrongForTheNewPartyEndsInDefeatWithoutChests()
+	{
+		StartFirstMission();
+		for (int mission = 1; mission <= 2; mission++)
+		{
+			WaitFor(() => rewards.showing);
+			Assert.True(Host.Tap(Rewards + "nextButton"));
+		}
+		WaitFor(() => rewards.showing);
+		Assert.Equal(3, (int)battle.Mission.number);
+		Assert.False(Host.Tap(Rewards + "chest 1"));
+		Assert.False(Host.Tap(Rewards + "nextButton"));
+		Assert.True(Host.Tap(Rewards + "exitButton"));
+		Assert.Equal(2, player.GetHighestCampaignMissionCompleted(MissionsManager.Modes.Campaign));
+		Assert.False(battle.InProgress);
+	}
+
+	static string PathOf(Component c)
+	{
+		return c.transform.parent == null ? c.name : PathOf(c.transform.parent) + "/" + c.name;
+	}
+
+	static IdleNumber EnemiesHealth()
+	{
+		IdleNumber sum = 0f;
+		foreach (BattleCharacter enemy in battle.CurrentEngagement.defenders)
+			sum = sum + (IdleNumber)enemy.hitpoints;
+		return sum;
+	}
+
+	[Fact]
+	public void TappingASkillFiresItAndUpgradingItWithSPRaisesItsLevelAndCostAndIsSaved()
+	{
+		string folder = FreshGame.NewFolder();
+		StartFirstMission(folder);
+		WaitFor(() => battle.InProgress);
+		UISkill bar = battle.party.skills.currentSkills.list[0];
+		BattleSkill skill = bar.battleSkill;
+		WaitFor(() => skill.currentTime > 0.3f && skill.currentTime < skill.timeSeconds - 0.3f && battle.CurrentEngagement.defenders.Count > 0);
+		float before = skill.currentTime;
+		IdleNumber health = EnemiesHealth();
+		Assert.True(Host.Tap(PathOf(bar.activeButton)));
+		Assert.True(skill.currentTime > before);
+		Assert.True(EnemiesHealth() < health);
+
+		string hero = battle.party.active[0].heroData.id;
+		IdleNumber cost = skill.UpgradeCost(false);
+		WaitFor(() => player.GetHeroSP(hero) >= cost);
+		IdleNumber sp = player.GetHeroSP(hero);
+		int heroLevel = player.HeroLevel(hero);
+		Assert.True(Host.Tap(PathOf(bar.upgradeButton)));
+		Assert.Equal(2, skill.Level());
+		Assert.True(skill.UpgradeCost(false) > cost);
+		Assert.Equal(sp - cost, player.GetHeroSP(hero));
+		Assert.Equal(heroLevel + 1, player.HeroLevel(hero));
+
+		// Saves wait while the battle runs; leaving it saves.
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/abortMissionButton"));
+		FreshGame.Start(folder);
+		Assert.Equal(2, FreshGame.Find<PlayerData>("PlayerData").SkillLevel(hero, skill.template.id, 0));
+	}
+
+	[Fact]
+	public void TappingTheSecondHeroShowsItsSkills()
+	{
+		StartFirstMission();
+		WaitFor(() => battle.InProgress);
+		UICharacter second = battle.party.active[1];
+		Assert.NotSame(second, battle.party.skills.currentSkills.character);
+		Assert.True(Host.Tap("Battle UI/Party/Character 2/button"));
+		Assert.Same(second, battle.party.skills.currentSkills.character);
+		Assert.Same(second.GetSkills()[0], battle.party.skills.currentSkills.list[0].battleSkill);
+	}
+
+	[Fact]
+	public void AHealthPotionHealsThePartyAndUsesOnePotion()
+	{
+		StartFirstMission();
+		WaitFor(() => battle.InProgress && battle.party.active.Exists(h => (IdleNumber)h.battleHero.battleCharacter.hitpoints < (IdleNumber)h.battleHero.battleCharacter.maxHitpoints));
+		int potions = Potions();
+		Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+		Assert.All(battle.party.active, h => Assert.Equal((IdleNumber)h.battleHero.battleCharacter.maxHitpoints, (IdleNumber)h.battleHero.battleCharacter.hitpoints));
+		Assert.Equal(potions - 1, Potions());
+	}
+
+	static int Potions()
+	{
+		return PlayerData.GetUnusedItemStubs(player.GetSaveData(PlayerData.DataMode.Offline)).Find(s => s.itemDataId == "Potion_Health").quantity;
+	}
+
+	// The first campaign won, a potion drunk when a hero falls to the boss: the second campaign's first mission drops a chest.
+	[Fact]
+	public void TheChestDroppedOnAWaveOpensOnATapAndGivesItsItem()
+	{
+		StartFirstMission();
+		for (int mission = 1; mission <= 3; mission++)
+		{
+			WaitFor(() => rewards.showing || battle.party.active.Exists(h => h.dead));
+			if (!rewards.showing)
+				Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+			WaitFor(() => rewards.showing);
+			Assert.True(Host.Tap(Rewards + (mission < 3 ? "nextButton" : "exitButton")));
+		}
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
+		Host.Wait(5);
+		Assert.True(Host.Tap("Campaign Screen/viewport/nextMap/slotsContainer/nextMap_Slot0/prefabNext(Clone)"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(1);
+		Assert.Equal(4, (int)battle.Mission.overallNumber);
+		WaitFor(() => Host.Tap("Battle UI/chestButtonContainer/chestTestButton") && rewards.quickPanel.activeSelf, 120);
+		Assert.NotEmpty(rewards.quickName.text);
+		Assert.False(battle.InProgress);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/quickPanel/quickButton"));
+		Assert.True(battle.InProgress);
+	}
+}
