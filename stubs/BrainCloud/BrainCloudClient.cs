@@ -19,6 +19,10 @@ namespace BrainCloud
 
 		public string SessionProfileId { get; private set; }
 
+		// A session left idle this long (game time) ends, as the server's does; the next request finds none.
+		public const float SessionTimeoutSeconds = 1200f;
+		float lastRequestTime;
+
 		public BrainCloudClient(string serverUrl)
 		{
 			string path = serverUrl.StartsWith("file:", StringComparison.Ordinal) ? new Uri(serverUrl).LocalPath : serverUrl;
@@ -47,6 +51,11 @@ namespace BrainCloud
 		{
 			pending.Enqueue(() =>
 			{
+				if (UnityEngine.Time.time - lastRequestTime > SessionTimeoutSeconds)
+				{
+					SessionProfileId = null;
+				}
+				lastRequestTime = UnityEngine.Time.time;
 				JsonNode data;
 				try
 				{

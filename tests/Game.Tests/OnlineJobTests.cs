@@ -43,14 +43,14 @@ public class OnlineJobTests
 		Host.Wait(1f);
 	}
 
-	// A third hero and the Online upgrade, as the heroes' and upgrades' screens give them; back to the menu.
+	// A third hero (and any more), as the heroes' jobs give them; the Online upgrade, open at three heroes, from the upgrades screen.
 	internal static void ThirdHeroAndOnline(params string[] heroes)
 	{
-		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		HeroesManager heroesManager = FreshGame.Find<HeroesManager>("HeroesManager");
 		foreach (string hero in heroes)
-			FreshGame.Find<PlayerData>("PlayerData").UnlockHero(hero);
-		UpgradesManager upgrades = FreshGame.Find<UpgradesManager>("UpgradesManager");
-		upgrades.ActivateUpgrade(upgrades.UpgradeFromId("online"));
+			heroesManager.UnlockAndSetHero(heroesManager.HeroFromId(hero));
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Upgrades/list/container/online"));
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Host.Wait(1f);
 	}
@@ -67,12 +67,15 @@ public class OnlineJobTests
 			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
 		Assert.True(Host.Tap("Online Setup/startButton"));
 		Host.Wait(2f);
+		// The season's save starts the tutorial afresh; the player is past it, as FreshGame leaves them offline.
+		foreach (string flag in new[] { "TutorialAccept", "FirstCombat", "Mission1", "Mission3", "SeenChest" })
+			FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag(flag, true);
+		FreshGame.Find<TutorialManager>("TutorialManager").EndPrematurely();
 	}
 
-	// From the menu to the challenges screen (its battles open once the first three missions are won).
+	// From the menu to the challenges screen.
 	internal static void OpenChallenges()
 	{
-		FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag("Mission3", true);
 		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
 		Assert.True(Host.Tap("Main Menu/battleButtons/arenaContainer/arenaButton"));
 		Host.Wait(3f);
