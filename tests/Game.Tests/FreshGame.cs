@@ -11,8 +11,8 @@ static class FreshGame
 		return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "player");
 	}
 
-	// Unless guided, the player is past the tutorial's first steps (its flags as the guide, the third
-	// mission and the first chest leave them), so that other jobs start from the menu.
+	// Unless guided, the player has declined the tutorial (SkipEarly, as declining leaves it), so that
+	// other jobs start from the menu.
 	public static FrontendNavigation Start(string folder, bool guided = false)
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
@@ -23,8 +23,7 @@ static class FreshGame
 		Engine.Load();
 		Host.Wait(1f);
 		if (!guided)
-			foreach (string flag in new[] { "TutorialAccept", "FirstCombat", "Mission1", "Mission3", "SeenChest" })
-				Find<PlayerData>("PlayerData").SetTutorialFlag(flag, true);
+			Find<PlayerData>("PlayerData").SetTutorialFlag("SkipEarly", true);
 		return Find<FrontendNavigation>("Frontend");
 	}
 
