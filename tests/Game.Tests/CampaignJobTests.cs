@@ -210,6 +210,25 @@ public class CampaignJobTests
 	}
 
 	[Fact]
+	public void TimedMissionOutsideItsHourOpensForGemsAndStartsItsBattle()
+	{
+		PlayerData player = ToTheMap();
+		player.UnlockFeature("Timed1");
+		player.AddGems(20);
+		// Its windows open at 12:00 and 18:00 for an hour.
+		int hour = UnbiasedTime.Instance.Now().Hour;
+		if (hour == 12 || hour == 18)
+			Host.Wait(3600f);
+		Host.Tap("Top Bar/backButton");
+		ToThe("timedMissionsButton");
+		Assert.False(Host.Tap("Timed/Timed1/details/play"));
+		Assert.True(Host.Tap("Timed/useButton"));
+		Assert.Equal("10", player.GetGems().ToRoundedString());
+		Assert.True(Host.Tap("Timed/Timed1/details/play"));
+		Assert.Equal("Timed1", FreshGame.Find<MissionsManager>("MissionsManager").GetCurrentMission().id);
+	}
+
+	[Fact]
 	public void DailyLoginGivesTodaysRewardOnceAndTheNextDayTheNext()
 	{
 		FreshGame.Start(FreshGame.NewFolder());
