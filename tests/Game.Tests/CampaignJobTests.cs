@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -27,9 +26,9 @@ public class CampaignJobTests
 	}
 
 	// Wins each mission of a campaign as a battle's end does.
-	static void Win(int campaign, MissionsManager.Modes mode)
+	static void Win(int campaign)
 	{
-		foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, mode).missions)
+		foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, MissionsManager.Modes.Campaign).missions)
 			mission.Completed(true, null);
 	}
 
@@ -57,7 +56,7 @@ public class CampaignJobTests
 	public void CampaignMapShowsProgressBrowsesAndSwitchesToElite()
 	{
 		PlayerData player = ToTheMap();
-		Win(1, MissionsManager.Modes.Campaign);
+		Win(1);
 		Assert.Equal(9, player.GetStars());
 		ReopenMap();
 		Assert.EndsWith(" 1", Title());
