@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -27,9 +26,9 @@ public class CampaignJobTests
 	}
 
 	// Wins each mission of a campaign as a battle's end does.
-	static void Win(int campaign, MissionsManager.Modes mode)
+	static void Win(int campaign)
 	{
-		foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, mode).missions)
+		foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, MissionsManager.Modes.Campaign).missions)
 			mission.Completed(true, null);
 	}
 
@@ -57,7 +56,7 @@ public class CampaignJobTests
 	public void CampaignMapShowsProgressBrowsesAndSwitchesToElite()
 	{
 		PlayerData player = ToTheMap();
-		Win(1, MissionsManager.Modes.Campaign);
+		Win(1);
 		Assert.Equal(9, player.GetStars());
 		ReopenMap();
 		Assert.EndsWith(" 1", Title());
@@ -207,6 +206,25 @@ public class CampaignJobTests
 		ToThe("campaignButton");
 		Host.Tap("Top Bar/backButton");
 		Assert.True(events.EventCanBeClaimed("Login"));
+	}
+
+	[Fact]
+	public void TimedMissionOutsideItsHourOpensForGemsAndStartsItsBattle()
+	{
+		PlayerData player = ToTheMap();
+		player.UnlockFeature("Timed1");
+		player.AddGems(20);
+		// Its windows open at 12:00 and 18:00 for an hour.
+		int hour = UnbiasedTime.Instance.Now().Hour;
+		if (hour == 12 || hour == 18)
+			Host.Wait(3600f);
+		Host.Tap("Top Bar/backButton");
+		ToThe("timedMissionsButton");
+		Assert.False(Host.Tap("Timed/Timed1/details/play"));
+		Assert.True(Host.Tap("Timed/useButton"));
+		Assert.Equal("10", player.GetGems().ToRoundedString());
+		Assert.True(Host.Tap("Timed/Timed1/details/play"));
+		Assert.Equal("Timed1", FreshGame.Find<MissionsManager>("MissionsManager").GetCurrentMission().id);
 	}
 
 	[Fact]
