@@ -96,7 +96,7 @@ public static class Scene
 		Add<Matchmaking>("Matchmaking");
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
-		Add<AchievementsManager>("AchievementsManager");
+		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
 		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
@@ -156,11 +156,17 @@ public static class Scene
 		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
 		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
 		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
-		FrontendScreen crusade = AddScreen<Crusade>("Crusade", "crusade").GetComponent<FrontendScreen>();
+		FrontendScreen crusade = CrusadeMap(map);
 		FrontendScreen merchant = AddScreen<Merchant>("Merchant", "merchant").GetComponent<FrontendScreen>();
-		AddScreen<Achievements>("Achievements", "achievements").panelPrefab = Prefab<AchievementPanel>("Achievement Panel", true).gameObject;
-		AddScreen<DailyLogin>("Daily Login", "dailylogin").dayPrefab = Day();
+		Achievements achievements = AddScreen<Achievements>("Achievements", "achievements");
+		achievements.container = Obj("container", achievements.transform).GetComponent<RectTransform>();
+		achievements.panelPrefab = AchievementPanel();
+		DailyLogin daily = AddScreen<DailyLogin>("Daily Login", "dailylogin");
+		daily.dayPrefab = Day();
+		daily.daysContainer = (RectTransform)daily.transform;
+		daily.closeButton = Add<Button>("closeButton", daily.transform);
 		Shop shop = AddScreen<Shop>("Shop Screen", "shop");
+		shop.closeButton = Add<Button>("closeButton", shop.transform);
 		CashShopButton offer = Add<CashShopButton>("Offer");
 		Add<Button>("buyButton", Obj("buyPanel", offer.transform).transform);
 		shop.list = List("list", shop.transform, Engine.Prefab(offer.gameObject));
@@ -215,6 +221,7 @@ public static class Scene
 		Add<Button>("creditsButton", settings);
 		LanguageSelector languages = Add<LanguageSelector>("Language Selector");
 		Draw(languages).gameObject.SetActive(false);
+		languages.closeButton = Add<Button>("closeButton", languages.transform);
 		LanguageButton language = Add<LanguageButton>("Language");
 		Add<Button>("button", language.transform);
 		languages.panelPrefab = Engine.Prefab(language.gameObject);
@@ -253,6 +260,7 @@ public static class Scene
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
 		frontend.battleElements.Add(ui);
 		UISkills skills = Add<UISkills>("skills", ui.transform);
+		skills.gameObject.AddComponent<CanvasGroup>();
 		// Two rows of skills; the current one is either.
 		skills.currentSkills = skills.leftSkills = Add<SkillsContainer>("leftSkills", skills.transform);
 		skills.rightSkills = Add<SkillsContainer>("rightSkills", skills.transform);
@@ -296,7 +304,19 @@ public static class Scene
 		Buttons(rewards.quickPanel, "quickButton");
 		foreach (GameObject hidden in new[] { panel, rewards.panel, rewards.quickPanel })
 			hidden.SetActive(false);
-		Add<BattleReturned>("returned", menu.transform).gameObject.SetActive(false);
+		// The offline-return screen: its claim panel holds a share to claim for free, one for VIP players and one for gems.
+		BattleReturned returned = Add<BattleReturned>("returned", menu.transform);
+		returned.spGoldPanel = Obj("spGoldPanel", returned.transform);
+		foreach (string type in new[] { "free", "vip", "gems" })
+		{
+			ReturnedButton share = Add<ReturnedButton>(type, returned.spGoldPanel.transform);
+			share.type = type;
+			Buttons(share.gameObject, "claimButton");
+			returned.buttons.Add(share);
+		}
+		Buttons(returned.spGoldPanel, "continueClaimsButton", "exitClaimsButton");
+		returned.spGoldPanel.SetActive(false);
+		returned.gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })
 			Obj(name, menu.transform).SetActive(false);
 	}
@@ -539,6 +559,43 @@ public static class Scene
 		return button;
 	}
 
+	// The crusade's screen: a map like the campaign's, in crusade mode, with the crusade's chests.
+	static FrontendScreen CrusadeMap(CampaignMap campaign)
+	{
+		CampaignMap map = AddScreen<CampaignMap>("Crusade", "crusade");
+		map.gameObject.AddComponent<Crusade>();
+		map.mode = MissionsManager.Modes.Crusade;
+		Transform viewport = Obj("viewport", map.transform).transform;
+		map.crusadeMap = Map(viewport, "crusadeMap");
+		map.currentMap = Map(viewport, "currentMap");
+		map.nextMap = Map(viewport, "nextMap");
+		foreach (FieldInfo f in typeof(CampaignMap).GetFields())
+			if (f.FieldType == typeof(MapMissionButton))
+				f.SetValue(map, f.GetValue(campaign));
+		map.missionInfo = campaign.missionInfo;
+		map.nextScreen = campaign.nextScreen;
+		map.nextButton = Add<Button>("nextButton", map.transform);
+		map.previousButton = Add<Button>("previousButton", map.transform);
+		return map.GetComponent<FrontendScreen>();
+	}
+
+	// An achievement group's panel: its stages, the button that claims a completed one and the one that shows the rewards.
+	static GameObject AchievementPanel()
+	{
+		AchievementPanel panel = Add<AchievementPanel>("Achievement Panel");
+		panel.gameObject.AddComponent<UIFader>();
+		panel.claimButton = Add<ClaimButton>("claimButton", panel.transform);
+		panel.buttonClaims = panel.claimButton.gameObject.AddComponent<Button>();
+		panel.rewardButton = Add<RewardButton>("rewardButton", panel.transform);
+		panel.buttonRewards = panel.rewardButton.gameObject.AddComponent<Button>();
+		for (int i = 1; i <= 3; i++)
+		{
+			panel.upgradeStages.Add(Add<Image>("stage" + i, panel.transform).gameObject);
+			panel.upgradeStagesText.Add(Add<TextMeshProUGUI>("stageText" + i, panel.transform).gameObject);
+		}
+		return Engine.Prefab(panel.gameObject);
+	}
+
 	// The trials or timed missions screen: a panel for each mission, its header a button.
 	static FrontendScreen Panels(TrialsTimed screen, MissionsManager.Modes mode, params string[] missionIds)
 	{
@@ -599,12 +656,12 @@ public static class Scene
 			Add<Button>(name, parent.transform);
 	}
 
-	// A bar that fills: its fill and the container it fills.
+	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name).
 	static UIBar Bar(string name, Transform parent)
 	{
 		UIBar bar = Add<UIBar>(name, parent);
-		bar.container = Obj("container", bar.transform).GetComponent<RectTransform>();
-		bar.bar = Obj("bar", bar.container).GetComponent<RectTransform>();
+		bar.container = Obj("frame", bar.transform).GetComponent<RectTransform>();
+		bar.bar = Obj("fill", bar.container).GetComponent<RectTransform>();
 		return bar;
 	}
 
