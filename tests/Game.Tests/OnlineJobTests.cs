@@ -67,7 +67,12 @@ public class OnlineJobTests
 			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
 		Assert.True(Host.Tap("Online Setup/startButton"));
 		Host.Wait(2f);
-		// The season's save starts the tutorial afresh; the player is past it, as FreshGame leaves them offline.
+		PastTheTutorial();
+	}
+
+	// The season's save starts the tutorial afresh; the player is past it, as FreshGame leaves them offline.
+	static void PastTheTutorial()
+	{
 		foreach (string flag in new[] { "TutorialAccept", "FirstCombat", "Mission1", "Mission3", "SeenChest" })
 			FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag(flag, true);
 		FreshGame.Find<TutorialManager>("TutorialManager").EndPrematurely();
@@ -218,14 +223,15 @@ public class OnlineJobTests
 		FreshGame.Start(nina);
 		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
 		Host.Wait(2f);
+		PastTheTutorial();
 		OpenChallenges();
 		Assert.True(Host.Tap("PvP Challenges/defendButton"));
 		Host.Wait(3f);
-		TMPro.TextMeshProUGUI row = FreshGame.Find<TMPro.TextMeshProUGUI>("PvP Challenges/container/Opponent /playerNameText");
+		TMPro.TextMeshProUGUI row = FreshGame.Find<TMPro.TextMeshProUGUI>("PvP Challenges/list/container/Opponent /playerNameText");
 		Assert.StartsWith("(Defend - Lost) Otto", row.text);
-		Assert.True(Host.Tap("PvP Challenges/container/Opponent "));
+		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent "));
 		Host.Wait(3f);
-		Assert.Null(GameObject.Find("PvP Challenges/container/Opponent "));
+		Assert.Null(GameObject.Find("PvP Challenges/list/container/Opponent "));
 	}
 
 	[Fact]
