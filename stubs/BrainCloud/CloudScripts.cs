@@ -18,7 +18,8 @@ namespace BrainCloud
 				case "GetFileList": return Response(BrainCloudServer.FileList(request));
 				case "GetCompletedBattle": return GetCompletedBattle(store, me);
 				case "CompletedBattle": return CompletedBattle(store, me, request);
-				case "DeletePlayer": return Response(new JsonObject { ["deleted"] = BrainCloudServer.DeletePlayer(store, Str(request["profileId"])) });
+				// The profile signed in before, once another account is accepted; never the caller's own.
+				case "DeletePlayer": return Response(new JsonObject { ["deleted"] = Str(request["profileId"]) != me && BrainCloudServer.DeletePlayer(store, Str(request["profileId"])) });
 				case "DisableMatchmakingForUser": return DisableMatchmakingForUser(store, request);
 				case "NewNewsTickerEvent2": return NewNewsTickerEvent(store, request);
 				case "GetNewsTickerEvents2": return GetNewsTickerEvents(store, request);

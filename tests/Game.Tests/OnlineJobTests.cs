@@ -248,4 +248,18 @@ public class OnlineJobTests
 		Host.Wait(1f);
 		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
 	}
+
+	[Fact]
+	public void AnExpiredSessionSignsInAgain()
+	{
+		SignUp(FreshGame.NewFolder(), "Nina");
+		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
+		string profile = online.GetOnlineProfileId();
+		Host.Wait(BrainCloud.BrainCloudClient.SessionTimeoutSeconds + 60f);
+		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
+		Host.Wait(3f);
+		Assert.False(GameObject.Find("Authentication/progressPopup").activeInHierarchy);
+		Assert.Equal(profile, online.GetOnlineProfileId());
+		Assert.True(online.Authenticated());
+	}
 }
