@@ -258,7 +258,7 @@ public class OnlineJobTests
 		Host.Wait(BrainCloud.BrainCloudClient.SessionTimeoutSeconds + 60f);
 		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
 		Host.Wait(3f);
-		Assert.False(GameObject.Find("Authentication/progressPopup").activeInHierarchy);
+		Assert.False(FreshGame.Find<AuthenticationManager>("Authentication").progressPopup.gameObject.activeSelf);
 		Assert.Equal(profile, online.GetOnlineProfileId());
 		Assert.True(online.Authenticated());
 	}
