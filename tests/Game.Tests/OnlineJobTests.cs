@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -261,5 +262,20 @@ public class OnlineJobTests
 		Assert.False(FreshGame.Find<AuthenticationManager>("Authentication").progressPopup.gameObject.activeSelf);
 		Assert.Equal(profile, online.GetOnlineProfileId());
 		Assert.True(online.Authenticated());
+	}
+
+	[Fact]
+	public void AHeroUnlockIsNewsThatAnotherPlayerReads()
+	{
+		string first = FreshGame.NewFolder();
+		SignUp(first, "Nina");
+		HeroesManager heroes = FreshGame.Find<HeroesManager>("HeroesManager");
+		heroes.UnlockAndSetHero(heroes.HeroFromId("C001_Warrior_Brute"));
+		Host.Wait(1f);
+		SignUp(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
+		List<NewsManager.News> news = new List<NewsManager.News>();
+		FreshGame.Find<OnlineClient>("OnlineClient").CheckForNews(news, error => Assert.Fail(error));
+		Host.Wait(1f);
+		Assert.Contains(news, article => article.id == "hero_unlock" && article.playername == "Nina" && article.args[0] == "C001_Warrior_Brute");
 	}
 }
