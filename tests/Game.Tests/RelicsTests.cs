@@ -6,9 +6,9 @@ public class RelicsTests
 	[Fact]
 	public void RelicsActivateAllocateToAMultiplierAndBuyAnItem()
 	{
-		HostGame.Start();
-		PlayerData player = HostGame.Get<PlayerData>("PlayerData");
-		RelicsManager relics = HostGame.Get<RelicsManager>("RelicsManager");
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		RelicsManager relics = FreshGame.Find<RelicsManager>("RelicsManager");
 		player.UnlockFeature("Relics");
 		player.AddInactiveRelics(5);
 		Assert.True(Host.Tap("Top Bar/achievementsButton"));
@@ -20,7 +20,7 @@ public class RelicsTests
 		Assert.Equal(0, relics.GetInactiveRelics());
 		Assert.Equal(5, relics.GetAvailableRelics());
 
-		HoldButton plus = GameObject.Find("Relics/Gold/plusButton").GetComponent<HoldButton>();
+		HoldButton plus = GameObject.Find("Relics/Gold/plus").GetComponent<HoldButton>();
 		plus.OnPointerDown();
 		Host.Wait(0.3f);
 		plus.OnPointerUp();
@@ -28,7 +28,7 @@ public class RelicsTests
 		float gold = relics.ActiveMultiplier(RelicsManager.RelicEffect.Gold);
 		Assert.Equal(1f + 2 * relics.ActiveRelicsEffectMultiplier(RelicsManager.RelicEffect.Gold), gold, 3);
 
-		HoldButton minus = GameObject.Find("Relics/Gold/minusButton").GetComponent<HoldButton>();
+		HoldButton minus = GameObject.Find("Relics/Gold/minus").GetComponent<HoldButton>();
 		minus.OnPointerDown();
 		minus.OnPointerUp();
 		Assert.Equal(4, relics.GetAvailableRelics());
@@ -37,5 +37,25 @@ public class RelicsTests
 		Assert.True(Host.Tap("Relics/itemsList/container/Relic Item(Clone)"));
 		Assert.Contains(relics.GetRelicItems(), r => r.activated);
 		Assert.Equal(3, relics.GetAvailableRelics());
+	}
+
+	[Fact]
+	public void ActivatingRelicsByResetStartsTheGameOverWithThemActive()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		RelicsManager relics = FreshGame.Find<RelicsManager>("RelicsManager");
+		player.UnlockFeature("Relics");
+		player.AddInactiveRelics(3);
+		player.AddGold(500);
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/relicsButton"));
+		Assert.True(Host.Tap("Relics/activateResetButton"));
+		Assert.True(Host.Tap("Relics/resetConfirm"));
+		Host.Wait(2f);
+		Assert.Equal(0, relics.GetInactiveRelics());
+		Assert.Equal(3, relics.GetAvailableRelics());
+		Assert.Equal(0, (int)player.GetGold());
 	}
 }
