@@ -94,12 +94,18 @@ public class OnlineJobTests
 		EnterSeason(first, "Nina");
 		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", "C001_Warrior_Brute");
 		OpenChallenges();
+		Attack();
+		return first;
+	}
+
+	// The first opponent, the start, the replay watched and left.
+	static void Attack()
+	{
 		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent Nina"));
 		Assert.True(Host.Tap("PvP Challenges/startButton"));
 		Host.Wait(70f);
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
 		Host.Wait(1f);
-		return first;
 	}
 
 	[Fact]
@@ -277,5 +283,22 @@ public class OnlineJobTests
 		FreshGame.Find<OnlineClient>("OnlineClient").CheckForNews(news, error => Assert.Fail(error));
 		Host.Wait(1f);
 		Assert.Contains(news, article => article.id == "hero_unlock" && article.playername == "Nina" && article.args[0] == "C001_Warrior_Brute");
+	}
+
+	[Fact]
+	public void PastTheDailyBattlesAResetForGemsStartsTheNext()
+	{
+		OttoAttacksNina();
+		for (int i = 1; i < DataManager.IntConstants["C_FreePVPBattlesPerDay"]; i++)
+			Attack();
+		PlayerData otto = FreshGame.Find<PlayerData>("PlayerData");
+		otto.AddGems(DataManager.IntConstants["G_PVPReset"]);
+		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent Nina"));
+		Assert.True(Host.Tap("PvP Challenges/startButton"));
+		Assert.True(FreshGame.Find<PVPChallenges>("PvP Challenges").resetPanel.activeSelf);
+		Assert.True(Host.Tap("PvP Challenges/resetConfirmButton"));
+		Assert.Equal("10", otto.GetGems().ToRoundedString());
+		Host.Wait(5f);
+		Assert.Single(otto.GetLastBattles());
 	}
 }
