@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -67,7 +68,12 @@ public class OnlineJobTests
 			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
 		Assert.True(Host.Tap("Online Setup/startButton"));
 		Host.Wait(2f);
-		// The season's save starts the tutorial afresh; the player is past it, as FreshGame leaves them offline.
+		PastTheTutorial();
+	}
+
+	// The season's save starts the tutorial afresh; the player is past it, as FreshGame leaves them offline.
+	static void PastTheTutorial()
+	{
 		foreach (string flag in new[] { "TutorialAccept", "FirstCombat", "Mission1", "Mission3", "SeenChest" })
 			FreshGame.Find<PlayerData>("PlayerData").SetTutorialFlag(flag, true);
 		FreshGame.Find<TutorialManager>("TutorialManager").EndPrematurely();
@@ -88,12 +94,18 @@ public class OnlineJobTests
 		EnterSeason(first, "Nina");
 		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", "C001_Warrior_Brute");
 		OpenChallenges();
+		Attack();
+		return first;
+	}
+
+	// The first opponent, the start, the replay watched and left.
+	static void Attack()
+	{
 		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent Nina"));
 		Assert.True(Host.Tap("PvP Challenges/startButton"));
 		Host.Wait(70f);
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
 		Host.Wait(1f);
-		return first;
 	}
 
 	[Fact]
@@ -218,14 +230,15 @@ public class OnlineJobTests
 		FreshGame.Start(nina);
 		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
 		Host.Wait(2f);
+		PastTheTutorial();
 		OpenChallenges();
 		Assert.True(Host.Tap("PvP Challenges/defendButton"));
 		Host.Wait(3f);
-		TMPro.TextMeshProUGUI row = FreshGame.Find<TMPro.TextMeshProUGUI>("PvP Challenges/container/Opponent /playerNameText");
+		TMPro.TextMeshProUGUI row = FreshGame.Find<TMPro.TextMeshProUGUI>("PvP Challenges/list/container/Opponent /playerNameText");
 		Assert.StartsWith("(Defend - Lost) Otto", row.text);
-		Assert.True(Host.Tap("PvP Challenges/container/Opponent "));
+		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent "));
 		Host.Wait(3f);
-		Assert.Null(GameObject.Find("PvP Challenges/container/Opponent "));
+		Assert.Null(GameObject.Find("PvP Challenges/list/container/Opponent "));
 	}
 
 	[Fact]
@@ -241,5 +254,51 @@ public class OnlineJobTests
 		Assert.True(Host.Tap("Leaderboard/showRewardsButton"));
 		Host.Wait(1f);
 		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
+	}
+
+	[Fact]
+	public void AnExpiredSessionSignsInAgain()
+	{
+		SignUp(FreshGame.NewFolder(), "Nina");
+		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
+		string profile = online.GetOnlineProfileId();
+		Host.Wait(BrainCloud.BrainCloudClient.SessionTimeoutSeconds + 60f);
+		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
+		Host.Wait(3f);
+		Assert.False(FreshGame.Find<AuthenticationManager>("Authentication").progressPopup.gameObject.activeSelf);
+		Assert.Equal(profile, online.GetOnlineProfileId());
+		Assert.True(online.Authenticated());
+	}
+
+	[Fact]
+	public void AHeroUnlockIsNewsThatAnotherPlayerReads()
+	{
+		string first = FreshGame.NewFolder();
+		SignUp(first, "Nina");
+		HeroesManager heroes = FreshGame.Find<HeroesManager>("HeroesManager");
+		heroes.UnlockAndSetHero(heroes.HeroFromId("C001_Warrior_Brute"));
+		Host.Wait(1f);
+		SignUp(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
+		List<NewsManager.News> news = new List<NewsManager.News>();
+		FreshGame.Find<OnlineClient>("OnlineClient").CheckForNews(news, error => Assert.Fail(error));
+		Host.Wait(1f);
+		Assert.Contains(news, article => article.id == "hero_unlock" && article.playername == "Nina" && article.args[0] == "C001_Warrior_Brute");
+	}
+
+	[Fact]
+	public void PastTheDailyBattlesAResetForGemsStartsTheNext()
+	{
+		OttoAttacksNina();
+		for (int i = 1; i < DataManager.IntConstants["C_FreePVPBattlesPerDay"]; i++)
+			Attack();
+		PlayerData otto = FreshGame.Find<PlayerData>("PlayerData");
+		otto.AddGems(DataManager.IntConstants["G_PVPReset"]);
+		Assert.True(Host.Tap("PvP Challenges/list/container/Opponent Nina"));
+		Assert.True(Host.Tap("PvP Challenges/startButton"));
+		Assert.True(FreshGame.Find<PVPChallenges>("PvP Challenges").resetPanel.activeSelf);
+		Assert.True(Host.Tap("PvP Challenges/resetConfirmButton"));
+		Assert.Equal("10", otto.GetGems().ToRoundedString());
+		Host.Wait(5f);
+		Assert.Single(otto.GetLastBattles());
 	}
 }
