@@ -130,7 +130,7 @@ public static class Scene
 	static void Screens()
 	{
 		MainMenu menu = AddScreen<MainMenu>("Main Menu", "mainmenu");
-		CampaignMap map = AddScreen<CampaignMap>("Campaign Screen", "campaign");
+		CampaignMap map = AddScreen<CampaignMap>("Campaign Screen", "currentmap");
 		FrontendScreen campaign = map.GetComponent<FrontendScreen>();
 		Transform viewport = Obj("viewport", map.transform).transform;
 		map.currentMap = Map(viewport, "currentMap");

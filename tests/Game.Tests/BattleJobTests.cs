@@ -122,9 +122,8 @@ public class BattleJobTests
 		Assert.Equal(sp - cost, player.GetHeroSP(hero));
 		Assert.Equal(heroLevel + 1, player.HeroLevel(hero));
 
-		// Saves wait while the battle runs; leaving it saves.
-		Assert.True(Host.Tap("Battle UI/menuButton"));
-		Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/abortMissionButton"));
+		// Saves wait while the battle runs; its end saves.
+		WaitFor(() => rewards.showing);
 		FreshGame.Start(folder);
 		Assert.Equal(2, FreshGame.Find<PlayerData>("PlayerData").SkillLevel(hero, skill.template.id, 0));
 	}
@@ -157,35 +156,46 @@ public class BattleJobTests
 		return PlayerData.GetUnusedItemStubs(player.GetSaveData(PlayerData.DataMode.Offline)).Find(s => s.itemDataId == "Potion_Health").quantity;
 	}
 
-	// The first campaign won, a potion drunk when a hero falls to the boss: the second campaign's first mission drops a chest.
+	// A player's fight: a fallen hero drinks a potion, SP goes into each hero's first skill, a tutorial is tapped away.
+	static int turn;
+	static bool Fight()
+	{
+		if (battle.party.active.Exists(h => h.dead))
+			Host.Tap("Battle UI/Party/potions/button");
+		Host.Tap("Battle UI/Party/Character " + (turn++ % 2 + 1) + "/button");
+		Host.Tap(PathOf(battle.party.skills.currentSkills.list[0].upgradeButton));
+		Host.Tap("TutorialManager/tutorialCanvas/content/screenButton");
+		return false;
+	}
+
+	// The first campaign won: the second campaign's first mission drops the first chest the player sees.
 	[Fact]
 	public void TheChestDroppedOnAWaveOpensOnATapAndGivesItsItem()
 	{
 		StartFirstMission();
+		player.SetTutorialFlag("SeenChest", false);
 		for (int mission = 1; mission <= 3; mission++)
 		{
-			WaitFor(() => rewards.showing || battle.party.active.Exists(h => h.dead));
-			if (!rewards.showing)
-				Assert.True(Host.Tap("Battle UI/Party/potions/button"));
-			WaitFor(() => rewards.showing);
+			WaitFor(() => rewards.showing || Fight());
 			Assert.True(Host.Tap(Rewards + (mission < 3 ? "nextButton" : "exitButton")));
 		}
-		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
-		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
+		// Back on the map, which moves on to the next campaign.
+		Assert.True(GameObject.Find("Campaign Screen").activeInHierarchy);
 		Host.Wait(5);
 		Assert.True(Host.Tap("Campaign Screen/viewport/nextMap/slotsContainer/nextMap_Slot0/prefabNext(Clone)"));
 		Assert.True(Host.Tap("Mission Info/playButton"));
 		Host.Wait(1);
 		Assert.Equal(4, (int)battle.Mission.overallNumber);
-		WaitFor(() => Host.Tap("Battle UI/chestButtonContainer/chestTestButton") && rewards.quickPanel.activeSelf, 120);
+		WaitFor(() => Fight() || Host.Tap("Battle UI/chestButtonContainer/chestTestButton") && rewards.quickPanel.activeSelf, 200);
 		Assert.NotEmpty(rewards.quickName.text);
 		Assert.False(battle.InProgress);
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/quickPanel/quickButton"));
 		Assert.True(battle.InProgress);
 	}
 
+	// The first campaign's missions teach the game: one that took the tutorial can't abort them.
 	[Fact]
-	public void TheBattleMenuTogglesSkillsSoundAndMusicReturnsAndAborts()
+	public void TheBattleMenuTogglesSkillsSoundAndMusicAndReturns()
 	{
 		const string Menu = "Battle UI/Battle Menu/menuPanel/";
 		StartFirstMission();
@@ -194,6 +204,7 @@ public class BattleJobTests
 		Assert.True(Host.Tap("Battle UI/menuButton"));
 		Assert.True(battle.menu.ShowingMenu());
 		Assert.False(Host.Tap(Menu + "exitMissionButton"));
+		Assert.False(Host.Tap(Menu + "abortMissionButton"));
 		Assert.True(Host.Tap(Menu + "hideSkillsToggle"));
 		Assert.Equal(0f, battle.party.skills.GetComponent<CanvasGroup>().alpha);
 		Assert.True(Host.Tap(Menu + "soundToggle"));
@@ -203,12 +214,6 @@ public class BattleJobTests
 		Assert.True(Host.Tap(Menu + "returnButton"));
 		Assert.False(battle.menu.ShowingMenu());
 		Assert.True(battle.InProgress);
-
-		Assert.True(Host.Tap("Battle UI/menuButton"));
-		Assert.True(Host.Tap(Menu + "abortMissionButton"));
-		Host.Wait(1);
-		Assert.False(battle.InProgress);
-		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
 	}
 
 	// The offline upgrade is taken first: then a mission can be left (suspended) from the menu and resumed.

@@ -23,7 +23,7 @@ public class StartTests
 
 		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
 		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
-		Assert.Contains("[campaign]", Host.Show());
+		Assert.Contains("[currentmap]", Host.Show());
 		Engine.Reset();
 		Directory.Delete(folder, true);
 	}
