@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -26,9 +26,9 @@ public class CampaignJobTests
 	}
 
 	// Wins each mission of a campaign as a battle's end does.
-	static void Win(int campaign, MissionsManager.Modes mode)
+	static void Win(int campaign)
 	{
-		foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, mode).missions)
+		foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, MissionsManager.Modes.Campaign).missions)
 			mission.Completed(true, null);
 	}
 
@@ -56,7 +56,7 @@ public class CampaignJobTests
 	public void CampaignMapShowsProgressBrowsesAndSwitchesToElite()
 	{
 		PlayerData player = ToTheMap();
-		Win(1, MissionsManager.Modes.Campaign);
+		Win(1);
 		Assert.Equal(9, player.GetStars());
 		ReopenMap();
 		Assert.EndsWith(" 1", Title());
@@ -126,6 +126,105 @@ public class CampaignJobTests
 		Assert.True(Host.Tap("Main Menu/battleButtons/trialsButton"));
 
 		Host.Wait(1f);
+	}
+
+	// What a chest can give: items, gold or gems.
+	static string Loot(PlayerData player)
+	{
+		return player.GetUnusedItemStubs().Count + " " + player.GetGold().ToRoundedString() + " " + player.GetGems().ToRoundedString();
+	}
+
+	[Fact]
+	public void CrusadePlaysInOrderAndItsChestIsClaimedOnceReached()
+	{
+		PlayerData player = ToTheMap();
+		// As buying the crusades upgrade leaves it.
+		player.UnlockFeature("Crusades");
+		const string Slots = "Crusade/viewport/crusadeMap/slotsContainer/crusadeMap_Slot";
+		Host.Tap("Top Bar/backButton");
+		ToThe("crusadeButton");
+		Assert.NotNull(GameObject.Find(Slots + "0/prefabNext(Clone)"));
+		Assert.False(Host.Tap(Slots + "31/prefabBoss(Clone)"));
+		Assert.True(Host.Tap(Slots + "21/prefabChestUnavailable(Clone)"));
+		string loot = Loot(player);
+		Assert.Equal(loot, Loot(player));
+
+		List<MissionData> crusade = FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(1, MissionsManager.Modes.Crusade).missions;
+		crusade[0].Completed(true, null);
+		crusade[1].Completed(true, null);
+		Host.Tap("Top Bar/backButton");
+		ToThe("crusadeButton");
+		Assert.True(Host.Tap(Slots + "21/prefabChestAvailable(Clone)"));
+		Assert.NotEqual(loot, loot = Loot(player));
+		Assert.True(Host.Tap(Slots + "21/prefabChestOpened(Clone)"));
+		Assert.Equal(loot, Loot(player));
+		Assert.True(Host.Tap(Slots + "31/prefabBoss(Clone)"));
+		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
+	}
+
+	[Fact]
+	public void AchievementStageIsClaimedOnceForItsReward()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		Host.Tap("Daily Login/Day(Clone)");
+		Host.Tap("Daily Login/closeButton");
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		const string Goblins = "Achievements/container/Goblins";
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Host.Wait(1f);
+		Assert.False(Host.Tap(Goblins + "/claimButton"));
+		Host.Tap("Top Bar/backButton");
+
+		// The kills a battle counts, enough for the first goblin stage.
+		player.AddEnemyKills("Goblin", 12);
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Host.Wait(1f);
+		Assert.True(Host.Tap(Goblins + "/claimButton"));
+		Assert.Equal("15", player.GetGems().ToRoundedString());
+		Assert.False(Host.Tap(Goblins + "/claimButton"));
+		Assert.Equal(new List<string> { "Goblins1" }, player.GetAllClaimedAchievements());
+	}
+
+	// No screen of the first commit lists the events, so their claim is called as such a screen would.
+	[Fact]
+	public void DailyEventCountsLoginsAndIsClaimedOncePerDay()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		Host.Tap("Daily Login/Day(Clone)");
+		Host.Tap("Daily Login/closeButton");
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		EventsManager events = FreshGame.Find<EventsManager>("EventsManager");
+		EventData login = events.GetEvents("Daily").Find(e => e.id == "Login");
+		Assert.Equal(1, (int)login.progress);
+		Assert.True(events.EventCanBeClaimed("Login"));
+		events.ClaimEvent(login);
+		events.ClaimEvent(login);
+		Assert.Equal("15", player.GetGems().ToRoundedString());
+		Assert.False(events.EventCanBeClaimed("Login"));
+
+		Host.Wait(86400f);
+		ToThe("campaignButton");
+		Host.Tap("Top Bar/backButton");
+		Assert.True(events.EventCanBeClaimed("Login"));
+	}
+
+	[Fact]
+	public void TimedMissionOutsideItsHourOpensForGemsAndStartsItsBattle()
+	{
+		PlayerData player = ToTheMap();
+		player.UnlockFeature("Timed1");
+		player.AddGems(20);
+		// Its windows open at 12:00 and 18:00 for an hour.
+		int hour = UnbiasedTime.Instance.Now().Hour;
+		if (hour == 12 || hour == 18)
+			Host.Wait(3600f);
+		Host.Tap("Top Bar/backButton");
+		ToThe("timedMissionsButton");
+		Assert.False(Host.Tap("Timed/Timed1/details/play"));
+		Assert.True(Host.Tap("Timed/useButton"));
+		Assert.Equal("10", player.GetGems().ToRoundedString());
+		Assert.True(Host.Tap("Timed/Timed1/details/play"));
+		Assert.Equal("Timed1", FreshGame.Find<MissionsManager>("MissionsManager").GetCurrentMission().id);
 	}
 
 	[Fact]

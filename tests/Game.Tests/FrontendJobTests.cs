@@ -12,13 +12,11 @@ public class FrontendJobTests
 	public void NewPlayerBootsToTheMenuAndASecondStartFindsThemAgain()
 	{
 		string folder = FreshGame.NewFolder();
-		FreshGame.Start(folder);
+		StartAndClaim(folder);
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
 		Assert.True(GameObject.Find("Main Menu").activeInHierarchy);
 		Assert.True(online.Authenticated());
-		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
-		Assert.True(Host.Tap("Daily Login/closeButton"));
 		string profile = online.GetOnlineProfileId();
 		string gold = player.GetGold().ToRoundedString(), gems = player.GetGems().ToRoundedString();
 		List<string> heroes = PlayerData.GetHeroIds(player.GetSaveData());
@@ -39,7 +37,7 @@ public class FrontendJobTests
 	static FrontendNavigation StartAndClaim(string folder)
 	{
 		FrontendNavigation frontend = FreshGame.Start(folder);
-		Assert.True(Host.Tap("Daily Login/Day(Clone)"));
+		Assert.True(Host.Tap("Daily Login/Day(Clone)#1"));
 		Assert.True(Host.Tap("Daily Login/closeButton"));
 		return frontend;
 	}
@@ -137,6 +135,11 @@ public class FrontendJobTests
 		Assert.True(Host.Find("Main Menu/menuButtons/chestsButton/padlockButton").activeSelf);
 		Assert.Null(Host.Find("Main Menu/menuButtons/chestsButton/chestsNotification"));
 		Assert.Equal(upgrades.NumberOfUpgradesAvailable().ToString(), FreshGame.Find<TextMeshProUGUI>("Main Menu/menuButtons/unlocksButton/unlocksNotification/unlocksBadge").text);
+		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton/padlockButton"));
+		Assert.Equal("This is locked. Open it in the Upgrades.", FreshGame.Find<TextMeshProUGUI>("TutorialManager/tutorialCanvas/content/bubbleDivinity/divinitySpeech").text);
+		Host.Wait(1f);
+		Assert.True(Host.Tap("TutorialManager/tutorialCanvas/content/screenButton"));
+		Assert.False(FreshGame.Find<TutorialManager>("TutorialManager").Showing());
 
 		upgrades.ActivateUpgrade(upgrades.UpgradeFromId("chests"));
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
