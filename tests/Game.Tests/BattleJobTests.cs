@@ -173,14 +173,14 @@ public class BattleJobTests
 	public void TheChestDroppedOnAWaveOpensOnATapAndGivesItsItem()
 	{
 		StartFirstMission();
-		player.SetTutorialFlag("SeenChest", false);
 		for (int mission = 1; mission <= 3; mission++)
 		{
 			WaitFor(() => rewards.showing || Fight());
 			Assert.True(Host.Tap(Rewards + (mission < 3 ? "nextButton" : "exitButton")));
 		}
-		// Back on the map, which moves on to the next campaign.
-		Assert.True(GameObject.Find("Campaign Screen").activeInHierarchy);
+		// Before the tutorial's third mission a won mission leads to the menu; the map moves on to the next campaign.
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
 		Host.Wait(5);
 		Assert.True(Host.Tap("Campaign Screen/viewport/nextMap/slotsContainer/nextMap_Slot0/prefabNext(Clone)"));
 		Assert.True(Host.Tap("Mission Info/playButton"));
@@ -193,9 +193,8 @@ public class BattleJobTests
 		Assert.True(battle.InProgress);
 	}
 
-	// The first campaign's missions teach the game: one that took the tutorial can't abort them.
 	[Fact]
-	public void TheBattleMenuTogglesSkillsSoundAndMusicAndReturns()
+	public void TheBattleMenuTogglesSkillsSoundAndMusicReturnsAndAborts()
 	{
 		const string Menu = "Battle UI/Battle Menu/menuPanel/";
 		StartFirstMission();
@@ -204,7 +203,6 @@ public class BattleJobTests
 		Assert.True(Host.Tap("Battle UI/menuButton"));
 		Assert.True(battle.menu.ShowingMenu());
 		Assert.False(Host.Tap(Menu + "exitMissionButton"));
-		Assert.False(Host.Tap(Menu + "abortMissionButton"));
 		Assert.True(Host.Tap(Menu + "hideSkillsToggle"));
 		Assert.Equal(0f, battle.party.skills.GetComponent<CanvasGroup>().alpha);
 		Assert.True(Host.Tap(Menu + "soundToggle"));
@@ -214,6 +212,11 @@ public class BattleJobTests
 		Assert.True(Host.Tap(Menu + "returnButton"));
 		Assert.False(battle.menu.ShowingMenu());
 		Assert.True(battle.InProgress);
+
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(Host.Tap(Menu + "abortMissionButton"));
+		Assert.False(battle.InProgress);
+		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
 	}
 
 	// The offline upgrade is taken first: then a mission can be left (suspended) from the menu and resumed.
