@@ -122,6 +122,13 @@ public class DataManager : MonoBehaviour
 			authenticationManager.Authenticate(() =>
 			{
 				saveManager.GetRemoteSaveData(onlineClient.HaveRealUser(), true);
+				// Newer data sheets named in the server's file list are stored now and read at the next load.
+				AssetsManager.GetInstance();
+				StartCoroutine(AssetsManager.GetRemoteFiles(AssetsManager.GotData, (string downloadError) =>
+				{
+					OurLog.LogWarning("DataManager data download failed: " + downloadError);
+					AssetsManager.GotData();
+				}, null, (float current, float total, int currentInt, int totalInt, string textId) => { }));
 			}, (string error) =>
 			{
 				OurLog.LogWarning("DataManager sign-in failed: " + error);

@@ -1,6 +1,6 @@
 // Stand-in for the game's brainCloud server (a game server, not rebuilt): a plain in-process store
 // kept in one JSON file, so that players with their own data folders meet in it. Nothing is sent
-// over a network. Global properties and the files folder come from brainCloudServer.json beside it.
+// over a network. Global properties and the files folder (or BRAINCLOUD_FILES) come from brainCloudServer.json beside it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -465,11 +465,11 @@ namespace BrainCloud
 			return new JsonObject();
 		}
 
-		// Files for the data download: each file of the settings' folder as a local file: address,
-		// named the way the game looks for the sheets of its version.
+		// Files for the data download: each file of the settings' folder (or BRAINCLOUD_FILES) as a local
+		// file: address, named the way the game looks for the sheets of its version.
 		public static JsonNode FileList(JsonNode request)
 		{
-			string folder = Path.Combine(AppContext.BaseDirectory, Str(Settings["filesFolder"]));
+			string folder = Path.Combine(AppContext.BaseDirectory, Environment.GetEnvironmentVariable("BRAINCLOUD_FILES") ?? Str(Settings["filesFolder"]));
 			float gameVersion = float.Parse(Str(request["gameVersion"]), System.Globalization.CultureInfo.InvariantCulture);
 			string version = gameVersion.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture).Replace(".", string.Empty);
 			JsonArray files = new JsonArray();
