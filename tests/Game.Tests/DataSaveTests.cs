@@ -4,15 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Tests that start the game from the host's scene, one at a time (the engine and the data folder are
-// process-wide) and after the others.
-[CollectionDefinition("Scene", DisableParallelization = true)]
-public class SceneCollection
-{
-}
-
 // The game started from the host's scene, each test in its own data folder.
-[Collection("Scene")]
 public class DataSaveTests : IDisposable
 {
 	readonly string folder = Path.Combine(Path.GetTempPath(), "datasave-" + Guid.NewGuid().ToString("N"));
