@@ -41,12 +41,6 @@ namespace UnityEngine
 			return Values().ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key)
-		{
-			if (Values().Remove(key))
-				Save();
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Set(key, value);
@@ -58,26 +52,5 @@ namespace UnityEngine
 			return Values().TryGetValue(key, out value) ? value : defaultValue;
 		}
 
-		public static void SetInt(string key, int value)
-		{
-			Set(key, value.ToString(CultureInfo.InvariantCulture));
-		}
-
-		public static int GetInt(string key, int defaultValue = 0)
-		{
-			int value;
-			return int.TryParse(GetString(key, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
-		}
-
-		public static void SetFloat(string key, float value)
-		{
-			Set(key, value.ToString("R", CultureInfo.InvariantCulture));
-		}
-
-		public static float GetFloat(string key, float defaultValue = 0f)
-		{
-			float value;
-			return float.TryParse(GetString(key, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
-		}
 	}
 }

@@ -161,22 +161,12 @@ namespace UnityEngine
 			return false;
 		}
 
-		public int GetSiblingIndex()
-		{
-			return parentT == null ? 0 : parentT.children.IndexOf(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (parentT == null)
 				return;
 			parentT.children.Remove(this);
 			parentT.children.Insert(Math.Max(0, Math.Min(index, parentT.children.Count)), this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
 		}
 
 		public void SetAsLastSibling()

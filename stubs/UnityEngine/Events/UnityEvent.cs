@@ -8,11 +8,6 @@ namespace UnityEngine.Events
 			Add(call);
 		}
 
-		public void RemoveListener(UnityAction call)
-		{
-			Remove(call);
-		}
-
 		public void Invoke()
 		{
 			foreach (UnityAction call in Calls())

@@ -14,11 +14,6 @@ namespace UnityEngine.Events
 			listeners.Add(call);
 		}
 
-		protected void Remove(Delegate call)
-		{
-			listeners.Remove(call);
-		}
-
 		// A copy, so that a listener may add or remove listeners while the event runs.
 		protected Delegate[] Calls()
 		{

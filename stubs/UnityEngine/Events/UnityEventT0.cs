@@ -8,11 +8,6 @@ namespace UnityEngine.Events
 			Add(call);
 		}
 
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			Remove(call);
-		}
-
 		public void Invoke(T0 arg0)
 		{
 			foreach (UnityAction<T0> call in Calls())
