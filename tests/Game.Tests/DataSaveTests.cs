@@ -1,33 +1,15 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 // The game started from the host's scene, each test in its own data folder.
-public class DataSaveTests : IDisposable
+public class DataSaveTests
 {
-	readonly string folder = Path.Combine(Path.GetTempPath(), "datasave-" + Guid.NewGuid().ToString("N"));
+	readonly string folder = FreshGame.NewFolder();
 
-	public DataSaveTests()
+	DataManager StartGame()
 	{
-		Directory.CreateDirectory(folder);
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
-	}
-
-	public void Dispose()
-	{
-		Engine.Reset();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-		Directory.Delete(folder, true);
-	}
-
-	static DataManager StartGame()
-	{
-		Engine.Reset();
-		Scene.Build();
-		Engine.Load();
-		Engine.Run(1f, 1f / 30f);
+		FreshGame.Start(folder);
 		return DataManager.Instance;
 	}
 

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -8,12 +5,7 @@ public class StartTests
 	[Fact]
 	public void StartReachesTheMainMenuAndAMenuButtonOpensItsScreen()
 	{
-		string folder = Directory.CreateTempSubdirectory().FullName;
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
-		Engine.Reset();
-		Scene.Build();
-		Engine.Load();
-		Host.Wait(1f);
+		FreshGame.Start(FreshGame.NewFolder(), true);
 
 		string shown = Host.Show();
 		Assert.Contains("[mainmenu]", shown);
@@ -24,7 +16,5 @@ public class StartTests
 		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
 		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
 		Assert.Contains("[currentmap]", Host.Show());
-		Engine.Reset();
-		Directory.Delete(folder, true);
 	}
 }
