@@ -84,6 +84,31 @@ public class CampaignJobTests
 		Assert.StartsWith("Elite", FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/missionNameText").text);
 	}
 
+	// A played elite mission stays on record for C_EliteUnlockTime (4:00); once that has passed, Elite's map clears the
+	// record so it can be played again. It shows done, with its one star, throughout.
+	[Fact]
+	public void EliteMissionIsFreedOnceItsCooldownHasPassed()
+	{
+		PlayerData player = ToTheMap();
+		player.UnlockFeature("Elite");
+		MissionData elite = FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(1, MissionsManager.Modes.Elite).missions[0];
+		string id = elite.id;
+		// As a battle's start and end leave it.
+		player.RecordMissionPlayed(id);
+		elite.Completed(true, null);
+		System.DateTime played = default;
+		foreach (float hours in new[] { 3.9f, 0.2f })
+		{
+			Host.Wait(hours * 3600f);
+			// Left in Normal, the map drops the elite campaign, so Elite builds it again.
+			Host.Tap("Campaign Screen/normalButton");
+			ReopenMap();
+			Assert.True(Host.Tap("Campaign Screen/eliteButton"));
+			Assert.Equal(1, Stars("currentMap_Slot0/prefabPerfect(Clone)"));
+			Assert.Equal(hours < 1f, !player.GetLastPlayedMission(id, ref played));
+		}
+	}
+
 	static string Slot(int i, string prefab)
 	{
 		string map = FreshGame.Find<CampaignMap>("Campaign Screen").currentMap.name;
