@@ -179,7 +179,9 @@ public static class Scene
 		pvp.opponentPanelPrefab.AddComponent<Button>();
 		pvp.scrollingList = List("list", pvp.transform, pvp.opponentPanelPrefab);
 		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
-		AddScreen<FrontendScreen>("Season Rewards", "seasonrewards");
+		SeasonRewards seasonRewards = AddScreen<SeasonRewards>("Season Rewards", "seasonrewards");
+		Add<TextMeshProUGUI>("rewardsText", seasonRewards.transform);
+		Buttons(seasonRewards, "claimButton");
 		OnlineSetup setup = AddScreen<OnlineSetup>("Online Setup", "onlinesetup");
 		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
 		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;

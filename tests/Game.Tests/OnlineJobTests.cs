@@ -301,4 +301,28 @@ public class OnlineJobTests
 		Host.Wait(5f);
 		Assert.Single(otto.GetLastBattles());
 	}
+
+	// Otto won his battle: at the season's end the first arena tier's rewards are his, and the gold he
+	// earned in the season goes back to his offline save; the claim is made once.
+	[Fact]
+	public void AtTheSeasonsEndTheTierRewardsAreClaimedAndTheSeasonsProgressCarriedOffline()
+	{
+		OttoAttacksNina();
+		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
+		PlayerData otto = FreshGame.Find<PlayerData>("PlayerData");
+		otto.AddGold(500, true);
+		Host.Wait((float)(online.CurrentSeason().end - UnbiasedTime.Instance.Now()).TotalSeconds + 86400f);
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Host.Wait(3f);
+		Assert.StartsWith("Leaderboard tab pvp Leaderboard tier 1\n", FreshGame.Find<TMPro.TextMeshProUGUI>("Season Rewards/rewardsText").text);
+		Assert.True(Host.Tap("Season Rewards/claimButton"));
+		Host.Wait(1f);
+		Assert.True(online.Offline());
+		Assert.Equal("600", otto.GetGold().ToRoundedString());
+		Assert.Equal("210", otto.GetGems().ToRoundedString());
+		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
+		Host.Wait(2f);
+		Assert.Null(GameObject.Find("Season Rewards"));
+		Assert.Equal("210", otto.GetGems().ToRoundedString());
+	}
 }
