@@ -94,6 +94,7 @@ public static class Scene
 		Popup<SaveConflictPanel>(auth, "saveConflictPanel");
 		Popup<SimplePopup>(auth, "progressPopup");
 		Add<Matchmaking>("Matchmaking");
+		Add<NewsManager>("NewsManager");
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
 		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
@@ -206,6 +207,7 @@ public static class Scene
 		Pointer(menuButtons.transform.Find("battleButton"), "Battle");
 		MenuButton(Obj("arenaContainer", battleButtons.transform), "arenaButton", null);
 		menu.campaignScreen = campaign;
+		Add<TextMeshProUGUI>("tickerText", menu.transform);
 		Settings(menu);
 		Engine.None(menu, "backdrop", "messageText", "messagePanel", "whatsNewPanel");
 	}

@@ -279,10 +279,8 @@ public class OnlineJobTests
 		heroes.UnlockAndSetHero(heroes.HeroFromId("C001_Warrior_Brute"));
 		Host.Wait(1f);
 		SignUp(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto");
-		List<NewsManager.News> news = new List<NewsManager.News>();
-		FreshGame.Find<OnlineClient>("OnlineClient").CheckForNews(news, error => Assert.Fail(error));
 		Host.Wait(1f);
-		Assert.Contains(news, article => article.id == "hero_unlock" && article.playername == "Nina" && article.args[0] == "C001_Warrior_Brute");
+		Assert.Equal("Nina unlocked Brute!", FreshGame.Find<TMPro.TextMeshProUGUI>("Main Menu/tickerText").text);
 	}
 
 	[Fact]
