@@ -36,6 +36,7 @@ public static class Scene
 		MenuButton(bar, "inventoryButton", frontend.ScreenWithTag("heroprofile"));
 		MenuButton(bar, "achievementsButton", frontend.ScreenWithTag("achievements"));
 		MenuButton(bar, "shopButton", frontend.ScreenWithTag("shop"));
+		MenuButton(bar, "eventsButton", frontend.ScreenWithTag("events"));
 		BattleScene();
 	}
 
@@ -154,6 +155,11 @@ public static class Scene
 		Add<TextMeshProUGUI>("text", panel.transform);
 		upgradesScreen.list = List("list", upgradesScreen.transform, Engine.Prefab(panel.gameObject));
 		FrontendScreen upgrades = upgradesScreen.GetComponent<FrontendScreen>();
+		Events events = AddScreen<Events>("Events", "events");
+		Button row = Add<Button>("Event");
+		Add<Image>("icon", row.transform);
+		Add<TextMeshProUGUI>("text", row.transform);
+		events.list = List("list", events.transform, Engine.Prefab(row.gameObject));
 		FrontendScreen trials = Panels(AddScreen<TrialsTimed>("Trials", "trials"), MissionsManager.Modes.Trials, "Trial1", "Trial2");
 		FrontendScreen timed = Panels(AddScreen<TrialsTimed>("Timed", "timed"), MissionsManager.Modes.Timed, "Timed1");
 		FrontendScreen crusade = CrusadeMap(map);

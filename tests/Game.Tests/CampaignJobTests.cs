@@ -210,7 +210,6 @@ public class CampaignJobTests
 		Assert.Equal(new List<string> { "Goblins1" }, player.GetAllClaimedAchievements());
 	}
 
-	// No screen of the first commit lists the events, so their claim is called as such a screen would.
 	[Fact]
 	public void DailyEventCountsLoginsAndIsClaimedOncePerDay()
 	{
@@ -218,19 +217,20 @@ public class CampaignJobTests
 		Host.Tap("Daily Login/Day(Clone)");
 		Host.Tap("Daily Login/closeButton");
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
-		EventsManager events = FreshGame.Find<EventsManager>("EventsManager");
-		EventData login = events.GetEvents("Daily").Find(e => e.id == "Login");
-		Assert.Equal(1, (int)login.progress);
-		Assert.True(events.EventCanBeClaimed("Login"));
-		events.ClaimEvent(login);
-		events.ClaimEvent(login);
+		Assert.True(Host.Tap("Top Bar/eventsButton"));
+		Assert.Equal("Log in today.\n1/1", FreshGame.Find<TMPro.TextMeshProUGUI>("Events/list/container/Login/text").text);
+		Assert.True(Host.Tap("Events/list/container/Login"));
+		// The sheet's Login reward is 5, on the calendar's 10.
 		Assert.Equal("15", player.GetGems().ToRoundedString());
-		Assert.False(events.EventCanBeClaimed("Login"));
+		Assert.False(Host.Tap("Events/list/container/Login"));
+		Assert.Equal("15", player.GetGems().ToRoundedString());
 
 		Host.Wait(86400f);
+		Host.Tap("Top Bar/backButton");
 		ToThe("campaignButton");
 		Host.Tap("Top Bar/backButton");
-		Assert.True(events.EventCanBeClaimed("Login"));
+		Assert.True(Host.Tap("Top Bar/eventsButton"));
+		Assert.True(Host.Tap("Events/list/container/Login"));
 	}
 
 	[Fact]
