@@ -343,6 +343,12 @@ public partial class PlayerData : MonoBehaviour
 					analyticsManager.CampaignMissionComplete(onlineMode, mission);
 				}
 			}
+			// A new highest campaign mission in the season is the player's score on its PvE board.
+			if (mode == MissionsManager.Modes.Campaign && playerSaveData == onlineData)
+			{
+				dataManager.leaderboard.PostLeaderboardScore(Leaderboard.LeaderboardType.MissionLevel, mission, null,
+					(int newRank, int newScore) => SetPveRank(newRank, playerSaveData), OurLog.LogWarning);
+			}
 		}
 	}
 

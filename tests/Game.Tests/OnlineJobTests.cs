@@ -256,6 +256,28 @@ public class OnlineJobTests
 		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
 	}
 
+	// Nina wins the season's first campaign mission: it is her score on the season's PvE board.
+	[Fact]
+	public void ACampaignMissionWonInTheSeasonRanksThePlayerOnThePveBoard()
+	{
+		EnterSeason(FreshGame.NewFolder(), "Nina");
+		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
+		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
+		Host.Wait(1f);
+		Assert.True(Host.Tap("Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(120f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
+		Host.Wait(1f);
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
+		Host.Wait(3f);
+		Assert.True(Host.Tap("Leaderboard/pveTab"));
+		Host.Wait(3f);
+		Assert.Equal("1", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
+		Assert.Contains(FreshGame.Find<Transform>("Leaderboard/listScroller").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.name == "nameText" && text.text == "Nina");
+	}
+
 	[Fact]
 	public void AnExpiredSessionSignsInAgain()
 	{
