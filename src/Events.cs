@@ -39,6 +39,7 @@ public class Events : MonoBehaviour
 			ButtonEvents.AddClickEvent(button, () =>
 			{
 				eventsManager.ClaimEvent(eventData);
+				DataManager.Instance.Save();
 				Init();
 				eventsManager.CheckCompletionForAll();
 			});

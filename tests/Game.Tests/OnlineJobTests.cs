@@ -327,10 +327,10 @@ public class OnlineJobTests
 	[Fact]
 	public void AtTheSeasonsEndTheTierRewardsAreClaimedAndTheSeasonsProgressCarriedOffline()
 	{
-		OttoAttacksNina();
+		string otto = Path.Combine(Path.GetDirectoryName(OttoAttacksNina()), "second");
 		OnlineClient online = FreshGame.Find<OnlineClient>("OnlineClient");
-		PlayerData otto = FreshGame.Find<PlayerData>("PlayerData");
-		otto.AddGold(500, true);
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		player.AddGold(500, true);
 		Host.Wait((float)(online.CurrentSeason().end - UnbiasedTime.Instance.Now()).TotalSeconds + 86400f);
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Host.Wait(3f);
@@ -338,11 +338,12 @@ public class OnlineJobTests
 		Assert.True(Host.Tap("Season Rewards/claimButton"));
 		Host.Wait(1f);
 		Assert.True(online.Offline());
-		Assert.Equal("600", otto.GetGold().ToRoundedString());
-		Assert.Equal("210", otto.GetGems().ToRoundedString());
+		Assert.Equal("600", player.GetGold().ToRoundedString());
+		Assert.Equal("210", player.GetGems().ToRoundedString());
+		FreshGame.Start(otto);
 		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
 		Host.Wait(2f);
 		Assert.Null(GameObject.Find("Season Rewards"));
-		Assert.Equal("210", otto.GetGems().ToRoundedString());
+		Assert.Equal("210", FreshGame.Find<PlayerData>("PlayerData").GetGems().ToRoundedString());
 	}
 }
