@@ -11,13 +11,19 @@ public class BattleJobTests
 	static PlayerData player;
 	static MissionRewards rewards;
 
-	// Main menu, battle, campaign, the first mission, its info, play.
+	// A new game, and its first mission played.
 	static void StartFirstMission(string folder = null)
 	{
 		FreshGame.Start(folder ?? FreshGame.NewFolder());
 		battle = FreshGame.Find<Battle>("Battle");
 		player = FreshGame.Find<PlayerData>("PlayerData");
 		rewards = battle.menu.rewards;
+		PlayFirstMission();
+	}
+
+	// Main menu, battle, campaign, the first mission, its info, play.
+	internal static void PlayFirstMission()
+	{
 		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
 		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
 		Assert.True(Host.Tap("Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)"));

@@ -261,11 +261,7 @@ public class OnlineJobTests
 	public void ACampaignMissionWonInTheSeasonRanksThePlayerOnThePveBoard()
 	{
 		EnterSeason(FreshGame.NewFolder(), "Nina");
-		Assert.True(Host.Tap("Main Menu/menuButtons/battleButton"));
-		Assert.True(Host.Tap("Main Menu/battleButtons/campaignButton"));
-		Host.Wait(1f);
-		Assert.True(Host.Tap("Campaign Screen/viewport/currentMap/slotsContainer/currentMap_Slot0/prefabNext(Clone)"));
-		Assert.True(Host.Tap("Mission Info/playButton"));
+		BattleJobTests.PlayFirstMission();
 		Host.Wait(120f);
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
 		Host.Wait(1f);
