@@ -272,6 +272,7 @@ public class UICharacter : MonoBehaviour
     public void Despawn()
     {
         RemoveBattleHero();
+        ButtonEvents.RemoveClickEvent(button);
 
         heroData = null;
         dead = false;
