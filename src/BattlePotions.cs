@@ -66,6 +66,7 @@ public class BattlePotions : MonoBehaviour {
 		
 		Item potionStack = itemsManager.GenerateChestItem(DataManager.IntConstants["C_NumInitialHealthPotions"], false, false, itemData);
 		itemsManager.AddUnusedItem(potionStack);
+		itemsManager.unusedItems.Add(potionStack);
 		
 		return potionStack;
 	}

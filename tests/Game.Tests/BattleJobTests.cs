@@ -157,6 +157,22 @@ public class BattleJobTests
 		Assert.Equal(potions - 1, Potions());
 	}
 
+	// The stack the first battle made is the one a battle started again from the menu shows and uses.
+	[Fact]
+	public void ABattleStartedAgainFromTheMenuUsesThePotionsLeftFromTheFirst()
+	{
+		StartFirstMission();
+		Host.Wait(5);
+		Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/abortMissionButton"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(5);
+		Assert.Equal(2, Potions());
+		Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+		Assert.Equal(1, Potions());
+	}
+
 	static int Potions()
 	{
 		return PlayerData.GetUnusedItemStubs(player.GetSaveData(PlayerData.DataMode.Offline)).Find(s => s.itemDataId == "Potion_Health").quantity;
