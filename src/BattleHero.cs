@@ -303,13 +303,13 @@ public class BattleHero : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Level, evolution and rarity are set before hitpoints. In modes without healing, health
+	/// Evolution and rarity are set before the level, which sets hitpoints from them. In modes without healing, health
 	/// carries between fights, and a value of -1 or lower is replaced by maxHitpoints.
 	/// </summary>
 	private void SetPlayerData(int level, int evolution, ItemsManager.Rarity rarity, IdleNumber health) {
-		battleCharacter.SetLevel(level, false);
 		battleCharacter.SetEvolution(evolution);
 		battleCharacter.SetRarity(rarity);
+		battleCharacter.SetLevel(level, false);
 		if (battle.Mission != null) {
 			if (MissionsManager.CanHealInMode(battle.Mission.mode) == false) {
 				if (health <= -1) {

@@ -173,6 +173,19 @@ public class BattleJobTests
 		Assert.Equal(1, Potions());
 	}
 
+	// The first battle of a session has the heroes' full max HP, the same as after a Repeat recomputes it.
+	[Fact]
+	public void AHerosMaxHPAtTheFirstBattleIsTheSameAfterRepeat()
+	{
+		StartFirstMission();
+		WaitFor(() => battle.InProgress);
+		BattleCharacter hero = battle.party.active[0].battleHero.battleCharacter;
+		IdleNumber maxHP = hero.maxHitpoints;
+		WaitFor(() => rewards.showing);
+		Assert.True(Host.Tap(Rewards + "repeatButton"));
+		Assert.Equal(maxHP, (IdleNumber)hero.maxHitpoints);
+	}
+
 	static int Potions()
 	{
 		return PlayerData.GetUnusedItemStubs(player.GetSaveData(PlayerData.DataMode.Offline)).Find(s => s.itemDataId == "Potion_Health").quantity;
