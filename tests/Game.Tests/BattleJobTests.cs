@@ -157,6 +157,35 @@ public class BattleJobTests
 		Assert.Equal(potions - 1, Potions());
 	}
 
+	// The stack the first battle made is the one a battle started again from the menu shows and uses.
+	[Fact]
+	public void ABattleStartedAgainFromTheMenuUsesThePotionsLeftFromTheFirst()
+	{
+		StartFirstMission();
+		Host.Wait(5);
+		Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+		Assert.True(Host.Tap("Battle UI/menuButton"));
+		Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/abortMissionButton"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(5);
+		Assert.Equal(2, Potions());
+		Assert.True(Host.Tap("Battle UI/Party/potions/button"));
+		Assert.Equal(1, Potions());
+	}
+
+	// The first battle of a session has the heroes' full max HP, the same as after a Repeat recomputes it.
+	[Fact]
+	public void AHerosMaxHPAtTheFirstBattleIsTheSameAfterRepeat()
+	{
+		StartFirstMission();
+		WaitFor(() => battle.InProgress);
+		BattleCharacter hero = battle.party.active[0].battleHero.battleCharacter;
+		IdleNumber maxHP = hero.maxHitpoints;
+		WaitFor(() => rewards.showing);
+		Assert.True(Host.Tap(Rewards + "repeatButton"));
+		Assert.Equal(maxHP, (IdleNumber)hero.maxHitpoints);
+	}
+
 	static int Potions()
 	{
 		return PlayerData.GetUnusedItemStubs(player.GetSaveData(PlayerData.DataMode.Offline)).Find(s => s.itemDataId == "Potion_Health").quantity;
