@@ -110,7 +110,7 @@ public class ShopManager : MonoBehaviour
 	{
 		foreach (ShopItem offer in offers)
 		{
-			if (CompleteItemSku(offer).ToString().ToLower() == id.ToLower() || ((string)offer.id).ToLower() == id.ToLower())
+			if (((string)CompleteItemSku(offer)).ToLower() == id.ToLower() || ((string)offer.id).ToLower() == id.ToLower())
 				return offer;
 		}
 		return null;

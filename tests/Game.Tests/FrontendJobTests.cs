@@ -192,6 +192,19 @@ public class FrontendJobTests
 	}
 
 	[Fact]
+	public void AnApprovedSaleOfferIsBoughtUnderItsSaleSkuAndGrantsItsContents()
+	{
+		StartAndClaim(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		Assert.True(Host.Tap("Top Bar/shopButton"));
+		UnityEngine.Purchasing.StoreController.ApproveNextPurchase();
+		Assert.True(Host.Tap(Offers + "3/buyPanel/buyButton"));
+		Assert.Equal("60", player.GetGems().ToRoundedString());
+		Assert.True(player.FeatureAvailable(ShopManager.GoldBoosterFeatureId));
+		Assert.True(Host.Find(Offers + "3/purchasedPanel").activeSelf);
+	}
+
+	[Fact]
 	public void ALanguageNotApprovedFallsBackToTheFirstApproved()
 	{
 		string folder = FreshGame.NewFolder();
