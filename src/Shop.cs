@@ -13,6 +13,7 @@ public class Shop : MonoBehaviour
 	public ShopManager shopManager;
 	public ItemsManager itemsManager;
 	public PlayerData playerData;
+	public FrontendNavigation navigation;
 	public ScrollingList list;
 	public Button closeButton;
 	public GameObject vipPanel;
@@ -28,6 +29,7 @@ public class Shop : MonoBehaviour
 		if (screen != null)
 		{
 			screen.AddShowingCallback(Populate, false);
+			screen.AddShowingCallback(() => { ButtonEvents.RemoveClickEvent(closeButton); ButtonEvents.AddClickEvent(closeButton, navigation.GoBack); }, false);
 			screen.AddHidingCallback(Clear);
 		}
 	}
