@@ -267,7 +267,7 @@ public partial class DailyLoginManager : MonoBehaviour
             case "Potions":
                 string potionId = PotionId(data);
                 // Min and max are both the row quantity, so the amount is fixed.
-                itemsManager.GenerateChestItem(ItemsManager.ItemType.Consumable, ItemsManager.CurrencyType.Invalid, potionId, data.quantity, data.quantity, 1, true);  
+                itemsManager.AddUnusedItem(itemsManager.GenerateChestItem(ItemsManager.ItemType.Consumable, ItemsManager.CurrencyType.Invalid, potionId, data.quantity, data.quantity, 1, true));
                 break;
 
             case "Tokens":

@@ -272,6 +272,8 @@ public class CampaignJobTests
 		bool newMonth = UnbiasedTime.Instance.Now().Day == 1;
 		Assert.True(Host.Tap("Daily Login/Day(Clone)" + (newMonth ? "" : "#2")));
 		Assert.Equal(newMonth ? 1 : 2, player.GetLastDailyLoginDay());
+		// Day 2 gives two health potions.
+		Assert.Equal(newMonth ? 0 : 2, FreshGame.Find<ItemsManager>("ItemsManager").NumPotionsOfType(ItemsManager.PotionType.Heal));
 	}
 
 	[Fact]
