@@ -13,6 +13,7 @@ public class DailyLogin : MonoBehaviour
 {
 	public DailyLoginManager dailyLoginManager;
 	public DataManager dataManager;
+	public FrontendNavigation navigation;
 	public GameObject dayPrefab;
 	public RectTransform daysContainer;
 	public Button closeButton;
@@ -20,6 +21,14 @@ public class DailyLogin : MonoBehaviour
 
 	List<GameObject> days = new List<GameObject>();
 	Action onClosed;
+
+	// Shown as a screen (the top bar's button), closing goes back.
+	void Awake()
+	{
+		FrontendScreen screen = GetComponent<FrontendScreen>();
+		if (screen != null)
+			screen.AddShowingCallback(() => Show(navigation.GoBack), false);
+	}
 
 	public void Show(Action newOnClosed)
 	{

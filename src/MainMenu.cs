@@ -96,6 +96,9 @@ public class MainMenu : MonoBehaviour
 	/// instance.
 	/// </summary>
 	private bool shownSpecialEvents;
+	// The daily login shows once per display, and not on the way back from the calendar itself, so
+	// closing it unclaimed goes on down the chain.
+	private bool shownDailyLogin;
 	/// <summary>
 	/// Set once and never reset in this class, so the backup is written at most once per instance.
 	/// </summary>
@@ -688,8 +691,9 @@ public class MainMenu : MonoBehaviour
 	/// </summary>
 	private void StartTutorial()
 	{
-		if (onlineClient.Offline() && dailyLoginManager.RewardAvailableToClaim())
+		if (onlineClient.Offline() && !shownDailyLogin && !navigation.CameFromScreen("dailylogin") && dailyLoginManager.RewardAvailableToClaim())
 		{
+			shownDailyLogin = true;
 			dailyLogin.Show(StartTutorial);	
 			return;
 		}
@@ -1130,6 +1134,7 @@ public class MainMenu : MonoBehaviour
 
 		showing = false;
 		shown = false;
+		shownDailyLogin = false;
 	}
 
 	private void HideWhatsNew()
