@@ -194,7 +194,8 @@ public static class Scene
 		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
 		Buttons(setup, "startButton");
 		AddScreen<Friends>("Friends", "friends");
-		AddScreen<Intro>("Intro", "intro");
+		// Its own Continue, not the returned screen's of the same name.
+		Buttons(AddScreen<Intro>("Intro", "intro"), "continueButton");
 
 		GameObject menuButtons = Obj("menuButtons", menu.transform);
 		GameObject battleButtons = Obj("battleButtons", menu.transform);
@@ -325,6 +326,13 @@ public static class Scene
 			returned.buttons.Add(share);
 		}
 		Buttons(returned.spGoldPanel, "continueClaimsButton", "exitClaimsButton");
+		// The time-away panels: Continue alone, or Continue and Exit when there is nothing to claim.
+		foreach (string name in new[] { "lootPanel", "lootLostPanel" })
+		{
+			BattleReturnedLoot loot = Add<BattleReturnedLoot>(name, returned.transform);
+			Buttons(Obj("continueButtonContainer", loot.transform), "continueButton");
+			Buttons(Obj("doubleButtonContainer", loot.transform), "continueDoubleButton", "exitButton");
+		}
 		returned.spGoldPanel.SetActive(false);
 		returned.gameObject.SetActive(false);
 		foreach (string name in new[] { "tooltips", "upgrades", "loading", "dimmer", "spinner", "backdrop" })

@@ -254,7 +254,7 @@ public class BattleJobTests
 		Assert.Equal(battle.Mission.goldPerEnemy.Shave() * diffs.enemiesKilled, diffs.goldAwarded);
 
 		IdleNumber gold = player.GetGold();
-		Assert.True(Host.Tap(Returned + "lootPanel/continueButton"));
+		Assert.True(Host.Tap(Returned + "lootPanel/continueButtonContainer/continueButton"));
 		Host.Wait(2);
 		Assert.Equal(gold + diffs.goldAwarded / 3, player.GetGold());
 		Assert.False(Host.Tap(Returned + "spGoldPanel/free/claimButton"));
