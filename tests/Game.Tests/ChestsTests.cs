@@ -35,6 +35,27 @@ public class ChestsTests
 		Assert.NotNull(UnityEngine.GameObject.Find("Shop Screen"));
 	}
 
+	// Each of ten chests' rewards reaches the player: an item in the bag, a potion or a hero's fragment.
+	[Fact]
+	public void EveryRewardOfTenChestsIsGiven()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
+		HeroData goblin = FreshGame.Find<HeroesManager>("HeroesManager").HeroFromId("C004_GoblinWarrior_Twitch");
+		System.Func<int> given = () => items.InventorySpaceUsed() + items.NumPotionsOfType(ItemsManager.PotionType.XP)
+			+ items.NumPotionsOfType(ItemsManager.PotionType.Damage) + goblin.fragmentCount;
+		player.UnlockFeature("Chests");
+		player.AddGems(100);
+		Assert.True(Host.Tap("Top Bar/achievementsButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/chestsButton"));
+		int before = given();
+		Assert.True(Host.Tap("Chests/buyTenButton"));
+		Assert.Equal(10, (int)player.GetGems());
+		Assert.Equal(before + 10, given());
+	}
+
 	[Fact]
 	public void AFullBagWarnsAndBuysSlotsForGems()
 	{
