@@ -52,6 +52,8 @@ public class AchievementPanel : MonoBehaviour
 
     manager = newManager;
     claimSound = newClaimSound;
+    // The panel, its claim and its rewards all take the stages in groupOrder.
+    achievements = achievements.OrderBy(x => x.groupOrder).ToList();
 
     PopulatePanel(
       achievements,
@@ -73,19 +75,15 @@ public class AchievementPanel : MonoBehaviour
   }
 
   private void PopulatePanel(
-    List<AchievementData> achievements,
+    List<AchievementData> achievementsInOrder,
     AchievementsManager achievementsManager
   )
   {
     // With no achievements, nothing on the panel is updated.
-    if(achievements.Count <= 0)
+    if(achievementsInOrder.Count <= 0)
     {
       return;
     }
-
-    // need this in order
-    List<AchievementData> achievementsInOrder =
-      achievements.OrderBy(x => x.groupOrder).ToList();
 
     description.text = achievementsInOrder[0].description;
     bool loaded = SetIcon(

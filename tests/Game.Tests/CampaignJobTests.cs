@@ -199,6 +199,8 @@ public class CampaignJobTests
 		Host.Wait(1f);
 		Assert.False(Host.Tap(Goblins + "/claimButton"));
 		Host.Tap("Top Bar/backButton");
+		// As a sheet served with stage 2 before stage 1 leaves the rows.
+		FreshGame.Find<AchievementsManager>("AchievementsManager").achievements.Reverse(0, 2);
 
 		// The kills a battle counts, enough for the first goblin stage.
 		player.AddEnemyKills("Goblin", 12);
