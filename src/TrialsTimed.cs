@@ -62,7 +62,7 @@ public class TrialsTimed: MonoBehaviour
     }
 
     /// <summary>
-    /// This counts panel.IsAvailable, not the feature check used by PanelAvailable.
+    /// Counts the panels available to the player (PanelAvailable) whose mission is open (IsAvailable).
     /// </summary>
     public int NumberAvailable()
     {
@@ -70,7 +70,7 @@ public class TrialsTimed: MonoBehaviour
         for (int tabIndex = 0; tabIndex < this.panels.Count; tabIndex++)
         {
             var panel = this.panels[tabIndex];
-            if (panel.IsAvailable())
+            if (this.PanelAvailable(panel) && panel.IsAvailable())
             {
                 available++;
             }
