@@ -168,6 +168,15 @@ public static class Scene
 		Achievements achievements = AddScreen<Achievements>("Achievements", "achievements");
 		achievements.container = Obj("container", achievements.transform).GetComponent<RectTransform>();
 		achievements.panelPrefab = AchievementPanel();
+		// The rewards overlay: a row for each stage a panel shows, its count and its reward.
+		AchievementsOverlay overlay = achievements.rewardsOverlay = Add<AchievementsOverlay>("rewardsOverlay", achievements.transform);
+		overlay.rewardIconText = new List<TextMeshProUGUI>();
+		overlay.rewardText = new List<TextMeshProUGUI>();
+		for (int i = 1; i <= 3; i++)
+		{
+			overlay.rewardIconText.Add(Add<TextMeshProUGUI>("stageCount" + i, overlay.transform));
+			overlay.rewardText.Add(Add<TextMeshProUGUI>("stageReward" + i, overlay.transform));
+		}
 		DailyLogin daily = AddScreen<DailyLogin>("Daily Login", "dailylogin");
 		daily.dayPrefab = Day();
 		daily.daysContainer = (RectTransform)daily.transform;
