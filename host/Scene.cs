@@ -37,6 +37,9 @@ public static class Scene
 		MenuButton(bar, "achievementsButton", frontend.ScreenWithTag("achievements"));
 		MenuButton(bar, "shopButton", frontend.ScreenWithTag("shop"));
 		MenuButton(bar, "eventsButton", frontend.ScreenWithTag("events"));
+		// The events and heroes badges on their buttons: two, so no other badge field (PvP's, a button's) binds to one as the only one.
+		GameObject.Find("EventsManager").GetComponent<EventsManager>().notificationIcon = Badge("eventsCount", "eventsButton");
+		GameObject.Find("HeroesManager").GetComponent<HeroesManager>().notificationIcon = Badge("heroesCount", "heroesButton");
 		BattleScene();
 	}
 
@@ -629,6 +632,14 @@ public static class Scene
 			screen.panels.Add(panel);
 		}
 		return screen.GetComponent<FrontendScreen>();
+	}
+
+	// A count on a top bar button, named apart from the fields elsewhere that bind by name.
+	static NotificationIcon Badge(string name, string button)
+	{
+		NotificationIcon badge = Add<NotificationIcon>(name, frontend.bar.transform.Find(button));
+		badge.text = Add<TextMeshProUGUI>(name + "Text", badge.transform);
+		return badge;
 	}
 
 	// A menu button hooks its own Button when it goes to a screen by itself; the menu or the bar hooks the others.
