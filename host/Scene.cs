@@ -294,6 +294,8 @@ public static class Scene
 		{
 			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
 			Engine.None(character, "heroData", "battleHero");
+			// The portrait's model is the hero it spawns, none until then.
+			Engine.None(character.modelPortrait = Add<HeroPortrait3D>("modelPortrait", character.transform), "model");
 			Buttons(character.gameObject, "button");
 			party.characters.Add(character);
 		}
