@@ -408,6 +408,7 @@ public static class Scene
 		profile.cellViewPrefab = itemCell;
 		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
+		skill.upgrade = Add<Image>("upgrade", skill.transform).gameObject.AddComponent<Button>();
 		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
 	}
 
