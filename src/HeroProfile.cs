@@ -1383,8 +1383,8 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
     }
 
     /// <summary>
-    /// Returns the slot's item to the list at insertAtIndex, or at the end when that index is out
-    /// of range. It then empties the slot and saves the hero's items. An empty slot does nothing.
+    /// Returns the slot's item to the list, if the shown slot takes it, at insertAtIndex, or at the
+    /// end when that index is out of range. It then empties the slot and saves the hero's items. An empty slot does nothing.
     /// </summary>
     void UnequipItemInSlot(HeroProfileSlot slot, int insertAtIndex)
     {
@@ -1405,11 +1405,13 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
             return;
         }
 
-        if ((insertAtIndex > -1) && (insertAtIndex < filteredItems.Count))
+        // The item goes into the shown list only if the shown slot takes it.
+        var listed = (currentSlot == null) || ItemCanBeEquippedInSlot(item, currentSlot);
+        if (listed && (insertAtIndex > -1) && (insertAtIndex < filteredItems.Count))
         {
             filteredItems.Insert(insertAtIndex, item);
         }
-        else
+        else if (listed)
         {
             filteredItems.Add(item);
         }

@@ -71,10 +71,13 @@ public class HeroProfileTests
 		Assert.Equal(great, profile.equippedItems[0]);
 		Assert.Equal(great, profile.equippedItems[1]);
 		Assert.Contains(sword, profile.filteredItems);
-		Assert.Contains(shield, profile.filteredItems);
+		// The shield goes to the bag, not into the Weapon slot's list.
+		Assert.DoesNotContain(shield, profile.filteredItems);
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
+		Assert.Contains(shield, items.unusedItems);
 		Assert.True(Strength(profile) > strength);
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
-		Assert.Equal(great.data, player.GetHeroItems(profile.heroData.id, FreshGame.Find<ItemsManager>("ItemsManager"))[1].data);
+		Assert.Equal(great.data, player.GetHeroItems(profile.heroData.id, items)[1].data);
 
 		// The old sword back in the right hand: the two-hander leaves both, the off-hand stays empty.
 		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item0" + profile.filteredItems.IndexOf(sword)));
