@@ -1526,8 +1526,17 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
                 if (onSlot != null)
                 {
                     // The partner slot's item returns to the list at the position where the
-                    // equipped item was.
-                    UnequipItemInSlot(onSlot, itemIndex);
+                    // equipped item was; the replaced two-hander there is back already, so its
+                    // slot is only emptied.
+                    if (ItemInSlot(onSlot) != currentItem)
+                    {
+                        UnequipItemInSlot(onSlot, itemIndex);
+                    }
+                    else
+                    {
+                        DoEquipItemInSlot(null, onSlot);
+                        playerData.SetHeroItems(heroData.id, equippedItems);
+                    }
                 }
             }
         }

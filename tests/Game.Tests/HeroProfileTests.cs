@@ -85,7 +85,9 @@ public class HeroProfileTests
 		Host.Wait(0.5f);
 		Assert.Equal(sword, profile.equippedItems[0]);
 		Assert.Null(profile.equippedItems[1]);
-		Assert.Contains(great, profile.filteredItems);
+		// The great sword is back once, in the list and in the bag.
+		Assert.Single(profile.filteredItems, i => i == great);
+		Assert.Single(items.unusedItems, i => i == great);
 	}
 
 	[Fact]
