@@ -2335,7 +2335,8 @@ public class ItemsManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The generated item always gets a fresh GUID in place of "new".
+	/// The generated item always gets a fresh GUID, and the stub takes it in place of "new", so the
+	/// item is found again in the list.
 	/// </summary>
 	public Item NewItemFromStub(MelneroItemStub itemStub, List<Item> listToAdd)
 	{
@@ -2348,7 +2349,7 @@ public class ItemsManager : MonoBehaviour
 		
 		if(item != null)
 		{
-			item.itemId = NewGuid();
+			itemStub.itemId = item.itemId = NewGuid();
 			listToAdd.Add(item);
 		}
 		

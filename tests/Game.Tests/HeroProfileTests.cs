@@ -90,10 +90,12 @@ public class HeroProfileTests
 		Assert.Single(items.unusedItems, i => i == great);
 	}
 
+	// The starting sword, upgraded, is kept after a restart.
 	[Fact]
 	public void UpgradeAnItemWithGoldUntilTheGoldRunsShort()
 	{
-		FreshGame.Start(FreshGame.NewFolder());
+		string folder = FreshGame.NewFolder();
+		FreshGame.Start(folder);
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
 		Assert.True(Host.Tap("Upgrades/list/container/equipupgrade"));
@@ -113,6 +115,12 @@ public class HeroProfileTests
 		Assert.True(Host.Tap(Profile + "slots/WeaponSlot"));
 		Assert.False(Host.Tap(Profile + "itemComparison/current/upgradeItem"));
 		Assert.Equal(2, (int)sword.level);
+
+		damage = sword.damage;
+		FreshGame.Start(folder);
+		sword = OpenProfile().equippedItems[0];
+		Assert.Equal(2, (int)sword.level);
+		Assert.True((IdleNumber)sword.damage == damage);
 	}
 
 	[Fact]
