@@ -711,6 +711,7 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
 
         battleCharacter.level = playerLevel;
         battleCharacter.Init(heroData.characterData, null, null, playerData, true, equippedItems, false);
+        battleCharacter.SetRarity(PlayerData.HeroRarity(playerHeroData));
         battleCharacter.transform.SetParent(heroSpawnPoint.transform, false);
 
         var heroScale = Vector3.one;
