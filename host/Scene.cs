@@ -99,7 +99,10 @@ public static class Scene
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
 		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
-		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
+		Inventory inventory = Add<Inventory>("Inventory");
+		inventory.slotTypes = new List<string>(slotTypes);
+		// Its own full-bag warning, drawn over the screens when shown.
+		Popup<InventoryFullWarning>(inventory.transform, "fullWarning", "upgradeButton", "closeButton");
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
 	}
