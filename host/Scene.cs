@@ -102,7 +102,10 @@ public static class Scene
 		Add<TimeManager>("TimeManager");
 		Themes(Add<ThemesManager>("ThemesManager"));
 		Sheet(Add<AchievementsManager>("AchievementsManager").gameObject, "Achievements");
-		Add<Inventory>("Inventory").slotTypes = new List<string>(slotTypes);
+		Inventory inventory = Add<Inventory>("Inventory");
+		inventory.slotTypes = new List<string>(slotTypes);
+		// Its own full-bag warning, drawn over the screens when shown.
+		Popup<InventoryFullWarning>(inventory.transform, "fullWarning", "upgradeButton", "closeButton");
 		Add<AudioListener>("UI Camera");
 		Obj("ObjectPrefabs");
 	}
@@ -307,6 +310,8 @@ public static class Scene
 		{
 			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
 			Engine.None(character, "heroData", "battleHero");
+			// The portrait's model is the hero it spawns, none until then.
+			Engine.None(character.modelPortrait = Add<HeroPortrait3D>("modelPortrait", character.transform), "model");
 			Buttons(character.gameObject, "button");
 			party.characters.Add(character);
 		}
@@ -426,6 +431,7 @@ public static class Scene
 		profile.cellViewPrefab = itemCell;
 		HeroSkillPanel skill = Add<HeroSkillPanel>("Skill Panel");
 		skill.content = Obj("content", skill.transform);
+		skill.upgrade = Add<Image>("upgrade", skill.transform).gameObject.AddComponent<Button>();
 		profile.skillsContent = List("skillsContent", t, Engine.Prefab(skill.gameObject));
 	}
 

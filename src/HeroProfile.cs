@@ -711,6 +711,7 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
 
         battleCharacter.level = playerLevel;
         battleCharacter.Init(heroData.characterData, null, null, playerData, true, equippedItems, false);
+        battleCharacter.SetRarity(PlayerData.HeroRarity(playerHeroData));
         battleCharacter.transform.SetParent(heroSpawnPoint.transform, false);
 
         var heroScale = Vector3.one;
@@ -1383,8 +1384,8 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
     }
 
     /// <summary>
-    /// Returns the slot's item to the list at insertAtIndex, or at the end when that index is out
-    /// of range. It then empties the slot and saves the hero's items. An empty slot does nothing.
+    /// Returns the slot's item to the list, if the shown slot takes it, at insertAtIndex, or at the
+    /// end when that index is out of range. It then empties the slot and saves the hero's items. An empty slot does nothing.
     /// </summary>
     void UnequipItemInSlot(HeroProfileSlot slot, int insertAtIndex)
     {
@@ -1405,11 +1406,13 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
             return;
         }
 
-        if ((insertAtIndex > -1) && (insertAtIndex < filteredItems.Count))
+        // The item goes into the shown list only if the shown slot takes it.
+        var listed = (currentSlot == null) || ItemCanBeEquippedInSlot(item, currentSlot);
+        if (listed && (insertAtIndex > -1) && (insertAtIndex < filteredItems.Count))
         {
             filteredItems.Insert(insertAtIndex, item);
         }
-        else
+        else if (listed)
         {
             filteredItems.Add(item);
         }
@@ -1524,8 +1527,17 @@ public class HeroProfile : MonoBehaviour, IEnhancedScrollerDelegate
                 if (onSlot != null)
                 {
                     // The partner slot's item returns to the list at the position where the
-                    // equipped item was.
-                    UnequipItemInSlot(onSlot, itemIndex);
+                    // equipped item was; the replaced two-hander there is back already, so its
+                    // slot is only emptied.
+                    if (ItemInSlot(onSlot) != currentItem)
+                    {
+                        UnequipItemInSlot(onSlot, itemIndex);
+                    }
+                    else
+                    {
+                        DoEquipItemInSlot(null, onSlot);
+                        playerData.SetHeroItems(heroData.id, equippedItems);
+                    }
                 }
             }
         }

@@ -20,7 +20,7 @@ public class HeroProfileTests
 		Assert.Equal(profile.heroData.heroName, profile.heroNameText.text);
 
 		Assert.True(Host.Tap(Profile + "tabBar/statsTab"));
-		Assert.Contains("Stat intelligence: 14", profile.statsContent.statsText.text);
+		Assert.Contains("Stat intelligence: 26", profile.statsContent.statsText.text);
 		Assert.True(Host.Tap(Profile + "tabBar/evolutionTab"));
 		Assert.False(profile.statsContent.gameObject.activeSelf);
 		Assert.Equal("/ 10", profile.evolutionContent.levelRequiredText.text);
@@ -71,10 +71,13 @@ public class HeroProfileTests
 		Assert.Equal(great, profile.equippedItems[0]);
 		Assert.Equal(great, profile.equippedItems[1]);
 		Assert.Contains(sword, profile.filteredItems);
-		Assert.Contains(shield, profile.filteredItems);
+		// The shield goes to the bag, not into the Weapon slot's list.
+		Assert.DoesNotContain(shield, profile.filteredItems);
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
+		Assert.Contains(shield, items.unusedItems);
 		Assert.True(Strength(profile) > strength);
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
-		Assert.Equal(great.data, player.GetHeroItems(profile.heroData.id, FreshGame.Find<ItemsManager>("ItemsManager"))[1].data);
+		Assert.Equal(great.data, player.GetHeroItems(profile.heroData.id, items)[1].data);
 
 		// The old sword back in the right hand: the two-hander leaves both, the off-hand stays empty.
 		Assert.True(Host.Tap(Profile + "itemsListScroller/Cell 0/Item0" + profile.filteredItems.IndexOf(sword)));
@@ -82,13 +85,17 @@ public class HeroProfileTests
 		Host.Wait(0.5f);
 		Assert.Equal(sword, profile.equippedItems[0]);
 		Assert.Null(profile.equippedItems[1]);
-		Assert.Contains(great, profile.filteredItems);
+		// The great sword is back once, in the list and in the bag.
+		Assert.Single(profile.filteredItems, i => i == great);
+		Assert.Single(items.unusedItems, i => i == great);
 	}
 
+	// The starting sword, upgraded, is kept after a restart.
 	[Fact]
 	public void UpgradeAnItemWithGoldUntilTheGoldRunsShort()
 	{
-		FreshGame.Start(FreshGame.NewFolder());
+		string folder = FreshGame.NewFolder();
+		FreshGame.Start(folder);
 		PlayerData player = FreshGame.Find<PlayerData>("PlayerData");
 		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
 		Assert.True(Host.Tap("Upgrades/list/container/equipupgrade"));
@@ -108,6 +115,12 @@ public class HeroProfileTests
 		Assert.True(Host.Tap(Profile + "slots/WeaponSlot"));
 		Assert.False(Host.Tap(Profile + "itemComparison/current/upgradeItem"));
 		Assert.Equal(2, (int)sword.level);
+
+		damage = sword.damage;
+		FreshGame.Start(folder);
+		sword = OpenProfile().equippedItems[0];
+		Assert.Equal(2, (int)sword.level);
+		Assert.True((IdleNumber)sword.damage == damage);
 	}
 
 	[Fact]
