@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System;
 using System.Collections.Generic;
 using TMPro;
 
@@ -7,6 +8,9 @@ using TMPro;
 /// The screen before a mission's battle: its name, level, enemies, stars and boss. Play resumes
 /// the mission's suspended battle when one may be resumed, and otherwise starts a new battle
 /// with the current heroes (the available heroes, strongest first, when none are chosen).
+/// An Elite mission played within C_EliteUnlockTime is held, as its map shows it done: Play is
+/// refused, the time until it is free shows, and open now starts it for OpenMissionCost's gems
+/// (the shop when short of them). A timer in Update re-checks the hold every second.
 /// </summary>
 public class MissionInfo : MonoBehaviour
 {
@@ -21,9 +25,15 @@ public class MissionInfo : MonoBehaviour
 	public List<GameObject> stars = new List<GameObject>();
 	public Image bossIcon;
 	public Button playButton;
+	public TextMeshProUGUI timeText;
+	public Button openButton;
+	public TextMeshProUGUI openCostText;
 
 	MissionData mission;
 	bool canResume;
+	bool held;
+	// Seconds to the next check of the hold; below zero while the screen is hidden.
+	float checkTimer = -1f;
 
 	void Awake()
 	{
@@ -49,11 +59,41 @@ public class MissionInfo : MonoBehaviour
 	{
 		Refresh();
 		ButtonEvents.AddClickEvent(playButton, StartMission);
+		ButtonEvents.AddClickEvent(openButton, OpenNow);
+		checkTimer = 1f;
 	}
 
 	void Clear()
 	{
 		ButtonEvents.RemoveClickEvent(playButton);
+		ButtonEvents.RemoveClickEvent(openButton);
+		checkTimer = -1f;
+	}
+
+	void Update()
+	{
+		if (checkTimer >= 0)
+		{
+			checkTimer -= Time.deltaTime;
+			if (checkTimer < 0 && mission != null)
+			{
+				checkTimer = 1f;
+				CheckHold();
+			}
+		}
+	}
+
+	void CheckHold()
+	{
+		DateTime now = UnbiasedTime.Instance.Now();
+		DateTime availableTime = now;
+		DateTime unavailableTime = now;
+		List<string> unlockTimes = new List<string> { DataManager.StringConstants["C_EliteUnlockTime"] };
+		held = mission.mode == MissionsManager.Modes.Elite && !missions.MissionIsAvailable(mission.mode, mission.id, unlockTimes, ref availableTime, ref unavailableTime);
+		timeText.text = held ? TimeManager.TimeStringFromSeconds((availableTime - now).TotalSeconds) : string.Empty;
+		openCostText.text = held ? missions.OpenMissionCost(mission).ToString() : string.Empty;
+		playButton.interactable = !held;
+		openButton.interactable = held;
 	}
 
 	void Refresh()
@@ -78,6 +118,7 @@ public class MissionInfo : MonoBehaviour
 				AssetsManager.SetSprite(bossIcon, boss.LoadPortrait(playerData.maximumEvolutionModelLevel));
 			}
 		}
+		CheckHold();
 	}
 
 	public void StartMission()
@@ -86,7 +127,39 @@ public class MissionInfo : MonoBehaviour
 		{
 			return;
 		}
+		CheckHold();
+		if (!held)
+		{
+			Play();
+		}
+	}
 
+	// The paid open is counted where OpenMissionCost reads it, so the next one costs more.
+	void OpenNow()
+	{
+		if (mission == null)
+		{
+			return;
+		}
+		CheckHold();
+		if (!held)
+		{
+			return;
+		}
+		int cost = missions.OpenMissionCost(mission);
+		if ((int)playerData.GetGems() < cost)
+		{
+			navigation.ShowScreen("shop");
+			return;
+		}
+		playerData.RemoveGems(cost, "Open " + mission.mode.ToString());
+		string openedId = mission.id + MissionsManager.EliteOpenedSuffix;
+		playerData.SetGenericData(openedId, playerData.GenericData(openedId, 0) + 1);
+		Play();
+	}
+
+	void Play()
+	{
 		if (canResume && ResumeBattle())
 		{
 			return;

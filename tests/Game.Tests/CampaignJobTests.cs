@@ -84,29 +84,50 @@ public class CampaignJobTests
 		Assert.StartsWith("Elite", FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/missionNameText").text);
 	}
 
-	// A played elite mission stays on record for C_EliteUnlockTime (4:00); once that has passed, Elite's map clears the
-	// record so it can be played again. It shows done, with its one star, throughout.
+	// An elite mission won through Mission Info is held there for C_EliteUnlockTime (4:00): play is refused, its time
+	// and open-now price show. With the gems they go and it starts, and the next open costs more; short of them the
+	// shop opens.
 	[Fact]
-	public void EliteMissionIsFreedOnceItsCooldownHasPassed()
+	public void EliteMissionIsHeldUntilItsCooldownHasPassedOrItIsOpenedForGems()
 	{
 		PlayerData player = ToTheMap();
 		player.UnlockFeature("Elite");
-		MissionData elite = FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(1, MissionsManager.Modes.Elite).missions[0];
-		string id = elite.id;
-		// As a battle's start and end leave it.
-		player.RecordMissionPlayed(id);
-		elite.Completed(true, null);
-		System.DateTime played = default;
-		foreach (float hours in new[] { 3.9f, 0.2f })
+		Battle battle = FreshGame.Find<Battle>("Battle");
+		Assert.True(Host.Tap("Campaign Screen/eliteButton"));
+		Assert.True(Host.Tap(Slot(0, "prefabNext")));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		for (int i = 0; i < 300 && !battle.menu.rewards.showing; i++)
+			Host.Wait(1f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
+		Assert.StartsWith("03h 5", Text("timeText"));
+		Assert.False(Host.Tap("Mission Info/playButton"));
+		// The day's login left 10 gems.
+		foreach (int cost in new[] { 10, 20 })
 		{
-			Host.Wait(hours * 3600f);
-			// Left in Normal, the map drops the elite campaign, so Elite builds it again.
-			Host.Tap("Campaign Screen/normalButton");
-			ReopenMap();
-			Assert.True(Host.Tap("Campaign Screen/eliteButton"));
-			Assert.Equal(1, Stars("currentMap_Slot0/prefabPerfect(Clone)"));
-			Assert.Equal(hours < 1f, !player.GetLastPlayedMission(id, ref played));
+			Assert.Equal(cost.ToString(), Text("openCostText"));
+			if (cost > 10)
+			{
+				Assert.True(Host.Tap("Mission Info/openButton"));
+				Assert.True(GameObject.Find("Shop Screen").activeInHierarchy);
+				Assert.True(Host.Tap("Top Bar/backButton"));
+				player.AddGems(cost);
+			}
+			Assert.True(Host.Tap("Mission Info/openButton"));
+			Assert.Equal("0", player.GetGems().ToRoundedString());
+			Host.Wait(1f);
+			Assert.True(battle.InProgress);
+			Assert.True(Host.Tap("Battle UI/menuButton"));
+			Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/abortMissionButton"));
 		}
+
+		Host.Wait(4 * 3600f);
+		Assert.Equal("", Text("openCostText"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+	}
+
+	static string Text(string name)
+	{
+		return FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/" + name).text;
 	}
 
 	static string Slot(int i, string prefab)
