@@ -35,7 +35,7 @@ public class ChestsTests
 		Assert.NotNull(UnityEngine.GameObject.Find("Shop Screen"));
 	}
 
-	// Each of ten chests' rewards reaches the player: an item in the bag, a potion or a hero's fragment.
+	// Each of ten chests' rewards reaches the player: an item in the bag, a potion, a carrot or a hero's fragment.
 	[Fact]
 	public void EveryRewardOfTenChestsIsGiven()
 	{
@@ -44,7 +44,7 @@ public class ChestsTests
 		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		HeroData goblin = FreshGame.Find<HeroesManager>("HeroesManager").HeroFromId("C004_GoblinWarrior_Twitch");
 		System.Func<int> given = () => items.InventorySpaceUsed() + items.NumPotionsOfType(ItemsManager.PotionType.XP)
-			+ items.NumPotionsOfType(ItemsManager.PotionType.Damage) + goblin.fragmentCount;
+			+ items.NumPotionsOfType(ItemsManager.PotionType.Damage) + items.NumPotionsOfType(ItemsManager.PotionType.Carrot) + goblin.fragmentCount;
 		player.UnlockFeature("Chests");
 		player.AddGems(100);
 		Assert.True(Host.Tap("Top Bar/achievementsButton"));
