@@ -139,7 +139,7 @@ public class UsernameEntry : MonoBehaviour
                     warningMessage = JsonIdleHelper.SanitiseString(json.ToString());
                 }
 
-                warning.text = warningMessage;
+                ShowWarning(warningMessage);
 
                 // Only the spinner is cleared on failure; the entry stays open so another name can
                 // be tried.
