@@ -1320,7 +1320,7 @@ public class Matchmaking : MonoBehaviour
         {
             int diff = defenderRank - attackerRank;
             float perc = (float)diff / (float)range;
-            score = min + (perc * (mid - min));
+            score = mid - (perc * (mid - min));
         }
         else //opponent is higher ranked than you
         {

@@ -256,6 +256,19 @@ public class OnlineJobTests
 		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
 	}
 
+	// Otto, first on the board after his win, comes back to Nina (unranked, the rank below his) and
+	// is offered less than an equal rank's gain.
+	[Fact]
+	public void BeatingALowerRankedOpponentGainsLessThanAnEqualRank()
+	{
+		FreshGame.Start(Path.Combine(Path.GetDirectoryName(OttoAttacksNina()), "second"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
+		Host.Wait(2f);
+		PastTheTutorial();
+		OpenChallenges();
+		Assert.EndsWith("(+<sprite=0>9)", FreshGame.Find<TMPro.TextMeshProUGUI>("PvP Challenges/list/container/Opponent Nina/playerRankText").text);
+	}
+
 	// Nina wins the season's first campaign mission: it is her score on the season's PvE board.
 	[Fact]
 	public void ACampaignMissionWonInTheSeasonRanksThePlayerOnThePveBoard()
