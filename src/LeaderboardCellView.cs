@@ -56,7 +56,7 @@ public class LeaderboardCellView : EnhancedUI.EnhancedScroller.EnhancedScrollerC
 
 	public void SetMessage(string message)
 	{
-		SetControl(message, null);
+		SetControl(Localisation.LocString(message), null);
 	}
 
 	public void Hide()
