@@ -80,7 +80,7 @@ public class SaveConflictPanel : MonoBehaviour
 	string Summary(PlayerSaveData saveData)
 	{
 		return PlayerData.GetPlayerName(saveData) + "\n"
-			+ Localisation.LocString("HEROES") + ": " + PlayerData.GetHeroIds(saveData).Count + "\n"
+			+ Localisation.LocString("HEROES") + ": " + PlayerData.GetHeroesData(saveData).FindAll(hero => hero.unlocked).Count + "\n"
 			+ Localisation.LocString("Gold") + ": " + PlayerData.GetGold(saveData).ToRoundedString();
 	}
 }
