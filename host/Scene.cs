@@ -180,7 +180,15 @@ public static class Scene
 		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
-		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
+		SeasonRewardsOverlay rewardsOverlay = Add<SeasonRewardsOverlay>("Season Rewards Overlay");
+		RewardTier tier = Add<RewardTier>("Reward Tier");
+		Add<TextMeshProUGUI>("tierText", tier.transform);
+		tier.content = Obj("content", tier.transform).transform;
+		rewardsOverlay.scrollingList = List("list", rewardsOverlay.transform, Engine.Prefab(tier.gameObject));
+		rewardsOverlay.rewardItemPrefab = Engine.Prefab(Icon("Reward", null, true).gameObject);
+		Buttons(rewardsOverlay, "closeButton", "hideSelectedButton");
+		Engine.Prefab(rewardsOverlay.gameObject);
+		leaderboard.rewardsOverlayPrefab = rewardsOverlay;
 		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
 		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		pvp.opponentPanelPrefab.AddComponent<Button>();
