@@ -193,6 +193,9 @@ public static class Scene
 		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		pvp.opponentPanelPrefab.AddComponent<Button>();
 		pvp.scrollingList = List("list", pvp.transform, pvp.opponentPanelPrefab);
+		// The defences' list is screen high, so the rows it shows (C_NumDefendedBattlesToShow) all fit.
+		pvp.scroller = Add<ScrollRect>("scroller", pvp.transform);
+		((RectTransform)pvp.scroller.transform).sizeDelta = new Vector2(100f, Screen.height);
 		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		SeasonRewards seasonRewards = AddScreen<SeasonRewards>("Season Rewards", "seasonrewards");
 		Add<TextMeshProUGUI>("rewardsText", seasonRewards.transform);

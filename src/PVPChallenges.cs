@@ -973,6 +973,17 @@ public class PVPChallenges : MonoBehaviour {
             checkScrolledTimer = checkScrolledDelaySeconds;
         }
     }
+    private void Update()
+    {
+        if (checkScrolledTimer > 0)
+        {
+            checkScrolledTimer -= Time.deltaTime;
+            if (checkScrolledTimer <= 0)
+            {
+                CheckScrolled();
+            }
+        }
+    }
     private void CheckScrolled()
     {
         float scrollTop = ScrollTop();        
