@@ -1329,7 +1329,10 @@ public class Leaderboard : MonoBehaviour, EnhancedUI.EnhancedScroller.IEnhancedS
                 {
                     theRank = i + 1;
                 }
-                theRank--;
+                else
+                {
+                    theRank--;
+                }
             }
 
             if (foundProfileId == profileId)
