@@ -204,7 +204,8 @@ public static class Scene
 		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
 		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
 		Buttons(setup, "startButton");
-		AddScreen<Friends>("Friends", "friends");
+		Friends friendsScreen = AddScreen<Friends>("Friends", "friends");
+		friendsScreen.list = List("list", friendsScreen.transform, leaderboard.cellViewPrefab.gameObject);
 		AddScreen<Intro>("Intro", "intro");
 
 		GameObject menuButtons = Obj("menuButtons", menu.transform);

@@ -444,6 +444,12 @@ namespace BrainCloud
 		{
 			JsonObject player = Player(store, me);
 			HashSet<string> ids = new HashSet<string>((player["friends"] as JsonArray ?? new JsonArray()).Select(Str)) { me };
+			// Players who signed in with Facebook are each other's Facebook friends who play.
+			List<KeyValuePair<string, JsonNode>> facebook = Child(store, "identities").Where(e => e.Key.StartsWith("Facebook:")).ToList();
+			if (facebook.Any(e => Str(e.Value["profileId"]) == me))
+			{
+				ids.UnionWith(facebook.Select(e => Str(e.Value["profileId"])));
+			}
 			List<JsonObject> entries = Ranked(store, leaderboardId) ?? new List<JsonObject>();
 			JsonArray list = new JsonArray();
 			foreach (JsonObject entry in entries.Where(e => ids.Contains(Str(e["playerId"]))))

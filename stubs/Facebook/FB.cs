@@ -1,9 +1,11 @@
 // Stand-in for the Facebook SDK for Unity's FB class (a sign-in service, not rebuilt): it signs
-// in one local user, answers the graph calls the game makes from that user, and answers every
-// canvas payment unpaid unless a test's own call approves the next one. Every answer comes back
-// later through the callback, from the frame loop.
+// in the data folder's own user (made at its first login and kept in the folder), answers the
+// graph calls the game makes from that user, and answers every canvas payment unpaid unless a
+// test's own call approves the next one. Every answer comes back later through the callback, from
+// the frame loop.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Text.Json;
 
@@ -11,7 +13,6 @@ namespace Facebook.Unity
 {
 	public static class FB
 	{
-		const string LocalUserId = "100000000000001";
 		const string LocalUserName = "Local Player";
 
 		static string accessToken;
@@ -21,6 +22,21 @@ namespace Facebook.Unity
 		public static bool IsLoggedIn
 		{
 			get { return accessToken != null; }
+		}
+
+		// The user signed in on this data folder: a new one at its first login.
+		static string LocalUserId
+		{
+			get
+			{
+				string path = Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-user.txt");
+				if (!File.Exists(path))
+				{
+					Directory.CreateDirectory(UnityEngine.Application.persistentDataPath);
+					File.WriteAllText(path, "1000" + Random.Shared.NextInt64(10000000000L, 100000000000L));
+				}
+				return File.ReadAllText(path);
+			}
 		}
 
 		public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)

@@ -24,15 +24,18 @@ public class OnlineJobTests
 		Host.Wait(1f);
 	}
 
-	// A new email account from the sign-in panel, named through the username entry; a minute later
-	// (the uploads' spacing) the daily reward is claimed and saved.
-	internal static void SignUp(string folder, string name)
+	// A new email account (or the folder's Facebook user) from the sign-in panel, named through the
+	// username entry; a minute later (the uploads' spacing) the daily reward is claimed and saved.
+	internal static void SignUp(string folder, string name, bool facebook = false)
 	{
 		FreshGame.Start(folder);
 		OpenSignIn();
-		Type(Panel + "emailInput", name + "@b.c");
-		Type(Panel + "passwordInput", "secret");
-		Assert.True(Host.Tap(Panel + "emailButton"));
+		if (!facebook)
+		{
+			Type(Panel + "emailInput", name + "@b.c");
+			Type(Panel + "passwordInput", "secret");
+		}
+		Assert.True(Host.Tap(Panel + (facebook ? "facebookButton" : "emailButton")));
 		Host.Wait(2f);
 		Type(Name + "usernameInput", name);
 		Assert.True(Host.Tap(Name + "goButton"));
@@ -60,6 +63,11 @@ public class OnlineJobTests
 	internal static void EnterSeason(string folder, string name, params string[] extraHeroes)
 	{
 		SignUp(folder, name);
+		JoinSeason(extraHeroes);
+	}
+
+	static void JoinSeason(params string[] extraHeroes)
+	{
 		string[] unlocked = extraHeroes.Prepend("C004_GoblinWarrior_Twitch").ToArray();
 		ThirdHeroAndOnline(unlocked);
 		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
@@ -256,6 +264,37 @@ public class OnlineJobTests
 		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
 	}
 
+	// Nina wins the first mission after Otto: on the board of Otto's Facebook friends she is first
+	// and he is second.
+	[Fact]
+	public void TheFriendsBoardHoldsTheOtherFacebookPlayerAndRanksThePlayer()
+	{
+		string first = FreshGame.NewFolder();
+		SignUp(first, "Nina", true);
+		JoinSeason();
+		WinTheFirstMission();
+		SignUp(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", true);
+		JoinSeason();
+		WinTheFirstMission();
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
+		Host.Wait(3f);
+		Assert.True(Host.Tap("Leaderboard/pveTab"));
+		Host.Wait(3f);
+		Assert.True(Host.Tap("Leaderboard/showFriendsButton"));
+		Host.Wait(3f);
+		Assert.Equal("2", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
+		Assert.Contains(FreshGame.Find<Transform>("Leaderboard/listScroller").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.name == "nameText" && text.text == "Nina");
+	}
+
+	static void WinTheFirstMission()
+	{
+		BattleJobTests.PlayFirstMission();
+		Host.Wait(120f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
+		Host.Wait(1f);
+	}
+
 	// Otto, first on the board after his win, comes back to Nina (unranked, the rank below his) and
 	// is offered less than an equal rank's gain.
 	[Fact]
@@ -274,10 +313,7 @@ public class OnlineJobTests
 	public void ACampaignMissionWonInTheSeasonRanksThePlayerOnThePveBoard()
 	{
 		EnterSeason(FreshGame.NewFolder(), "Nina");
-		BattleJobTests.PlayFirstMission();
-		Host.Wait(120f);
-		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
-		Host.Wait(1f);
+		WinTheFirstMission();
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
 		Host.Wait(3f);
