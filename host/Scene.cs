@@ -195,11 +195,22 @@ public static class Scene
 		chestsScreen.shopScreen = shop.GetComponent<FrontendScreen>();
 		Leaderboard leaderboard = AddScreen<Leaderboard>("Leaderboard", "leaderboard");
 		leaderboard.cellViewPrefab = Prefab<LeaderboardCellView>("Leaderboard Cell");
-		leaderboard.rewardsOverlayPrefab = Prefab<SeasonRewardsOverlay>("Season Rewards Overlay");
+		SeasonRewardsOverlay rewardsOverlay = Add<SeasonRewardsOverlay>("Season Rewards Overlay");
+		RewardTier tier = Add<RewardTier>("Reward Tier");
+		Add<TextMeshProUGUI>("tierText", tier.transform);
+		tier.content = Obj("content", tier.transform).transform;
+		rewardsOverlay.scrollingList = List("list", rewardsOverlay.transform, Engine.Prefab(tier.gameObject));
+		rewardsOverlay.rewardItemPrefab = Engine.Prefab(Icon("Reward", null, true).gameObject);
+		Buttons(rewardsOverlay, "closeButton", "hideSelectedButton");
+		Engine.Prefab(rewardsOverlay.gameObject);
+		leaderboard.rewardsOverlayPrefab = rewardsOverlay;
 		PVPChallenges pvp = AddScreen<PVPChallenges>("PvP Challenges", "pvpchallenges");
 		pvp.opponentPanelPrefab = Prefab<OpponentPanel>("Opponent Panel", true).gameObject;
 		pvp.opponentPanelPrefab.AddComponent<Button>();
 		pvp.scrollingList = List("list", pvp.transform, pvp.opponentPanelPrefab);
+		// The defences' list is screen high, so the rows it shows (C_NumDefendedBattlesToShow) all fit.
+		pvp.scroller = Add<ScrollRect>("scroller", pvp.transform);
+		((RectTransform)pvp.scroller.transform).sizeDelta = new Vector2(100f, Screen.height);
 		Buttons(pvp, "warningButton", "resetCancelButton", "resetConfirmButton", "refreshButton", "startButton", "attackButton", "defendButton");
 		SeasonRewards seasonRewards = AddScreen<SeasonRewards>("Season Rewards", "seasonrewards");
 		Add<TextMeshProUGUI>("rewardsText", seasonRewards.transform);
@@ -208,7 +219,8 @@ public static class Scene
 		setup.heroButtonPrefab = Prefab<Button>("Hero Button").gameObject;
 		setup.heroesContainer = Obj("heroesContainer", setup.transform).transform;
 		Buttons(setup, "startButton");
-		AddScreen<Friends>("Friends", "friends");
+		Friends friendsScreen = AddScreen<Friends>("Friends", "friends");
+		friendsScreen.list = List("list", friendsScreen.transform, leaderboard.cellViewPrefab.gameObject);
 		// Its own Continue, not the returned screen's of the same name.
 		Buttons(AddScreen<Intro>("Intro", "intro"), "continueButton");
 
