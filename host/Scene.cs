@@ -292,7 +292,8 @@ public static class Scene
 			battle.engagements.Add(engagement);
 		}
 		UIHealth health = Add<UIHealth>("Health Bar");
-		Add<UIBar>("bar", health.transform);
+		// Bars that draw no number: a health bar's, a skill's cooldown.
+		Engine.None(Add<UIBar>("bar", health.transform), "text");
 		battle.healthPrefab = Engine.Prefab(health.gameObject).GetComponent<UIHealth>();
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
 		GameObject ui = Draw(Obj("Battle UI").transform).gameObject;
@@ -309,6 +310,7 @@ public static class Scene
 			{
 				UISkill skill = Add<UISkill>("Skill " + (i + 1), container.transform);
 				Engine.None(skill, "battleSkill", "hero");
+				Engine.None(skill.progressBar = Add<UIBar>("progressBar", skill.transform), "text");
 				HoldButton(skill.transform, "infoButton");
 				Buttons(skill.gameObject, "activeButton", "upgradeButton");
 				container.list.Add(skill);
@@ -712,10 +714,11 @@ public static class Scene
 			Add<Button>(name, parent.transform);
 	}
 
-	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name).
+	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name), and its text.
 	static UIBar Bar(string name, Transform parent)
 	{
 		UIBar bar = Add<UIBar>(name, parent);
+		bar.text = Add<TextMeshProUGUI>(name + "Text", bar.transform);
 		bar.container = Obj("frame", bar.transform).GetComponent<RectTransform>();
 		bar.bar = Obj("fill", bar.container).GetComponent<RectTransform>();
 		return bar;
