@@ -299,5 +299,12 @@ public class CampaignJobTests
 		FreshGame.Start(folder, true);
 		Host.Wait(1f);
 		Assert.False(FreshGame.Find<TutorialManager>("TutorialManager").Showing());
+
+		// Until three missions are won Battle leads to the map; the map then marks the tutorial's Mission3.
+		Win(1);
+		Host.Tap("Main Menu/menuButtons/battleButton");
+		Assert.True(GameObject.Find("Campaign Screen").activeInHierarchy);
+		Host.Wait(5f);
+		ReopenMap();
 	}
 }
