@@ -1,6 +1,6 @@
 // The start: plays Unity's part. Builds the scene, loads it and runs its frames, and takes typed lines:
-// tap PATH (the Button or Toggle on the object at that path), type PATH TEXT (into the InputField there), wait SECONDS, show,
-// quit. The game logs to the console.
+// tap PATH (the Button or Toggle on the object at that path), hold PATH SECONDS (presses the HoldButton there that long),
+// type PATH TEXT (into the InputField there), wait SECONDS, show, quit. The game logs to the console.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,6 +26,7 @@ public static class Host
 			switch (words[0])
 			{
 				case "tap": Console.WriteLine(Tap(argument) ? "tapped " + argument : "no button at " + argument); break;
+				case "hold": Console.WriteLine(Hold(argument) ? "held " + argument : "no hold button at " + argument); break;
 				case "type": Console.WriteLine(Type(argument) ? "typed " + argument : "no input at " + argument); break;
 				case "wait":
 					if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
@@ -34,7 +35,7 @@ public static class Host
 				case "show": Console.Write(Show()); break;
 				case "quit": return;
 				case "": break;
-				default: Console.WriteLine("commands: tap PATH, type PATH TEXT, wait SECONDS, show, quit"); break;
+				default: Console.WriteLine("commands: tap PATH, hold PATH SECONDS, type PATH TEXT, wait SECONDS, show, quit"); break;
 			}
 		}
 	}
@@ -67,6 +68,21 @@ public static class Host
 		return true;
 	}
 
+	// Presses the HoldButton on an active object (PATH SECONDS), runs frames for that time, then releases it.
+	public static bool Hold(string pathAndSeconds)
+	{
+		int space = pathAndSeconds.LastIndexOf(' ');
+		GameObject go = space < 0 ? null : Find(pathAndSeconds.Substring(0, space));
+		HoldButton button = go == null ? null : go.GetComponent<HoldButton>();
+		if (button == null || !go.activeInHierarchy || !float.TryParse(pathAndSeconds.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+			return false;
+		button.OnPointerDown();
+		Wait(seconds);
+		button.OnPointerUp();
+		Engine.RunFrame(FrameLength);
+		return true;
+	}
+
 	// Types into an active InputField (PATH TEXT; the text may be empty), as a player's keystrokes change its value.
 	public static bool Type(string pathAndText)
 	{
@@ -80,7 +96,7 @@ public static class Host
 		return true;
 	}
 
-	// What is drawn: each active canvas (the top bar, the screens shown, the tutorial), its texts and the buttons to tap.
+	// What is drawn: each active canvas (the top bar, the screens shown, the tutorial), its texts and the buttons to tap or hold.
 	public static string Show()
 	{
 		StringBuilder sb = new StringBuilder();
@@ -99,6 +115,8 @@ public static class Host
 			foreach (Selectable button in canvas.GetComponentsInChildren<Selectable>())
 				if ((button is Button || button is Toggle) && button.IsInteractable())
 					sb.AppendLine("  tap " + Path(button.transform) + (button is Toggle toggle ? (toggle.isOn ? " (on)" : " (off)") : ""));
+			foreach (HoldButton hold in canvas.GetComponentsInChildren<HoldButton>())
+				sb.AppendLine("  hold " + Path(hold.transform) + " SECONDS");
 			foreach (InputField input in canvas.GetComponentsInChildren<InputField>())
 				sb.AppendLine("  type " + Path(input.transform) + " (" + input.text + ")");
 		}
