@@ -26,7 +26,8 @@ public class RelicsTests
 		plus.OnPointerUp();
 		Assert.Equal(3, relics.GetAvailableRelics());
 		float gold = relics.ActiveMultiplier(RelicsManager.RelicEffect.Gold);
-		Assert.Equal(1f + 2 * relics.ActiveRelicsEffectMultiplier(RelicsManager.RelicEffect.Gold), gold, 3);
+		// +10% a relic allocated.
+		Assert.Equal(1.2f, gold, 3);
 
 		HoldButton minus = GameObject.Find("Relics/Gold/minus").GetComponent<HoldButton>();
 		minus.OnPointerDown();
@@ -37,6 +38,8 @@ public class RelicsTests
 		Assert.True(Host.Tap("Relics/itemsList/container/Relic Item(Clone)"));
 		Assert.Contains(relics.GetRelicItems(), r => r.activated);
 		Assert.Equal(3, relics.GetAvailableRelics());
+		// The first item, more skill damage, is bought: +10%.
+		Assert.Equal(1.1f, relics.ActiveMultiplier(RelicsManager.RelicEffect.SkillBoost), 3);
 	}
 
 	[Fact]
