@@ -511,7 +511,7 @@ public class OnlineClient : MonoBehaviour
 
 				// Pick a new hero for the rewards
 				string heroIdForRewards = string.Empty;
-				while( true )
+				for( int rerolls = 0; ; rerolls++ )
 				{
 					// In a Christmas season both types get Santa, and Santa is not added to
 					// heroesUsed. Outside Christmas, Santa is rerolled away.
@@ -526,7 +526,9 @@ public class OnlineClient : MonoBehaviour
 						continue;
 					}
 					string heroId = heroIdForRewards.ToLower();
-					if( heroesUsed.Contains( heroId ) )
+					// When every hero that fits has been used (a small hero table), a used one is taken
+					// rather than rerolling for ever.
+					if( heroesUsed.Contains( heroId ) && rerolls < 100 )
 					{
 						continue;
 					}
