@@ -79,6 +79,8 @@ public class SeasonRewards : MonoBehaviour
 			itemsManager.AddUnusedItem(item);
 		}
 		PlayerData.SetOnlineSeason(0, playerData.GetSaveData(PlayerData.DataMode.Online));
+		// The server's online save is read at the next start: it too must hold that the rewards are claimed.
+		onlineClient.dataManager.saveManager.UpdateRemoteData(PlayerData.DataMode.Online, null, null, null);
 		onlineClient.RewardsSucceeded();
 		onlineClient.ShowMainMenu();
 	}
