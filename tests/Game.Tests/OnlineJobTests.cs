@@ -95,12 +95,12 @@ public class OnlineJobTests
 		Host.Wait(3f);
 	}
 
-	// Nina and Otto enter the season, Otto with a fourth hero; Otto attacks Nina and watches the replay.
+	// Nina and Otto enter the season, Otto with two heroes more, so that he wins; Otto attacks Nina and watches the replay.
 	internal static string OttoAttacksNina()
 	{
 		string first = FreshGame.NewFolder();
 		EnterSeason(first, "Nina");
-		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", "C001_Warrior_Brute");
+		EnterSeason(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", "C001_Warrior_Brute", "N001_Santa");
 		OpenChallenges();
 		Attack();
 		return first;
