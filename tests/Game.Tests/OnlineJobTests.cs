@@ -276,15 +276,21 @@ public class OnlineJobTests
 		SignUp(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", true);
 		JoinSeason();
 		WinTheFirstMission();
+		OpenPveBoard();
+		Assert.True(Host.Tap("Leaderboard/showFriendsButton"));
+		Host.Wait(3f);
+		Assert.Equal("2", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
+		Assert.Contains(FreshGame.Find<Transform>("Leaderboard/listScroller").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.name == "nameText" && text.text == "Nina");
+	}
+
+	// From the menu to the season's PvE board.
+	static void OpenPveBoard()
+	{
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
 		Host.Wait(3f);
 		Assert.True(Host.Tap("Leaderboard/pveTab"));
 		Host.Wait(3f);
-		Assert.True(Host.Tap("Leaderboard/showFriendsButton"));
-		Host.Wait(3f);
-		Assert.Equal("2", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
-		Assert.Contains(FreshGame.Find<Transform>("Leaderboard/listScroller").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.name == "nameText" && text.text == "Nina");
 	}
 
 	static void WinTheFirstMission()
@@ -314,11 +320,7 @@ public class OnlineJobTests
 	{
 		EnterSeason(FreshGame.NewFolder(), "Nina");
 		WinTheFirstMission();
-		Assert.True(Host.Tap("Top Bar/backButton"));
-		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
-		Host.Wait(3f);
-		Assert.True(Host.Tap("Leaderboard/pveTab"));
-		Host.Wait(3f);
+		OpenPveBoard();
 		Assert.Equal("1", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
 		Assert.Contains(FreshGame.Find<Transform>("Leaderboard/listScroller").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.name == "nameText" && text.text == "Nina");
 	}
