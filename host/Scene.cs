@@ -292,7 +292,7 @@ public static class Scene
 			battle.engagements.Add(engagement);
 		}
 		UIHealth health = Add<UIHealth>("Health Bar");
-		// Bars that draw no number: a health bar's, a skill's cooldown.
+		// Bars that draw no number: a health bar's, a skill's cooldown, the party's level.
 		Engine.None(Add<UIBar>("bar", health.transform), "text");
 		battle.healthPrefab = Engine.Prefab(health.gameObject).GetComponent<UIHealth>();
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
@@ -714,11 +714,11 @@ public static class Scene
 			Add<Button>(name, parent.transform);
 	}
 
-	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name), and its text.
+	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name), no number.
 	static UIBar Bar(string name, Transform parent)
 	{
 		UIBar bar = Add<UIBar>(name, parent);
-		bar.text = Add<TextMeshProUGUI>(name + "Text", bar.transform);
+		Engine.None(bar, "text");
 		bar.container = Obj("frame", bar.transform).GetComponent<RectTransform>();
 		bar.bar = Obj("fill", bar.container).GetComponent<RectTransform>();
 		return bar;
