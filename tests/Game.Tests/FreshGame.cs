@@ -17,8 +17,6 @@ static class FreshGame
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
 		Engine.Reset();
-		// The same rolls each run, so that a battle's outcome doesn't change from one run to the next.
-		UnityEngine.Random.InitState(0);
 		Localisation.Reset();
 		ButtonEvents.RestoreClickEvents();
 		Scene.Build();

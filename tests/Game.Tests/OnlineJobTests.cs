@@ -59,7 +59,8 @@ public class OnlineJobTests
 		Host.Wait(1f);
 	}
 
-	// A named player in the season with their three heroes (and any more given), from the menu's season button.
+	// A named player in the season with their three heroes and any more given, from the menu's season button.
+	// The first three chosen fight: the ones given, then the starting heroes.
 	internal static void EnterSeason(string folder, string name, params string[] extraHeroes)
 	{
 		SignUp(folder, name);
@@ -72,7 +73,7 @@ public class OnlineJobTests
 		ThirdHeroAndOnline(unlocked);
 		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
 		Host.Wait(1f);
-		foreach (string hero in unlocked.Prepend("C027_Sorcerer_Mystikai").Prepend("C024_KnightErrant_SirKnight"))
+		foreach (string hero in extraHeroes.Concat(new[] { "C024_KnightErrant_SirKnight", "C027_Sorcerer_Mystikai", "C004_GoblinWarrior_Twitch" }))
 			Assert.True(Host.Tap("Online Setup/heroesContainer/" + hero));
 		Assert.True(Host.Tap("Online Setup/startButton"));
 		Host.Wait(2f);
@@ -95,7 +96,7 @@ public class OnlineJobTests
 		Host.Wait(3f);
 	}
 
-	// Nina and Otto enter the season, Otto with two heroes more, so that he wins; Otto attacks Nina and watches the replay.
+	// Nina and Otto enter the season, Otto with two stronger heroes to fight, so that he wins; Otto attacks Nina and watches the replay.
 	internal static string OttoAttacksNina()
 	{
 		string first = FreshGame.NewFolder();
