@@ -292,7 +292,7 @@ public static class Scene
 			battle.engagements.Add(engagement);
 		}
 		UIHealth health = Add<UIHealth>("Health Bar");
-		// Bars that draw no number: a health bar's, a skill's cooldown, the party's level.
+		// Bars that draw no number: a health bar's, a skill's cooldown.
 		Engine.None(Add<UIBar>("bar", health.transform), "text");
 		battle.healthPrefab = Engine.Prefab(health.gameObject).GetComponent<UIHealth>();
 		battle.levelUpNumbersPrefab = Numbers("Level Up Numbers");
@@ -324,6 +324,8 @@ public static class Scene
 		{
 			UICharacter character = Add<UICharacter>("Character " + (i + 1), party.transform);
 			Engine.None(character, "heroData", "battleHero");
+			// Its level, named apart from the screens' levelText: with the level bar's, the battle UI holds more than one text, so no skill's counter binds to one as the only one.
+			character.levelText = Add<TextMeshProUGUI>("levelNumber", character.transform);
 			// The portrait's model is the hero it spawns, none until then.
 			Engine.None(character.modelPortrait = Add<HeroPortrait3D>("modelPortrait", character.transform), "model");
 			Buttons(character.gameObject, "button");
@@ -714,11 +716,11 @@ public static class Scene
 			Add<Button>(name, parent.transform);
 	}
 
-	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name), no number.
+	// A bar that fills: its fill and the frame it fills (named apart from the fields elsewhere that bind by name), and its text.
 	static UIBar Bar(string name, Transform parent)
 	{
 		UIBar bar = Add<UIBar>(name, parent);
-		Engine.None(bar, "text");
+		bar.text = Add<TextMeshProUGUI>(name + "Text", bar.transform);
 		bar.container = Obj("frame", bar.transform).GetComponent<RectTransform>();
 		bar.bar = Obj("fill", bar.container).GetComponent<RectTransform>();
 		return bar;
