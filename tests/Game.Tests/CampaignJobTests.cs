@@ -325,11 +325,12 @@ public class CampaignJobTests
 		Host.Wait(1f);
 		Assert.False(FreshGame.Find<TutorialManager>("TutorialManager").Showing());
 
-		// Until three missions are won Battle leads to the map; the map then marks the tutorial's Mission3.
+		// Until three missions are won Battle leads to the map; back on the main menu after the third win (as a battle's
+		// exit leads there) the tutorial's Mission3 is marked, so the first Battle tap shows the battle group.
 		Win(1);
-		Host.Tap("Main Menu/menuButtons/battleButton");
-		Assert.True(GameObject.Find("Campaign Screen").activeInHierarchy);
-		Host.Wait(5f);
-		ReopenMap();
+		Host.Tap("Top Bar/eventsButton");
+		Host.Tap("Top Bar/backButton");
+		Host.Wait(1f);
+		ToThe("campaignButton");
 	}
 }
