@@ -140,6 +140,8 @@ public static class Scene
 		MainMenu menu = AddScreen<MainMenu>("Main Menu", "mainmenu");
 		CampaignMap map = AddScreen<CampaignMap>("Campaign Screen", "currentmap");
 		FrontendScreen campaign = map.GetComponent<FrontendScreen>();
+		// Its default path, as the editor sets it: reached on an empty stack (back from Mission Info after a battle), back leads to the main menu.
+		campaign.defaultPath.Add(menu.GetComponent<FrontendScreen>());
 		Transform viewport = Obj("viewport", map.transform).transform;
 		map.currentMap = Map(viewport, "currentMap");
 		map.nextMap = Map(viewport, "nextMap");
