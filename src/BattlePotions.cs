@@ -66,7 +66,6 @@ public class BattlePotions : MonoBehaviour {
 		
 		Item potionStack = itemsManager.GenerateChestItem(DataManager.IntConstants["C_NumInitialHealthPotions"], false, false, itemData);
 		itemsManager.AddUnusedItem(potionStack);
-		itemsManager.unusedItems.Add(potionStack);
 		
 		return potionStack;
 	}

@@ -1351,9 +1351,9 @@ public class ItemsManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Consumables are never held in unusedItems. Their level is added to the quantity of the
-	/// offline save stub with the same data id, or a new stub is written. Fragments go to the hero
-	/// and currency is credited at once; both return true.
+	/// A consumable's level is added to the quantity of the offline save stub with the same data id
+	/// and to its stack in unusedItems, or a new stub is written and the item kept as the stack.
+	/// Fragments go to the hero and currency is credited at once; both return true.
 	/// </summary>
 	public bool AddUnusedItem(Item item, bool sellForGold)
 	{
@@ -1368,6 +1368,9 @@ public class ItemsManager : MonoBehaviour
 				if(itemStub.itemDataId == item.data.itemId)
 				{
 					itemStub.quantity += item.level;
+					Item stack = FirstUnusedItemWithDataId(item.data.itemId);
+					if(stack != null)
+						stack.level = itemStub.quantity;
 					added = true;
 					break;
 				}
@@ -1378,6 +1381,7 @@ public class ItemsManager : MonoBehaviour
 				if (stub.itemType == ItemsManager.ItemType.Consumable)
 					stub.quantity = stub.level;
 				PlayerData.AddUnusedItemStub(stub, saveData);
+				unusedItems.Add(item);
 			}
 			else
 			{

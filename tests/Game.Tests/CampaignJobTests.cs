@@ -285,6 +285,10 @@ public class CampaignJobTests
 		Assert.Equal("10", player.GetGems().ToRoundedString());
 		Assert.False(Host.Tap("Daily Login/Day(Clone)"));
 		Assert.True(Host.Tap("Daily Login/closeButton"));
+		// The first battle makes the stack of potions a battle shows (3).
+		BattleJobTests.PlayFirstMission();
+		Host.Wait(300f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
 
 		Host.Wait(86400f);
 		ToThe("campaignButton");
@@ -295,8 +299,10 @@ public class CampaignJobTests
 		bool newMonth = UnbiasedTime.Instance.Now().Day == 1;
 		Assert.True(Host.Tap("Daily Login/Day(Clone)" + (newMonth ? "" : "#2")));
 		Assert.Equal(newMonth ? 1 : 2, player.GetLastDailyLoginDay());
-		// Day 2 gives two health potions.
-		Assert.Equal(newMonth ? 0 : 2, FreshGame.Find<ItemsManager>("ItemsManager").NumPotionsOfType(ItemsManager.PotionType.Heal));
+		// Day 2 gives two health potions, saved and in that stack at once.
+		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
+		Assert.Equal(newMonth ? 3 : 5, items.NumPotionsOfType(ItemsManager.PotionType.Heal));
+		Assert.Equal(newMonth ? 3 : 5, (int)items.FirstUnusedItemWithDataId("Potion_Health").level);
 	}
 
 	[Fact]
