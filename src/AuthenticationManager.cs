@@ -423,6 +423,23 @@ public class AuthenticationManager : MonoBehaviour
 		Action completeFunc = onComplete;
 		Action<string> failedFunc = onFailed;
 
+		// A player already signed in to a real account has Facebook linked to that account, and
+		// signs in with Facebook from then on.
+		if (thisAuthMethod == "facebook" && Authenticated() == true && HaveRealUser() == true && string.IsNullOrEmpty(PlayerData.GetTemporaryPlayerId()))
+		{
+			AttachFacebook(createAccount, thisPlayerId, thisPassword, (JSONObject userData) =>
+			{
+				SetPlayerPrefs(thisAuthMethod, thisPlayerId, thisPassword);
+				PlayerData.SetUsingFacebook(true);
+				AuthenticateAndLoadData(createAccount, completeFunc, failedFunc, null);
+			}, (int reasonCode, string error) =>
+			{
+				if (failedFunc != null)
+					failedFunc(error);
+			}, null);
+			return;
+		}
+
 		// The prefs are written first because AuthenticateAndCreateAccount reads the method, id
 		// and password back from PlayerData. The logout itself happens inside each per-method
 		// sign-in.

@@ -265,23 +265,30 @@ public class OnlineJobTests
 		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
 	}
 
-	// Nina wins the first mission after Otto: on the board of Otto's Facebook friends she is first
-	// and he is second.
+	// Nina wins the first mission after Otto, who signed up by email and links Facebook from the
+	// board: on the board of his Facebook friends she is first and he is second, and at the next
+	// start he is still Otto.
 	[Fact]
-	public void TheFriendsBoardHoldsTheOtherFacebookPlayerAndRanksThePlayer()
+	public void AnEmailPlayerLinksFacebookFromTheBoardWhoseFriendsBoardHoldsTheOtherFacebookPlayerAndRanksHim()
 	{
-		string first = FreshGame.NewFolder();
+		string first = FreshGame.NewFolder(), otto = Path.Combine(Path.GetDirectoryName(first), "second");
 		SignUp(first, "Nina", true);
 		JoinSeason();
 		WinTheFirstMission();
-		SignUp(Path.Combine(Path.GetDirectoryName(first), "second"), "Otto", true);
+		SignUp(otto, "Otto");
 		JoinSeason();
 		WinTheFirstMission();
 		OpenPveBoard();
 		Assert.True(Host.Tap("Leaderboard/showFriendsButton"));
+		Assert.True(Host.Tap(Panel + "facebookButton"));
 		Host.Wait(3f);
+		Assert.True(FreshGame.Find<Leaderboard>("Leaderboard").UsingSocial());
 		Assert.Equal("2", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
 		Assert.Contains(FreshGame.Find<Transform>("Leaderboard/listScroller").GetComponentsInChildren<TMPro.TextMeshProUGUI>(), text => text.name == "nameText" && text.text == "Nina");
+		string account = FreshGame.Find<OnlineClient>("OnlineClient").GetOnlineProfileId();
+		FreshGame.Start(otto);
+		Host.Wait(2f);
+		Assert.Equal(account, FreshGame.Find<OnlineClient>("OnlineClient").GetOnlineProfileId());
 	}
 
 	// From the menu to the season's PvE board.
