@@ -20,8 +20,9 @@ public class ThemesManager : MonoBehaviour
 		return null;
 	}
 
+	// A campaign past the sheet's last has no template, so it takes one of the scene's themes by its number.
 	public Theme GetTheme(CampaignData campaign)
 	{
-		return missionsManager.ThemeForCampaign(campaign.number);
+		return missionsManager.ThemeForCampaign(campaign.number) ?? themes[campaign.number % themes.Count];
 	}
 }

@@ -84,6 +84,26 @@ public class CampaignJobTests
 		Assert.StartsWith("Elite", FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/missionNameText").text);
 	}
 
+	// Past the sheet's last campaign the game makes its own: once campaign 3's boss is beaten the map moves on to campaign 4,
+	// whose first mission plays.
+	[Fact]
+	public void CampaignPastTheSheetsLastIsShownAndItsFirstMissionStarts()
+	{
+		ToTheMap();
+		// Each beaten boss's map moves on to the next campaign.
+		for (int campaign = 1; campaign <= 3; campaign++)
+		{
+			Win(campaign);
+			ReopenMap();
+			Host.Wait(5f);
+		}
+		Assert.EndsWith(" 4", Title());
+		Assert.True(Host.Tap(Slot(0, "prefabNext")));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(1f);
+		Assert.True(FreshGame.Find<Battle>("Battle").InProgress);
+	}
+
 	// An elite mission won through Mission Info is held there for C_EliteUnlockTime (4:00): play is refused, its time
 	// and open-now price show. With the gems they go and it starts, and the next open costs more; short of them the
 	// shop opens.
