@@ -281,6 +281,7 @@ public class CampaignMap : MonoBehaviour
 	{
 		if (IsCrusade())
 		{
+			campaignIndex = campaign.number;
 			crusadeMap.InitWithCampaign(campaign, null, false);
 		}
 		else

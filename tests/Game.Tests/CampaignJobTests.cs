@@ -228,6 +228,31 @@ public class CampaignJobTests
 		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
 	}
 
+	// A won crusade mission returns to the campaign screen's map, in crusade mode; its next mission opens there with its name
+	// and plays, though that map last showed campaign 2.
+	[Fact]
+	public void CrusadeMissionWonReturnsToTheMapWithTheNextMissionToPlay()
+	{
+		PlayerData player = ToTheMap();
+		Win(1);
+		ReopenMap();
+		Host.Wait(5f);
+		player.UnlockFeature("Crusades");
+		Host.Tap("Top Bar/backButton");
+		ToThe("crusadeButton");
+		Assert.True(Host.Tap("Crusade/viewport/crusadeMap/slotsContainer/crusadeMap_Slot0/prefabNext(Clone)"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Battle battle = FreshGame.Find<Battle>("Battle");
+		for (int i = 0; i < 300 && !battle.menu.rewards.showing; i++)
+			Host.Wait(1f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
+		Assert.True(Host.Tap("Campaign Screen/viewport/crusadeMap/slotsContainer/crusadeMap_Slot10/prefabNext(Clone)"));
+		Assert.Equal("Crusade 1 - 2", Text("missionNameText"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(1f);
+		Assert.True(battle.InProgress);
+	}
+
 	[Fact]
 	public void AchievementStageIsClaimedOnceForItsReward()
 	{
