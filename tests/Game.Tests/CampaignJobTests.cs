@@ -84,6 +84,26 @@ public class CampaignJobTests
 		Assert.StartsWith("Elite", FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/missionNameText").text);
 	}
 
+	// Past the sheet's last campaign the game makes its own: once campaign 3's boss is beaten the map moves on to campaign 4,
+	// whose first mission plays.
+	[Fact]
+	public void CampaignPastTheSheetsLastIsShownAndItsFirstMissionStarts()
+	{
+		ToTheMap();
+		// Each beaten boss's map moves on to the next campaign.
+		for (int campaign = 1; campaign <= 3; campaign++)
+		{
+			Win(campaign);
+			ReopenMap();
+			Host.Wait(5f);
+		}
+		Assert.EndsWith(" 4", Title());
+		Assert.True(Host.Tap(Slot(0, "prefabNext")));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(1f);
+		Assert.True(FreshGame.Find<Battle>("Battle").InProgress);
+	}
+
 	// An elite mission won through Mission Info is held there for C_EliteUnlockTime (4:00): play is refused, its time
 	// and open-now price show. With the gems they go and it starts, and the next open costs more; short of them the
 	// shop opens.
@@ -206,6 +226,31 @@ public class CampaignJobTests
 		Assert.Equal(loot, Loot(player));
 		Assert.True(Host.Tap(Slots + "31/prefabBoss(Clone)"));
 		Assert.True(GameObject.Find("Mission Info").activeInHierarchy);
+	}
+
+	// A won crusade mission returns to the campaign screen's map, in crusade mode; its next mission opens there with its name
+	// and plays, though that map last showed campaign 2.
+	[Fact]
+	public void CrusadeMissionWonReturnsToTheMapWithTheNextMissionToPlay()
+	{
+		PlayerData player = ToTheMap();
+		Win(1);
+		ReopenMap();
+		Host.Wait(5f);
+		player.UnlockFeature("Crusades");
+		Host.Tap("Top Bar/backButton");
+		ToThe("crusadeButton");
+		Assert.True(Host.Tap("Crusade/viewport/crusadeMap/slotsContainer/crusadeMap_Slot0/prefabNext(Clone)"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Battle battle = FreshGame.Find<Battle>("Battle");
+		for (int i = 0; i < 300 && !battle.menu.rewards.showing; i++)
+			Host.Wait(1f);
+		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
+		Assert.True(Host.Tap("Campaign Screen/viewport/crusadeMap/slotsContainer/crusadeMap_Slot10/prefabNext(Clone)"));
+		Assert.Equal("Crusade 1 - 2", Text("missionNameText"));
+		Assert.True(Host.Tap("Mission Info/playButton"));
+		Host.Wait(1f);
+		Assert.True(battle.InProgress);
 	}
 
 	[Fact]
