@@ -31,7 +31,7 @@ public class BattleJobTests
 	}
 
 	// Waits a second at a time, up to a limit, until the condition holds.
-	static void WaitFor(Func<bool> condition, float seconds = 300)
+	internal static void WaitFor(Func<bool> condition, float seconds = 300)
 	{
 		for (float waited = 0; !condition() && waited < seconds; waited++)
 			Host.Wait(1);

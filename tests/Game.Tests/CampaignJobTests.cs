@@ -116,8 +116,7 @@ public class CampaignJobTests
 		Assert.True(Host.Tap("Campaign Screen/eliteButton"));
 		Assert.True(Host.Tap(Slot(0, "prefabNext")));
 		Assert.True(Host.Tap("Mission Info/playButton"));
-		for (int i = 0; i < 300 && !battle.menu.rewards.showing; i++)
-			Host.Wait(1f);
+		BattleJobTests.WaitFor(() => battle.menu.rewards.showing);
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
 		Assert.StartsWith("03h 5", Text("timeText"));
 		Assert.False(Host.Tap("Mission Info/playButton"));
@@ -243,8 +242,7 @@ public class CampaignJobTests
 		Assert.True(Host.Tap("Crusade/viewport/crusadeMap/slotsContainer/crusadeMap_Slot0/prefabNext(Clone)"));
 		Assert.True(Host.Tap("Mission Info/playButton"));
 		Battle battle = FreshGame.Find<Battle>("Battle");
-		for (int i = 0; i < 300 && !battle.menu.rewards.showing; i++)
-			Host.Wait(1f);
+		BattleJobTests.WaitFor(() => battle.menu.rewards.showing);
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
 		Assert.True(Host.Tap("Campaign Screen/viewport/crusadeMap/slotsContainer/crusadeMap_Slot10/prefabNext(Clone)"));
 		Assert.Equal("Crusade 1 - 2", Text("missionNameText"));
