@@ -425,7 +425,7 @@ public class AuthenticationManager : MonoBehaviour
 
 		// A player already signed in to a real account has Facebook linked to that account, and
 		// signs in with Facebook from then on.
-		if (thisAuthMethod == "facebook" && Authenticated() == true && HaveRealUser() == true && string.IsNullOrEmpty(PlayerData.GetTemporaryPlayerId()))
+		if (thisAuthMethod == "facebook" && SignedInToRealAccount())
 		{
 			AttachFacebook(createAccount, thisPlayerId, thisPassword, (JSONObject userData) =>
 			{
@@ -518,6 +518,13 @@ public class AuthenticationManager : MonoBehaviour
 		return true;
 	}
 
+	// All three conditions are needed. A non-empty temporary id means the current session came
+	// from PseudoAuthenticate, which restores that id after success, so a real sign-in must still run.
+	bool SignedInToRealAccount()
+	{
+		return Authenticated() == true && HaveRealUser() == true && string.IsNullOrEmpty(PlayerData.GetTemporaryPlayerId());
+	}
+
 	void LogoutLocally()
 	{
 		// Delete memory stored, cached profile ID.
@@ -607,10 +614,7 @@ public class AuthenticationManager : MonoBehaviour
 	{
 		OurLog.Log("AuthenticateAndCreateAccount");
 
-		// The early exit needs all three conditions. A non-empty temporary id means the current
-		// session came from PseudoAuthenticate, which restores that id after success, so a real
-		// sign-in must still run.
-		if (Authenticated() == true && HaveRealUser() == true && string.IsNullOrEmpty(PlayerData.GetTemporaryPlayerId()))
+		if (SignedInToRealAccount())
 		{
 			OurLog.Log("AuthenticateAndCreateAccount A");
 
