@@ -330,7 +330,7 @@ public class CampaignJobTests
 		Assert.True(Host.Tap("Daily Login/closeButton"));
 		// The first battle makes the stack of potions a battle shows (3).
 		BattleJobTests.PlayFirstMission();
-		Host.Wait(300f);
+		BattleJobTests.WaitFor(() => FreshGame.Find<Battle>("Battle").menu.rewards.showing);
 		Assert.True(Host.Tap("Battle UI/Battle Menu/rewards/panel/exitButton"));
 
 		Host.Wait(86400f);
