@@ -20,7 +20,7 @@ public class HeroProfileTests
 		Assert.Equal(profile.heroData.heroName, profile.heroNameText.text);
 
 		Assert.True(Host.Tap(Profile + "tabBar/statsTab"));
-		Assert.Contains("Stat intelligence: 26", profile.statsContent.statsText.text);
+		Assert.Contains("Intelligence: 26", profile.statsContent.statsText.text);
 		Assert.True(Host.Tap(Profile + "tabBar/evolutionTab"));
 		Assert.False(profile.statsContent.gameObject.activeSelf);
 		Assert.Equal("/ 10", profile.evolutionContent.levelRequiredText.text);

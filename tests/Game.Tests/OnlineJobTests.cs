@@ -212,7 +212,7 @@ public class OnlineJobTests
 		Assert.True(online.Online());
 		Assert.Equal(3, player.GetOnlineHeroes().Count);
 		Assert.Equal("0", player.GetGold().ToRoundedString());
-		Assert.StartsWith("Online season ends in", FreshGame.Find<MainMenu>("Main Menu").seasonButton.text.text);
+		Assert.StartsWith("The season ends in", FreshGame.Find<MainMenu>("Main Menu").seasonButton.text.text);
 		Assert.True(Host.Tap("Main Menu/menuButtons/nonSeasonButton"));
 		Host.Wait(1f);
 		Assert.True(online.Offline());
@@ -389,7 +389,7 @@ public class OnlineJobTests
 		Host.Wait((float)(online.CurrentSeason().end - UnbiasedTime.Instance.Now()).TotalSeconds + 86400f);
 		Assert.True(Host.Tap("Top Bar/backButton"));
 		Host.Wait(3f);
-		Assert.StartsWith("Leaderboard tab pvp Leaderboard tier 1\n", FreshGame.Find<TMPro.TextMeshProUGUI>("Season Rewards/rewardsText").text);
+		Assert.StartsWith("PvP Tier 1\n", FreshGame.Find<TMPro.TextMeshProUGUI>("Season Rewards/rewardsText").text);
 		Assert.True(Host.Tap("Season Rewards/claimButton"));
 		Host.Wait(1f);
 		Assert.True(online.Offline());
