@@ -145,7 +145,7 @@ public class AssetsManager : MonoBehaviour
 
 	public static string PlatformID()
 	{
-		return "android";
+		return Application.platform == RuntimePlatform.Android ? "android" : "ios";
 	}
 
 	public static string CurrentAssetsVersionString()
@@ -1456,7 +1456,7 @@ public class AssetsManager : MonoBehaviour
 		{
 			currentSize += fileSizes[ currentFiles - 1 ];
 		}
-		else
+		if ( currentFiles >= numTotalFiles )
 		{
 			StopUpdatingDownloadText();
 		}
