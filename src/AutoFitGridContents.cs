@@ -118,12 +118,12 @@ public class AutoFitGridContents : MonoBehaviour
         float cellWidth = gridCellSizeDefault.x;
         float cellHeight = gridCellSizeDefault.y;
 
-        if( false == fixedCellWidth )
+        if( false == fixedCellWidth && columnCount > 0 )
         {
             cellWidth = NewCellSize(containerSize.width, gridLayoutGroup.padding.horizontal, gridLayoutGroup.spacing.x, columnCount);
         }
 
-        if( false == fixedCellHeight )
+        if( false == fixedCellHeight && rowCount > 0 )
         {
             cellHeight = NewCellSize(containerSize.height, gridLayoutGroup.padding.vertical, gridLayoutGroup.spacing.y, rowCount);
         }
@@ -188,8 +188,8 @@ public class AutoFitGridContents : MonoBehaviour
 
     private static float NewSpacingSize(float containerSize, float padding, float cellSize, float cellCount)
     {
-        // One cell has no gaps, so 0 is returned instead of dividing by zero.
-        if(cellCount == 1)
+        // One cell or none has no gaps, so 0 is returned instead of dividing by zero or by -1.
+        if(cellCount <= 1)
         {
             return 0f;
         }
