@@ -60,8 +60,9 @@ public class AutoScroller : MonoBehaviour
 		Disable();
 		if (onScrolled != null)
 		{
-			onScrolled();
+			Action callback = onScrolled;
 			onScrolled = null;
+			callback();
 		}
 	}
 
