@@ -93,8 +93,9 @@ public class AutoSizeGridCells : MonoBehaviour
       numColumns = Mathf.CeilToInt((float)numCells / numRows);
     }
 
-    // A Flexible constraint leaves both counts at -1, and the cell size is left alone.
-    if(numColumns <= -1 || numRows <= -1)
+    // A Flexible constraint leaves both counts at -1, and a grid with no active child has a count
+    // of 0; either way the cell size is left alone.
+    if(numColumns <= 0 || numRows <= 0)
     {
       yield break;
     }
