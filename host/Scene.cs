@@ -271,6 +271,7 @@ public static class Scene
 	static void BattleScene()
 	{
 		Battle battle = Add<Battle>("Battle");
+		Engine.None(battle, "statDataParser");
 		SpawnPoints spawn = Add<SpawnPoints>("spawnPoints", battle.transform);
 		for (int i = 0; i < 6; i++)
 		{

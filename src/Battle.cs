@@ -152,7 +152,7 @@ public class Battle : MonoBehaviour
 		if (party != null) {
 			party.Init(simulation, snapshot);
 		}
-		if (statDataParser != null && statData == null) {
+		if (statDataParser != null && (statData == null || statData.Count == 0)) {
 			statData = statDataParser.Parse ();
 		}
 		HealthBarPositions.Clear ();
