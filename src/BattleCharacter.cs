@@ -196,6 +196,7 @@ public class BattleCharacter : MonoBehaviour
             }
         }
         
+        ClearEquippedItems();
         equippedItems = newEquippedItems;
     }
 
@@ -545,7 +546,7 @@ public class BattleCharacter : MonoBehaviour
         damage = data.DefendAgainstAttack(mission, this, attacker, attackerData, statusEffectPhases, skill, damage, false, false, ref snapshot);
         damage = AffectIncomingDamageWithStatusEffects(attacker, attackerData, skill, effect, damage, false, false, true);
         
-        Hit(skill, damage, attacker, null);
+        Hit(skill, damage, attacker, snapshot);
 	}	
 	
     public IdleNumber AffectOutgoingDamageWithStatusEffects(BattleCharacter defender, SkillTemplate skill, List<StatusEffectPhase> statusEffects, IdleNumber damage)
@@ -2129,6 +2130,9 @@ public class BattleCharacter : MonoBehaviour
 
             if (tempSkillLevel != skillLevel)
             {
+                tempSkillTemplates.RemoveAt(tempBattleSkillIndex);
+                tempSkillLevels.RemoveAt(tempBattleSkillIndex);
+                tempSkills.RemoveAt(tempBattleSkillIndex);
                 tempBattleSkillIndex = -1;
             }
         }
