@@ -41,7 +41,7 @@ public class BattleChestData
 		
 		result.rarity = rarity;
 		// This stores a copy, not the loot entry itself, which is why restoring compares fields.
-		result.currentItem = CloneItem(currentItem);
+		result.currentItem = currentItem != null ? CloneItem(currentItem) : null;
 		result.engagementIndex = engagementIndex;
 
 		return result;
