@@ -62,6 +62,9 @@ public class BattleHero : MonoBehaviour {
 		
 		// Skills are rebuilt from scratch and left paused until BeginAttacking.
 		CreateSkills(snapshot);
+		if (characterSnapshot.valid) {
+			SetSkillStates(characterSnapshot.skillStates);
+		}
 		PauseSkills();
 		
 		battleCharacter.DieOrIdleAndMakeReady(characterSnapshot);
@@ -312,11 +315,11 @@ public class BattleHero : MonoBehaviour {
 		battleCharacter.SetLevel(level, false);
 		if (battle.Mission != null) {
 			if (MissionsManager.CanHealInMode(battle.Mission.mode) == false) {
+				battleCharacter.SetMaxHitpoints();
 				if (health <= -1) {
 					health = battleCharacter.maxHitpoints;
 				}
 				
-				battleCharacter.SetMaxHitpoints();
 				battleCharacter.SetHitPoints(health, false);
 			}
 		}

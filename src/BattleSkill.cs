@@ -37,23 +37,6 @@ public class BattleSkill
 		playerSkill = newPlayerSkill;
 		Recalculate(snapshot);
 		currentTime = timeSeconds;
-		RestoreTime(snapshot);
-	}
-
-	/// <summary>
-	/// A hero's skill picks up the time left that a valid snapshot saved for it.
-	/// </summary>
-	void RestoreTime(Snapshot snapshot)
-	{
-		if (snapshot == null || !snapshot.valid || snapshot.heroes == null || owner == null || !owner.hero) {
-			return;
-		}
-		foreach (SnapshotCharacter character in snapshot.heroes) {
-			if (character.valid && character.id == owner.data.id && character.skillStates != null && character.skillStates.ContainsKey(template.id)) {
-				currentTime = character.skillStates[template.id];
-				return;
-			}
-		}
 	}
 
 	/// <summary>
