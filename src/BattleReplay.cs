@@ -162,7 +162,7 @@ public class BattleReplay
             }
           }
 
-          if ( heroId == null )
+          if ( hero == null )
           {
             healthList.Add( replayHealth );
             continue;
@@ -444,6 +444,8 @@ public class BattleReplay
     foreach ( ReplayHealth replay in current )
     {
       var currentHero = replay.hero;
+      if ( currentHero == null )
+        continue;
       if ( battle.CurrentEngagement.heroes.Contains( currentHero ) )
       {
         if ( currentHero.battleCharacter.hitpoints > 0 )
@@ -488,7 +490,7 @@ public class BattleReplay
       }
     }
 
-    if ( attackers.Count < 0 )
+    if ( attackers.Count == 0 )
     {
       // Revive normal hero
       foreach ( var replay in current )
@@ -511,6 +513,8 @@ public class BattleReplay
     foreach ( ReplayHealth replay in current )
     {
       var currentHero = replay.hero;
+      if ( currentHero == null )
+        continue;
       if ( battle.CurrentEngagement.heroes.Contains( currentHero ) )
       {
         if ( currentHero.battleCharacter.hitpoints > 0 )
@@ -553,13 +557,13 @@ public class BattleReplay
       }
     }
 
-    if ( defenders.Count < 0 )
+    if ( defenders.Count == 0 )
     {
       // Revive normal hero
       foreach ( var replay in current )
       {
         var hero = replay.hero;
-        if ( battle.CurrentEngagement.heroes.Contains( hero ) == false )
+        if ( hero != null && battle.CurrentEngagement.heroes.Contains( hero ) == false )
         {
           replay.health = 1; // 1 Hp
           break;
