@@ -642,8 +642,8 @@ public class BattleReturned : MonoBehaviour
 			SpendGems(gemsCost, "Return From Offline A");
 		} else if (button.type == "unknown") {
 			SpendGems(gemsCostB, "Return From Offline B");
-		} else if (button.type == "ad") {
-			SpendKeys(1);
+		} else if (button.type == "ad" && DataManager.Instance.UseKeysNotAds()) {
+			SpendKeys(keyCost);
 		}
 		ClaimSplitAmount();
 	}
