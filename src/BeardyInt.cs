@@ -63,7 +63,7 @@ public struct BeardyInt
 		{
 			return false;
 		}
-		return base.Equals (obj) && (BeardyInt)bDest == this;
+		return base.Equals ((BeardyInt)bDest) && (BeardyInt)bDest == this;
 	}
 
 	/// <summary>
