@@ -74,7 +74,7 @@ public struct BeardyString
 	/// <returns>A hash code for the current <see cref="BeardyString"/>.</returns>
 	public override int GetHashCode()
 	{
-		return _value.GetHashCode() ^ _time.GetHashCode ();
+		return (_value == null ? 0 : _value.GetHashCode()) ^ _time.GetHashCode ();
 	}
 
 	/// <summary>
