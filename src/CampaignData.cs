@@ -384,7 +384,7 @@ public class CampaignData : MonoBehaviour
 				if (campaignNumber % 2 == 0)
 				{
 					//has previous campaign to split worthy items with
-					CampaignData prevCampaign = manager.GetCampaign(campaignNumber - 1, mode, true);
+					CampaignData prevCampaign = manager.GetCampaign(campaignNumber, mode, true);
 					if (prevCampaign != null)
 					{
 						lootSeed = prevCampaign.seed;
