@@ -289,7 +289,7 @@ public class CampaignMap : MonoBehaviour
 			// have we unlocked this campaign?
 			if (campaign.mode == MissionsManager.Modes.Campaign || campaign.mode == MissionsManager.Modes.Elite)
 			{
-				if (campaign.number > 1 && !CanShowPreviousCampaign(campaign))
+				if (campaign.number > 1 && !CampaignDefeated(missions.GetCampaign(campaign.number - 1, campaign.mode)))
 				{
 					campaign = missions.GetCampaign(campaign.number - 1, campaign.mode);
 					InitWithCampaign(campaign, transition);
@@ -815,7 +815,8 @@ public class CampaignMap : MonoBehaviour
 		{
 			tutorialManager.StartTutorial("EliteCampaign");
 		}
-		HideOrShowNavigationButtons(campaign);
+		// InitWithCampaign may fall back to an earlier campaign, so the buttons follow campaignIndex.
+		HideOrShowNavigationButtons(missions.GetCampaign(campaignIndex, mode));
 	}
 
 	bool IsCrusade()
