@@ -132,6 +132,8 @@ public class CharacterData : MonoBehaviour {
         newData.arcaneDamageScaling = arcaneDamageScaling;
         newData.natureDamage = natureDamage * scaling.natureDamage;
         newData.natureDamageScaling = natureDamageScaling;
+        newData.attackTimes = new List<BeardyFloat>(attackTimes);
+        newData.effectTimes = new List<BeardyFloat>(effectTimes);
         // Cleared first so a reused component does not keep skills from its earlier use. The list
         // holds the same SkillTemplate references as this instance.
         newData.skills.Clear();
@@ -205,6 +207,8 @@ public class CharacterData : MonoBehaviour {
         newData.arcaneResistScaling = arcaneResistScaling;
         newData.natureResist = natureResist * scaling.natureResist;
         newData.natureResistScaling = natureResistScaling;
+        newData.attackTimes = new List<BeardyFloat>(attackTimes);
+        newData.effectTimes = new List<BeardyFloat>(effectTimes);
         newData.skills.Clear();
         foreach (SkillTemplate skill in skills) {
             newData.skills.Add(skill);
