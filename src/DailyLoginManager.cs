@@ -248,11 +248,12 @@ public partial class DailyLoginManager : MonoBehaviour
 
     public void ClaimReward(DailyLoginData data)
     {
-        // Only Available days pay out, and states change only when SetAvailability runs.
+        // Only Available days pay out, and a claimed day is marked Claimed at once.
         if (data.state != ButtonState.Available)
         {
             return;
         }
+        data.state = ButtonState.Claimed;
         SetLastClaimData(data.day, Now());
         GiveReward(data);
     }
