@@ -19,8 +19,7 @@ public class EncounterData : MonoBehaviour
     public int bossIndex = -1;
 
     /// <summary>
-    /// The seed is not reset here, so a later Init keeps the previous seed and rolls the same
-    /// enemies.
+    /// The seed is reset here too, so a later Init computes a new seed for the new mission.
     /// </summary>
     public void Clear()
     {
@@ -29,6 +28,7 @@ public class EncounterData : MonoBehaviour
         missionNumber = 0;
         campaignNumber = 0;
         numEnemies = 0;
+        seed = 0;
         mode = MissionsManager.Modes.Campaign;
         specificPlacing = true;
         missionData = null;
