@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class EnemiesManager : MonoBehaviour
 {
@@ -116,10 +117,10 @@ public class EnemiesManager : MonoBehaviour
         enemyData.id = TSVParser.SafelyGetDataString(data, "Enemy ID");
         enemyData.CreateCharacterData();
 
-        // float.Parse throws on a missing or malformed value and follows the current culture's
+        // float.Parse throws on a missing or malformed value and uses the invariant culture's
         // decimal separator.
-        enemyData.spMultiplier = float.Parse(TSVParser.SafelyGetDataString(data, "XP_Multiplier"));
-        enemyData.goldMultiplier = float.Parse(TSVParser.SafelyGetDataString(data, "Gold_Multiplier"));
+        enemyData.spMultiplier = float.Parse(TSVParser.SafelyGetDataString(data, "XP_Multiplier"), CultureInfo.InvariantCulture);
+        enemyData.goldMultiplier = float.Parse(TSVParser.SafelyGetDataString(data, "Gold_Multiplier"), CultureInfo.InvariantCulture);
         if (!enemyData.characterData.CreateFromData(
             enemyData.id, 
             data, 
@@ -371,6 +372,13 @@ public class EnemiesManager : MonoBehaviour
             themeIndices = new List<int>();
         }
 
+        int previousChunkLastValue = -1;
+        if (chunkIndex > 0)
+        {
+            List<int> testPreviousChunkIndices = GetThemeIndicesForChunk(chunkIndex - 1, indices);
+            previousChunkLastValue = testPreviousChunkIndices[testPreviousChunkIndices.Count - 1];
+        }
+
         RandomHelper.SetSeed(chunkIndex);
         while(themeIndices.Count < size)
         {
@@ -385,8 +393,7 @@ public class EnemiesManager : MonoBehaviour
                 value = UnityEngine.Random.Range(0, categories.Count);
                 if (currentIndex == 0 && chunkIndex > 0)
                 {
-                    List<int> testPreviousChunkIndices = GetThemeIndicesForChunk(chunkIndex - 1, indices);
-                    var testValue = testPreviousChunkIndices[testPreviousChunkIndices.Count - 1];
+                    var testValue = previousChunkLastValue;
                     if (value == testValue)
                     {
                         // Resetting to prevValue forces another draw.
