@@ -655,7 +655,18 @@ public class Engagement : MonoBehaviour {
 			}
 			battleHero.enabled = true;
 
-			battleHero.Init(heroData, playerData, spawnPoint, snapshot.enemies[i], simulation, battle, heroItems, null);
+			List<SnapshotCharacter> snapshotCharacters = snapshot.enemies;
+			if (!snapshot.weAreAttacker) {
+				snapshotCharacters = snapshot.heroes;
+			}
+			SnapshotCharacter snapshotHero = TimeManager.BlankSnapshotCharacter();
+			foreach (SnapshotCharacter snapshotCharacter in snapshotCharacters) {
+				if (snapshotCharacter.id == heroData.id) {
+					snapshotHero = snapshotCharacter;
+					break;
+				}
+			}
+			battleHero.Init(heroData, playerData, spawnPoint, snapshotHero, simulation, battle, heroItems, null);
 			battleHero.name = "HERO_DEFENDER_" + heroData.id + "_" + i;
 			result.Add(heroObject);
 			
