@@ -33,9 +33,7 @@ public class FrontendButton : MonoBehaviour {
 	// Use this for initialization
 	void Awake () {
 		// Looks up the button in Awake so the click handler is attached before any tap can arrive.
-		if (button == null) {
-			GetButton ();
-		}
+		GetButton ();
 	}
 
 	void Start() {
