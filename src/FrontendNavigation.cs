@@ -164,7 +164,7 @@ public class FrontendNavigation : MonoBehaviour {
 				HideScreen(lastScreen);
 				// When the screen is already on top it is popped here, so the push below leaves
 				// only one entry for it.
-				if (lastScreen == screen) {
+				if (lastScreen == screen && stack.Count > 0 && stack[stack.Count - 1] == screen) {
 					stack.RemoveAt (stack.Count - 1);
 				}
 			}
@@ -251,6 +251,7 @@ public class FrontendNavigation : MonoBehaviour {
 			FrontendScreen toScreen = screens [0];
 			if (toScreen != null) {
 				lastScreen = toScreen;
+				stack [stack.Count - 1] = toScreen;
 			}
 		}
 		screen = lastScreen;
