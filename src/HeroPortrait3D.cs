@@ -42,6 +42,7 @@ public class HeroPortrait3D : MonoBehaviour {
   public void Clear() {
     // No more callback
     onReady = null;
+    CancelInvoke("PositionCamera");
 
     if (model != null) {
       // Move camera away
