@@ -876,6 +876,18 @@ public class HeroesManager : MonoBehaviour
             return list[heroNum].id;
         }
 
+        bool anyQualifies = false;
+        foreach (HeroData candidate in list)
+        {
+            if (candidate.startingRarity >= minimumRarity && (excludeRarity == ItemsManager.Rarity.Invalid || candidate.startingRarity != excludeRarity))
+            {
+                anyQualifies = true;
+                break;
+            }
+        }
+        if (!anyQualifies)
+            return string.Empty;
+
         while (true)
         {
             int heroNum = RandomHelper.Range(0, list.Count);
