@@ -829,7 +829,7 @@ public class Item : MonoBehaviour
         {
             // An attribute not found in the combined list counts as a roll of 0.
             int index = attributes.attributes.IndexOf(attribute);
-            if ( index > -1 )
+            if ( index > -1 && index < attributes.rollValues.Count )
             {
                 retVal = attributes.rollValues[index];
             }
@@ -1221,8 +1221,8 @@ public class Item : MonoBehaviour
     string FragmentDescription()
     {
         HeroData fragHero = itemsManager.heroesManager.HeroFromId(data.fragmentId.Value);
-        int count = (int)fragHero.fragmentCount;
-        int max = (int)fragHero.fragmentsRequired;
+        int count = fragHero != null ? (int)fragHero.fragmentCount : 0;
+        int max = fragHero != null ? (int)fragHero.fragmentsRequired : 0;
         
         string description = Localisation.LocString("FRAGMENTS_DESCRIPTION");
         description = description.Replace("%X", count.ToString());
