@@ -57,7 +57,7 @@ public class ItemAttributesData : MonoBehaviour
     {                            
         // Index 0 of the thresholds is never compared. Example: with thresholds [0, 0.3, 0.7], a
         // value of 0.5 gives names[1]. A value at or above the last threshold falls through to
-        // names[0].
+        // the last name.
         for(int i=1; i < manager.attributeQualityThresholds.Count; i++) 
         {
             float threshold = manager.attributeQualityThresholds[i];
@@ -66,7 +66,7 @@ public class ItemAttributesData : MonoBehaviour
                 return names[i-1];
             }
         }
-        return names[0];
+        return names[names.Count - 1];
     }
 
     //Get stat based on the attribute and it's roll value
