@@ -2770,7 +2770,7 @@ public class ItemsManager : MonoBehaviour
 			}
 
 			// correct differing or over-spanning segment ranges
-			int numLowLimit = relicDropsMaxCampaign[numSegment-1] + 1;
+			int numLowLimit = numSegment > 0 ? relicDropsMaxCampaign[numSegment-1] + 1 : 1;
 			// The offset into the slot list is counted from the segment's first campaign, which is
 			// one past the previous segment's limit. The last segment repeats in cycles of
 			// totalCampaigns. With 5 slots, campaign 23 starts its cycle at (23 / 5) * 5 = 20 and
