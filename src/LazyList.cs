@@ -57,8 +57,8 @@ public class LazyList : MonoBehaviour
     Coroutine loadingItems = null;
     public int loadInitialItems = 2;
     /// <summary>
-    /// Number of panels created synchronously. Delayed loading starts at this index and staggers
-    /// relative to it.
+    /// Number of panels created before delayed loading starts. Delayed loading starts at this index
+    /// and staggers relative to it.
     /// </summary>
     int loadedInitialItems = 2;
 
@@ -381,11 +381,22 @@ public class LazyList : MonoBehaviour
 
     /// <summary>
     /// Unity stops coroutines on disable. A delayed load still pending (loadingItems set) is
-    /// restarted here, and it clears loadingItems only after it has run.
+    /// restarted here, and it clears loadingItems only after it has run. Per-panel loads that had
+    /// not finished are restarted from the first item without a panel.
     /// </summary>
     void OnEnable()
     {
-        if (loadingItems == null) return;
+        if (loadingItems == null)
+        {
+            if (loading.Count > 0 && panels.Count < allItemsList.Count)
+            {
+                loading.Clear();
+                loadingGUIDs.Clear();
+                loadedInitialItems = panels.Count;
+                DoLoadItems();
+            }
+            return;
+        }
 
         LoadDelayedItems();
     }
@@ -597,16 +608,15 @@ public class LazyList : MonoBehaviour
         foreach (GameObject panel in panels)
         {
             UIFader panelFader = panel.GetComponent<UIFader>();
-            if (panelFader == null) continue;
 
             if (PanelIsVisible(panel, scrollTop, scrollBottom))
             {
                 panel.gameObject.SetActive(true);
-                panelFader.On();
+                if (panelFader != null) panelFader.On();
             }
             else
             {
-                panelFader.Off();
+                if (panelFader != null) panelFader.Off();
                 panel.gameObject.SetActive(false);
             }
         }
