@@ -70,10 +70,12 @@ public class LocalisableText : MonoBehaviour
 		if (textElement == null)
 			return;
 
-		// Restores the material after the font swap, so TMP does not replace it with the new
-		// font's default.
+		// Restores the material when the font stays the same, so TMP does not replace it with the
+		// font's default; a new font keeps its own material and atlas.
 		Material material = textElement.material;
-		textElement.font = Localisation.LocFont (textElement.font);
-		textElement.material = material;
+		TMP_FontAsset oldFont = textElement.font;
+		textElement.font = Localisation.LocFont (oldFont);
+		if (textElement.font == oldFont)
+			textElement.material = material;
 	}
 }
