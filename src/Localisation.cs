@@ -108,7 +108,8 @@ public class Localisation : MonoBehaviour
 		hardCoded_DataError_Key,
 		hardCoded_OutOfDate_Key,
 		hardCoded_TryAgain_Key,
-		hardCoded_Continue_Key
+		hardCoded_Continue_Key,
+		hardCoded_NetworkError_Key
 	};
 
 	public static string[][] hardCoded_Strings = new string[][]{
@@ -118,7 +119,8 @@ public class Localisation : MonoBehaviour
 		hardCoded_DataError,
 		hardCoded_OutOfDate,
 		hardCoded_TryAgain,
-		hardCoded_Continue
+		hardCoded_Continue,
+		hardCoded_NetworkError
 	};
 	
 
@@ -512,14 +514,19 @@ public class Localisation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A font whose name contains "heading", ignoring case, is treated as a heading font. A failed
-	/// load keeps the existing font and is not cached, so the next call tries again.
+	/// A font whose name contains "heading", ignoring case, or that is one of headingFonts, is
+	/// treated as a heading font. A failed load keeps the existing font and is not cached, so the
+	/// next call tries again.
 	/// </summary>
 	public static TMP_FontAsset LocFont( TMP_FontAsset existing )
 	{
+		if (currentIndex < 0) {
+			return existing;
+		}
+
 		string fontName = standardFonts[currentIndex];	// default
 
-		if (existing.name.ToLower ().Contains (headingString)) {
+		if (existing.name.ToLower ().Contains (headingString) || System.Array.IndexOf (headingFonts, existing.name) > -1) {
 			fontName = headingFonts[currentIndex];	// font for headings
 		}
 
