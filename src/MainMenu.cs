@@ -354,6 +354,7 @@ public class MainMenu : MonoBehaviour
 		ButtonEvents.RemoveClickEvent(battleButton.GetButton());
 		ButtonEvents.RemoveClickEvent(campaignButton.GetButton());
 		ButtonEvents.RemoveClickEvent(eliteCampaignButton.GetButton());
+		ButtonEvents.RemoveClickEvent(arenaButton.GetButton());
 	}
 
 	private void ClickedFriends()
