@@ -88,17 +88,16 @@ public class MaxSizeRect : MonoBehaviour
 		
 		if (maxWidth > 0)
 		{
+			// The width is measured at the original horizontal offsets, so an earlier cap is never
+			// taken as the natural width.
+			tr.offsetMin = new Vector2(initialOffset[0].x, tr.offsetMin.y);
+			tr.offsetMax = new Vector2(initialOffset[1].x, tr.offsetMax.y);
 			if (tr.rect.width > maxWidth)
 			{
 				float extraWidth = tr.rect.width - maxWidth;
 				float halfWidth = extraWidth * 0.5f;
-				tr.offsetMin = new Vector2(initialOffset[0].x + halfWidth, initialOffset[0].y);
-				tr.offsetMax = new Vector2(initialOffset[1].x + halfWidth, initialOffset[1].y);
-			}
-			else
-			{
-				tr.offsetMin = new Vector2(initialOffset[0].x, tr.offsetMin.y);
-				tr.offsetMax = new Vector2(initialOffset[1].x, tr.offsetMax.y);
+				tr.offsetMin = new Vector2(initialOffset[0].x + halfWidth, tr.offsetMin.y);
+				tr.offsetMax = new Vector2(initialOffset[1].x - halfWidth, tr.offsetMax.y);
 			}
 		}
 	}
