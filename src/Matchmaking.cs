@@ -804,7 +804,7 @@ public class Matchmaking : MonoBehaviour
     {
     }
 
-    private static string JsonEscape(string value)
+    public static string JsonEscape(string value)
     {
         if(value == null)
         {

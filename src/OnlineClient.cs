@@ -1670,7 +1670,7 @@ public class OnlineClient : MonoBehaviour
 		str = str + "\"gameVersion\":\"" + dataManager.currentVersion.ToString() + "\",";
 		str = str + "\"profileid\":\"" + profileId + "\",";
 		str = str + "\"id\":\"" + id + "\",";
-		str = str + "\"playername\":\"" + playerName + "\",";
+		str = str + "\"playername\":\"" + Matchmaking.JsonEscape( playerName ) + "\",";
 		str = str + "\"language\":\"" + extendedLanguageCode + "\",";
 
 		// Tells server whether this news event comes from a release or a development build
@@ -1686,7 +1686,7 @@ public class OnlineClient : MonoBehaviour
 		str += "\"args\":[";
 		for( int i = 0; i < args.Length; i++ )
 		{
-			str = str + "\"" + args[ i ] + "\"";
+			str = str + "\"" + Matchmaking.JsonEscape( args[ i ] ) + "\"";
 			if( i < args.Length-1 )
 			{
 				str += ",";
