@@ -162,6 +162,7 @@ public class PVPChallenges : MonoBehaviour {
         RemoveTabButtonClickEvents();
         HideNoOpponents();
         HideMaxBattlesPopup();
+        CancelInvoke("LoadHistoricalBattles");
         gettingData = false;
 
         showing = false;
