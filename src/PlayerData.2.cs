@@ -890,7 +890,7 @@ public partial class PlayerData: MonoBehaviour
 		}
 		else
 		{
-			SetEnemyDamageMultplierWithIndex(enemyIndex, additionalMulti, playerSaveData);
+			SetEnemyDamageMultplierWithIndex(enemyIndex, GetEnemyDamageMultiplierAtIndex(enemyIndex, playerSaveData) + additionalMulti, playerSaveData);
 		}
 	}
 	#endregion
@@ -1024,7 +1024,7 @@ public partial class PlayerData: MonoBehaviour
 		}
 		else
 		{
-			SetMissionDamageMultplierWithIndex(missionIndex, additionalMulti, playerSaveData);
+			SetMissionDamageMultplierWithIndex(missionIndex, GetMissionDamageMultiplierAtIndex(missionIndex, playerSaveData) + additionalMulti, playerSaveData);
 		}
 	}
 	#endregion
