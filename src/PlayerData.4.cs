@@ -64,6 +64,7 @@ public partial class PlayerData : MonoBehaviour
 		IdleNumber difference = (IdleNumber)data.xp - sp;
 
 		data.lifetimeXP -= difference;
+		data.xp = sp;
 
 		SetHeroData(data, playerSaveData);
 
