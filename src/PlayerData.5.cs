@@ -790,12 +790,16 @@ public partial class PlayerData : MonoBehaviour
 	{
 		// An unlock that is already in place is skipped, so the analytics event fires only once
 		// per feature.
-		if (FeatureAvailable(featureName))
+		if (FeatureAvailable(featureName, playerSaveData))
 		{
 			return;
 		}
 
 		PlayerSaveData realPlayerSaveData = SaveDataForFeature(featureName, playerSaveData);
+		if (realPlayerSaveData == null)
+		{
+			return;
+		}
 		AddFeature(featureName, realPlayerSaveData);
 
 		if (analyticsManager != null)
@@ -825,6 +829,10 @@ public partial class PlayerData : MonoBehaviour
 				return;
 			}
 			PlayerSaveData realPlayerSaveData = SaveDataForFeature(featureName, playerSaveData);
+			if (realPlayerSaveData == null)
+			{
+				return;
+			}
 			AddFeature(featureName, realPlayerSaveData);
 		}
 	}
