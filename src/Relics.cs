@@ -100,9 +100,9 @@ public class Relics : MonoBehaviour {
 		if (allocatedRelics == null) {
 			allocatedRelics = new List<int>();
 		}
-		// Pads the list so every allocation index has an entry, because AllocateRelic indexes
-		// allocatedRelics by allocation position.
-		while (allocatedRelics.Count < relicAllocations.Count) {
+		// Pads the list so every effect has an entry, because AllocateRelic indexes
+		// allocatedRelics by effect value.
+		while (allocatedRelics.Count < Enum.GetNames(typeof(RelicsManager.RelicEffect)).Length) {
 			allocatedRelics.Add(0);
 		}
 
@@ -124,7 +124,7 @@ public class Relics : MonoBehaviour {
 
 				// The for variable is shared by every iteration, so this copy makes each callback
 				// keep its own index.
-				int allocationIndex = allocIndex;
+				int allocationIndex = i;
 				int current = allocatedRelics[allocationIndex];
 
 				re.Init(current, (int changedAmount) => {
