@@ -514,6 +514,7 @@ public class SceneManager : MonoBehaviour {
 				DoSwap();
 			} else {
 				moveIteration ++;
+				swapped = true;
 			}
 		}
 			
