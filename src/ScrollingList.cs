@@ -88,11 +88,14 @@ public class ScrollingList : MonoBehaviour {
 			gos.Add(go);
 		}
 
-		Vector2 size = container.sizeDelta;
-		// With 5 items at 2 per row, currentRow is 2. With h 100, gap 10 and cushion 20, the
-		// height is 3*110+20+20 = 370.
-		size.y = (currentRow+1) * (h + rowGap) + rowGap * 2 + bottomCushion;
-		container.sizeDelta = size;
+		RectTransform sizeRT = container1 as RectTransform;
+		if (sizeRT != null) {
+			Vector2 size = sizeRT.sizeDelta;
+			// With 5 items at 2 per row, currentRow is 2. With h 100, gap 10 and cushion 20, the
+			// height is 3*110+20+20 = 370.
+			size.y = (currentRow+1) * (h + rowGap) + rowGap * 2 + bottomCushion;
+			sizeRT.sizeDelta = size;
+		}
 
 		return gos;
 	}
