@@ -115,8 +115,10 @@ public class StatusEffectPhase : MonoBehaviour
                     return;
                 }
             }
-
-            Tick();
+            else
+            {
+                Tick();
+            }
         }
         else if (trigger.Length <= 0 && tickTimer <= 0)
         {
@@ -226,7 +228,10 @@ public class StatusEffectPhase : MonoBehaviour
             {
                 if (!Tick())
                 {
-                    End();
+                    if (!concluded)
+                    {
+                        End();
+                    }
                     return;
                 }
 
