@@ -117,7 +117,7 @@ public class TrialsTimed: MonoBehaviour
         // is opened here and stays open.
         if (panelsAvailable == 1)
         {
-            var panel = this.panels[0];
+            var panel = this.panels.Find(this.PanelAvailable);
             this.SetPanelOpened(panel);
         }
     }
