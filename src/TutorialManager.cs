@@ -785,7 +785,7 @@ public class TutorialManager : MonoBehaviour
 			UIFader characterFader = current.GetComponent<UIFader>();
 			characterFader.FadeOut(()=>
 			{
-				DestroyCharacter();
+				DestroyCharacter(current);
 				if (removedFunc != null)
 					removedFunc();
 			});
