@@ -229,7 +229,7 @@ public class UIBar : MonoBehaviour
         else
         {
             CreateParticles();
-            targetPercentage = Mathf.Clamp01((float)(size / max));
+            targetPercentage = 1;
             doChangeSize = true;
         }
 
