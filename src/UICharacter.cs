@@ -62,6 +62,7 @@ public class UICharacter : MonoBehaviour
             SetPortraitColor(Color.white);
             SetPortraitBackground(heroData.backgroundColor);
             border.color = itemsManager.ColorFromRarity(rarity);
+            dimmed = false;
         }
 
         if (!simulation)
