@@ -211,7 +211,11 @@ public class UIParty : MonoBehaviour
 				character.UpdateXPandSP();
 			}
 		} else {
-			if (readyFunc != null) readyFunc(true);
+			if (readyFunc != null) {
+				Action<bool> func = readyFunc;
+				readyFunc = null;
+				func(true);
+			}
 		}
 		
 		CheckCharactersCanAffordUpgrades();
