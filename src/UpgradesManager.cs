@@ -372,6 +372,9 @@ public class UpgradesManager : MonoBehaviour {
 		if (upgrade == null) {
 			return;
 		}
+		if (upgrade.sharedModes) {
+			playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
+		}
 		if (upgrade.rewardType == "Unlock") {
 			playerData.LockFeature(upgrade.rewardUnlock);
 		}
@@ -387,6 +390,9 @@ public class UpgradesManager : MonoBehaviour {
 			goldMulti.Remove(upgrade);
 		}
 		dataManager.Save();
+		if (upgrade.sharedModes) {
+			playerData.RestoreDataModeAndDontReload();
+		}
 	}
 
 	public bool UpgradeVisible(UpgradeData upgrade) {
@@ -456,7 +462,14 @@ public class UpgradesManager : MonoBehaviour {
 			return false;
 		}
 		DateTime lastUsed = UnbiasedTime.Instance.Now();
-		if (!playerData.GetLastUsedGeneric(upgrade.id, ref lastUsed)) {
+		if (upgrade.sharedModes) {
+			playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
+		}
+		bool recorded = playerData.GetLastUsedGeneric(upgrade.id, ref lastUsed);
+		if (upgrade.sharedModes) {
+			playerData.RestoreDataModeAndDontReload();
+		}
+		if (!recorded) {
 			return false;
 		}
 		expirationTime = lastUsed.AddHours(upgrade.rewardDuration);
