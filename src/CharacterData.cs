@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Combat profile for one hero or enemy. It holds base values and per-level scaling from a sheet
@@ -224,8 +225,7 @@ public class CharacterData : MonoBehaviour {
     /// Returns false when the Boss value equals BossFieldInvalid, and the row should then be
     /// dropped. By that point the managers, attack times, id and boss are already set. A missing
     /// Boss column counts as BossFieldEnemyOnly. int.Parse and float.Parse throw on text that is
-    /// not a number, and they read it with the current thread culture, so the sheet's number format
-    /// must match that culture.
+    /// not a number; decimals are read with a dot, whatever the device's culture.
     /// </summary>
     public bool CreateFromData(string ownerId, Dictionary<string, string> data, PlayerData newPlayerData, ItemsManager newItemsManager, 
         HeroesManager newHeroesManager, List<float> newAttackTimes) {
@@ -245,7 +245,7 @@ public class CharacterData : MonoBehaviour {
         weaponType = TSVParser.SafelyGetDataString(data, "Weapon Type", string.Empty);
         offhandType = TSVParser.SafelyGetDataString(data, "Offhand Type", string.Empty);
         position = TSVParser.SafelyGetDataString(data, "Position");
-        targetPriority = float.Parse(TSVParser.SafelyGetDataString(data, "Target Priority", "1.0"));
+        targetPriority = float.Parse(TSVParser.SafelyGetDataString(data, "Target Priority", "1.0"), CultureInfo.InvariantCulture);
 
         // Skill associated with this hero
         AddSkillId(TSVParser.SafelyGetDataString(data, "Skill 1"));
@@ -259,58 +259,58 @@ public class CharacterData : MonoBehaviour {
         primaryStat = TSVParser.SafelyGetDataString(data, "Primary Stat");
 
         // Strength stats
-        strength = float.Parse(TSVParser.SafelyGetDataString(data, "Strength"));
-        strengthScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Strength Scaling"));
+        strength = float.Parse(TSVParser.SafelyGetDataString(data, "Strength"), CultureInfo.InvariantCulture);
+        strengthScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Strength Scaling"), CultureInfo.InvariantCulture);
 
         // Agility stats
-        agility = float.Parse(TSVParser.SafelyGetDataString(data, "Agility"));
-        agilityScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Agility Scaling"));
+        agility = float.Parse(TSVParser.SafelyGetDataString(data, "Agility"), CultureInfo.InvariantCulture);
+        agilityScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Agility Scaling"), CultureInfo.InvariantCulture);
 
         // Intelligence stats
-        intelligence = float.Parse(TSVParser.SafelyGetDataString(data, "Intelligence"));
-        intelligenceScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Intelligence Scaling"));
+        intelligence = float.Parse(TSVParser.SafelyGetDataString(data, "Intelligence"), CultureInfo.InvariantCulture);
+        intelligenceScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Intelligence Scaling"), CultureInfo.InvariantCulture);
 
         // Health stats
-        healthPoints = float.Parse(TSVParser.SafelyGetDataString(data, "Health Points"));
-        healthPointsScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Health Point Scaling"));
-        healthRegen = float.Parse(TSVParser.SafelyGetDataString(data, "Health Regen"));
-        healthRegenScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Health Regen Scaling"));
+        healthPoints = float.Parse(TSVParser.SafelyGetDataString(data, "Health Points"), CultureInfo.InvariantCulture);
+        healthPointsScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Health Point Scaling"), CultureInfo.InvariantCulture);
+        healthRegen = float.Parse(TSVParser.SafelyGetDataString(data, "Health Regen"), CultureInfo.InvariantCulture);
+        healthRegenScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Health Regen Scaling"), CultureInfo.InvariantCulture);
 
         // Armor
-        armor = float.Parse(TSVParser.SafelyGetDataString(data, "Armor"));
-        armorScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Armor Scaling"));
+        armor = float.Parse(TSVParser.SafelyGetDataString(data, "Armor"), CultureInfo.InvariantCulture);
+        armorScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Armor Scaling"), CultureInfo.InvariantCulture);
 
         // Block
-        blockChancePercentage = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance %"));
-        blockChanceScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance Scaling"));
-        blockValue = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value"));
-        blockValueScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value Scaling"));
+        blockChancePercentage = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance %"), CultureInfo.InvariantCulture);
+        blockChanceScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance Scaling"), CultureInfo.InvariantCulture);
+        blockValue = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value"), CultureInfo.InvariantCulture);
+        blockValueScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value Scaling"), CultureInfo.InvariantCulture);
 
         // Dodge
-        dodge = float.Parse(TSVParser.SafelyGetDataString(data, "Dodge"));
-        dodgeScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Dodge Scaling"));
+        dodge = float.Parse(TSVParser.SafelyGetDataString(data, "Dodge"), CultureInfo.InvariantCulture);
+        dodgeScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Dodge Scaling"), CultureInfo.InvariantCulture);
 
         // Resists
-        physicalResist = float.Parse(TSVParser.SafelyGetDataString(data, "Physical Resist"));
-        physicalResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Physical Resist Scaling"));
-        fireResist = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Resist"));
-        fireResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Resist Scaling"));
-        coldResist = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Resist"));
-        coldResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Resist Scaling"));
-        arcaneResist = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Resist"));
-        arcaneResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Resist Scaling"));
-        natureResist = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Resist"));
-        natureResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Resist Scaling"));
+        physicalResist = float.Parse(TSVParser.SafelyGetDataString(data, "Physical Resist"), CultureInfo.InvariantCulture);
+        physicalResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Physical Resist Scaling"), CultureInfo.InvariantCulture);
+        fireResist = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Resist"), CultureInfo.InvariantCulture);
+        fireResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Resist Scaling"), CultureInfo.InvariantCulture);
+        coldResist = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Resist"), CultureInfo.InvariantCulture);
+        coldResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Resist Scaling"), CultureInfo.InvariantCulture);
+        arcaneResist = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Resist"), CultureInfo.InvariantCulture);
+        arcaneResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Resist Scaling"), CultureInfo.InvariantCulture);
+        natureResist = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Resist"), CultureInfo.InvariantCulture);
+        natureResistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Resist Scaling"), CultureInfo.InvariantCulture);
 
         // Damage
-        fireDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Damage"));
-        fireDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Damage Scaling"));
-        coldDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Damage"));
-        coldDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Damage Scaling"));
-        arcaneDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Damage"));
-        arcaneDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Damage Scaling"));
-        natureDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Damage"));
-        natureDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Damage Scaling"));
+        fireDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Damage"), CultureInfo.InvariantCulture);
+        fireDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Fire Damage Scaling"), CultureInfo.InvariantCulture);
+        coldDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Damage"), CultureInfo.InvariantCulture);
+        coldDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Cold Damage Scaling"), CultureInfo.InvariantCulture);
+        arcaneDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Damage"), CultureInfo.InvariantCulture);
+        arcaneDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Arcane Damage Scaling"), CultureInfo.InvariantCulture);
+        natureDamage = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Damage"), CultureInfo.InvariantCulture);
+        natureDamageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Nature Damage Scaling"), CultureInfo.InvariantCulture);
 
         return true;
     }
