@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class HeroesManager : MonoBehaviour
 {
@@ -120,7 +121,7 @@ public class HeroesManager : MonoBehaviour
 		// Keeps the table value, since fragmentCount can change later.
 		hero.initialFragmentCount = hero.fragmentCount;
         hero.startingEvoLevel = int.Parse(TSVParser.SafelyGetDataString(data, "StartingEvoLevel", "1"));
-        hero.startingXP = float.Parse(TSVParser.SafelyGetDataString(data, "StartingXP", "0.0"));
+        hero.startingXP = float.Parse(TSVParser.SafelyGetDataString(data, "StartingXP", "0.0"), CultureInfo.InvariantCulture);
         string availableStart = TSVParser.SafelyGetDataString(data, "AvailableStart");
         if (!string.IsNullOrEmpty(availableStart))
         {
@@ -148,9 +149,9 @@ public class HeroesManager : MonoBehaviour
         hero.startingGear = ParseStartingGear(gearString);
 
         hero.backgroundColor = ColorHelper.HexToRGB(TSVParser.SafelyGetDataString(data, "Color", string.Empty));
-        hero.scaling = float.Parse(TSVParser.SafelyGetDataString(data, "Scaling", "1.0"));
-        hero.yPosition = float.Parse(TSVParser.SafelyGetDataString(data, "Y Position", "0.0"));
-        hero.rotation = float.Parse(TSVParser.SafelyGetDataString(data, "Rotation", "0.0"));
+        hero.scaling = float.Parse(TSVParser.SafelyGetDataString(data, "Scaling", "1.0"), CultureInfo.InvariantCulture);
+        hero.yPosition = float.Parse(TSVParser.SafelyGetDataString(data, "Y Position", "0.0"), CultureInfo.InvariantCulture);
+        hero.rotation = float.Parse(TSVParser.SafelyGetDataString(data, "Rotation", "0.0"), CultureInfo.InvariantCulture);
         string specialAvail = TSVParser.SafelyGetDataString(data, "Special Availability");
         hero.specialAvailability = StringHelper.ParseBool(specialAvail);
         string canBuy = TSVParser.SafelyGetDataString(data, "CanBuy");
@@ -289,7 +290,7 @@ public class HeroesManager : MonoBehaviour
             // gap in the numbering drops every later attack.
             while (dataLine.ContainsKey(attackTimingKey))
             {
-                float time = float.Parse(TSVParser.SafelyGetDataString(dataLine, attackTimingKey, "0.0"));
+                float time = float.Parse(TSVParser.SafelyGetDataString(dataLine, attackTimingKey, "0.0"), CultureInfo.InvariantCulture);
                 // Impact times are stored in animation frames and converted to seconds here. For
                 // example, frame 12 at 30 frames per second gives 0.4 s.
                 time /= (float)DataManager.FloatConstants["C_AnimFramesPerSecond"];
