@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class ItemsManager : MonoBehaviour
 {
@@ -500,8 +501,8 @@ public class ItemsManager : MonoBehaviour
 		string defaultVal = "0.0";
 		string baseVal = TSVParser.SafelyGetDataString(data, "Base", defaultVal);
 		string scalingVal = TSVParser.SafelyGetDataString(data, "Scaling", defaultVal);
-		attributesData.baseValue = float.Parse(baseVal);
-		attributesData.scalingValue = float.Parse(scalingVal);
+		attributesData.baseValue = float.Parse(baseVal, CultureInfo.InvariantCulture);
+		attributesData.scalingValue = float.Parse(scalingVal, CultureInfo.InvariantCulture);
 
 		int teir = 1;
 		// Reads Tier1, Tier2 and so on until the first missing column, adding one localised name
@@ -623,18 +624,18 @@ public class ItemsManager : MonoBehaviour
 		itemData.extraRandAttributeString = TSVParser.SafelyGetDataString(data, "Extra Rand Attribute");
 		
 		string defaultValue = "0.0";
-		itemData.armor = float.Parse(TSVParser.SafelyGetDataString(data, "Armor", defaultValue));
-		itemData.armorScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Armor Scaling", defaultValue));
-		itemData.resist = float.Parse(TSVParser.SafelyGetDataString(data, "Resist", defaultValue));
-		itemData.resistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Resist Scaling", defaultValue));
-		itemData.damage = float.Parse(TSVParser.SafelyGetDataString(data, "Damage", defaultValue));
-		itemData.damageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Damage Scaling", defaultValue));
-		itemData.speed = float.Parse(TSVParser.SafelyGetDataString(data, "Speed", defaultValue));
-		itemData.speedScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Speed Scaling", defaultValue));
-		itemData.blockChancePercent = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance %", defaultValue));
-		itemData.blockChanceScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance Scaling", defaultValue));
-		itemData.blockValue = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value", defaultValue));
-		itemData.blockValueScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value Scaling", defaultValue));
+		itemData.armor = float.Parse(TSVParser.SafelyGetDataString(data, "Armor", defaultValue), CultureInfo.InvariantCulture);
+		itemData.armorScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Armor Scaling", defaultValue), CultureInfo.InvariantCulture);
+		itemData.resist = float.Parse(TSVParser.SafelyGetDataString(data, "Resist", defaultValue), CultureInfo.InvariantCulture);
+		itemData.resistScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Resist Scaling", defaultValue), CultureInfo.InvariantCulture);
+		itemData.damage = float.Parse(TSVParser.SafelyGetDataString(data, "Damage", defaultValue), CultureInfo.InvariantCulture);
+		itemData.damageScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Damage Scaling", defaultValue), CultureInfo.InvariantCulture);
+		itemData.speed = float.Parse(TSVParser.SafelyGetDataString(data, "Speed", defaultValue), CultureInfo.InvariantCulture);
+		itemData.speedScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Speed Scaling", defaultValue), CultureInfo.InvariantCulture);
+		itemData.blockChancePercent = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance %", defaultValue), CultureInfo.InvariantCulture);
+		itemData.blockChanceScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Chance Scaling", defaultValue), CultureInfo.InvariantCulture);
+		itemData.blockValue = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value", defaultValue), CultureInfo.InvariantCulture);
+		itemData.blockValueScaling = float.Parse(TSVParser.SafelyGetDataString(data, "Block Value Scaling", defaultValue), CultureInfo.InvariantCulture);
 
 		// Legacy rows get Legacy rarity and stay out of lootItemIds, so RandomLootItemId never
 		// returns them.
@@ -779,7 +780,7 @@ public class ItemsManager : MonoBehaviour
 			}
 		}
 
-		loot.rollChance = float.Parse(TSVParser.SafelyGetDataString(data, "Chance", "0.0"));
+		loot.rollChance = float.Parse(TSVParser.SafelyGetDataString(data, "Chance", "0.0"), CultureInfo.InvariantCulture);
 		
 		loot.transform.SetParent(crusadeLootParser.transform);
 
@@ -834,7 +835,7 @@ public class ItemsManager : MonoBehaviour
 
 		// Only quantityMin is read from this table.
 		loot.quantityMin = int.Parse(TSVParser.SafelyGetDataString(data, "Quantity"));
-		loot.rollChance = float.Parse(TSVParser.SafelyGetDataString(data, "Chance"));
+		loot.rollChance = float.Parse(TSVParser.SafelyGetDataString(data, "Chance"), CultureInfo.InvariantCulture);
 		
 		loot.transform.SetParent(chestsLootParser.transform);
 
@@ -851,7 +852,7 @@ public class ItemsManager : MonoBehaviour
 
 		chestLevel.level = int.Parse(TSVParser.SafelyGetDataString(data, "Level"));
 		// Enemies Killed may be fractional and is rounded up, so 12.2 becomes 13.
-		chestLevel.enemiesKilled = (int)Math.Ceiling(double.Parse(TSVParser.SafelyGetDataString(data, "Enemies Killed")));
+		chestLevel.enemiesKilled = (int)Math.Ceiling(double.Parse(TSVParser.SafelyGetDataString(data, "Enemies Killed"), CultureInfo.InvariantCulture));
 		chestLevel.name = "Level " + chestLevel.level.ToString();
 		
 		chestLevel.transform.SetParent(chestLevelsParser.transform);
@@ -868,7 +869,7 @@ public class ItemsManager : MonoBehaviour
 	{
 		string rarityName = TSVParser.SafelyGetDataString(data, "Rarity");
 		Rarity rarity = (Rarity)Enum.Parse(typeof(Rarity), rarityName);
-		float chance = float.Parse(TSVParser.SafelyGetDataString(data, "Chance"));
+		float chance = float.Parse(TSVParser.SafelyGetDataString(data, "Chance"), CultureInfo.InvariantCulture);
 		string prefabName = TSVParser.SafelyGetDataString(data, "Prefab");
 		GameObject prefab = ChestPrefabFromName(prefabName);
 		
@@ -895,7 +896,7 @@ public class ItemsManager : MonoBehaviour
 		// Quantities stay as text here; unlike the other loot tables, they are not parsed at load.
 		loot.quantityMin = TSVParser.SafelyGetDataString(data, "MinQuantity");
 		loot.quantityMax = TSVParser.SafelyGetDataString(data, "MaxQuantity");
-		loot.rollChance = float.Parse(TSVParser.SafelyGetDataString(data, "ItemChance"));
+		loot.rollChance = float.Parse(TSVParser.SafelyGetDataString(data, "ItemChance"), CultureInfo.InvariantCulture);
 
 		chestLootData.loot.Add(loot);
 	}
@@ -952,7 +953,7 @@ public class ItemsManager : MonoBehaviour
 	private float GetFloatFromDataInRange(Dictionary<string, string> data, string key, float defaultValue, float range)
 	{
 		string stringValue = defaultValue.ToString();
-		float fVal = float.Parse(TSVParser.SafelyGetDataString(data, key, stringValue));
+		float fVal = float.Parse(TSVParser.SafelyGetDataString(data, key, stringValue), CultureInfo.InvariantCulture);
 
 		if(fVal == -999f)
 			fVal = defaultValue;
