@@ -2,6 +2,7 @@ using UnityEngine;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using GameDataEditor;
 
@@ -446,10 +447,10 @@ public class StatusEffect : MonoBehaviour
 			return;
 		}
 
-		time = float.Parse(SkillsManager.ResolveParameter(timeParameters[0], "0", battleSkill.effectValues));
+		time = float.Parse(SkillsManager.ResolveParameter(timeParameters[0], "0", battleSkill.effectValues), CultureInfo.InvariantCulture);
 		if(timeParameters.Length > 1)
 		{
-			tickTime = float.Parse(SkillsManager.ResolveParameter(timeParameters[1], "0", battleSkill.effectValues));
+			tickTime = float.Parse(SkillsManager.ResolveParameter(timeParameters[1], "0", battleSkill.effectValues), CultureInfo.InvariantCulture);
 		}
 	}
 	
