@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// One phase of a status effect on a target. Begin arms it, DoUpdate runs it each frame, End hands
@@ -1003,7 +1004,7 @@ public class StatusEffectPhase : MonoBehaviour
         }
 
         float triggerHPPercentage = 0.0f;
-        if (float.TryParse(split[1], out triggerHPPercentage))
+        if (float.TryParse(split[1], NumberStyles.Float, CultureInfo.InvariantCulture, out triggerHPPercentage))
         {
             float currentHPPercentage = (float)(IdleNumber)(target.hitpoints / target.maxHitpoints);
             if (currentHPPercentage <= triggerHPPercentage)
