@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class RelicsManager : MonoBehaviour
@@ -115,7 +116,7 @@ public class RelicsManager : MonoBehaviour
 
         if (useFloatEffect)
         {
-            relic.effectValueFloat = (BeardyFloat)float.Parse(TSVParser.SafelyGetDataString(data, "Effect Value", "1.0"));
+            relic.effectValueFloat = (BeardyFloat)float.Parse(TSVParser.SafelyGetDataString(data, "Effect Value", "1.0"), CultureInfo.InvariantCulture);
         }
         else
         {
