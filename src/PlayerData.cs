@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using BraveHeroClasses;
 
 public partial class PlayerData : MonoBehaviour
@@ -836,7 +837,7 @@ public partial class PlayerData : MonoBehaviour
             // The parse throws on a non-numeric Range or Value cell, which stops the table
             // part-way with the earlier rows already added.
             int powerFactor = int.Parse(TSVParser.SafelyGetDataString(row, "Range"));
-            double valueDouble = double.Parse(TSVParser.SafelyGetDataString(row, "Value"));
+            double valueDouble = double.Parse(TSVParser.SafelyGetDataString(row, "Value"), CultureInfo.InvariantCulture);
 
             IdleNumber idleValue = new IdleNumber(valueDouble, powerFactor);
             levelThresholds.Add(idleValue);
