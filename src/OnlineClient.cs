@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using BrainCloud;
@@ -279,9 +280,8 @@ public class OnlineClient : MonoBehaviour
 		}
 
 		string valueString = globalProperties[ key ];
-		// float.TryParse follows the current culture, so the decimal separator must match the
-		// device's.
-		if( !float.TryParse( valueString, out value ) )
+		// The value is read with a dot as the decimal separator, whatever the device's culture.
+		if( !float.TryParse( valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out value ) )
 		{
 			value = -1;
 		}
@@ -616,9 +616,8 @@ public class OnlineClient : MonoBehaviour
 		}
 
 		rewardTierData.season = seasonData;
-		// Defaults to 100 when absent. float.Parse follows the current culture and throws on text
-		// it cannot read.
-		rewardTierData.percentageBreakpoint = float.Parse( TSVParser.SafelyGetDataString( data, "Rank Percentage Required", "100.0" ) );
+		// Defaults to 100 when absent. float.Parse throws on text it cannot read.
+		rewardTierData.percentageBreakpoint = float.Parse( TSVParser.SafelyGetDataString( data, "Rank Percentage Required", "100.0" ), CultureInfo.InvariantCulture );
 
 		// Reward 1...N
 		int i = 1;
