@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Facebook.Unity;
 using UnityEngine;
 
@@ -385,7 +386,7 @@ public class FacebookHelper : MonoBehaviour
 						{
 							string text = JsonIdleHelper.StringFromObject(jSONObject2, ShopManager.DefaultCurrency.ToLower()).ToLower();
 							float result2 = 1f;
-							if (!float.TryParse(JsonIdleHelper.StringFromObject(jSONObject3, "1.0"), out result2))
+							if (!float.TryParse(JsonIdleHelper.StringFromObject(jSONObject3, "1.0"), NumberStyles.Float, CultureInfo.InvariantCulture, out result2))
 							{
 								result2 = 1f;
 							}
