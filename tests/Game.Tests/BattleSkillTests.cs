@@ -141,6 +141,24 @@ public class BattleSkillTests
 		Assert.Equal(90.0, (double)(IdleNumber)foe.hitpoints, 3);
 	}
 
+	// In PvP a simulated hero is not kept at 1 hit point, by a burn no more than by a hit.
+	[Fact]
+	public void BurnKillsASimulatedHeroInPvp()
+	{
+		SkillsManager skills = LoadSkills();
+		SkillTemplate fireball = skills.SkillFromId("Fireball");
+		List<SkillTemplate> list = new List<SkillTemplate> { fireball };
+		BattleCharacter mage = Character("mage", false, 1f, list);
+		BattleCharacter foe = Character("foe", true, 1f, list);
+		Snapshot snapshot = TimeManager.BlankSnapshot();
+		snapshot.mode = MissionsManager.Modes.PVP;
+		foe.SetHitPoints(3, false);
+
+		fireball.ApplyEffect(new BattleSkill(fireball, mage, true, skills), foe, mage, null, ref snapshot);
+		foe.DoUpdate(1.0f);
+		Assert.True(foe.IsDead());
+	}
+
 	[Fact]
 	public void SameSeedGivesTheSameScenery()
 	{
