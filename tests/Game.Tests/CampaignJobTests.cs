@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -102,6 +103,17 @@ public class CampaignJobTests
 		Assert.True(Host.Tap("Mission Info/playButton"));
 		Host.Wait(1f);
 		Assert.True(FreshGame.Find<Battle>("Battle").InProgress);
+	}
+
+	// A campaign far on (210, whose first draw meets the theme before it) still gets its enemy theme, in good time.
+	[Fact]
+	public void ACampaignFarOnGetsItsEnemyTheme()
+	{
+		ToTheMap();
+		MissionsManager missions = FreshGame.Find<MissionsManager>("MissionsManager");
+		CampaignData campaign = null;
+		Assert.True(Task.Run(() => campaign = missions.GetCampaign(210, MissionsManager.Modes.Campaign)).Wait(20000));
+		Assert.NotEqual(string.Empty, campaign.enemyTheme);
 	}
 
 	// An elite mission won through Mission Info is held there for C_EliteUnlockTime (4:00): play is refused, its time
