@@ -77,9 +77,9 @@ public class CampaignJobTests
 
 		player.UnlockFeature("Elite");
 		Assert.True(Host.Tap("Campaign Screen/eliteButton"));
-		Assert.Equal("Elite campaign 2", Title());
+		Assert.Equal("Elite campaign 1", Title());
 		Assert.False(Host.Tap(Slot(0, "prefabUnavailable")));
-		Assert.True(Host.Tap("Campaign Screen/previousButton"));
+		Assert.False(Host.Tap("Campaign Screen/previousButton"));
 		Host.Wait(2f);
 		Assert.True(Host.Tap(Slot(0, "prefabNext")));
 		Assert.StartsWith("Elite", FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/missionNameText").text);
