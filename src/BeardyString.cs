@@ -65,7 +65,7 @@ public struct BeardyString
 		{
 			return false;
 		}
-		return base.Equals (obj) && (BeardyString)bDest == this;
+		return base.Equals ((BeardyString)bDest) && (BeardyString)bDest == this;
 	}
 
 	/// <summary>
