@@ -63,7 +63,7 @@ public struct BeardyBool
 		{
 			return false;
 		}
-		return base.Equals (obj) && (BeardyBool)bDest == this;
+		return base.Equals ((BeardyBool)bDest) && (BeardyBool)bDest == this;
 	}
 	
 	/// <summary>
