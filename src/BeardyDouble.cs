@@ -62,7 +62,7 @@ public struct BeardyDouble
 		{
 			return false;
 		}
-		return base.Equals (obj) && (BeardyDouble)bDest == this;
+		return base.Equals ((BeardyDouble)bDest) && (BeardyDouble)bDest == this;
 	}
 
 	/// <summary>
