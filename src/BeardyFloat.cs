@@ -63,7 +63,7 @@ public struct BeardyFloat
 		{
 			return false;
 		}
-		return base.Equals (obj) && (BeardyFloat)bDest == this;
+		return base.Equals ((BeardyFloat)bDest) && (BeardyFloat)bDest == this;
 	}
 
 	/// <summary>
