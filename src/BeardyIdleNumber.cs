@@ -65,7 +65,7 @@ public struct BeardyIdleNumber
 		{
 			return false;
 		}
-		return base.Equals (obj) && bDest == (IdleNumber)this;
+		return base.Equals ((BeardyIdleNumber)bDest) && bDest == (IdleNumber)this;
 	}
 
 	/// <summary>
