@@ -116,6 +116,20 @@ public class CampaignJobTests
 		Assert.NotEqual(string.Empty, campaign.enemyTheme);
 	}
 
+	// Campaigns 2 and 3 split the loot: between their missions each item is found once.
+	[Fact]
+	public void PairedCampaignsSplitTheLootBetweenThem()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		List<string> loot = new List<string>(), all = new List<string>(FreshGame.Find<ItemsManager>("ItemsManager").lootItemIds);
+		foreach (int campaign in new[] { 2, 3 })
+			foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, MissionsManager.Modes.Campaign).missions)
+				loot.AddRange(mission.lootIds);
+		loot.Sort();
+		all.Sort();
+		Assert.Equal(all, loot);
+	}
+
 	// An elite mission won through Mission Info is held there for C_EliteUnlockTime (4:00): play is refused, its time
 	// and open-now price show. With the gems they go and it starts, and the next open costs more; short of them the
 	// shop opens.
