@@ -933,7 +933,7 @@ public class HeroesManager : MonoBehaviour
             {
                 playerName = PlayerData.GetPlayerName(saveData);
             }
-            jsonString += "\"name\":\"" + playerName + "\", ";
+            jsonString += "\"name\":\"" + Matchmaking.JsonEscape(playerName) + "\", ";
         }
         System.DateTime now = UnbiasedTime.Instance.Now();
         jsonString += "\"timestamp\":\"" + TimeManager.DateTimeToString(now) + "\", ";
