@@ -250,6 +250,21 @@ public class OnlineJobTests
 		Assert.Null(GameObject.Find("PvP Challenges/list/container/Opponent "));
 	}
 
+	// Nina leaves the history for the attack list before it has loaded: the list shows no history.
+	[Fact]
+	public void LeavingTheHistoryAtOnceForTheAttackListLoadsNoHistoryIntoIt()
+	{
+		FreshGame.Start(OttoAttacksNina());
+		Assert.True(Host.Tap("Main Menu/menuButtons/seasonButton"));
+		Host.Wait(2f);
+		PastTheTutorial();
+		OpenChallenges();
+		Assert.True(Host.Tap("PvP Challenges/defendButton"));
+		Assert.True(Host.Tap("PvP Challenges/attackButton"));
+		Host.Wait(3f);
+		Assert.Null(GameObject.Find("PvP Challenges/list/container/Opponent "));
+	}
+
 	[Fact]
 	public void ThePvpBoardRanksTheWinnerAndShowsTheRewardTiers()
 	{
