@@ -89,6 +89,20 @@ public class BattleJobTests
 		Assert.False(battle.InProgress);
 	}
 
+	// A transition moves the scenery half a tile, so the tiles swap at every second one: not at the walk-on.
+	[Fact]
+	public void TheSceneSwapsItsTilesOnEverySecondTransition()
+	{
+		StartFirstMission();
+		SceneManager scene = battle.scene;
+		var tiles = scene.currentGroundTiles;
+		WaitFor(() => battle.InProgress && !scene.transitioning);
+		Assert.Same(tiles, scene.currentGroundTiles);
+		WaitFor(() => scene.transitioning);
+		WaitFor(() => !scene.transitioning);
+		Assert.NotSame(tiles, scene.currentGroundTiles);
+	}
+
 	static string PathOf(Component c)
 	{
 		return c.transform.parent == null ? c.name : PathOf(c.transform.parent) + "/" + c.name;
