@@ -61,6 +61,30 @@ public class FrontendJobTests
 		Assert.Null(GameObject.Find("Top Bar/backButton"));
 	}
 
+	// A screen that leaves the stack when hidden, shown again while on top, keeps the screen beneath it for back;
+	// a button whose Button is set in the scene, as the editor sets it, opens its screen too.
+	[Fact]
+	public void AScreenShownAgainOnTopStillGoesBackAndASceneWiredButtonNavigates()
+	{
+		FrontendNavigation frontend = StartAndClaim(FreshGame.NewFolder());
+		FrontendScreen upgrades = frontend.ScreenWithTag("upgrades"), shop = frontend.ScreenWithTag("shop");
+		shop.removeFromStack = true;
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Top Bar/shopButton"));
+		Assert.True(Host.Tap("Top Bar/shopButton"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Assert.True(upgrades.gameObject.activeSelf);
+
+		GameObject go = new GameObject("wiredButton");
+		go.SetActive(false);
+		FrontendButton button = go.AddComponent<FrontendButton>();
+		button.button = go.AddComponent<Button>();
+		button.toScreen = shop;
+		go.SetActive(true);
+		button.button.onClick.Invoke();
+		Assert.True(shop.gameObject.activeSelf);
+	}
+
 	[Fact]
 	public void SettingsMuteAndUnmuteSwitchNotationAndOpenTheIntro()
 	{
@@ -202,6 +226,20 @@ public class FrontendJobTests
 		Assert.Equal("60", player.GetGems().ToRoundedString());
 		Assert.True(player.FeatureAvailable(ShopManager.GoldBoosterFeatureId));
 		Assert.True(Host.Find(Offers + "3/purchasedPanel").activeSelf);
+	}
+
+	// A script's heading font stays its heading font; a selection that is no language code leaves the font as it is.
+	[Fact]
+	public void FontsFollowTheSelectedLanguage()
+	{
+		StartAndClaim(FreshGame.NewFolder());
+		TMP_FontAsset heading = Resources.Load<TMP_FontAsset>("Fonts/Header_Korean SDF");
+		foreach (string language in new[] { "kr", "de" })
+		{
+			DataManager.Instance.language = language;
+			Localisation.SetLanguageCodeFromSelection();
+			Assert.Same(heading, Localisation.LocFont(heading));
+		}
 	}
 
 	[Fact]
