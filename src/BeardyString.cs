@@ -65,7 +65,7 @@ public struct BeardyString
 		{
 			return false;
 		}
-		return base.Equals (obj) && (BeardyString)bDest == this;
+		return base.Equals ((BeardyString)bDest) && (BeardyString)bDest == this;
 	}
 
 	/// <summary>
@@ -74,7 +74,7 @@ public struct BeardyString
 	/// <returns>A hash code for the current <see cref="BeardyString"/>.</returns>
 	public override int GetHashCode()
 	{
-		return _value.GetHashCode() ^ _time.GetHashCode ();
+		return (_value == null ? 0 : _value.GetHashCode()) ^ _time.GetHashCode ();
 	}
 
 	/// <summary>

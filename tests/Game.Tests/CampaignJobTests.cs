@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -76,9 +77,9 @@ public class CampaignJobTests
 
 		player.UnlockFeature("Elite");
 		Assert.True(Host.Tap("Campaign Screen/eliteButton"));
-		Assert.Equal("Elite campaign 2", Title());
+		Assert.Equal("Elite campaign 1", Title());
 		Assert.False(Host.Tap(Slot(0, "prefabUnavailable")));
-		Assert.True(Host.Tap("Campaign Screen/previousButton"));
+		Assert.False(Host.Tap("Campaign Screen/previousButton"));
 		Host.Wait(2f);
 		Assert.True(Host.Tap(Slot(0, "prefabNext")));
 		Assert.StartsWith("Elite", FreshGame.Find<TMPro.TextMeshProUGUI>("Mission Info/missionNameText").text);
@@ -102,6 +103,31 @@ public class CampaignJobTests
 		Assert.True(Host.Tap("Mission Info/playButton"));
 		Host.Wait(1f);
 		Assert.True(FreshGame.Find<Battle>("Battle").InProgress);
+	}
+
+	// A campaign far on (210, whose first draw meets the theme before it) still gets its enemy theme, in good time.
+	[Fact]
+	public void ACampaignFarOnGetsItsEnemyTheme()
+	{
+		ToTheMap();
+		MissionsManager missions = FreshGame.Find<MissionsManager>("MissionsManager");
+		CampaignData campaign = null;
+		Assert.True(Task.Run(() => campaign = missions.GetCampaign(210, MissionsManager.Modes.Campaign)).Wait(20000));
+		Assert.NotEqual(string.Empty, campaign.enemyTheme);
+	}
+
+	// Campaigns 2 and 3 split the loot: between their missions each item is found once.
+	[Fact]
+	public void PairedCampaignsSplitTheLootBetweenThem()
+	{
+		FreshGame.Start(FreshGame.NewFolder());
+		List<string> loot = new List<string>(), all = new List<string>(FreshGame.Find<ItemsManager>("ItemsManager").lootItemIds);
+		foreach (int campaign in new[] { 2, 3 })
+			foreach (MissionData mission in FreshGame.Find<MissionsManager>("MissionsManager").GetCampaign(campaign, MissionsManager.Modes.Campaign).missions)
+				loot.AddRange(mission.lootIds);
+		loot.Sort();
+		all.Sort();
+		Assert.Equal(all, loot);
 	}
 
 	// An elite mission won through Mission Info is held there for C_EliteUnlockTime (4:00): play is refused, its time
