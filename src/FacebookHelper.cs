@@ -119,28 +119,28 @@ public class FacebookHelper : MonoBehaviour
 	{
 		OurLog.Log("FB AuthCallback");
 		// Callbacks are taken and cleared first, so a repeated result cannot fire them twice.
-		Action<string, string, string, string> action = loginSuccessCallback;
-		Action<string> action2 = loginFailedCallback;
+		Action<string, string, string, string> onSuccess = loginSuccessCallback;
+		Action<string> onFailed = loginFailedCallback;
 		loginSuccessCallback = null;
 		loginFailedCallback = null;
 		if (result.Error != null)
 		{
 			OurLog.LogWarning("Facebook Auth error: " + result.Error);
-			if (action2 != null)
+			if (onFailed != null)
 			{
-				action2(result.Error);
+				onFailed(result.Error);
 			}
 		}
 		else
 		{
 			OurLog.Log("Facebook Login result received");
 			// With no success callback or no ResultDictionary, neither callback is called.
-			if (action != null && result.ResultDictionary != null)
+			if (onSuccess != null && result.ResultDictionary != null)
 			{
 				string accessToken = string.Empty;
 				string userId = string.Empty;
-				JSONObject jSONObject = new JSONObject(result.RawResult, -2, false, false);
-				Dictionary<string, string> dictionary = JsonIdleHelper.DictionaryFromJSON(jSONObject, true);
+				JSONObject json = new JSONObject(result.RawResult, -2, false, false);
+				Dictionary<string, string> dictionary = JsonIdleHelper.DictionaryFromJSON(json, true);
 				foreach (KeyValuePair<string, string> item in dictionary)
 				{
 					if (item.Key != null && item.Value != null)
@@ -171,20 +171,20 @@ public class FacebookHelper : MonoBehaviour
 				{
 					// The log and failure message show only whether a token is present, never its
 					// value.
-					string text = "null";
+					string shownId = "null";
 					if (!string.IsNullOrEmpty(userId))
 					{
-						text = userId;
+						shownId = userId;
 					}
-					string text2 = "null";
+					string shownToken = "null";
 					if (!string.IsNullOrEmpty(accessToken))
 					{
-						text2 = "present";
+						shownToken = "present";
 					}
-					OurLog.Log("AuthCallback failure, Facebook returned invalid id and token: id=" + text + ", token=" + text2);
-					if (action2 != null)
+					OurLog.Log("AuthCallback failure, Facebook returned invalid id and token: id=" + shownId + ", token=" + shownToken);
+					if (onFailed != null)
 					{
-						action2("Facebook returned invalid id and token: id=" + text + ", token=" + text2);
+						onFailed("Facebook returned invalid id and token: id=" + shownId + ", token=" + shownToken);
 					}
 					else
 					{
@@ -196,7 +196,7 @@ public class FacebookHelper : MonoBehaviour
 					lastAccessToken = accessToken;
 					lastUserId = userId;
 					// Put back because CompleteAuthentication reads the callback from the field.
-					loginSuccessCallback = action;
+					loginSuccessCallback = onSuccess;
 					CompleteAuthentication();
 				}
 			}
@@ -205,12 +205,12 @@ public class FacebookHelper : MonoBehaviour
 
 	private void CompleteAuthentication()
 	{
-		Action<string, string, string, string> action = loginSuccessCallback;
+		Action<string, string, string, string> onSuccess = loginSuccessCallback;
 		loginSuccessCallback = null;
 		OnlineClient.AuthenticatedFacebook();
-		if (action != null)
+		if (onSuccess != null)
 		{
-			action("facebook", lastAccessToken, lastUserId, string.Empty);
+			onSuccess("facebook", lastAccessToken, lastUserId, string.Empty);
 		}
 	}
 
@@ -256,57 +256,57 @@ public class FacebookHelper : MonoBehaviour
 	/// </summary>
 	private void NameCallback(IResult result)
 	{
-		Action action = nameCompleteCallback;
+		Action onComplete = nameCompleteCallback;
 		nameCompleteCallback = null;
 		if (result.Error != null)
 		{
 			OurLog.LogWarning("Facebook NameCallback error: " + result.Error);
 			SetDefaultName();
-			if (action != null)
+			if (onComplete != null)
 			{
-				action();
+				onComplete();
 			}
 		}
 		else
 		{
 			OurLog.Log("Facebook NameCallback result: " + result.RawResult);
-			JSONObject jSONObject = new JSONObject(result.RawResult, -2, false, false);
-			if (jSONObject == null)
+			JSONObject json = new JSONObject(result.RawResult, -2, false, false);
+			if (json == null)
 			{
 				SetDefaultName();
-				if (action != null)
+				if (onComplete != null)
 				{
-					action();
+					onComplete();
 				}
 			}
 			else
 			{
-				JSONObject jSONObject2 = JsonIdleHelper.ObjectAtPath(jSONObject, "name");
-				if (jSONObject2 == null)
+				JSONObject nameJson = JsonIdleHelper.ObjectAtPath(json, "name");
+				if (nameJson == null)
 				{
 					SetDefaultName();
-					if (action != null)
+					if (onComplete != null)
 					{
-						action();
+						onComplete();
 					}
 				}
 				else
 				{
-					string text = JsonIdleHelper.StringFromObject(jSONObject2, string.Empty);
-					if (string.IsNullOrEmpty(text))
+					string playerName = JsonIdleHelper.StringFromObject(nameJson, string.Empty);
+					if (string.IsNullOrEmpty(playerName))
 					{
 						SetDefaultName();
-						if (action != null)
+						if (onComplete != null)
 						{
-							action();
+							onComplete();
 						}
 					}
 					else
 					{
-						SetName(text);
-						if (action != null)
+						SetName(playerName);
+						if (onComplete != null)
 						{
-							action();
+							onComplete();
 						}
 					}
 				}
@@ -329,75 +329,75 @@ public class FacebookHelper : MonoBehaviour
 	/// </summary>
 	private void CurrencyResult(IGraphResult result)
 	{
-		Action<string, float, int> action = currencySuccessCallback;
-		Action<string> action2 = currencyFailedCallback;
+		Action<string, float, int> onComplete = currencySuccessCallback;
+		Action<string> onFailed = currencyFailedCallback;
 		currencySuccessCallback = null;
 		currencyFailedCallback = null;
 		if (result.Error != null)
 		{
 			OurLog.LogWarning("Facebook Auth error: " + result.Error);
-			if (action2 != null)
+			if (onFailed != null)
 			{
-				action2(result.RawResult);
+				onFailed(result.RawResult);
 			}
 		}
 		else
 		{
 			OurLog.Log("Facebook Currency result: " + result.RawResult);
-			JSONObject jSONObject = new JSONObject(result.RawResult, -2, false, false);
-			if (jSONObject == null)
+			JSONObject json = new JSONObject(result.RawResult, -2, false, false);
+			if (json == null)
 			{
-				if (action2 != null)
+				if (onFailed != null)
 				{
-					action2("Facebook Currency result not valid JSON");
+					onFailed("Facebook Currency result not valid JSON");
 				}
 			}
 			else
 			{
-				JSONObject jSONObject2 = JsonIdleHelper.ObjectAtPath(jSONObject, "currency/user_currency");
-				if (jSONObject2 == null)
+				JSONObject currencyJson = JsonIdleHelper.ObjectAtPath(json, "currency/user_currency");
+				if (currencyJson == null)
 				{
-					if (action2 != null)
+					if (onFailed != null)
 					{
-						action2("Facebook Currency result couldn't get user currency");
+						onFailed("Facebook Currency result couldn't get user currency");
 					}
 				}
 				else
 				{
-					JSONObject jSONObject3 = JsonIdleHelper.ObjectAtPath(jSONObject, "currency/usd_exchange");
-					if (jSONObject3 == null)
+					JSONObject exchangeJson = JsonIdleHelper.ObjectAtPath(json, "currency/usd_exchange");
+					if (exchangeJson == null)
 					{
-						if (action2 != null)
+						if (onFailed != null)
 						{
-							action2("Facebook Currency result couldn't get currency conversion");
+							onFailed("Facebook Currency result couldn't get currency conversion");
 						}
 					}
 					else
 					{
-						JSONObject jSONObject4 = JsonIdleHelper.ObjectAtPath(jSONObject, "currency/currency_offset");
-						if (jSONObject4 == null)
+						JSONObject offsetJson = JsonIdleHelper.ObjectAtPath(json, "currency/currency_offset");
+						if (offsetJson == null)
 						{
-							if (action2 != null)
+							if (onFailed != null)
 							{
-								action2("Facebook Currency result couldn't get currency offset");
+								onFailed("Facebook Currency result couldn't get currency offset");
 							}
 						}
 						else
 						{
-							string text = JsonIdleHelper.StringFromObject(jSONObject2, ShopManager.DefaultCurrency.ToLower()).ToLower();
-							float result2 = 1f;
-							if (!float.TryParse(JsonIdleHelper.StringFromObject(jSONObject3, "1.0"), NumberStyles.Float, CultureInfo.InvariantCulture, out result2))
+							string currency = JsonIdleHelper.StringFromObject(currencyJson, ShopManager.DefaultCurrency.ToLower()).ToLower();
+							float usdExchange = 1f;
+							if (!float.TryParse(JsonIdleHelper.StringFromObject(exchangeJson, "1.0"), NumberStyles.Float, CultureInfo.InvariantCulture, out usdExchange))
 							{
-								result2 = 1f;
+								usdExchange = 1f;
 							}
-							int result3 = 100;
-							if (!int.TryParse(JsonIdleHelper.StringFromObject(jSONObject4, "100"), out result3))
+							int currencyOffset = 100;
+							if (!int.TryParse(JsonIdleHelper.StringFromObject(offsetJson, "100"), out currencyOffset))
 							{
-								result3 = 100;
+								currencyOffset = 100;
 							}
-							if (action != null)
+							if (onComplete != null)
 							{
-								action(text, result2, result3);
+								onComplete(currency, usdExchange, currencyOffset);
 							}
 						}
 					}
