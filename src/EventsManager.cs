@@ -20,10 +20,10 @@ public class EventsManager : MonoBehaviour
 
 	public void ParseData()
 	{
-		TSVParser component = GetComponent<TSVParser>();
-		if (component != null)
+		TSVParser sheetParser = GetComponent<TSVParser>();
+		if (sheetParser != null)
 		{
-			List<Dictionary<string, string>> parsed = component.Parse();
+			List<Dictionary<string, string>> parsed = sheetParser.Parse();
 			CreateEventsFromData(parsed);
 		}
 	}
@@ -35,8 +35,8 @@ public class EventsManager : MonoBehaviour
 	{
 		for (int i = 0; i < data.Count; i++)
 		{
-			Dictionary<string, string> data2 = data[i];
-			EventData eventData = CreateEventFromData(data2);
+			Dictionary<string, string> row = data[i];
+			EventData eventData = CreateEventFromData(row);
 			if (!(eventData == null))
 			{
 				list.Add(eventData);
@@ -67,31 +67,31 @@ public class EventsManager : MonoBehaviour
 	/// </summary>
 	private List<EventData> EventsFromId(string eventId)
 	{
-		List<EventData> list = new List<EventData>();
+		List<EventData> events = new List<EventData>();
 		foreach (EventData item in this.list)
 		{
 			if (item.id == eventId)
 			{
-				list.Add(item);
+				events.Add(item);
 			}
 		}
-		return list;
+		return events;
 	}
 
 	private EventData CreateEventFromData(Dictionary<string, string> data)
 	{
-		GameObject gameObject = Pooler.NewGameObject();
-		EventData eventData = gameObject.GetComponent<EventData>();
+		GameObject eventObject = Pooler.NewGameObject();
+		EventData eventData = eventObject.GetComponent<EventData>();
 		if (eventData == null)
 		{
-			eventData = gameObject.AddComponent<EventData>();
+			eventData = eventObject.AddComponent<EventData>();
 		}
 		eventData.enabled = true;
 		eventData.id = TSVParser.SafelyGetDataString(data, "EventID");
 		// A row whose id is empty after Shave has its object destroyed and yields null.
 		if (eventData.id.Shave().Length <= 0)
 		{
-			Pooler.DestroyUnpooled(gameObject);
+			Pooler.DestroyUnpooled(eventObject);
 			return null;
 		}
 		eventData.name = "Event " + eventData.id;
@@ -100,8 +100,8 @@ public class EventsManager : MonoBehaviour
 		eventData.count = int.Parse(TSVParser.SafelyGetDataString(data, "Count", "1"));
 		eventData.reward = int.Parse(TSVParser.SafelyGetDataString(data, "Reward", "1"));
 		eventData.description = Localisation.LocString(TSVParser.SafelyGetDataString(data, "Description"));
-		string s = TSVParser.SafelyGetDataString(data, "Single");
-		eventData.single = StringHelper.ParseBool(s);
+		string singleCell = TSVParser.SafelyGetDataString(data, "Single");
+		eventData.single = StringHelper.ParseBool(singleCell);
 		return eventData;
 	}
 
@@ -111,16 +111,16 @@ public class EventsManager : MonoBehaviour
 	/// </summary>
 	public string FullEventId(EventData eventData)
 	{
-		string text = string.Empty;
+		string frequencyInfix = string.Empty;
 		if (eventData.frequency == "Weekly")
 		{
-			text = "w_";
+			frequencyInfix = "w_";
 		}
 		else if (eventData.frequency == "Monthly")
 		{
-			text = "m_";
+			frequencyInfix = "m_";
 		}
-		return idPrefix + text + eventData.id;
+		return idPrefix + frequencyInfix + eventData.id;
 	}
 
 	/// <summary>
@@ -134,10 +134,10 @@ public class EventsManager : MonoBehaviour
 			return new List<EventData>();
 		}
 		playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
-		List<EventData> list = new List<EventData>();
+		List<EventData> events = new List<EventData>();
 		if (frequency == string.Empty)
 		{
-			list.AddRange(this.list);
+			events.AddRange(this.list);
 		}
 		else
 		{
@@ -145,44 +145,44 @@ public class EventsManager : MonoBehaviour
 			{
 				if (item.frequency == frequency)
 				{
-					list.Add(item);
+					events.Add(item);
 				}
 			}
 		}
-		foreach (EventData item2 in list)
+		foreach (EventData eventData in events)
 		{
-			item2.progress = 0;
-			if (item2.single)
+			eventData.progress = 0;
+			if (eventData.single)
 			{
-				CheckSingleEventData(item2);
+				CheckSingleEventData(eventData);
 				continue;
 			}
-			string text = FullEventId(item2);
-			int num = SetEventProgress(text, item2);
+			string fullId = FullEventId(eventData);
+			int progress = SetEventProgress(fullId, eventData);
 			// -1 means the record was just started or reset, so it is shown as 0.
-			if (num <= -1)
+			if (progress <= -1)
 			{
-				num = 0;
+				progress = 0;
 			}
-			item2.progress = num;
+			eventData.progress = progress;
 		}
 		playerData.RestoreDataModeAndDontReload();
-		return list;
+		return events;
 	}
 
 	public void CheckCompletionForAll()
 	{
 		playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
-		int num = 0;
+		int claimable = 0;
 		List<EventData> events = GetEvents();
 		foreach (EventData item in events)
 		{
 			if (EventCanBeClaimed(item))
 			{
-				num++;
+				claimable++;
 			}
 		}
-		notificationIcon.ShowNumber(num);
+		notificationIcon.ShowNumber(claimable);
 		playerData.RestoreDataModeAndDontReload();
 	}
 
@@ -196,8 +196,8 @@ public class EventsManager : MonoBehaviour
 		playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
 		DateTime today = UnbiasedTime.Instance.Now().Date;
 		DateTime date = today;
-		bool flag = true;
-		int num = 0;
+		bool needsReset = true;
+		int progress = 0;
 		if (playerData.GetLastUsedGeneric(recordId, ref date))
 		{
 			date = date.Date;
@@ -207,19 +207,19 @@ public class EventsManager : MonoBehaviour
 			}
 			else
 			{
-				flag = false;
-				num = playerData.GenericData(recordId, num);
+				needsReset = false;
+				progress = playerData.GenericData(recordId, progress);
 			}
 		}
-		if (flag)
+		if (needsReset)
 		{
-			playerData.SetGenericData(recordId, num);
-			playerData.LockGeneric(recordId, num);
+			playerData.SetGenericData(recordId, progress);
+			playerData.LockGeneric(recordId, progress);
 			playerData.RestoreDataModeAndDontReload();
 			return -1;
 		}
 		playerData.RestoreDataModeAndDontReload();
-		return num;
+		return progress;
 	}
 
 	/// <summary>
@@ -229,26 +229,26 @@ public class EventsManager : MonoBehaviour
 	/// </summary>
 	private bool IsInDateRange(DateTime today, DateTime date, string frequency)
 	{
-		DateTime dateTime = today;
+		DateTime periodStart = today;
 		switch (frequency)
 		{
 		case "Weekly":
 		{
-			int num = (int)today.DayOfWeek;
+			int dayOfWeek = (int)today.DayOfWeek;
 			// Sunday is 0 in DayOfWeek, so it becomes 7 and steps back 6 days to Monday. Wednesday
 			// (3) steps back 2.
-			if (num == 0)
+			if (dayOfWeek == 0)
 			{
-				num = 7;
+				dayOfWeek = 7;
 			}
-			dateTime = today.AddDays(1 - num);
+			periodStart = today.AddDays(1 - dayOfWeek);
 			break;
 		}
 		case "Monthly":
-			dateTime = new DateTime(today.Year, today.Month, 1);
+			periodStart = new DateTime(today.Year, today.Month, 1);
 			break;
 		}
-		return date >= dateTime;
+		return date >= periodStart;
 	}
 
 	/// <summary>
@@ -263,28 +263,28 @@ public class EventsManager : MonoBehaviour
 			return;
 		}
 		playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
-		string text = FullEventId(eventData);
-		List<string> genericDataIds = playerData.GetGenericDataIds(text);
-		bool flag = false;
+		string fullId = FullEventId(eventData);
+		List<string> genericDataIds = playerData.GetGenericDataIds(fullId);
+		bool anyStale = false;
 		foreach (string item in genericDataIds)
 		{
-			int num = SetEventProgress(item, eventData);
-			if (num <= -1)
+			int progress = SetEventProgress(item, eventData);
+			if (progress <= -1)
 			{
-				flag = true;
+				anyStale = true;
 				break;
 			}
-			if (num > eventData.progress)
+			if (progress > eventData.progress)
 			{
-				eventData.progress = num;
+				eventData.progress = progress;
 			}
 		}
-		if (flag)
+		if (anyStale)
 		{
 			eventData.progress = 0;
-			playerData.RemoveGenericDataIds(text);
-			playerData.SetGenericData(text, eventData.progress);
-			playerData.LockGeneric(text, eventData.progress);
+			playerData.RemoveGenericDataIds(fullId);
+			playerData.SetGenericData(fullId, eventData.progress);
+			playerData.LockGeneric(fullId, eventData.progress);
 		}
 		playerData.RestoreDataModeAndDontReload();
 	}
@@ -296,8 +296,8 @@ public class EventsManager : MonoBehaviour
 			return;
 		}
 		playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
-		List<EventData> list = EventsFromId(eventId);
-		foreach (EventData item in list)
+		List<EventData> events = EventsFromId(eventId);
+		foreach (EventData item in events)
 		{
 			IncrementEvent(item);
 		}
@@ -314,13 +314,13 @@ public class EventsManager : MonoBehaviour
 		{
 			return;
 		}
-		string text = FullEventId(eventData);
-		int num = SetEventProgress(text, eventData);
-		if (num <= -1)
+		string fullId = FullEventId(eventData);
+		int progress = SetEventProgress(fullId, eventData);
+		if (progress <= -1)
 		{
-			num = 0;
+			progress = 0;
 		}
-		eventData.progress = num;
+		eventData.progress = progress;
 		eventData.progress++;
 		// Once progress is at count, further increments leave it there and skip the analytics
 		// call.
@@ -332,8 +332,8 @@ public class EventsManager : MonoBehaviour
 		{
 			analyticsManager.LogEvent(false, "Daily Login", string.Empty, string.Empty, 0L);
 		}
-		playerData.RecordGenericUsed(text);
-		playerData.SetGenericData(text, eventData.progress);
+		playerData.RecordGenericUsed(fullId);
+		playerData.SetGenericData(fullId, eventData.progress);
 	}
 
 	public void IncrementEvents(string eventId, string specific)
@@ -343,8 +343,8 @@ public class EventsManager : MonoBehaviour
 			return;
 		}
 		playerData.SetDataModeAndDontReload(PlayerData.DataMode.Offline);
-		List<EventData> list = EventsFromId(eventId);
-		foreach (EventData item in list)
+		List<EventData> events = EventsFromId(eventId);
+		foreach (EventData item in events)
 		{
 			IncrementEvent(item, specific);
 		}
@@ -363,14 +363,14 @@ public class EventsManager : MonoBehaviour
 		}
 		CheckSingleEventData(eventData);
 		string recordId = FullEventId(eventData) + specific;
-		int num = playerData.GenericData(recordId, 0);
-		num++;
-		if (num > eventData.progress)
+		int specificCount = playerData.GenericData(recordId, 0);
+		specificCount++;
+		if (specificCount > eventData.progress)
 		{
-			eventData.progress = num;
+			eventData.progress = specificCount;
 		}
 		playerData.RecordGenericUsed(recordId);
-		playerData.SetGenericData(recordId, num);
+		playerData.SetGenericData(recordId, specificCount);
 	}
 
 	/// <summary>
