@@ -176,24 +176,24 @@ public class HeroData : MonoBehaviour
 			{
 				fragmentCount = fragmentsRequired;
 			}
-			bool flag = playerData.HeroUnlocked(id);
+			bool heroUnlocked = playerData.HeroUnlocked(id);
 			if (playerData.HeroAvailable(id))
 			{
-				flag = true;
+				heroUnlocked = true;
 			}
 			// Requiring a count above 0 stops a hero with fragmentsRequired 0 being unlocked by
 			// fragments alone.
-			if (flag || (fragmentCount > 0 && fragmentCount >= fragmentsRequired))
+			if (heroUnlocked || (fragmentCount > 0 && fragmentCount >= fragmentsRequired))
 			{
 				Unlock();
 				playerData.UnlockHero(id);
 			}
-			int num = playerData.HeroEvolution(id);
+			int storedEvolution = playerData.HeroEvolution(id);
 			if (dataManager.heroPowerCheat)
 			{
 				startingEvoLevel = 6;
 			}
-			if (startingEvoLevel > num)
+			if (startingEvoLevel > storedEvolution)
 			{
 				playerData.SetHeroEvolution(id, startingEvoLevel);
 			}
@@ -206,16 +206,16 @@ public class HeroData : MonoBehaviour
 		if (getFragments)
 		{
 			fragmentCount = initialFragmentCount;
-			int num2 = playerData.HeroFragments(id);
+			int storedFragments = playerData.HeroFragments(id);
 			if (dataManager.tokensCheat)
 			{
-				num2 = fragmentsRequired + 2;
+				storedFragments = fragmentsRequired + 2;
 			}
 			// The count never drops below the initial value. For example, initial 5 and stored 3
 			// gives 5.
-			if (num2 > fragmentCount)
+			if (storedFragments > fragmentCount)
 			{
-				fragmentCount = num2;
+				fragmentCount = storedFragments;
 			}
 		}
 	}
