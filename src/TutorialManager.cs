@@ -172,8 +172,8 @@ public class TutorialManager : MonoBehaviour
 
 		string funnelStepString = TSVParser.SafelyGetDataString(data, "FunnelStep", string.Empty);
 		// Converts the value from a string to a flag enum
-		bool result2 = Enum.IsDefined(typeof(AnalyticsManager.TutorialSteps), funnelStepString);
-		if (result2)
+		bool knownFunnelStep = Enum.IsDefined(typeof(AnalyticsManager.TutorialSteps), funnelStepString);
+		if (knownFunnelStep)
 			step.funnelStep = (AnalyticsManager.TutorialSteps) Enum.Parse(typeof(AnalyticsManager.TutorialSteps), funnelStepString, true);
 
 		// Add To Chunk
