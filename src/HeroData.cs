@@ -98,11 +98,11 @@ public class HeroData : MonoBehaviour
 	{
 		if (!(characterData != null))
 		{
-			GameObject gameObject = Pooler.NewGameObject(id + "_data");
-			characterData = gameObject.GetComponent<CharacterData>();
+			GameObject characterDataObject = Pooler.NewGameObject(id + "_data");
+			characterData = characterDataObject.GetComponent<CharacterData>();
 			if (characterData == null)
 			{
-				characterData = gameObject.AddComponent<CharacterData>();
+				characterData = characterDataObject.AddComponent<CharacterData>();
 			}
 			characterData.enabled = true;
 			characterData.transform.SetParent(base.gameObject.transform);

@@ -241,11 +241,11 @@ public class MissionData : MonoBehaviour {
         for (int i = 0; i < numEncounters; i++) {
             // Pooled objects may already carry an EncounterData from earlier use, so it is reused
             // and cleared before Init.
-            GameObject gameObject = Pooler.NewGameObject();
+            GameObject encounterObject = Pooler.NewGameObject();
 
-            EncounterData encounter = gameObject.GetComponent<EncounterData>();
+            EncounterData encounter = encounterObject.GetComponent<EncounterData>();
             if (encounter == null) {
-                encounter = gameObject.AddComponent<EncounterData>();
+                encounter = encounterObject.AddComponent<EncounterData>();
             }
 
             encounter.Clear();
@@ -282,11 +282,11 @@ public class MissionData : MonoBehaviour {
 
         // now generate encounters
         for (int i = 0; i < numEncounters; i++) {
-            GameObject gameObject = Pooler.NewGameObject();
+            GameObject encounterObject = Pooler.NewGameObject();
 
-            EncounterData encounter = gameObject.GetComponent<EncounterData>();
+            EncounterData encounter = encounterObject.GetComponent<EncounterData>();
             if (encounter == null) {
-                encounter = gameObject.AddComponent<EncounterData>();
+                encounter = encounterObject.AddComponent<EncounterData>();
             }
 
             encounter.Clear();

@@ -65,18 +65,18 @@ public class RelicsManager : MonoBehaviour
     /// </summary>
     RelicItemData CreateRelicFromData(Dictionary<string, string> data)
     {
-        GameObject gameObject = Pooler.NewGameObject();
-        RelicItemData relic = gameObject.GetComponent<RelicItemData>();
+        GameObject relicObject = Pooler.NewGameObject();
+        RelicItemData relic = relicObject.GetComponent<RelicItemData>();
         if (relic == null)
         {
-            relic = gameObject.AddComponent<RelicItemData>();
+            relic = relicObject.AddComponent<RelicItemData>();
         }
         relic.enabled = true;
 
         relic.id = (BeardyString)TSVParser.SafelyGetDataString(data, "ID");
         if (relic.id.Shave().Length <= 0)
         {
-            Pooler.DestroyUnpooled(gameObject);
+            Pooler.DestroyUnpooled(relicObject);
             return null;
         }
 
