@@ -287,7 +287,7 @@ public class DataManager : MonoBehaviour
 			missionNumber = 1;
 		}
 		MissionData mission = missions.MissionFromNumbers(MissionsManager.Modes.Campaign, campaignNumber, missionNumber);
-		if ((UnityEngine.Object)mission == null)
+		if (mission == null)
 		{
 			snapshot.valid = false;
 			return;

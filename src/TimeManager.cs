@@ -506,7 +506,7 @@ public class TimeManager : MonoBehaviour
 
     public static void FillGeneratedSnapshotWithBattle(ref Snapshot snapshot, MissionData mission, List<SnapshotCharacter> characters)
     {
-        if((UnityEngine.Object)mission == null)
+        if(mission == null)
         {
             return;
         }
@@ -517,7 +517,7 @@ public class TimeManager : MonoBehaviour
             return;
         }
 
-        if((UnityEngine.Object)mission != null)
+        if(mission != null)
         {
             snapshot.campaignNumber = (int)mission.campaignNumber;
             snapshot.missionNumber = (int)mission.number;
@@ -530,7 +530,7 @@ public class TimeManager : MonoBehaviour
         // transition time for this generated battle.
         snapshot.transitionTimeSeconds = SceneManager.TransitionSpeedSeconds;
         snapshot.transitionWaitTimeSeconds = 0;
-        if((UnityEngine.Object)mission != null)
+        if(mission != null)
         {
             snapshot.xpAwarded = (IdleNumber)mission.xpAwarded;
             snapshot.goldAwarded = (IdleNumber)mission.goldAwarded;
@@ -577,7 +577,7 @@ public class TimeManager : MonoBehaviour
     private void FillSnapshotWithBattle(ref Snapshot snapshot)
     {
         MissionData mission = battle.Mission;
-        if ((UnityEngine.Object)mission == null)
+        if (mission == null)
         {
             return;
         }
@@ -620,7 +620,7 @@ public class TimeManager : MonoBehaviour
             return;
         }
 
-        if((UnityEngine.Object)mission != null)
+        if(mission != null)
         {
             snapshot.campaignNumber = (int)mission.campaignNumber;
             snapshot.missionNumber = (int)mission.number;
@@ -630,7 +630,7 @@ public class TimeManager : MonoBehaviour
         snapshot.missionTimeSeconds = battle.topBar.missionTimer;
         snapshot.transitioning = battle.scene.transitioning;
         SnapshotTransitionTimes(ref snapshot);
-        if((UnityEngine.Object)mission != null)
+        if(mission != null)
         {
             snapshot.xpAwarded = (IdleNumber)mission.xpAwarded;
             snapshot.goldAwarded = (IdleNumber)mission.goldAwarded;
@@ -645,7 +645,7 @@ public class TimeManager : MonoBehaviour
         snapshot.enemies = new List<SnapshotCharacter>();
         Engagement currentEngagement = battle.CurrentEngagement;
 
-        if ((UnityEngine.Object)currentEngagement != null)
+        if (currentEngagement != null)
         {
             foreach(BattleEnemy enemy in currentEngagement.enemies)
             {
@@ -682,7 +682,7 @@ public class TimeManager : MonoBehaviour
         // Otherwise an invalid snapshot replaces the one stored under clearMode. The method
         // returns true only when a battle was saved.
         if ((clearMode != MissionsManager.Modes.All) &&
-            ((UnityEngine.Object)battle.Mission != null) &&
+            (battle.Mission != null) &&
             (clearMode != battle.Mission.mode))
         {
             snapshot.valid = true;
@@ -750,7 +750,7 @@ public class TimeManager : MonoBehaviour
 
         // PVP battles can go ahead without a mission. Every other mode needs one.
         MissionData mission = missionsManager.MissionFromSnapshot(snapshot);
-        if ((UnityEngine.Object)mission == null && recordingPVP == false)
+        if (mission == null && recordingPVP == false)
         {
             return false;
         }
@@ -1758,7 +1758,7 @@ public class TimeManager : MonoBehaviour
         }
 
         MissionData mission = missionsManager.MissionFromSnapshot(snapshot);
-        if ((UnityEngine.Object)mission == null)
+        if (mission == null)
         {
             return null;
         }
