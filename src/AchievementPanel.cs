@@ -141,7 +141,7 @@ public class AchievementPanel : MonoBehaviour
       );
       SetProgressBar(
         currentLevel,
-        (int)achievementsInOrder[currentAchievement].count,
+        achievementsInOrder[currentAchievement].count,
         true
       );
     }

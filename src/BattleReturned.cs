@@ -536,7 +536,7 @@ public class BattleReturned : MonoBehaviour
 					keyImage.gameObject.SetActive(true);
 					// Shifts the label right to make room for the key icon.
 					keyButtonText.rectTransform.offsetMin = new Vector2(56, keyButtonText.rectTransform.offsetMin.y);
-					if ((int)playerData.GetKeys() < keyCost){
+					if (playerData.GetKeys() < keyCost){
 						canClaim = false;
 					}
 				} else {

@@ -100,7 +100,7 @@ public class MapScenery : MonoBehaviour {
 
 		// The seed is set before any random draw, and the order and number of RandomHelper calls
 		// below must stay fixed for a seed to reproduce the same layout.
-		seed = (int)newSeed;
+		seed = newSeed;
 		RandomHelper.SetSeed(seed);
 
 		bool moveLeft = true;

@@ -1194,8 +1194,8 @@ public class Matchmaking : MonoBehaviour
             }
             
             foundOpponent.playerHeroIds.Add(data.id);
-            foundOpponent.playerHeroEvolutions.Add((int)heroes.evolution[i]);
-            foundOpponent.playerHeroLevels.Add((int)heroes.levels[i]);
+            foundOpponent.playerHeroEvolutions.Add(heroes.evolution[i]);
+            foundOpponent.playerHeroLevels.Add(heroes.levels[i]);
             foundOpponent.playerHeroRarities.Add(heroes.rarity[i]);
         }
         return foundOpponent;

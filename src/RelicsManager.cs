@@ -259,8 +259,8 @@ public class RelicsManager : MonoBehaviour
     /// </summary>
     public int GemsCostForRelics(int numRelics)
     {
-        float gemCost = (int)DataManager.IntConstants["G_ActivateRelic"];
-        float gemMinimum = (int)DataManager.IntConstants["G_ActivateRelicMinimum"];
+        float gemCost = DataManager.IntConstants["G_ActivateRelic"];
+        float gemMinimum = DataManager.IntConstants["G_ActivateRelicMinimum"];
         float gemReduction = DataManager.FloatConstants["C_RelicGemsCostReduction"];
 
         float totalGemCost = 0;
@@ -297,8 +297,8 @@ public class RelicsManager : MonoBehaviour
     {
         float gemsLeft = numGems;
 
-        float gemCost = (int)DataManager.IntConstants["G_ActivateRelic"];
-        float gemMinimum = (int)DataManager.IntConstants["G_ActivateRelicMinimum"];
+        float gemCost = DataManager.IntConstants["G_ActivateRelic"];
+        float gemMinimum = DataManager.IntConstants["G_ActivateRelicMinimum"];
         float gemReduction = DataManager.FloatConstants["C_RelicGemsCostReduction"];
 
         int numRelicsActivated = 0;
