@@ -216,14 +216,12 @@ public class FacebookHelper : MonoBehaviour
 
 	private string GetDefaultName()
 	{
-		string text = "Player" + PlayerData.GetPlayerId();
-		return text;
+		return "Player" + PlayerData.GetPlayerId();
 	}
 
 	private void SetDefaultName()
 	{
-		string newName = GetDefaultName();
-		SetName(newName);
+		SetName(GetDefaultName());
 	}
 
 	private void SetName(string newName)
