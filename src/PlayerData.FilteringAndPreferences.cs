@@ -343,9 +343,9 @@ public partial class PlayerData : MonoBehaviour
 
     public void UnlockHeroesInOnlineModeFromOffline()
     {
-        PlayerSaveData onlineData = GetSaveData(DataMode.Offline);
+        PlayerSaveData offlineData = GetSaveData(DataMode.Offline);
 
-        if (onlineData == null || !onlineData.valid) return;
+        if (offlineData == null || !offlineData.valid) return;
 
         List<string> unlockedHeroIds = new List<string>();
         List<MelneroPlayerHeroData> offlineHeroesData = GetHeroesData(offlineData);
