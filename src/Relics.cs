@@ -100,13 +100,13 @@ public class Relics : MonoBehaviour {
 		if (allocatedRelics == null) {
 			allocatedRelics = new List<int>();
 		}
+		int numTypes = Enum.GetNames(typeof(RelicsManager.RelicEffect)).Length;
+
 		// Pads the list so every effect has an entry, because AllocateRelic indexes
 		// allocatedRelics by effect value.
-		while (allocatedRelics.Count < Enum.GetNames(typeof(RelicsManager.RelicEffect)).Length) {
+		while (allocatedRelics.Count < numTypes) {
 			allocatedRelics.Add(0);
 		}
-
-		int numTypes = Enum.GetNames(typeof(RelicsManager.RelicEffect)).Length;
 
 		// init the buttons attached to the gameobjects
 		for (int i=0; i<allocatedRelics.Count; i++) {
