@@ -65,18 +65,18 @@ public class RelicsManager : MonoBehaviour
     /// </summary>
     RelicItemData CreateRelicFromData(Dictionary<string, string> data)
     {
-        GameObject gameObject = Pooler.NewGameObject();
-        RelicItemData relic = gameObject.GetComponent<RelicItemData>();
+        GameObject relicObject = Pooler.NewGameObject();
+        RelicItemData relic = relicObject.GetComponent<RelicItemData>();
         if (relic == null)
         {
-            relic = gameObject.AddComponent<RelicItemData>();
+            relic = relicObject.AddComponent<RelicItemData>();
         }
         relic.enabled = true;
 
         relic.id = (BeardyString)TSVParser.SafelyGetDataString(data, "ID");
         if (relic.id.Shave().Length <= 0)
         {
-            Pooler.DestroyUnpooled(gameObject);
+            Pooler.DestroyUnpooled(relicObject);
             return null;
         }
 
@@ -259,8 +259,8 @@ public class RelicsManager : MonoBehaviour
     /// </summary>
     public int GemsCostForRelics(int numRelics)
     {
-        float gemCost = (int)DataManager.IntConstants["G_ActivateRelic"];
-        float gemMinimum = (int)DataManager.IntConstants["G_ActivateRelicMinimum"];
+        float gemCost = DataManager.IntConstants["G_ActivateRelic"];
+        float gemMinimum = DataManager.IntConstants["G_ActivateRelicMinimum"];
         float gemReduction = DataManager.FloatConstants["C_RelicGemsCostReduction"];
 
         float totalGemCost = 0;
@@ -297,8 +297,8 @@ public class RelicsManager : MonoBehaviour
     {
         float gemsLeft = numGems;
 
-        float gemCost = (int)DataManager.IntConstants["G_ActivateRelic"];
-        float gemMinimum = (int)DataManager.IntConstants["G_ActivateRelicMinimum"];
+        float gemCost = DataManager.IntConstants["G_ActivateRelic"];
+        float gemMinimum = DataManager.IntConstants["G_ActivateRelicMinimum"];
         float gemReduction = DataManager.FloatConstants["C_RelicGemsCostReduction"];
 
         int numRelicsActivated = 0;
