@@ -107,12 +107,13 @@ public class CampaignJobTests
 
 	// A campaign far on (210, whose first draw meets the theme before it) still gets its enemy theme, in good time.
 	[Fact]
-	public void ACampaignFarOnGetsItsEnemyTheme()
+	public async Task ACampaignFarOnGetsItsEnemyTheme()
 	{
 		ToTheMap();
 		MissionsManager missions = FreshGame.Find<MissionsManager>("MissionsManager");
 		CampaignData campaign = null;
-		Assert.True(Task.Run(() => campaign = missions.GetCampaign(210, MissionsManager.Modes.Campaign)).Wait(20000));
+		Task generate = Task.Run(() => campaign = missions.GetCampaign(210, MissionsManager.Modes.Campaign));
+		Assert.Same(generate, await Task.WhenAny(generate, Task.Delay(20000)));
 		Assert.NotEqual(string.Empty, campaign.enemyTheme);
 	}
 
