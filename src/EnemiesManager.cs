@@ -373,7 +373,7 @@ public class EnemiesManager : MonoBehaviour
         }
 
         int previousChunkLastValue = -1;
-        if (chunkIndex > 0)
+        if (chunkIndex > 0 && themeIndices.Count < size)
         {
             List<int> testPreviousChunkIndices = GetThemeIndicesForChunk(chunkIndex - 1, indices);
             previousChunkLastValue = testPreviousChunkIndices[testPreviousChunkIndices.Count - 1];
