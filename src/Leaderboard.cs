@@ -943,17 +943,17 @@ public class Leaderboard : MonoBehaviour, EnhancedUI.EnhancedScroller.IEnhancedS
             CurrentPlayerRank(theSeasonNumber, type, false, false,
                 (int playerRank, int playerScore, int leaderboardSize) =>
                 {
-                    GetLeaderboardDataWithPlayerRank(leaderboardType, playerRank, firstRank, numRecords, completeFunc, failedFunc);
+                    GetLeaderboardDataWithPlayerRank(leaderboardType, playerRank, leaderboardSize, firstRank, numRecords, completeFunc, failedFunc);
                 },
                 (string error) =>
                 {
-                    GetLeaderboardDataWithPlayerRank(leaderboardType, -1, firstRank, numRecords, completeFunc, failedFunc);
+                    GetLeaderboardDataWithPlayerRank(leaderboardType, -1, -1, firstRank, numRecords, completeFunc, failedFunc);
                 }
             );
         }
     }
 
-    void GetLeaderboardDataWithPlayerRank(LeaderboardType type, int playerRank, int startFromRank, int numRecordsToShow, Action<int, int, List<LeaderboardData>> onComplete, Action<string> onFailed)
+    void GetLeaderboardDataWithPlayerRank(LeaderboardType type, int playerRank, int leaderboardSize, int startFromRank, int numRecordsToShow, Action<int, int, List<LeaderboardData>> onComplete, Action<string> onFailed)
     {
         Action<int, int, List<LeaderboardData>> completeFunc = onComplete;
         Action<string> failedFunc = onFailed;
@@ -969,8 +969,9 @@ public class Leaderboard : MonoBehaviour, EnhancedUI.EnhancedScroller.IEnhancedS
 
         GetLeaderboardPage(seasonNumber, type, firstRank, lastRank, (List<LeaderboardData> leaderboardPage) =>
         {
-            int lowestRank = 0;
-            if (leaderboardPage.Count > 0)
+            // The board's size is its lowest rank; without it, the page's last rank stands in.
+            int lowestRank = leaderboardSize;
+            if (leaderboardPage.Count > 0 && leaderboardPage[leaderboardPage.Count - 1].playerRank > lowestRank)
             {
                 lowestRank = leaderboardPage[leaderboardPage.Count - 1].playerRank;
             }

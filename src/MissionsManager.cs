@@ -81,7 +81,7 @@ public class MissionsManager : MonoBehaviour {
 
     public static string DecimalPlacesForModeSeed( Modes mode ) {
         string places = "D2";
-        if ( mode != Modes.Campaign || mode != Modes.Elite ) {
+        if ( mode != Modes.Campaign && mode != Modes.Elite ) {
             places = "D0";
         }
         return places;

@@ -443,7 +443,7 @@ public partial class PlayerData : MonoBehaviour {
 		SetHeroData(playerHeroData, playerSaveData);
 
 		IdleNumber sp = HeroLevelThreshold(newLevel);
-		playerHeroData = AddHeroSP(playerHeroData, sp);
+		playerHeroData = AddHeroSP(playerHeroData, sp, playerSaveData);
 
 		// split the SP evenly across all skills and spend each share on upgrades
 		IdleNumber spEquivAllSkills = sp / playerHeroData.evolution;

@@ -80,7 +80,7 @@ public class ProfilePotion : MonoBehaviour
         }
 
         // Closing the selector too means a rebuilt slot never leaves a stale selector open.
-        selector.Clear();
+        selector.Hide();
 
         SetEmpty();
     }

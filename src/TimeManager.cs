@@ -417,9 +417,9 @@ public class TimeManager : MonoBehaviour
         //Saturday, March 26, 2016 MM/dd/yyyy HH:mm:ss:fff
         //Monday, March 28, 2016 dd/MMM/yyyy HH:mm:ss:fff
         string format = "dd/MMM/yyyy HH:mm:ss.FFF";
-        // The current culture supplies the month abbreviation. The output matches ParseDateTime's
-        // first format.
-        string dateTimeString = date.ToString(format);
+        // The invariant culture supplies the month abbreviation and separators, so the output
+        // matches ParseDateTime's first format on any device.
+        string dateTimeString = date.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
         
         return dateTimeString;
     }
@@ -1122,6 +1122,8 @@ public class TimeManager : MonoBehaviour
 
     private void ProcessRemainingEncountersWithDiffs(ref List<UICharacter> heroCharacters, ref double timePassed, Snapshot snapshot)
     {
+        // complete holds one loop's totals, so an earlier pass's fold is dropped first.
+        complete.Clear();
         // If we don't do this, the last complete abuts the first one when displaying diffs
         if(encounterDiffs.Count > 0)
         {

@@ -68,8 +68,10 @@ public class UsernameEntry : MonoBehaviour
             defaultUsername = string.Empty;
         }
         // Assigned after the listener is added so that a valid default can run InputChanged and
-        // enable the go button.
+        // enable the go button. A field that already holds this text fires no change, so the
+        // check also runs here.
         usernameInput.text = defaultUsername;
+        InputChanged();
 
         gameObject.SetActive(true);
     }

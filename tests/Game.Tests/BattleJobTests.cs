@@ -304,4 +304,34 @@ public class BattleJobTests
 		Assert.True(Host.Tap(Returned + "spGoldPanel/vip/claimButton"));
 		Assert.True(GameObject.Find("Shop Screen").activeInHierarchy);
 	}
+
+	// A second time away is folded from its own loop of the mission, so the bag, part filled the first time, fills and the rest is held back.
+	[Fact]
+	public void ASecondTimeAwayFillsTheBagAndHoldsTheRestBack()
+	{
+		const string Returned = "Battle UI/Battle Menu/returned/";
+		FreshGame.Start(FreshGame.NewFolder());
+		battle = FreshGame.Find<Battle>("Battle");
+		Assert.True(Host.Tap("Main Menu/menuButtons/unlocksButton"));
+		Assert.True(Host.Tap("Upgrades/list/container/offline"));
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		for (int away = 0; away < 2; away++)
+		{
+			if (away == 1)
+			{
+				Assert.True(Host.Tap(Returned + "lootPanel/continueButtonContainer/continueButton"));
+				Host.Wait(2f);
+				Assert.True(Host.Tap(Returned + "spGoldPanel/exitClaimsButton"));
+				Host.Tap("Daily Login/closeButton");
+			}
+			PlayFirstMission();
+			WaitFor(() => battle.InProgress);
+			Assert.True(Host.Tap("Battle UI/menuButton"));
+			Assert.True(Host.Tap("Battle UI/Battle Menu/menuPanel/exitMissionButton"));
+			Host.Wait(600);
+			Assert.True(Host.Tap("Mission Info/playButton"));
+			WaitFor(() => battle.menu.returned.showing, 10);
+			Assert.Equal(away == 1, FreshGame.Find<TimeManager>("TimeManager").HaltedData().enemiesKilled > 0);
+		}
+	}
 }

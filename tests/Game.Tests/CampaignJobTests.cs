@@ -59,6 +59,8 @@ public class CampaignJobTests
 		PlayerData player = ToTheMap();
 		Win(1);
 		Assert.Equal(9, player.GetStars());
+		// Campaign and mission numbers are padded, so campaign 1's mission 11 and campaign 11's mission 1 keep their own stars.
+		Assert.NotEqual(MissionsManager.MissionUID(MissionsManager.Modes.Campaign, 1, 11), MissionsManager.MissionUID(MissionsManager.Modes.Campaign, 11, 1));
 		ReopenMap();
 		Assert.EndsWith(" 1", Title());
 		Assert.Equal(3, Stars("currentMap_Slot0/prefabPerfect(Clone)"));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -181,6 +182,7 @@ public class HeroProfileTests
 		FreshGame.Start(FreshGame.NewFolder());
 		ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
 		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Potion_XP_Small,2"))));
+		Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Potion_Damage_Small,1"))));
 		HeroProfile profile = OpenProfile();
 		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
 		Assert.True(Host.Tap(Profile + "potionPopup/potionPanel/Small"));
@@ -189,9 +191,34 @@ public class HeroProfileTests
 		Assert.Equal(1, items.NumPotionsOfType(ItemsManager.PotionType.XP));
 		Assert.False(Host.Tap(Profile + "potionButtons/XPPotion"));
 
+		// The XP slot rebuilds as its potion runs out, and closes the damage potions' selector.
+		Assert.True(Host.Tap(Profile + "potionButtons/DamagePotion"));
 		Host.Wait(3601f);
 		Assert.DoesNotContain(profile.battleCharacter.GetPotions(), p => p.type == ItemsManager.PotionType.XP && p.lifetime > 0);
+		Assert.False(profile.potionPopup.container.activeSelf);
 		Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
+	}
+
+	// On a device whose month names aren't English, a started potion keeps its start time.
+	[Fact]
+	public void OnAJapaneseDeviceAStartedPotionRuns()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
+		try
+		{
+			FreshGame.Start(FreshGame.NewFolder());
+			ItemsManager items = FreshGame.Find<ItemsManager>("ItemsManager");
+			Assert.True(items.AddUnusedItem(items.GenerateItemWithStub(items.ItemStubFromString(ItemsManager.ItemType.Consumable, "Potion_XP_Small,1"))));
+			HeroProfile profile = OpenProfile();
+			Assert.True(Host.Tap(Profile + "potionButtons/XPPotion"));
+			Assert.True(Host.Tap(Profile + "potionPopup/potionPanel/Small"));
+			Assert.Contains(profile.battleCharacter.GetPotions(), p => p.type == ItemsManager.PotionType.XP);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	// The egg hatches into Twitch, who lacks one fragment of the 20 he needs.

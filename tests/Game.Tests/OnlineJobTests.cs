@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -180,6 +181,9 @@ public class OnlineJobTests
 		Assert.Equal("Nina", PlayerData.GetPlayerName(player.GetSaveData(PlayerData.DataMode.Offline)));
 		Assert.Equal("Nina", PlayerData.GetPlayerName(player.GetSaveData(PlayerData.DataMode.Online)));
 		Assert.Contains("\"playerName\":\"Nina\"", File.ReadAllText(Path.Combine(Path.GetDirectoryName(folder), "braincloud-server.json")));
+		// Opened again on the name its field still holds, the entry can go at once.
+		FreshGame.Find<AuthenticationManager>("Authentication").usernamePanel.Show("Nina", null);
+		Assert.True(Host.Tap(Name + "goButton"));
 	}
 
 	[Fact]
@@ -278,6 +282,25 @@ public class OnlineJobTests
 		Assert.True(Host.Tap("Leaderboard/showRewardsButton"));
 		Host.Wait(1f);
 		Assert.True(GameObject.Find("Leaderboard/Season Rewards Overlay(Clone)").activeInHierarchy);
+	}
+
+	// On a board longer than a page, the tiers are cut from the whole board: second of 301 is in the top 1%.
+	[Fact]
+	public void OnABoardLongerThanAPageTheRewardTierCountsTheWholeBoard()
+	{
+		string store = Path.Combine(Path.GetDirectoryName(OttoAttacksNina()), "braincloud-server.json");
+		JsonObject root = JsonNode.Parse(File.ReadAllText(store)).AsObject();
+		JsonObject board = root["leaderboards"][FreshGame.Find<Matchmaking>("Matchmaking").leaderboard.LeaderboardId(Leaderboard.LeaderboardType.Arena)].AsObject();
+		long otto = (long)board[FreshGame.Find<OnlineClient>("OnlineClient").GetOnlineProfileId()]["score"];
+		for (int i = 0; i < 299; i++)
+			board["rival" + i] = new JsonObject { ["playerId"] = "rival" + i, ["score"] = i == 0 ? otto + 1 : -1, ["createdAt"] = 0 };
+		File.WriteAllText(store, root.ToJsonString());
+		Assert.True(Host.Tap("Top Bar/backButton"));
+		Host.Wait(1f);
+		Assert.True(Host.Tap("Main Menu/menuButtons/leaderboardsButton"));
+		Host.Wait(3f);
+		Assert.Equal("2", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRankText").text);
+		Assert.Equal("Tier 1", FreshGame.Find<TMPro.TextMeshProUGUI>("Leaderboard/currentRewardText").text);
 	}
 
 	// Nina wins the first mission after Otto, who signed up by email and links Facebook from the
