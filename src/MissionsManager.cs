@@ -100,9 +100,9 @@ public class MissionsManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// The digits after the mode digit do not say where the campaign ends and the mission begins.
-    /// 1123 could be campaign 12 mission 3 (i = 3) or campaign 1 mission 23 (i = 2). Every split is
-    /// tried, and the first that maps to a three-star campaign mission wins.
+    /// Every split of the digits after the mode digit into campaign and mission is tried, and the
+    /// first that maps to a three-star campaign mission wins. Campaign UIDs pad both numbers to two
+    /// digits, so 11203 is campaign 12 mission 3, found at i = 3.
     /// </summary>
     public bool ThreeStarMissionFromUID( int uid, ref int campaignNumber, ref int number ) {
         string str = uid.ToString();
